@@ -1,0 +1,7 @@
+namespace GALVATRA.CompetitionSystem.BLL.GlobalSettings
+{
+    public static class InterfaceVersion
+    {
+        public static int Version = 4;
+    }
+}

@@ -1,0 +1,23 @@
+using System.Timers;
+
+namespace GALVATRA.ShotAnalyzer.BLL.Registration
+{
+    /// <summary>
+    /// No explicit values are given, so each member's numeric value follows its position starting
+    /// at Unlock = 0. Reordering the members would change any stored or compared numbers.
+    /// </summary>
+    public enum EnumStatus
+    {
+        Unlock ,
+        Trial,
+        CorrectInstalled ,
+        FolderNotExist ,
+        EventMessageNotExist ,
+        ProduktKeyNotExist ,
+        RegistrationFileDefect ,
+        TrialOver ,
+        TimeManipulation ,
+        Unknown ,
+        Error ,
+    }
+}

@@ -1,0 +1,556 @@
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BLL.Interface;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+
+namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
+{
+    /// <summary>
+    /// Reads the newest herg*.dat file as a newline-separated list of values and takes the shot
+    /// that follows the "Probe :" or "Match :" section marker.
+    /// </summary>
+    public class FennozoEsaProvider : BaseProvider
+    {
+        #region Variables
+        private const int BufferSize = 128;
+        private string mServerDirectory;
+
+        #endregion
+
+        public FennozoEsaProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider, CalcProvider calcProvider)
+            :base(loggerProvider,configurationProvider)
+        {            
+            this.CalcProvider = calcProvider;            
+        }
+
+        #region Properties
+
+        private CalcProvider CalcProvider { get; set; }
+
+        public AnlagenShot AnlagenShot { get; set; }
+
+        #endregion
+
+        /// <summary>
+        /// Splits at the first "." or "," and builds the number by hand. Example: "3.25" gives 3 +
+        /// 25/100 = 3.25, and "-1.5" gives -1 - 0.5 = -1.5.
+        /// </summary>
+        private double StringToDouble(string line)
+        {
+            string[] splits;
+            if (line.IndexOf(".") != -1)
+            {
+                splits = line.Split('.');
+            }
+            else if (line.IndexOf(",") != -1)
+            {
+                splits = line.Split(',');
+            }
+            else
+            {
+                splits = new[] {line};
+            }
+            if (splits.Length == 1)
+            {
+                return this.CalcProvider.ConvertToDouble(splits[0]);
+            }
+            int int1 = int.Parse(splits[0]);
+            int num = int.Parse(splits[1]);
+            double num3 = 1.0;
+            // The divisor is 10 raised to the fractional digit count minus one, so a fraction line
+            // ending in "\r" keeps its digits right. Example: "25\r" has length 3, so the divisor
+            // is 100.
+            for (int i = 0; i < (splits[1].Length - 1); i++)
+            {
+                num3 *= 10.0;
+            }
+            // The sign is taken from the text because "-0" parses to 0 and would lose the sign of
+            // the fraction.
+            if (splits[0].Trim().StartsWith("-"))
+            {
+                return (int1 - (((double) num) / num3));
+            }
+            return (int1 + (((double) num) / num3));
+        }
+
+        /// <summary>
+        /// Same parsing as Read, but for one given file. A missing or unreadable file yields a
+        /// placeholder and true.
+        /// </summary>
+        public bool ReadFile(string file,int lane)
+        {
+            try
+            {
+                bool ok = false;
+
+                this.AnlagenShot = null;
+
+                if (String.IsNullOrEmpty(file))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => File is empty!");
+                    }
+                    return ok;
+                }
+
+                if (!System.IO.File.Exists(file))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => File not exists!");
+                    }
+                    return ok;
+                }
+
+                AnlagenShot shot = null;
+                bool flag = false;
+                bool flag2 = false;
+                byte[] data = null;
+
+                // Up to 10 attempts, 500 ms apart. Only non-IO exceptions are logged.
+                for (int i = 0; i < 10; i++)
+                {
+                    try
+                    {
+                        using (FileStream fs = System.IO.File.Open(file, FileMode.Open, FileAccess.Read))
+                        {                            
+                            data = new byte[fs.Length];
+                            fs.Read(data, 0, data.Length);
+                        }
+                        break;
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    catch (Exception ex)
+                    {
+                        if (ConfigurationProvider.ActualConfig.Debug)
+                        {
+                            this.LoggerProvider.Log($"ESA-Read => Read exception: {ex.ToString()}");
+                        }
+                    }
+                    Thread.Sleep(500);
+                }
+
+                if (data == null || data.Length == 0)
+                {
+                    SendDummyShot(lane);
+                    return true;
+                }
+
+                var convString = System.Text.Encoding.ASCII.GetString(data);
+                var line = "";
+                string[] lines = convString.Split('\n');
+
+
+                for (int j = 0; j < lines.Length; j++)
+                {
+                    line = lines[j];
+                    if ((!flag && !flag2) && (line.IndexOf("\"Probe :\"") != -1))
+                    {
+                        flag = true;
+                    }
+
+                    if ((flag && !flag2) && (line.IndexOf("\"Match :\"") != -1))
+                    {
+                        flag2 = true;
+                    }
+
+                    // Fixed line offsets: four lines after the marker comes a count, and that many
+                    // 9-line records are skipped. Then come the shot number, the result, X, then Y
+                    // two lines later, then the time three lines later, then the seconds value.
+                    if ((flag) && (shot == null))
+                    {
+                        j += 4;
+                        line = lines[j];
+                        // The count line may carry a trailing "\r"; int.Parse accepts the
+                        // surrounding whitespace.
+                        int num3 = int.Parse(line);
+                        j++;
+                        j += num3 * 9;
+                        line = lines[j];
+                        j++;
+                        shot = new AnlagenShot() { Nr = int.Parse(line) };                        
+                        line = lines[j];
+                        j += 2;
+                        shot.Result = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        shot.X = this.StringToDouble(line);
+                        line = lines[j];
+                        j += 3;
+                        shot.Y = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        try
+                        {
+                            shot.Time = DateTime.Parse(line.Replace("\"", ""));
+                        }
+                        catch
+                        {
+                        }
+                        line = lines[j];
+                        shot.TimeInSec = this.StringToDouble(line);
+                    }
+                    // The match section is read from the next line. A line containing "-1" means
+                    // there is no match shot, so the sighting shot already read is kept.
+                    if (flag2)
+                    {
+                        j++;
+                        line = lines[j];
+                        if (line.IndexOf("-1") != -1)
+                        {
+                            break;
+                        }
+                        j += 4;
+                        line = lines[j];
+                        int num4 = int.Parse(line);
+                        j += num4 * 9;
+                        line = lines[j];
+                        j++;
+
+                        shot = new AnlagenShot()
+                        {
+                            Match = true,
+                            Nr = int.Parse(line)
+                        };
+
+                        line = lines[j];
+                        j += 2;
+                        shot.Result = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        shot.X = this.StringToDouble(line);
+                        line = lines[j];
+                        j += 3;
+                        shot.Y = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        shot.Time = DateTime.Parse(line.Replace("\"", ""));
+                        line = lines[j];
+                        shot.TimeInSec = this.StringToDouble(line);
+                        break;
+                    }
+                }
+                if (shot != null)
+                {
+                    this.AnlagenShot = shot;
+                    ok = true;
+                }
+                return ok;
+            }
+            catch (Exception ex)
+            {
+                if (ConfigurationProvider.ActualConfig.Debug)
+                {
+                    this.LoggerProvider.Log(ex.Message);
+                    this.LoggerProvider.Log(ex.StackTrace);
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Picks the herg*.dat file with the latest write time and parses it like ReadFile. The
+        /// match-time parsing here falls back to a fourth colon-separated part, read as fractional
+        /// seconds.
+        /// </summary>
+        public Boolean Read(string path, int lane)
+        {
+            try
+            {
+                bool ok = false;
+                string path1 = "";
+                this.AnlagenShot = null;
+                Dictionary<string, DateTime> dictionary = new Dictionary<string, DateTime>();
+                mServerDirectory = path;
+                // Appending the separator first means the empty check below never triggers for an
+                // empty path.
+                if (!mServerDirectory.EndsWith("\\"))
+                {
+                    mServerDirectory = mServerDirectory + "\\";
+                }
+                if (string.IsNullOrEmpty(mServerDirectory))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => Directory not configurated!");
+                    }
+                    return ok;
+                }
+                if (!System.IO.Directory.Exists(mServerDirectory))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => Directory not found: " + mServerDirectory);
+                    }
+                    return ok;
+                }
+                string[] files = System.IO.Directory.GetFiles(mServerDirectory, "herg*.dat");
+                if (files.Length == 0)
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => No files found!");
+                    }
+                    return false;
+                }
+                foreach (string str2 in files)
+                {
+                    try
+                    {
+                        // Any failure while reading a write time aborts the whole read with false.
+                        dictionary.Add(str2, System.IO.File.GetLastWriteTime(str2));
+                    }
+                    catch (Exception)
+                    {
+                        if (ConfigurationProvider.ActualConfig.Debug)
+                        {
+                            this.LoggerProvider.Log("ESA-Read => GetLastWriteTime!");
+                        }
+                        return false;
+                    }
+                }
+
+                // FirstOrDefault on an empty dictionary yields a default pair with a null Key,
+                // which the check below catches.
+                var fileStruct = dictionary.OrderByDescending(n => n.Value).FirstOrDefault();
+
+                if (fileStruct.Key == null)
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => NewestFile is empty!");
+                    }
+                    return ok;
+                }
+                path1 = fileStruct.Key;
+                if (string.IsNullOrEmpty(path1))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => File is empty!");
+                    }
+                    return ok;
+                }
+                if (!System.IO.File.Exists(path1))
+                {
+                    if (ConfigurationProvider.ActualConfig.Debug)
+                    {
+                        this.LoggerProvider.Log("ESA-Read => File not exists!");
+                    }
+                    return ok;
+                }
+                AnlagenShot shot = null;
+                bool flag = false;
+                bool flag2 = false;
+                byte[] data = null;
+
+                for (int i = 0; i < 10; i++)
+                {
+                    try
+                    {
+                        using (FileStream fs = System.IO.File.Open(path1, FileMode.Open, FileAccess.Read))
+                        {
+                            data = new byte[fs.Length];
+                            fs.Read(data, 0, data.Length);
+                        }
+
+                        break;
+                    }
+                    catch (Exception ex)
+                    {
+                        if (ConfigurationProvider.ActualConfig.Debug)
+                        {
+                            this.LoggerProvider.Log($"ESA-Read => Read exception: {ex.Message}");
+                        }
+                    }
+                    System.Threading.Thread.Sleep(500);
+                }
+
+                if (data == null || data.Length == 0)
+                {
+                    SendDummyShot(lane);
+                    return true;
+                }
+
+                var value = System.Text.Encoding.ASCII.GetString(data);
+                var line = "";
+                string[] lines = value.Split('\n');
+                
+                for (int j = 0; j < lines.Length; j++)
+                {
+                    line = lines[j];
+                    if ((!flag && !flag2) && (line.IndexOf("\"Probe :\"") != -1))
+                    {
+                        flag = true;
+                    }
+
+                    if ((flag && !flag2) && (line.IndexOf("\"Match :\"") != -1))
+                    {
+                        flag2 = true;
+                    }
+
+                    // Runs in the same pass that set flag, starting from the marker line; j is
+                    // advanced past the parsed record.
+                    if ((flag) && (shot == null))
+                    {
+                        j += 4;
+                        line = lines[j];
+                        int num3 = int.Parse(line);
+                        j++;
+                        j += num3 * 9;
+                        line = lines[j];
+                        j++;
+
+                        shot = new AnlagenShot()
+                        {
+                            Nr = int.Parse(line)
+                        };
+
+                        line = lines[j];
+                        j += 2;
+                        shot.Result = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        shot.X = this.StringToDouble(line);
+                        line = lines[j];
+                        j += 3;
+                        shot.Y = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        try
+                        {
+                            shot.Time = DateTime.Parse(line.Replace("\"", ""));
+                        }
+                        catch
+                        {
+                        }
+                        line = lines[j];
+                        shot.TimeInSec = this.StringToDouble(line);
+                    }
+                    if (flag2)
+                    {
+                        j++;
+                        line = lines[j];
+                        if (line.IndexOf("-1") != -1)
+                        {
+                            break;
+                        }
+                        j += 4;
+                        line = lines[j];
+                        int num4 = int.Parse(line);
+                        j += num4 * 9;
+                        line = lines[j];
+                        j++;
+                        shot = new AnlagenShot()
+                        {
+                            Match = true,
+                            Nr = int.Parse(line)
+                        };
+                        line = lines[j];
+                        j += 2;
+                        shot.Result = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+                        shot.X = this.StringToDouble(line);
+                        line = lines[j];
+                        j += 3;
+                        shot.Y = this.StringToDouble(line);
+                        line = lines[j];
+                        j++;
+
+                        DateTime dt;
+                        string timeString = line.Replace("\"", "");
+                        // This fallback handles times like h:m:s:f by turning the last colon into
+                        // a dot. Example: "12:30:45:120" becomes "12:30:45.120".
+                        if (DateTime.TryParse(timeString, out dt))
+                        {
+                            shot.Time = dt;
+                        }
+                        else
+                        {
+                            var splits = timeString.Split(new []{":"}, StringSplitOptions.None);
+                            
+                            if(splits.Length == 4)
+                            {
+                                timeString = string.Format(CultureInfo.InvariantCulture,"{0}:{1}:{2}.{3}", splits[0], splits[1], splits[2], splits[3]);
+
+                                if(DateTime.TryParse(timeString, out dt))
+                                {
+                                    shot.Time = dt;
+                                }
+                                else
+                                {
+                                    LoggerProvider.Log("Couldn't parse the line into 'DateTime'. Value: " + line);
+                                    return false;                                         
+                                }
+                            }
+                            else
+                            {
+                                LoggerProvider.Log("Couldn't parse the line into 'DateTime'. Value: " + line);
+                                return false;
+                            }
+                        }
+
+                        line = lines[j];
+                        shot.TimeInSec = this.StringToDouble(line);
+                        break;
+                    }
+                }
+                if (shot != null)
+                {
+                    this.AnlagenShot = shot;
+                    ok = true;
+                }
+                return ok;
+            }
+            catch (Exception ex)
+            {
+                if (ConfigurationProvider.ActualConfig.Debug)
+                {
+                    this.LoggerProvider.Log(ex.Message);
+                    this.LoggerProvider.Log(ex.StackTrace);
+                }
+                return false;
+            }
+        }
+
+        private byte[] ReadFully(Stream input)
+        {
+            using (var ms = new System.IO.MemoryStream())
+            {
+                input.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The placeholder is dated five days back and marked IsDummy. It sets only AnlagenShot; no
+        /// per-lane history is kept.
+        /// </summary>
+        private void SendDummyShot(int lane)
+        {
+            AnlagenShot shot = new AnlagenShot();
+            shot.Nr = 1;
+            shot.Result = 10.9;
+            shot.X = 0;
+            shot.Y = 0;
+            shot.Lane = lane.ToString(CultureInfo.InvariantCulture);
+            shot.Match = false;
+            shot.Time = DateTime.Now.AddDays(-5);
+            shot.ReseiveTime = DateTime.Now.AddDays(-5);
+            shot.IsDummy = true;
+            this.AnlagenShot = shot;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using ShotAnalyzer.BE;
+
+namespace ShotAnalyzer.Anlagen.Events
+{
+    /// <summary>
+    /// A shot from any target system. The Meyton-specific fields stay unset for other sources, and
+    /// IP holds the lane number for ESA and Disag shots.
+    /// </summary>
+    public class ShotEventArgs : EventArgs
+    {
+        public AnlagenShot Shot { get; set; }
+        public List<ElementTrace> ShotDatas { get; set; }
+        public bool IsMeytonPackedS { get; set; }
+        public Byte[] Datas { get; set; }
+        public string IP { get; set; }
+        public string Lane { get; set; }
+    }
+
+    public class ElementTraceEventArgs : EventArgs
+    {
+        public ElementTrace Shot { get; set; }
+    }
+
+    public class MeytonShotsEventArgs : EventArgs
+    {
+        public List<ShotEventArgs> Shots { get; set; }
+    }
+}

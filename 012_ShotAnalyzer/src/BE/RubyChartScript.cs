@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+
+namespace ShotAnalyzer.BE
+{
+    /// <summary>
+    /// Stellt ein Diagramm für die Auswertung dar
+    /// </summary>
+    [Serializable]
+    public class RubyChartScript
+    {
+        /// <summary>
+        /// Gibt oder setzt eine Referenznummer für dieses Diagramm
+        /// </summary>
+        public int Number { get; set; }
+
+        /// <summary>
+        /// Gibt oder setzt den Skript-Dateinamen dieses Diagramms
+        /// </summary>
+        public string ScriptFile { get; set; }
+
+        public override string ToString()
+        {
+            // Shows only the file name of ScriptFile, without the directory.
+            return string.Format("{0} {1}", Number, Path.GetFileName(ScriptFile));
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace ShotAnalyzer.BE.WinPCap
+{
+	 /// <summary>
+	 /// Carries one captured packet's raw bytes, its IP text and time.
+	 /// </summary>
+	 public class SnifferEventArgs : EventArgs
+	 {
+        public byte[] PacketDatas { get; set; }
+
+        public string IP{get;set;}
+
+        public DateTime Time { get; set; }
+	 }
+}

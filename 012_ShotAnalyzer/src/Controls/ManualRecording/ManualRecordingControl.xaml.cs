@@ -1,0 +1,1847 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE.Convexhull;
+using GALVATRA.ShotAnalyzer.BE.Enums;
+using GALVATRA.ShotAnalyzer.BE.Events;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
+using ShotAnalyzer.BLL;
+using ShotAnalyzer.Controls.Spread;
+
+namespace ShotAnalyzer.Controls.ManualRecording
+{
+	public partial class ManualRecordingControl : UserControl
+	{
+		/// <summary>
+		/// InitControl runs right after each of these events and rereads ShotSourceProvider.Shots.
+		/// A handler must store its change before returning for the change to appear.
+		/// </summary>
+		public event AddManualEntryShot AddManualEntryEvent;
+
+		public event DeleteManualEntryShot DeleteManualEntryEvent;
+
+		public event EditManualEntryShot EditManualEntryEvent;
+
+		private bool IsShotTimerActive { get; set; }
+
+		private bool IsBreakTimerActive { get; set; }
+
+		/// <summary>
+		/// Gates every handler that records, edits or deletes shots. Start sets it and Stop clears
+		/// it.
+		/// </summary>
+		public bool CanRecord { get; set; }
+
+		private bool IsProbe { get; set; }
+
+		private bool IsNoteOpen { get; set; }
+
+		private TimeSpan LastShotTimeSpan { get; set; }
+
+		private DateTime LastShotTimestamp { get; set; }
+
+		private Dictionary<double, SolidColorBrush> Colors { get; set; }
+
+		private bool IsEditMode { get; set; }
+
+		public Target TargetType { get; set; }
+
+		public Kaliber Kaliber { get; set; }
+
+		/// <summary>
+		/// Target type and calibre come from TargetProvider here and again in Start. The styles are
+		/// looked up once so the handlers can swap them.
+		/// </summary>
+		public ManualRecordingControl()
+		{
+			this.InitializeComponent();
+			this.SetLanguage();
+			this.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+			this.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			this.SetDefaultValues();
+			this.shotTimestampGreenStyle = (this.FindResource("ShotTimestampGreen") as Style);
+			this.shotTimestampStyle = (this.FindResource("ShotTimestamp") as Style);
+			this.dryFireGreenStyle = (this.FindResource("DryFireGreen") as Style);
+			this.dryFireStyle = (this.FindResource("DryFire") as Style);
+			this.addNoteStyle = (this.FindResource("AddNote") as Style);
+			this.addNoteGreenStyle = (this.FindResource("AddNoteGreen") as Style);
+			this.normalRoundedButtonWithPaddingStyle = (this.FindResource("NormalRoundedButtonWithPadding") as Style);
+			this.normalRoundedButtonWithPaddingGreenStyle = (this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style);
+			this.MainTarget.ManipulationDelta += this.OnManipulationDelta;
+			this.MainTarget.MouseWheel += this.OnMouseWheel;
+		}
+
+		private void SetLanguage()
+		{
+			this.mLanguageProvider = ProviderFactory.Instance.LanguageProvider;
+			this.ShotTime.Content = this.mLanguageProvider.GetText("Text360");
+			this.SaveShot.Content = this.mLanguageProvider.GetText("Text361");
+			this.DryFire.Content = this.mLanguageProvider.GetText("Text362");
+			this.DryFire.Content = this.mLanguageProvider.GetText("Text362");
+			this.NotSeen.Content = this.mLanguageProvider.GetText("Text363");
+			this.DeleteShot.Content = this.mLanguageProvider.GetText("Text364");
+			this.ZoomIn.Content = this.mLanguageProvider.GetText("Text365");
+			this.ZoomOut.Content = this.mLanguageProvider.GetText("Text366");
+			this.ShotNote.Content = this.mLanguageProvider.GetText("Text367");
+			this.CentreSerie.Content = this.mLanguageProvider.GetText("Text368");
+			this.CentreTotal.Content = this.mLanguageProvider.GetText("Text369");
+			this.SeriesBack.Content = this.mLanguageProvider.GetText("Text377");
+			this.SeriesNext.Content = this.mLanguageProvider.GetText("Text377");
+			this.Total.Content = this.mLanguageProvider.GetText("Text216");
+			this.Serial.Content = this.mLanguageProvider.GetText("Text377");
+		}
+
+		/// <summary>
+		/// Begins a session in the sighting phase with fresh series. The first shot's interval is
+		/// measured from here.
+		/// </summary>
+		public void Start()
+		{
+			this.IsProbe = true;
+			this.TotalMatchTime.Content = "00:00";
+			this.SerienTime.Content = "00:00";
+			this.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+			this.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			this.mSeries = new List<Serie>();
+			this.mIsDryFire = false;
+			this.mShotQuality = 0;
+			this.IsShotTimerActive = false;
+			this.mShotTimeBegin = DateTime.Now;
+			this.MainTarget.ResetManualEntryShot();
+			this.IsBreakTimerActive = false;
+			this.CanRecord = true;
+			this.SetDefaultValues();
+			this.MainTarget.IsManualEntry = true;
+			this.MainTarget.CanDrawManualEntryShot = false;
+			this.MainTarget.IsManipulationEnabled = true;
+			this.mStartCompetitionBegin = DateTime.Now;
+			// A new timer is created on every Start. Elapsed runs on a thread-pool thread, so the
+			// label update is marshalled to the UI thread.
+			this.mStartCompetitionTimer = new System.Timers.Timer();
+			this.mStartCompetitionTimer.Elapsed += this.mStartCompetitionTimer_Elapsed;
+			this.mStartCompetitionTimer.Interval = 1000.0;
+			this.mStartCompetitionTimer.Enabled = true;
+		}
+
+		private void mStartCompetitionTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			// The clock shows the time since mStartCompetitionBegin as HH:mm:ss. StartMatch resets
+			// that start, so the clock restarts with the match.
+			base.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<string>(this.UpdateCompetitionTime), new DateTime(DateTime.Now.Subtract(this.mStartCompetitionBegin).Ticks).ToString("HH:mm:ss"));
+		}
+
+		private void UpdateCompetitionTime(string content)
+		{
+			this.TotalTime.Content = content;
+		}
+
+		/// <summary>
+		/// Stops the clock and ends recording; the shot buttons all check CanRecord.
+		/// </summary>
+		public void Stop()
+		{
+			this.mStartCompetitionEnd = DateTime.Now;
+			this.mStartCompetitionTimer.Stop();
+			this.mStartCompetitionTimer.Enabled = false;
+			this.CanRecord = false;
+			this.MainTarget.CanDrawManualEntryShot = false;
+			this.MainTarget.IsManipulationEnabled = true;
+			this.ResetStyles();
+		}
+
+		/// <summary>
+		/// Adds one point per degree on a circle around p, with a radius of one twentieth of the
+		/// calibre size from CalcProvider, to both the per-series list and the running list for the
+		/// whole phase. The smallest enclosing circle is then fitted to these outlines rather than
+		/// to the centres, so even a single shot gives a diameter of twice that radius instead of
+		/// zero.
+		/// </summary>
+		private void GetKreisPunkte(ConvexhullPoint p, ref List<ConvexhullPoint> list, ref List<ConvexhullPoint> list2)
+		{
+			double value = ProviderFactory.Instance.CalcProvider.getKaliberSize(this.Kaliber) / 20.0;
+			for (double num = 0.0; num < 6.283185307179586; num += 0.017453292519943295)
+			{
+				ConvexhullPoint convexhullPoint = new ConvexhullPoint(value * Math.Sin(num), value * Math.Cos(num));
+				list.Add(new ConvexhullPoint(p.x + convexhullPoint.x, p.y + convexhullPoint.y));
+				list2.Add(new ConvexhullPoint(p.x + convexhullPoint.x, p.y + convexhullPoint.y));
+			}
+		}
+
+		/// <summary>
+		/// Rebuilds all series from ShotSourceProvider.Shots: sighting series first, then match
+		/// series, ten shots each. Each shot is the first trace of its list whose Result is not -1.
+		/// This runs after every save, skip, delete and phase change.
+		/// </summary>
+		public void InitControl(bool reInit = false)
+		{
+			try
+			{
+				Stopwatch stopwatch = new Stopwatch();
+				stopwatch.Start();
+				this.SetLanguage();
+				this.mSeries = new List<Serie>();
+				this.Note.Visibility = Visibility.Collapsed;
+				this.Note.Document.Blocks.Clear();
+				this.IsNoteOpen = false;
+				int num = 0;
+				double num2 = 0.0;
+				this.TotalMatchTime.Content = "00:00";
+				this.SerienTime.Content = "00:00";
+				this.MainTarget.Kaliber = this.Kaliber;
+				this.MainTarget.TargetType = this.TargetType;
+				if (ProviderFactory.Instance.ShotSourceProvider.Shots != null && ProviderFactory.Instance.ShotSourceProvider.Shots.Count > 0)
+				{
+					DateTime dateTime = DateTime.MinValue;
+					DateTime dateTime2 = DateTime.MinValue;
+					IEnumerable<List<ElementTrace>> source = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && !m.IsMatch) != null
+					select n;
+					List<ElementTrace> list = (from n in source
+					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
+					List<ElementTrace> list2 = source.FirstOrDefault<List<ElementTrace>>();
+					List<ElementTrace> list3 = source.LastOrDefault<List<ElementTrace>>();
+					if (list2 != null)
+					{
+						ElementTrace elementTrace = list2.FirstOrDefault<ElementTrace>();
+						if (elementTrace != null)
+						{
+							dateTime = elementTrace.Time;
+						}
+					}
+					if (list3 != null)
+					{
+						ElementTrace elementTrace2 = list3.LastOrDefault<ElementTrace>();
+						if (elementTrace2 != null)
+						{
+							dateTime2 = elementTrace2.Time;
+						}
+					}
+					IEnumerable<KeyValuePair<int, List<ElementTrace>>> enumerable = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
+					where n.Value.Any((ElementTrace m) => !m.IsMatch)
+					orderby n.Key
+					select n;
+					List<ConvexhullPoint> list4 = new List<ConvexhullPoint>();
+					// Pages the valid sighting shots into series of ten, with one extra pass for a
+					// partial last series. With 23 shots this runs three times (10, 10, 3). With
+					// 20 it also runs three times, and the empty third page is skipped by the
+					// count check.
+					for (int i = 0; i < list.Count / 10 + 1; i++)
+					{
+						List<ElementTrace> list5 = (from n in list.Skip(i * 10).Take(10)
+						select n).ToList<ElementTrace>();
+						if (list5.Count != 0)
+						{
+							Dictionary<int, List<ElementTrace>> dictionary = new Dictionary<int, List<ElementTrace>>();
+							// ElridexShots come from the key-ordered trace lists and are paged with
+							// the same Skip/Take as the shots, so the n-th entry is paired by
+							// position with the n-th shot of the series.
+							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair in (from n in enumerable.Skip(i * 10).Take(10)
+							select n).ToList<KeyValuePair<int, List<ElementTrace>>>())
+							{
+								dictionary.Add(keyValuePair.Key, keyValuePair.Value);
+							}
+							Serie serie = new Serie();
+							serie.Index = this.mSeries.Count;
+							serie.SerienNbr = i + 1;
+							serie.FirstShotNbr = i * 10 + 1;
+							serie.IsMatch = false;
+							serie.shots = list5;
+							serie.ElridexShots = dictionary;
+							this.mSeries.Add(serie);
+							// Each shot counts with its AnlagenShot result when one exists,
+							// otherwise with its own result. The decimal total keeps tenths, while
+							// the integer total truncates each shot before adding: 10.4 and 9.8
+							// give 20.2 and 19.
+							num2 += serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
+							num += serie.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
+							List<ConvexhullPoint> list6 = new List<ConvexhullPoint>();
+							foreach (ElementTrace elementTrace3 in list5)
+							{
+								double x = (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.X : elementTrace3.X;
+								double y = (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Y : elementTrace3.Y;
+								this.GetKreisPunkte(new ConvexhullPoint(x, y), ref list6, ref list4);
+							}
+							double num3 = 0.0;
+							ConvexhullPoint convexhullPoint = new ConvexhullPoint(0.0, 0.0);
+							ProviderFactory.Instance.SmallestCircleProvider.Calc(list6, ref convexhullPoint, ref num3);
+							// The value from Calc is doubled here, so it is treated as a radius,
+							// then rounded to one decimal. The invariant culture keeps '.' as the
+							// separator, and a whole number gets ".0" appended, so 12 shows as "Ø
+							// 12.0mm".
+							num3 = Math.Round(num3 * 2.0, 1);
+							string text = num3.ToString(CultureInfo.InvariantCulture);
+							if (text.IndexOf('.') == -1)
+							{
+								text += ".0";
+							}
+							this.SerialDiameter.Content = "Ø " + text + "mm";
+							serie.Diametre = num3;
+						}
+					}
+					double num4 = 0.0;
+					ConvexhullPoint convexhullPoint2 = new ConvexhullPoint(0.0, 0.0);
+					ProviderFactory.Instance.SmallestCircleProvider.Calc(list4, ref convexhullPoint2, ref num4);
+					num4 = Math.Round(num4 * 2.0, 1);
+					string arg = num4.ToString(CultureInfo.InvariantCulture);
+					if (arg.IndexOf('.') == -1)
+					{
+						arg += ".0";
+					}
+					this.TotalDiameter.Content = "Ø " + arg + "mm";
+					// The sighting enclosing diameter goes on every series built so far. count
+					// marks where the match series start, and the match total below is written
+					// only from that index on.
+					int count = this.mSeries.Count;
+					for (int j = 0; j < count; j++)
+					{
+						if (j < this.mSeries.Count)
+						{
+							this.mSeries[j].TotalDiametre = num4;
+						}
+					}
+					IEnumerable<List<ElementTrace>> source2 = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch) != null
+					select n;
+					List<ElementTrace> list7 = (from n in source2
+					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
+					if (dateTime == DateTime.MinValue)
+					{
+						list2 = source2.FirstOrDefault<List<ElementTrace>>();
+						if (list2 != null)
+						{
+							ElementTrace elementTrace4 = list2.FirstOrDefault<ElementTrace>();
+							if (elementTrace4 != null)
+							{
+								dateTime = elementTrace4.Time;
+							}
+						}
+					}
+					list3 = source2.LastOrDefault<List<ElementTrace>>();
+					if (dateTime == DateTime.MinValue && list3 != null)
+					{
+						ElementTrace elementTrace5 = list3.LastOrDefault<ElementTrace>();
+						if (elementTrace5 != null)
+						{
+							dateTime2 = elementTrace5.Time;
+						}
+					}
+					enumerable = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
+					where n.Value.Any((ElementTrace m) => m.IsMatch)
+					orderby n.Key
+					select n;
+					// The running outline list restarts here so that the match total diameter
+					// covers match shots only.
+					list4.Clear();
+					for (int k = 0; k < list7.Count / 10 + 1; k++)
+					{
+						List<ElementTrace> list8 = (from n in list7.Skip(k * 10).Take(10)
+						select n).ToList<ElementTrace>();
+						if (list8.Count != 0)
+						{
+							Dictionary<int, List<ElementTrace>> dictionary2 = new Dictionary<int, List<ElementTrace>>();
+							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair2 in (from n in enumerable.Skip(k * 10).Take(10)
+							select n).ToList<KeyValuePair<int, List<ElementTrace>>>())
+							{
+								dictionary2.Add(keyValuePair2.Key, keyValuePair2.Value);
+							}
+							// Both totals are zeroed when the first match series is built, so once
+							// match shots exist the summary shows the match phase alone, not
+							// sighting plus match.
+							if (k == 0)
+							{
+								num = 0;
+								num2 = 0.0;
+							}
+							Serie serie2 = new Serie();
+							serie2.Index = this.mSeries.Count;
+							serie2.SerienNbr = k + 1;
+							serie2.FirstShotNbr = k * 10 + 1;
+							serie2.IsMatch = true;
+							serie2.shots = list8;
+							serie2.ElridexShots = dictionary2;
+							this.mSeries.Add(serie2);
+							num2 += serie2.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
+							num += serie2.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
+							List<ConvexhullPoint> list9 = new List<ConvexhullPoint>();
+							foreach (ElementTrace elementTrace6 in list8)
+							{
+								double x2 = (elementTrace6.AnlagenShot != null) ? elementTrace6.AnlagenShot.X : elementTrace6.X;
+								double y2 = (elementTrace6.AnlagenShot != null) ? elementTrace6.AnlagenShot.Y : elementTrace6.Y;
+								this.GetKreisPunkte(new ConvexhullPoint(x2, y2), ref list9, ref list4);
+							}
+							double num5 = 0.0;
+							ConvexhullPoint convexhullPoint3 = new ConvexhullPoint(0.0, 0.0);
+							ProviderFactory.Instance.SmallestCircleProvider.Calc(list9, ref convexhullPoint3, ref num5);
+							num5 = Math.Round(num5 * 2.0, 1);
+							string text2 = num5.ToString(CultureInfo.InvariantCulture);
+							if (text2.IndexOf('.') == -1)
+							{
+								text2 += ".0";
+							}
+							this.SerialDiameter.Content = "Ø " + text2 + "mm";
+							serie2.Diametre = num5;
+						}
+					}
+					bool seriesAdded = false;
+					// MainTarget.IsProbe, as left by the last UpdateShotViews or StartMatch,
+					// decides which phase gets an empty trailing series. That series is added when
+					// the phase has no shots or only full series, so the next shot has a slot:
+					// with 20 match shots it becomes series 3, starting at shot 21.
+					if (this.CanRecord && !this.MainTarget.IsProbe)
+					{
+						if (list7.Count == 0 || list7.Count % 10 == 0)
+						{
+							Serie serie3 = new Serie();
+							serie3.Index = this.mSeries.Count;
+							serie3.SerienNbr = ((list7.Count == 0) ? 1 : (list7.Count / 10 + 1));
+							serie3.FirstShotNbr = ((list7.Count == 0) ? 1 : (list7.Count + 1));
+							serie3.IsMatch = true;
+							serie3.shots = new List<ElementTrace>();
+							serie3.Diametre = 0.0;
+							serie3.TotalDiametre = 0.0;
+							this.mSeries.Add(serie3);
+							if (list7.Count == 0)
+							{
+								this.SetDefaultValues();
+							}
+							seriesAdded = true;
+						}
+					}
+					else if (this.CanRecord && this.MainTarget.IsProbe && (list.Count == 0 || list.Count % 10 == 0))
+					{
+						Serie serie4 = new Serie();
+						serie4.Index = this.mSeries.Count;
+						serie4.SerienNbr = ((list.Count == 0) ? 1 : (list.Count / 10 + 1));
+						serie4.FirstShotNbr = ((list.Count == 0) ? 1 : (list.Count + 1));
+						serie4.IsMatch = false;
+						serie4.shots = new List<ElementTrace>();
+						serie4.Diametre = 0.0;
+						serie4.TotalDiametre = 0.0;
+						this.mSeries.Add(serie4);
+						if (list.Count == 0)
+						{
+							this.SetDefaultValues();
+						}
+						seriesAdded = true;
+					}
+					// When an empty series was appended, the totals are left to UpdateShotViews,
+					// which recomputes them for the phase on display.
+					if (!seriesAdded)
+					{
+						this.TotalKommaSum.Content = string.Format("{0:0.0}", num2);
+						this.TotalSum.Content = string.Format("{0:0}", num);
+					}
+					// The match total diameter is recomputed only when match shots exist;
+					// otherwise the sighting value stays on the label.
+					if (list7.Count > 0)
+					{
+						num4 = 0.0;
+						convexhullPoint2 = new ConvexhullPoint(0.0, 0.0);
+						ProviderFactory.Instance.SmallestCircleProvider.Calc(list4, ref convexhullPoint2, ref num4);
+						num4 = Math.Round(num4 * 2.0, 1);
+						arg = num4.ToString(CultureInfo.InvariantCulture);
+						if (arg.IndexOf('.') == -1)
+						{
+							arg += ".0";
+						}
+						this.TotalDiameter.Content = "Ø " + arg + "mm";
+						for (int l = count; l < this.mSeries.Count; l++)
+						{
+							if (l < this.mSeries.Count)
+							{
+								this.mSeries[l].TotalDiametre = num4;
+							}
+						}
+					}
+				}
+				// Selects the newest series, including an empty placeholder. The value is -1 when
+				// no series was built, which UpdateShotViews treats as nothing to show.
+				this.mSeriesCount = this.mSeries.Count - 1;
+				stopwatch.Stop();
+				stopwatch.Reset();
+				// The charts are refreshed only when the shot views could be filled.
+				if (this.UpdateShotViews())
+				{
+					stopwatch.Start();
+					stopwatch.Stop();
+					stopwatch.Reset();
+					stopwatch.Start();
+					this.UpdateCharts();
+					stopwatch.Stop();
+				}
+			}
+			catch (Exception ex)
+			{
+				// Any failure while rebuilding is logged and swallowed, and the labels keep
+				// whatever was written before it.
+				ProviderFactory.Instance.LoggerProvider.Log(ex);
+			}
+		}
+
+		private ShotViewControl GetShotViewControl(int nbr)
+		{
+			switch (nbr)
+			{
+			case 1:
+				return this.ShotView1;
+			case 2:
+				return this.ShotView2;
+			case 3:
+				return this.ShotView3;
+			case 4:
+				return this.ShotView4;
+			case 5:
+				return this.ShotView5;
+			case 6:
+				return this.ShotView6;
+			case 7:
+				return this.ShotView7;
+			case 8:
+				return this.ShotView8;
+			case 9:
+				return this.ShotView9;
+			case 10:
+				return this.ShotView10;
+			default:
+				return null;
+			}
+		}
+
+		private bool UpdateShotViews()
+		{
+			bool result;
+			try
+			{
+				Stopwatch stopwatch = new Stopwatch();
+				stopwatch.Start();
+				if (this.mSeries == null || this.mSeriesCount < 0 || this.mSeriesCount >= this.mSeries.Count)
+				{
+					this.ResetAllShotView(1, 1);
+					return false;
+				}
+				else
+				{
+					Serie serie = this.mSeries[this.mSeriesCount];
+					if (serie.shots == null)
+					{
+						this.ResetAllShotView(1, 1);
+						return false;
+					}
+					else
+					{
+						// The main target follows the phase of the displayed series. InitControl
+						// reads this flag to choose which phase receives the empty trailing
+						// series.
+						this.MainTarget.IsProbe = !serie.IsMatch;
+						this.MainTarget.ReInit(false);
+						ElementTrace elementTrace = null;
+						ElementTrace elementTrace2 = null;
+						if (serie.shots != null && serie.shots.Count > 0)
+						{
+							elementTrace = serie.shots.First<ElementTrace>();
+							elementTrace2 = serie.shots.Last<ElementTrace>();
+						}
+						if (elementTrace != null && elementTrace2 != null)
+						{
+							DateTime dateTime = elementTrace.Time;
+							DateTime dateTime2 = elementTrace2.Time;
+							if (serie.ElridexShots != null)
+							{
+								// When ElridexShots are present, they override the span with the
+								// first trace of the first shot and the last trace of the last
+								// shot.
+								KeyValuePair<int, List<ElementTrace>> keyValuePair = serie.ElridexShots.First<KeyValuePair<int, List<ElementTrace>>>();
+								dateTime = keyValuePair.Value.First<ElementTrace>().Time;
+								keyValuePair = serie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+								dateTime2 = keyValuePair.Value.Last<ElementTrace>().Time;
+							}
+							// The first series starts at the recorded phase start time when there
+							// is one. If this is a sighting series and the next one is a match
+							// series, it ends at StartMatch.
+							if (this.mSeriesCount == 0)
+							{
+								if (serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+								}
+								else if (!serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartProbe != DateTime.MinValue)
+								{
+									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartProbe;
+								}
+								if (this.mSeries.Count > 1 && this.mSeries[this.mSeriesCount + 1].IsMatch && !serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									dateTime2 = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+								}
+							}
+							else
+							{
+								// A later series starts where the previous series of the same
+								// phase ended, or at StartMatch when it is the first match series
+								// after sighting.
+								Serie serie2 = this.mSeries[this.mSeriesCount - 1];
+								if (serie2.ElridexShots != null && serie.IsMatch == serie2.IsMatch)
+								{
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie2.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									dateTime = keyValuePair.Value.Last<ElementTrace>().Time;
+								}
+								if (!serie2.IsMatch && serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+								}
+								if (!serie.IsMatch && this.mSeries.Count - 1 > this.mSeriesCount && this.mSeries[this.mSeriesCount + 1].IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									dateTime2 = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+								}
+							}
+							// A span is shown only when it is positive, which also keeps negative
+							// ticks away from the DateTime constructor; otherwise the label keeps
+							// its previous text. The duration is formatted as a time of day, so 1
+							// h 5 min 3 s reads "01:05:03" and spans of a day or more wrap.
+							if (dateTime < dateTime2)
+							{
+								this.SerienTime.Content = new DateTime(dateTime2.Subtract(dateTime).Ticks).ToString("HH:mm:ss");
+							}
+						}
+						this.SerialKommaSum.Content = string.Format("{0:0.0}", Math.Round(serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result), 1));
+						// Shows the truncated integer sum and the number of shots at or above
+						// 10.2, for example "97 - 3x".
+						this.SerialSum.Content = serie.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result)).ToString() + " - " + serie.shots.Count((ElementTrace n) => ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) >= 10.2).ToString() + "x";
+						List<ElementTrace> elemente = new List<ElementTrace>();
+						IEnumerable<Serie> series = from n in this.mSeries
+						where n.IsMatch == serie.IsMatch
+						select n;
+						foreach (Serie serie3 in series)
+						{
+							elemente.AddRange(serie3.shots);
+						}
+						// The totals cover every series of the displayed phase. Browsing into
+						// sighting series shows sighting totals; match series show match totals.
+						this.TotalKommaSum.Content = string.Format("{0:0.0}", Math.Round(elemente.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result), 1));
+						this.TotalSum.Content = elemente.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result)).ToString() + " - " + elemente.Count((ElementTrace n) => ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) >= 10.2).ToString() + "x";
+						if (ProviderFactory.Instance.ShotSourceProvider.StartProbe != DateTime.MinValue && this.MainTarget.IsProbe)
+						{
+							// With the clock stopped, the sighting total is the span from
+							// StartProbe to StartMatch. While the clock runs, the phase time ends
+							// at the last shot of the newest series of this phase. When that
+							// series is the empty placeholder, it falls back to the series before
+							// it.
+							if (this.mStartCompetitionTimer == null || !this.mStartCompetitionTimer.Enabled)
+							{
+								if (ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									this.TotalTime.Content = new DateTime(ProviderFactory.Instance.ShotSourceProvider.StartMatch.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+									this.TotalMatchTime.Content = new DateTime(ProviderFactory.Instance.ShotSourceProvider.StartMatch.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+								}
+							}
+							else if (series != null && series.Any<Serie>())
+							{
+								Serie serie4 = series.Last<Serie>();
+								if (serie4.ElridexShots != null && serie4.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+								{
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie4.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+								}
+								else if (serie4.shots != null && serie4.shots.Any<ElementTrace>())
+								{
+									this.TotalMatchTime.Content = new DateTime(serie4.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+								}
+								else if (series.Count<Serie>() > 1)
+								{
+									serie4 = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
+									if (serie4.ElridexShots != null && serie4.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+									{
+										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie4.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+										this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+									}
+									else if (serie4.shots != null && serie4.shots.Any<ElementTrace>())
+									{
+										this.TotalMatchTime.Content = new DateTime(serie4.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+									}
+								}
+							}
+						}
+						else if (ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue && !this.MainTarget.IsProbe)
+						{
+							// The same pattern applies to the match phase, measured from
+							// StartMatch. With the clock stopped, it ends at the last trace of the
+							// latest shot that has a valid match result.
+							if (this.mStartCompetitionTimer == null || !this.mStartCompetitionTimer.Enabled)
+							{
+								List<ElementTrace> list = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(delegate(List<ElementTrace> n)
+								{
+									ElementTrace firstOrDefault = n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe);
+									return firstOrDefault != null;
+								}).LastOrDefault<List<ElementTrace>>();
+								if (list != null)
+								{
+									this.TotalTime.Content = new DateTime(list.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									this.TotalMatchTime.Content = new DateTime(list.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+								}
+							}
+							else if (series != null && series.Any<Serie>())
+							{
+								Serie serie5 = series.Last<Serie>();
+								if (serie5.ElridexShots != null && serie5.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+								{
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie5.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+								}
+								else if (serie5.shots != null && serie5.shots.Any<ElementTrace>())
+								{
+									this.TotalMatchTime.Content = new DateTime(serie5.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+								}
+								else if (series.Count<Serie>() > 1)
+								{
+									serie5 = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
+									if (serie5.ElridexShots != null && serie5.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+									{
+										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie5.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+										this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									}
+									else if (serie5.shots != null && serie5.shots.Any<ElementTrace>())
+									{
+										this.TotalMatchTime.Content = new DateTime(serie5.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									}
+								}
+							}
+						}
+						else if (!this.CanRecord)
+						{
+							IEnumerable<List<ElementTrace>> source = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+							where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe) != null
+							select n;
+							List<ElementTrace> list2 = source.FirstOrDefault<List<ElementTrace>>();
+							List<ElementTrace> list3 = source.LastOrDefault<List<ElementTrace>>();
+							if (list2 != null && list3 != null)
+							{
+								this.TotalTime.Content = new DateTime(list3.Last<ElementTrace>().Time.Subtract(list2.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
+								this.TotalMatchTime.Content = new DateTime(list3.Last<ElementTrace>().Time.Subtract(list2.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
+							}
+						}
+						// These replace the labels with the diameters stored on the series,
+						// formatted in the current culture; an empty placeholder series shows 0.
+						this.SerialDiameter.Content = "Ø " + serie.Diametre.ToString() + "mm";
+						this.TotalDiameter.Content = "Ø " + serie.TotalDiametre.ToString() + "mm";
+						stopwatch.Stop();
+						stopwatch.Reset();
+						stopwatch.Start();
+						for (int i = 0; i < serie.shots.Count; i++)
+						{
+							ElementTrace elementTrace3 = serie.shots[i];
+							ShotViewControl shotViewControl = this.GetShotViewControl(i + 1);
+							if (shotViewControl != null)
+							{
+								shotViewControl.ShotValue.Content = serie.FirstShotNbr + i;
+								// The first match shot is timed from StartMatch to its last trace.
+								// Every other shot shows its stored interval since the previous
+								// shot. Both use "mm:ss", so spans of an hour or more wrap.
+								if (serie.FirstShotNbr + i == 1 && elementTrace3.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								{
+									DateTime dateTime3;
+									if (serie.ElridexShots != null && serie.ElridexShots.Count > 0)
+									{
+										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie.ElridexShots.Skip(i).Take(1).First<KeyValuePair<int, List<ElementTrace>>>();
+										dateTime3 = keyValuePair.Value.Last<ElementTrace>().Time;
+									}
+									else
+									{
+										dateTime3 = serie.shots[i].Time;
+									}
+									shotViewControl.ShotTime.Content = new DateTime(dateTime3.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("mm:ss");
+								}
+								else
+								{
+									shotViewControl.ShotTime.Content = new DateTime(elementTrace3.ShotTime.Ticks).ToString("mm:ss");
+								}
+								shotViewControl.ShotTime.Foreground = Brushes.White;
+								shotViewControl.ShotQuality.Content = this.GetShotQuality(elementTrace3.ShotQuality);
+								shotViewControl.DryFireImage.Visibility = (elementTrace3.HasDryFire ? Visibility.Visible : Visibility.Hidden);
+								// A BreakTime of 2 minutes or more shows the red marker, 1 minute
+								// up to under 2 shows the green one, and anything shorter shows
+								// neither.
+								if (elementTrace3.BreakTime.TotalMinutes >= 2.0)
+								{
+									shotViewControl.BreakRed.Visibility = Visibility.Visible;
+									shotViewControl.BreakGreen.Visibility = Visibility.Collapsed;
+								}
+								else if (elementTrace3.BreakTime.TotalMinutes >= 1.0)
+								{
+									shotViewControl.BreakRed.Visibility = Visibility.Collapsed;
+									shotViewControl.BreakGreen.Visibility = Visibility.Visible;
+								}
+								else
+								{
+									shotViewControl.BreakRed.Visibility = Visibility.Collapsed;
+									shotViewControl.BreakGreen.Visibility = Visibility.Collapsed;
+								}
+								if (elementTrace3.SkippedShot)
+								{
+									shotViewControl.SkippedBorder.Visibility = Visibility.Visible;
+								}
+								shotViewControl.HighlightBorder.Visibility = Visibility.Collapsed;
+								shotViewControl.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+								shotViewControl.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+								shotViewControl.Target.IsProbe = !serie.IsMatch;
+								// The small views use zoom step D8 for ZielscheibeKK and D7 for
+								// every other target, the same rule as in ResetAllShotView.
+								Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.ZielscheibeKK) ? Key.D8 : Key.D7;
+								shotViewControl.Target.SetZoomAndShot(zoom, new List<ElementTrace>
+								{
+									elementTrace3
+								});
+								shotViewControl.ShotResult.Content = string.Format("{0:0.0}", (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Result : elementTrace3.Result);
+								shotViewControl.ShotResult.Visibility = Visibility.Visible;
+								if (!string.IsNullOrEmpty(elementTrace3.Note))
+								{
+									shotViewControl.ShotNote.Visibility = Visibility.Visible;
+								}
+								else
+								{
+									shotViewControl.ShotNote.Visibility = Visibility.Collapsed;
+								}
+								// A full series highlights its tenth view. A partial series
+								// instead highlights its first empty view through ResetAllShotView
+								// below.
+								if (i + 1 == 10)
+								{
+									this.HighLightShotView(shotViewControl);
+								}
+							}
+							stopwatch.Stop();
+							stopwatch.Reset();
+							stopwatch.Start();
+						}
+						if (serie.shots.Count < 10)
+						{
+							// Empty views continue the numbering. For example, 7 shots in a series
+							// starting at 11 leave views 8 to 10 labelled 18 to 20, with view 8
+							// selected for the next shot.
+							this.ResetAllShotView(serie.shots.Count + 1, serie.FirstShotNbr + serie.shots.Count);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				ProviderFactory.Instance.LoggerProvider.Log(ex);
+				result = false;
+				return result;
+			}
+			result = true;
+			return result;
+		}
+
+		private void UpdateCharts()
+		{
+			if (this.mSeries == null || this.mSeriesCount < 0 || this.mSeriesCount >= this.mSeries.Count)
+			{
+				return;
+			}
+			Serie serie = this.mSeries[this.mSeriesCount];
+			if (serie.shots == null)
+			{
+				return;
+			}
+			List<ElementTrace> list = new List<ElementTrace>();
+			List<ElementTrace> list2 = new List<ElementTrace>();
+			List<List<ElementTrace>> list3 = new List<List<ElementTrace>>();
+			foreach (ElementTrace elementTrace in serie.shots)
+			{
+				list2.Add(elementTrace);
+				list3.Add(new List<ElementTrace>
+				{
+					elementTrace
+				});
+			}
+			// With four or fewer shots in the current series, trailing shots of the previous
+			// series fill the sample up to four. For example, 1 shot here takes Skip(7), which is
+			// shots 8 to 10 of a full previous series. This sample only sets the colour range; the
+			// trend chart still receives the current series alone.
+			if (list2.Count <= 4 && this.mSeriesCount > 0)
+			{
+				foreach (ElementTrace item in this.mSeries[this.mSeriesCount - 1].shots.Skip(10 - (4 - list2.Count)))
+				{
+					list.Add(item);
+				}
+			}
+			list.AddRange(list2);
+			// These are the range defaults when there are no shots.
+			double num = 10.0;
+			double num2 = 10.9;
+			if (list.Count > 0)
+			{
+				IOrderedEnumerable<ElementTrace> source = from n in list
+				orderby (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result
+				select n;
+				ElementTrace elementTrace2 = source.FirstOrDefault<ElementTrace>();
+				num = ((elementTrace2.AnlagenShot != null) ? elementTrace2.AnlagenShot.Result : elementTrace2.Result);
+				ElementTrace elementTrace3 = source.LastOrDefault<ElementTrace>();
+				num2 = ((elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Result : elementTrace3.Result);
+			}
+			// The colour split is the midpoint of the lowest and highest result; for example, 8.4
+			// and 10.6 give 9.5.
+			double middle = (num2 * 10.0 + num * 10.0) / 20.0;
+			int num3 = 0;
+			int num4 = (from n in list
+			where ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) < middle
+			select n).Count<ElementTrace>();
+			// Clamped to 1 so that an empty half does not divide by zero.
+			if (num4 < 1)
+			{
+				num4 = 1;
+			}
+			// 128 shade levels are shared among the shots below the midpoint; 4 such shots give a
+			// step of 32.
+			int num5 = (int)(128.0 / (double)num4);
+			num4 = (from n in list
+			where ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) >= middle
+			select n).Count<ElementTrace>();
+			if (num4 < 1)
+			{
+				num4 = 1;
+			}
+			int num6 = (int)(128.0 / (double)num4);
+			this.Colors = new Dictionary<double, SolidColorBrush>();
+			bool flag = false;
+			// Each distinct result of the current series, best first, gets one brush, and equal
+			// results share it through the Colors key. Results at or above the midpoint run down
+			// from full green in num6 steps; with 4 such results the green values are 255, 223,
+			// 191 and 159. The rest restart at index 1, with red and green falling together from
+			// 255 and 196 in num5 steps. Because the counts include the borrowed shots, the values
+			// stay at or above 127 and 68, so the byte casts do not wrap.
+			foreach (ElementTrace elementTrace4 in from n in list2
+			orderby (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result descending
+			select n)
+			{
+				double num7 = (elementTrace4.AnlagenShot != null) ? elementTrace4.AnlagenShot.Result : elementTrace4.Result;
+				if (!this.Colors.ContainsKey(num7))
+				{
+					SolidColorBrush value;
+					if (num7 >= middle)
+					{
+						value = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 0, (byte)(255 - num3 * num6), 0));
+					}
+					else
+					{
+						if (!flag)
+						{
+							flag = true;
+							num3 = 1;
+						}
+						value = new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)(255 - num3 * num5), (byte)(196 - num3 * num5), 0));
+					}
+					this.Colors.Add(num7, value);
+					num3++;
+				}
+			}
+			// The trend chart always scales for ten shots, whatever the series holds.
+			this.TrendChart.MaxShots = 10;
+			this.TrendChart.InitControl(list2, this.TargetType, this.Kaliber);
+		}
+
+		/// <summary>
+		/// Switches to the match phase. The clock restarts, and InitControl, now seeing a match
+		/// target, appends an empty match series to record into.
+		/// </summary>
+		public void StartMatch()
+		{
+			this.IsProbe = false;
+			this.mStartCompetitionBegin = DateTime.Now;
+			this.MainTarget.IsProbe = this.IsProbe;
+			this.MainTarget.ReInit(false);
+			this.InitControl(false);
+		}
+
+		/// <summary>
+		/// Clears views begin to 10 and labels them nbr, nbr+1 and so on; numbers outside 1 to 10
+		/// have no view and are ignored.
+		/// </summary>
+		private void ResetAllShotView(int begin = 1, int nbr = 1)
+		{
+			int num = nbr;
+			for (int i = begin; i <= 10; i++)
+			{
+				ShotViewControl shotViewControl = this.GetShotViewControl(i);
+				if (shotViewControl != null)
+				{
+					if (i == begin)
+					{
+						// The first cleared view becomes the selected slot, where the next shot
+						// goes.
+						this.mActualTarget = shotViewControl;
+					}
+					shotViewControl.SkippedBorder.Visibility = Visibility.Collapsed;
+					shotViewControl.HighlightBorder.Visibility = Visibility.Collapsed;
+					shotViewControl.ShotValue.Content = num.ToString();
+					shotViewControl.ShotTime.Content = "00:00";
+					shotViewControl.ShotQuality.Content = "o";
+					shotViewControl.DryFireImage.Visibility = Visibility.Hidden;
+					shotViewControl.BreakRed.Visibility = Visibility.Collapsed;
+					shotViewControl.BreakGreen.Visibility = Visibility.Collapsed;
+					if (shotViewControl.Target.IsProbe != this.MainTarget.IsProbe)
+					{
+						shotViewControl.Target.IsProbe = this.MainTarget.IsProbe;
+					}
+					shotViewControl.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+					shotViewControl.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+					Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.ZielscheibeKK) ? Key.D8 : Key.D7;
+					shotViewControl.Target.SetZoomAndShot(zoom, null);
+					shotViewControl.ShotNote.Visibility = Visibility.Collapsed;
+					shotViewControl.ShotResult.Content = "";
+					shotViewControl.ShotResult.Visibility = Visibility.Collapsed;
+					num++;
+				}
+			}
+			if (this.mActualTarget != null)
+			{
+				this.HighLightShotView(this.mActualTarget);
+			}
+		}
+
+		private void SetDefaultValues()
+		{
+			this.TotalTime.Content = "00:00:00";
+			this.TotalDiameter.Content = "Ø 0.0";
+			this.TotalKommaSum.Content = "0.0";
+			this.TotalSum.Content = "0";
+			this.SerialDiameter.Content = "Ø 0.0";
+			this.SerialKommaSum.Content = "0.0";
+			this.SerialSum.Content = "0";
+			this.ResetAllShotView(1, 1);
+			ShotViewControl shotViewControl = this.GetShotViewControl(1);
+			this.HighLightShotView(shotViewControl);
+			this.Colors = new Dictionary<double, SolidColorBrush>();
+			this.TrendChart.InitControl(null, this.TargetType, this.Kaliber);
+			// Both charts are emptied and given a grey 110,110,110 background.
+			this.TrendChart.BackgroundCanvas.Background = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 110, 110, 110));
+			this.BarChart.BackgroundCanvas.Background = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 110, 110, 110));
+			this.BarChart.InitControl(null, this.TargetType, this.Kaliber, this.Colors, null);
+		}
+
+		private void ChartFlipPanel_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{
+		}
+
+		private void StartShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord)
+			{
+				return;
+			}
+			// Marks the shot clock as running. The timestamp taken here becomes the shot's time
+			// when it is saved.
+			this.ShotTime.Style = this.shotTimestampGreenStyle;
+			this.LastShotTimestamp = DateTime.Now;
+			this.LastShotTimeSpan = DateTime.Now.Subtract(this.mShotTimeBegin);
+			// Drawing on the main target is on and manipulation is off until SaveManualEntryShot
+			// reverses both.
+			this.MainTarget.CanDrawManualEntryShot = true;
+			this.MainTarget.IsManipulationEnabled = false;
+			this.mActualStartTimerTarget = this.mActualTarget;
+			this.mActualStartTimeIsProbe = this.mActualTarget.Target.IsProbe;
+			this.mActualStartTimeShotNbr = this.mActualTarget.ShotValue.Content.ToString();
+			this.IsEditMode = false;
+			// The new shot's number comes from the highlighted view's label, so the selected slot
+			// decides the number. The label must parse as an integer.
+			this.mManualEntryShotNr = int.Parse(this.mActualTarget.ShotValue.Content.ToString());
+			this.HighLightShotView(this.mActualStartTimerTarget);
+			this.MainTarget.ResetManualEntryShot();
+		}
+
+		private void DryFire_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			this.mIsDryFire = !this.mIsDryFire;
+			if (this.mIsDryFire)
+			{
+				this.mActualTarget.DryFireImage.Visibility = Visibility.Visible;
+				this.DryFire.Style = this.dryFireGreenStyle;
+				return;
+			}
+			this.mActualTarget.DryFireImage.Visibility = Visibility.Hidden;
+			this.DryFire.Style = this.dryFireStyle;
+		}
+
+		private void BadShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			// The style is chosen before clamping, and the grade stays within -2 to 2. A press at
+			// -2 briefly gives -3 and is set back to -2.
+			this.mShotQuality -= 1;
+			if (this.mShotQuality < 0)
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingGreenStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingStyle;
+			}
+			else if (this.mShotQuality == 0)
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingStyle;
+			}
+			else
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingGreenStyle;
+			}
+			if (this.mShotQuality < -2)
+			{
+				this.mShotQuality = -2;
+			}
+			if (this.mActualTarget != null)
+			{
+				this.mActualTarget.ShotQuality.Content = this.GetShotQuality(this.mShotQuality);
+			}
+		}
+
+		private void GoodShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			// The same clamping happens at the upper bound of 2.
+			this.mShotQuality += 1;
+			if (this.mShotQuality < 0)
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingGreenStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingStyle;
+			}
+			else if (this.mShotQuality == 0)
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingStyle;
+			}
+			else
+			{
+				this.BadShot.Style = this.normalRoundedButtonWithPaddingStyle;
+				this.GoodShot.Style = this.normalRoundedButtonWithPaddingGreenStyle;
+			}
+			if (this.mShotQuality > 2)
+			{
+				this.mShotQuality = 2;
+			}
+			if (this.mActualTarget != null)
+			{
+				this.mActualTarget.ShotQuality.Content = this.GetShotQuality(this.mShotQuality);
+			}
+		}
+
+		private void DeleteShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			this.IsEditMode = false;
+			// Deletion uses the highlighted view's number and phase. A view with no stored shot of
+			// that number and phase only gets a message.
+			int shotNbr = int.Parse(this.mActualTarget.ShotValue.Content.ToString());
+			bool isProbe = this.mActualTarget.Target.IsProbe;
+			if (!ProviderFactory.Instance.ShotSourceProvider.Shots.Where(delegate(KeyValuePair<int, List<ElementTrace>> p)
+			{
+				ElementTrace elementTrace2 = p.Value.FirstOrDefault((ElementTrace m) => m.ManualEntryShotNbr == shotNbr && m.IsMatch == !isProbe);
+				return elementTrace2 != null;
+			}).Any<KeyValuePair<int, List<ElementTrace>>>())
+			{
+				MessageBox.Show(this.mLanguageProvider.GetText("Text373"), this.mLanguageProvider.GetText("Text182"));
+				return;
+			}
+			if (this.DeleteManualEntryEvent != null && MessageBox.Show(this.mLanguageProvider.GetText("Text374"), this.mLanguageProvider.GetText("Text182"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+			{
+				this.DeleteManualEntryEvent(this, new DeleteShotEventArg
+				{
+					IsMatch = !isProbe,
+					ManualEntryShotNbr = shotNbr
+				});
+			}
+			// This runs whether or not the user confirmed, so a cancelled delete also rebuilds the
+			// view.
+			this.InitControl(false);
+		}
+
+		private void ResetStyles()
+		{
+			this.ShotTime.Style = this.shotTimestampStyle;
+			this.DryFire.Style = this.dryFireStyle;
+			this.ShotNote.Style = this.addNoteStyle;
+			this.BadShot.Style = this.normalRoundedButtonWithPaddingStyle;
+			this.GoodShot.Style = this.normalRoundedButtonWithPaddingStyle;
+		}
+
+		private void SaveShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			Stopwatch stopwatch = new Stopwatch();
+			stopwatch.Start();
+			bool flag = this.SaveManualEntryShot(false);
+			if (!flag)
+			{
+				return;
+			}
+			stopwatch.Stop();
+			this.ResetStyles();
+			this.InitControl(false);
+		}
+
+		private bool SaveManualEntryShot(bool isSkipped = false)
+		{
+			// Every return path restores the arrow cursor.
+			this.Cursor = Cursors.Wait;
+			Stopwatch stopwatch = new Stopwatch();
+			stopwatch.Start();
+			AnlagenShot anlagenShot = this.MainTarget.ManualEntryShot.Clone();
+			stopwatch.Stop();
+			stopwatch.Reset();
+			stopwatch.Start();
+			this.MainTarget.CanDrawManualEntryShot = false;
+			this.MainTarget.IsManipulationEnabled = true;
+			anlagenShot.IsManualEntryShot = true;
+			if (!this.IsEditMode)
+			{
+				this.MainTarget.ManualEntryShot.Time = this.LastShotTimestamp;
+				anlagenShot.ManualEntryShotNr = this.mManualEntryShotNr;
+				// A zero span means the shot clock was not started for this shot, so the save is
+				// refused.
+				if (this.LastShotTimeSpan.TotalMilliseconds == 0.0)
+				{
+					this.Cursor = Cursors.Arrow;
+					MessageBox.Show(this.mLanguageProvider.GetText("Text376"), this.mLanguageProvider.GetText("Text182"));
+					return false;
+				}
+				// A Result of -1 means no position was placed on the target. Only a skipped shot
+				// may be saved without one, and it is stored with result and coordinates set to 0.
+				if (anlagenShot.Result == -1.0 && !isSkipped)
+				{
+					this.Cursor = Cursors.Arrow;
+					MessageBox.Show(this.mLanguageProvider.GetText("Text375"), this.mLanguageProvider.GetText("Text182"));
+					return false;
+				}
+				if (isSkipped)
+				{
+					anlagenShot.Result = 0.0;
+					anlagenShot.X = 0.0;
+					anlagenShot.Y = 0.0;
+					anlagenShot.SkippedShot = isSkipped;
+				}
+				if (this.AddManualEntryEvent != null)
+				{
+					AddShotEventArg addShotEventArg = new AddShotEventArg();
+					addShotEventArg.HasDryFire = this.mIsDryFire;
+					addShotEventArg.IsSkipped = isSkipped;
+					addShotEventArg.ShotQuality = this.mShotQuality;
+					// The note is sent only while the note box is open; closing it before saving
+					// stores an empty note.
+					addShotEventArg.Note = (this.IsNoteOpen ? new TextRange(this.Note.Document.ContentStart, this.Note.Document.ContentEnd).Text : string.Empty);
+					// The interval runs from the previous saved shot, or from Start, to this
+					// shot's timestamp. Moving mShotTimeBegin below makes the next interval start
+					// here.
+					addShotEventArg.ShotTime = this.LastShotTimestamp.Subtract(this.mShotTimeBegin);
+					anlagenShot.Time = this.LastShotTimestamp;
+					addShotEventArg.Shot = anlagenShot;
+					stopwatch.Stop();
+					stopwatch.Reset();
+					stopwatch.Start();
+					this.AddManualEntryEvent(this, addShotEventArg);
+					stopwatch.Stop();
+					stopwatch.Reset();
+				}
+				// Zeroing this forces StartShot, or a skip, before the next new shot can be saved
+				// or annotated.
+				this.LastShotTimeSpan = default(TimeSpan);
+				this.mShotTimeBegin = this.LastShotTimestamp;
+			}
+			else
+			{
+				// Editing keeps the original timing. The shot is identified by the selected view's
+				// number and phase, and no time fields are sent.
+				if (this.EditManualEntryEvent != null)
+				{
+					int shotNbr = int.Parse(this.mActualTarget.ShotValue.Content.ToString());
+					bool isProbe = this.mActualTarget.Target.IsProbe;
+					EditShotEventArg editShotEventArg = new EditShotEventArg();
+					editShotEventArg.HasDryFire = this.mIsDryFire;
+					editShotEventArg.ShotQuality = this.mShotQuality;
+					editShotEventArg.IsSkipped = this.mIsSkipped;
+					editShotEventArg.Shot = anlagenShot;
+					editShotEventArg.Note = (this.IsNoteOpen ? new TextRange(this.Note.Document.ContentStart, this.Note.Document.ContentEnd).Text : string.Empty);
+					editShotEventArg.ManualEntryShotNbr = shotNbr;
+					editShotEventArg.IsMatch = !isProbe;
+					this.EditManualEntryEvent(this, editShotEventArg);
+				}
+				stopwatch.Stop();
+			}
+			// Dry fire and the grade apply to one shot only and reset after every save, whether
+			// new or edited.
+			this.mIsDryFire = false;
+			this.mShotQuality = 0;
+			this.Cursor = Cursors.Arrow;
+			return true;
+		}
+
+		private void ShotNote_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			// A note needs a running shot clock unless an existing shot is being edited.
+			if (this.LastShotTimeSpan.TotalMilliseconds == 0.0 && !this.IsEditMode)
+			{
+				MessageBox.Show(this.mLanguageProvider.GetText("Text376"), this.mLanguageProvider.GetText("Text182"));
+				return;
+			}
+			this.ShotNote.Style = (this.IsNoteOpen ? this.addNoteStyle : this.addNoteGreenStyle);
+			this.Note.Visibility = (this.IsNoteOpen ? Visibility.Collapsed : Visibility.Visible);
+			if (!this.IsNoteOpen)
+			{
+				this.Note.Focus();
+			}
+			// The flag is toggled last so that the style and visibility above read the old state.
+			this.IsNoteOpen = !this.IsNoteOpen;
+		}
+
+		private void SkippedShot_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.CanRecord || this.mActualTarget == null)
+			{
+				return;
+			}
+			// Only the edit path reads this flag; the new-shot path passes isSkipped directly.
+			this.mIsSkipped = true;
+			// In new-shot mode a skip stamps the current time itself, so no StartShot press is
+			// needed.
+			if (!this.IsEditMode)
+			{
+				this.LastShotTimestamp = DateTime.Now;
+				this.LastShotTimeSpan = DateTime.Now.Subtract(this.mShotTimeBegin);
+			}
+			bool flag = this.SaveManualEntryShot(true);
+			if (!flag)
+			{
+				return;
+			}
+			this.IsEditMode = false;
+			this.InitControl(false);
+		}
+
+		private void SeriesBack_Click(object sender, RoutedEventArgs e)
+		{
+			// Keeps mSeriesCount within 0 to Count-1; both buttons refuse to step past the ends.
+			if (this.mSeries == null || this.mSeries.Count == 0 || this.mSeriesCount == 0)
+			{
+				return;
+			}
+			this.mSeriesCount--;
+			if (this.UpdateShotViews())
+			{
+				this.UpdateCharts();
+			}
+		}
+
+		private void SeriesNext_Click(object sender, RoutedEventArgs e)
+		{
+			if (this.mSeries == null || this.mSeries.Count == 0 || this.mSeriesCount + 1 == this.mSeries.Count)
+			{
+				return;
+			}
+			this.mSeriesCount++;
+			if (this.UpdateShotViews())
+			{
+				this.UpdateCharts();
+			}
+		}
+
+		private void ZoomIn_Click(object sender, RoutedEventArgs e)
+		{
+			// Zoom steps run from D1 to D9 and stop at both ends. Any other current step is left
+			// unchanged.
+			switch (this.MainTarget.ZoomStep)
+			{
+			case Key.D1:
+				this.MainTarget.ZoomStep = Key.D2;
+				return;
+			case Key.D2:
+				this.MainTarget.ZoomStep = Key.D3;
+				return;
+			case Key.D3:
+				this.MainTarget.ZoomStep = Key.D4;
+				return;
+			case Key.D4:
+				this.MainTarget.ZoomStep = Key.D5;
+				return;
+			case Key.D5:
+				this.MainTarget.ZoomStep = Key.D6;
+				return;
+			case Key.D6:
+				this.MainTarget.ZoomStep = Key.D7;
+				return;
+			case Key.D7:
+				this.MainTarget.ZoomStep = Key.D8;
+				return;
+			case Key.D8:
+				this.MainTarget.ZoomStep = Key.D9;
+				return;
+			case Key.D9:
+				this.MainTarget.ZoomStep = Key.D9;
+				return;
+			default:
+				return;
+			}
+		}
+
+		private void ZoomOut_Click(object sender, RoutedEventArgs e)
+		{
+			switch (this.MainTarget.ZoomStep)
+			{
+			case Key.D1:
+				this.MainTarget.ZoomStep = Key.D1;
+				return;
+			case Key.D2:
+				this.MainTarget.ZoomStep = Key.D1;
+				return;
+			case Key.D3:
+				this.MainTarget.ZoomStep = Key.D2;
+				return;
+			case Key.D4:
+				this.MainTarget.ZoomStep = Key.D3;
+				return;
+			case Key.D5:
+				this.MainTarget.ZoomStep = Key.D4;
+				return;
+			case Key.D6:
+				this.MainTarget.ZoomStep = Key.D5;
+				return;
+			case Key.D7:
+				this.MainTarget.ZoomStep = Key.D6;
+				return;
+			case Key.D8:
+				this.MainTarget.ZoomStep = Key.D7;
+				return;
+			case Key.D9:
+				this.MainTarget.ZoomStep = Key.D8;
+				return;
+			default:
+				return;
+			}
+		}
+
+		/// <summary>
+		/// Maps -2 to 2 onto "--", "-", "o", "+" and "++"; any other value shows "o".
+		/// </summary>
+		private string GetShotQuality(sbyte quality)
+		{
+			switch (quality)
+			{
+			case 0:
+				return "o";
+			case 1:
+				return "+";
+			case 2:
+				return "++";
+			default:
+				if (quality == -1)
+				{
+					return "-";
+				}
+				if (quality != -2)
+				{
+					return "o";
+				}
+				return "--";
+			}
+		}
+
+		private void ShotView_OnMouseUp(object sender, MouseButtonEventArgs e)
+		{
+			ShotViewControl shotViewControl = sender as ShotViewControl;
+			if (shotViewControl == null)
+			{
+				return;
+			}
+			// While recording, clicking a view switches to edit mode for that shot. The view is
+			// highlighted in either case.
+			if (this.CanRecord)
+			{
+				this.ResetStyles();
+				this.IsEditMode = true;
+				// The clicked view's last trace supplies dry fire, note and grade for editing. An
+				// empty view only sets the shot number, starting a fresh entry for that slot.
+				ElementTrace elementTrace = shotViewControl.Target.Elemente.LastOrDefault<ElementTrace>();
+				if (elementTrace != null)
+				{
+					this.mIsDryFire = elementTrace.HasDryFire;
+					if (this.mIsDryFire)
+					{
+						Style style = this.FindResource("DryFireGreen") as Style;
+						this.DryFire.Style = style;
+					}
+					else
+					{
+						Style style2 = this.FindResource("DryFire") as Style;
+						this.DryFire.Style = style2;
+					}
+					this.mManualEntryShotNr = elementTrace.ManualEntryShotNbr;
+					if (string.IsNullOrEmpty(elementTrace.Note))
+					{
+						this.Note.Visibility = Visibility.Collapsed;
+						this.Note.Document.Blocks.Clear();
+						this.IsNoteOpen = false;
+						Style style3 = this.FindResource("AddNote") as Style;
+						this.ShotNote.Style = style3;
+					}
+					else
+					{
+						this.Note.Visibility = Visibility.Visible;
+						this.Note.Document.Blocks.Clear();
+						this.Note.Document.Blocks.Add(new Paragraph(new Run(elementTrace.Note)));
+						this.IsNoteOpen = true;
+						Style style4 = this.FindResource("AddNoteGreen") as Style;
+						this.ShotNote.Style = style4;
+					}
+					this.mShotQuality = elementTrace.ShotQuality;
+					if (this.mShotQuality < 0)
+					{
+						Style style5 = this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style;
+						this.BadShot.Style = style5;
+						style5 = (this.FindResource("NormalRoundedButtonWithPadding") as Style);
+						this.GoodShot.Style = style5;
+					}
+					else if (this.mShotQuality == 0)
+					{
+						Style style6 = this.FindResource("NormalRoundedButtonWithPadding") as Style;
+						this.BadShot.Style = style6;
+						this.GoodShot.Style = style6;
+					}
+					else
+					{
+						Style style7 = this.FindResource("NormalRoundedButtonWithPadding") as Style;
+						this.BadShot.Style = style7;
+						style7 = (this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style);
+						this.GoodShot.Style = style7;
+					}
+				}
+				else
+				{
+					this.mIsDryFire = false;
+					this.mShotQuality = 0;
+					this.Note.Visibility = Visibility.Collapsed;
+					this.Note.Document.Blocks.Clear();
+					this.IsNoteOpen = false;
+					Style style8 = this.FindResource("AddNote") as Style;
+					this.ShotNote.Style = style8;
+					this.mManualEntryShotNr = int.Parse(shotViewControl.ShotValue.Content.ToString());
+				}
+			}
+			this.HighLightShotView(shotViewControl);
+		}
+
+		private void HighLightShotView(ShotViewControl target)
+		{
+			if (target == null)
+			{
+				return;
+			}
+			if (this.mActualTarget != null)
+			{
+				this.mActualTarget.HighlightBorder.Visibility = Visibility.Collapsed;
+			}
+			target.HighlightBorder.Visibility = Visibility.Visible;
+			this.mActualTarget = target;
+			// Selecting a view also sets the number the next new shot will carry, so the label
+			// must parse as an integer.
+			this.mManualEntryShotNr = int.Parse(this.mActualTarget.ShotValue.Content.ToString());
+			if (this.mSeries != null && this.mSeries.Count > 0)
+			{
+				// Assumes mSeriesCount is a valid index whenever mSeries has entries.
+				Serie serie = this.mSeries[this.mSeriesCount];
+				List<ElementTrace> list = new List<ElementTrace>();
+				foreach (Serie serie2 in from n in this.mSeries
+				where n.IsMatch == serie.IsMatch
+				select n)
+				{
+					list.AddRange(serie2.shots);
+				}
+				// The main target receives the displayed series, every shot of the same phase, and
+				// the selected view's own traces.
+				this.MainTarget.SetManualEntryShots(serie.shots, list, this.mActualTarget.Target.Elemente);
+				if (this.mActualTarget.Target.Elemente != null)
+				{
+					// The note box follows the first valid trace of the selected view. It opens
+					// with that trace's text, or closes when there is none.
+					ElementTrace elementTrace = (from n in this.mActualTarget.Target.Elemente
+					where n.Result != -1.0
+					select n).FirstOrDefault<ElementTrace>();
+					if (elementTrace != null && !string.IsNullOrEmpty(elementTrace.Note))
+					{
+						this.Note.Visibility = Visibility.Visible;
+						this.Note.Document.Blocks.Clear();
+						this.Note.Document.Blocks.Add(new Paragraph(new Run(elementTrace.Note)));
+						this.IsNoteOpen = true;
+						return;
+					}
+					this.Note.Visibility = Visibility.Collapsed;
+					this.Note.Document.Blocks.Clear();
+					this.IsNoteOpen = false;
+					return;
+				}
+			}
+			else
+			{
+				// With no series at all, the main target is reset and the note is closed.
+				this.MainTarget.ReInit(false);
+				this.Note.Visibility = Visibility.Collapsed;
+				this.Note.Document.Blocks.Clear();
+				this.IsNoteOpen = false;
+			}
+		}
+
+		private void OnManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+		{
+			if (this.MainTarget.Visibility != Visibility.Visible)
+			{
+				return;
+			}
+			ManipulationDelta deltaManipulation = e.DeltaManipulation;
+			// A pinch zooms in only when both expansion components grow and the change exceeds 5.
+			// It zooms out only when both shrink by more than 2, so small or mixed movements are
+			// ignored.
+			if (deltaManipulation.Expansion.X > 0.0)
+			{
+				if (deltaManipulation.Expansion.Y > 0.0)
+				{
+					if (deltaManipulation.Expansion.Length > 5.0)
+					{
+						Console.WriteLine("Delta: " + deltaManipulation.Expansion.Length.ToString());
+						switch (this.MainTarget.ZoomStep)
+						{
+						case Key.D1:
+							this.MainTarget.ZoomStep = Key.D2;
+							return;
+						case Key.D2:
+							this.MainTarget.ZoomStep = Key.D3;
+							return;
+						case Key.D3:
+							this.MainTarget.ZoomStep = Key.D4;
+							return;
+						case Key.D4:
+							this.MainTarget.ZoomStep = Key.D5;
+							return;
+						case Key.D5:
+							this.MainTarget.ZoomStep = Key.D6;
+							return;
+						case Key.D6:
+							this.MainTarget.ZoomStep = Key.D7;
+							return;
+						case Key.D7:
+							this.MainTarget.ZoomStep = Key.D8;
+							return;
+						case Key.D8:
+							this.MainTarget.ZoomStep = Key.D9;
+							return;
+						case Key.D9:
+							this.MainTarget.ZoomStep = Key.D9;
+							return;
+						default:
+							return;
+						}
+					}
+				}
+			}
+			if (deltaManipulation.Expansion.X < 0.0 && deltaManipulation.Expansion.Y < 0.0 && deltaManipulation.Expansion.Length > 2.0)
+			{
+				switch (this.MainTarget.ZoomStep)
+				{
+				case Key.D1:
+					this.MainTarget.ZoomStep = Key.D1;
+					return;
+				case Key.D2:
+					this.MainTarget.ZoomStep = Key.D1;
+					return;
+				case Key.D3:
+					this.MainTarget.ZoomStep = Key.D2;
+					return;
+				case Key.D4:
+					this.MainTarget.ZoomStep = Key.D3;
+					return;
+				case Key.D5:
+					this.MainTarget.ZoomStep = Key.D4;
+					return;
+				case Key.D6:
+					this.MainTarget.ZoomStep = Key.D5;
+					return;
+				case Key.D7:
+					this.MainTarget.ZoomStep = Key.D6;
+					return;
+				case Key.D8:
+					this.MainTarget.ZoomStep = Key.D7;
+					return;
+				case Key.D9:
+					this.MainTarget.ZoomStep = Key.D8;
+					return;
+				// When zooming out, D0 jumps to D9, here and for the mouse wheel alike.
+				case Key.D0:
+					break;
+				default:
+					return;
+				}
+				this.MainTarget.ZoomStep = Key.D9;
+			}
+		}
+
+		private void OnMouseWheel(object sender, MouseWheelEventArgs e)
+		{
+			if (this.MainTarget.Visibility != Visibility.Visible)
+			{
+				return;
+			}
+			// A zero wheel delta counts as zooming out.
+			if (e.Delta > 0)
+			{
+				switch (this.MainTarget.ZoomStep)
+				{
+				case Key.D1:
+					this.MainTarget.ZoomStep = Key.D2;
+					return;
+				case Key.D2:
+					this.MainTarget.ZoomStep = Key.D3;
+					return;
+				case Key.D3:
+					this.MainTarget.ZoomStep = Key.D4;
+					return;
+				case Key.D4:
+					this.MainTarget.ZoomStep = Key.D5;
+					return;
+				case Key.D5:
+					this.MainTarget.ZoomStep = Key.D6;
+					return;
+				case Key.D6:
+					this.MainTarget.ZoomStep = Key.D7;
+					return;
+				case Key.D7:
+					this.MainTarget.ZoomStep = Key.D8;
+					return;
+				case Key.D8:
+					this.MainTarget.ZoomStep = Key.D9;
+					return;
+				case Key.D9:
+					this.MainTarget.ZoomStep = Key.D9;
+					return;
+				default:
+					return;
+				}
+			}
+			else
+			{
+				switch (this.MainTarget.ZoomStep)
+				{
+				case Key.D1:
+					this.MainTarget.ZoomStep = Key.D1;
+					return;
+				case Key.D2:
+					this.MainTarget.ZoomStep = Key.D1;
+					return;
+				case Key.D3:
+					this.MainTarget.ZoomStep = Key.D2;
+					return;
+				case Key.D4:
+					this.MainTarget.ZoomStep = Key.D3;
+					return;
+				case Key.D5:
+					this.MainTarget.ZoomStep = Key.D4;
+					return;
+				case Key.D6:
+					this.MainTarget.ZoomStep = Key.D5;
+					return;
+				case Key.D7:
+					this.MainTarget.ZoomStep = Key.D6;
+					return;
+				case Key.D8:
+					this.MainTarget.ZoomStep = Key.D7;
+					return;
+				case Key.D9:
+					this.MainTarget.ZoomStep = Key.D8;
+					return;
+				case Key.D0:
+					break;
+				default:
+					return;
+				}
+				this.MainTarget.ZoomStep = Key.D9;
+			}
+		}
+
+		private Style shotTimestampGreenStyle;
+
+		private Style shotTimestampStyle;
+
+		private Style dryFireStyle;
+
+		private Style dryFireGreenStyle;
+
+		private Style addNoteStyle;
+
+		private Style addNoteGreenStyle;
+
+		private Style normalRoundedButtonWithPaddingStyle;
+
+		private Style normalRoundedButtonWithPaddingGreenStyle;
+
+		private List<Serie> mSeries = new List<Serie>();
+
+		/// <summary>
+		/// This is the index of the displayed series in mSeries, not a count.
+		/// </summary>
+		private int mSeriesCount;
+
+		private DateTime mShotTimeBegin;
+
+		private DateTime mShotTimeEnd;
+
+		private System.Timers.Timer mStartTimer = new System.Timers.Timer();
+
+		private System.Timers.Timer mStartCompetitionTimer = new System.Timers.Timer();
+
+		private DateTime mStartCompetitionBegin;
+
+		private DateTime mStartCompetitionEnd;
+
+		private ShotViewControl mActualTarget;
+
+		private ShotViewControl mActualStartTimerTarget;
+
+		private bool mActualStartTimeIsProbe;
+
+		private string mActualStartTimeShotNbr;
+
+		private int mManualEntryShotNr;
+
+		private bool mIsDryFire;
+
+		private bool mIsSkipped;
+
+		/// <summary>
+		/// The grade of the shot being entered, kept within -2 to 2.
+		/// </summary>
+		private sbyte mShotQuality;
+
+		private LanguageProvider mLanguageProvider;
+	}
+}
