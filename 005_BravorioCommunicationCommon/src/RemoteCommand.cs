@@ -17,7 +17,9 @@ namespace Bravorio.Communication.Common
     {
         #region Constant (private)
 
-        private const string cXmlHeaderPart1 = "<?xml version=\"1.0\"?>\r\n";
+        // The serializer ends the declaration with Environment.NewLine: "\r\n" on Windows, "\n" under
+        // Mono on Linux, where a fixed "\r\n" left the header in and CommandsFromStream found nothing.
+        private static readonly string cXmlHeaderPart1 = "<?xml version=\"1.0\"?>" + Environment.NewLine;
 
         private const string cXmlHeaderPart2 =
             " xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"";

@@ -88,7 +88,7 @@ namespace Bravorio.Communication.CommServiceClient
                         this.mSocket.Close(1);
                         this.mSocket = null;
                     }
-                    this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                    this.SetConnectionStatus(ConnectionState.Disconnected);
                 }
             }
 
@@ -107,9 +107,9 @@ namespace Bravorio.Communication.CommServiceClient
                 try
                 {
                     this.mSocket.Connect(commServiceAddress);
-                    // TRYING_TO_CONNECT only means the TCP link is up. CONNECTED is set later,
+                    // Unregistered only means the TCP link is up. Registered is set later,
                     // when the service answers ConnectionAccepted.
-                    this.SetConnectionStatus(ConnectionState.TRYING_TO_CONNECT);
+                    this.SetConnectionStatus(ConnectionState.Unregistered);
                     this.WaitForData();
                 }
                 catch (SocketException)
@@ -133,7 +133,7 @@ namespace Bravorio.Communication.CommServiceClient
         private void SetConnectionStatus(ConnectionState isConnected)
         {
             // ConnectionChanged is raised only when the state actually changes. Repeated
-            // DISCONNECTED calls from the error paths raise it at most once.
+            // Disconnected calls from the error paths raise it at most once.
             if (isConnected != this.mConnectionState)
             {
                 this.mConnectionState = isConnected;
@@ -261,7 +261,7 @@ namespace Bravorio.Communication.CommServiceClient
                     this.mSocket.Close();
                     this.mSocket = null;
                 }
-                this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                this.SetConnectionStatus(ConnectionState.Disconnected);
                 this.Connect();
             }
         }
@@ -361,7 +361,7 @@ namespace Bravorio.Communication.CommServiceClient
                                                     // From here on, received commands go to
                                                     // OnDataReceive instead of the handshake switch.
                                                     this.mIsSocketIdentificationFinished = true;
-                                                    this.SetConnectionStatus(ConnectionState.CONNECTED);
+                                                    this.SetConnectionStatus(ConnectionState.Registered);
                                                     break;
 
                                                 case "ConnectionRejectedClientNameInUse":
@@ -371,7 +371,7 @@ namespace Bravorio.Communication.CommServiceClient
                                                     // runs against a closed socket.
                                                     this.mIsSocketIdentificationFinished = true;
                                                     this.mSocket.Close();
-                                                    this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                                                    this.SetConnectionStatus(ConnectionState.Disconnected);
 
                                                     break;
                                             }
@@ -404,7 +404,7 @@ namespace Bravorio.Communication.CommServiceClient
                     this.mSocket.Close();
                     this.mSocket = null;
                 }
-                this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                this.SetConnectionStatus(ConnectionState.Disconnected);
                 this.Connect();
             }
             catch (Exception)
@@ -412,7 +412,7 @@ namespace Bravorio.Communication.CommServiceClient
                 // Any other exception, for example from parsing a command or from a subscriber's
                 // handler, only marks the client disconnected. No new receive is started and no
                 // reconnect is scheduled.
-                this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                this.SetConnectionStatus(ConnectionState.Disconnected);
             }
         }
         #endregion
@@ -579,9 +579,9 @@ namespace Bravorio.Communication.CommServiceClient
                     this.mSocket.Close(1);
                     this.mSocket = null;
                 }
-                // Disposing always ends in DISCONNECTED, which raises ConnectionChanged if the
+                // Disposing always ends in Disconnected, which raises ConnectionChanged if the
                 // client was in any other state.
-                this.SetConnectionStatus(ConnectionState.DISCONNECTED);
+                this.SetConnectionStatus(ConnectionState.Disconnected);
             }
         }
         #endregion

@@ -93,10 +93,10 @@ namespace Bravorio.Communication.BravorioApi.Server
 
         private void ConnectionStatusChanged(object sender, ValueChangedEventArgs<ConnectionState> e)
         {
-            // The routing table is sent again on every reconnect, since only the Connected state
+            // The routing table is sent again on every reconnect, since only the Registered state
             // triggers it. It maps the LON driver's incoming path and its standard interface to
             // the names "LONIncomming" and "LONOutgoing" used by the send methods.
-            if (e.Value == ConnectionState.Connected)
+            if (e.Value == ConnectionState.Registered)
             {
                 //setup the routing table
                 RoutingTableDataTable lRoutingTable = new RoutingTableDataTable();
