@@ -1,5 +1,4 @@
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
-using GALVATRA.ShotAnalyzer.Core;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

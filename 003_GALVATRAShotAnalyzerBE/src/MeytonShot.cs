@@ -1,5 +1,4 @@
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
-using GALVATRA.ShotAnalyzer.Core;
 using System;
 
 namespace GALVATRA.ShotAnalyzer.BE

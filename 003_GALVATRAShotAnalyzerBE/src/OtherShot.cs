@@ -1,4 +1,3 @@
-using GALVATRA.ShotAnalyzer.Core;
 using System.Collections.Generic;
 
 namespace GALVATRA.ShotAnalyzer.BE

@@ -1,4 +1,3 @@
-using GALVATRA.ShotAnalyzer.Core.Extensions;
 using System;
 
 namespace GALVATRA.ShotAnalyzer.BE

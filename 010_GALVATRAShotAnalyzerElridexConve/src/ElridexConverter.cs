@@ -148,7 +148,7 @@ namespace GALVATRA.ShotAnalyzer.ElridexConverter
                     break;
                 case "BBR300":
                     TargetProvider.ActualKaliber = Kaliber.Nr762;
-                    TargetProvider.ActualTargetType = Target.Gewehr300m;
+                    TargetProvider.ActualTargetType = Target.Bbr300;
                     break;
             }
 

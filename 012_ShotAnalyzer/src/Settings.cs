@@ -1,6 +1,5 @@
 using GALVATRA.ShotAnalyzer.BLL;
 using GALVATRA.ShotAnalyzer.BLL.Interface;
-using GALVATRA.ShotAnalyzer.Core;
 using ShotAnalyzer.BLL;
 using ShotAnalyzer.BLL.Repository;
 using System;

@@ -2,7 +2,6 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
-using GALVATRA.ShotAnalyzer.Core.Extensions;
 
 namespace GALVATRA.CompetitionSystem.BLL.BE
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using GALVATRA.ShotAnalyzer.Core.Extensions;
 using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
 

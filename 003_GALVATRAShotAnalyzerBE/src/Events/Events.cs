@@ -1,6 +1,4 @@
-using GALVATRA.ShotAnalyzer.BE.Helpers;
 using GALVATRA.ShotAnalyzer.BE.Enums.Elridex;
-using GALVATRA.ShotAnalyzer.Core.Framework.Events.Targeting;
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,6 @@ using System.Drawing.Printing;
 using System.Drawing.Text;
 using System.Globalization;
 using GALVATRA.ShotAnalyzer.BE;
-using GALVATRA.ShotAnalyzer.Core;
 using Brushes = System.Drawing.Brushes;
 using Font = System.Drawing.Font;
 using Image = System.Drawing.Image;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
-using GALVATRA.ShotAnalyzer.Core;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {

@@ -1,7 +1,6 @@
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BE.WinPCap;
-using GALVATRA.ShotAnalyzer.Core;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using SharpPcap;
 using SharpPcap.LibPcap;

@@ -7,7 +7,6 @@ using System.Windows;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
-using GALVATRA.ShotAnalyzer.Core;
 
 namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 {

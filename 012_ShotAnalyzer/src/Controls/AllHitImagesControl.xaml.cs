@@ -469,7 +469,7 @@ namespace ShotAnalyzer.Controls
                 {
                     // The zoom step depends on the target type: Luftgewehr uses Key.D8, every
                     // other type uses Key.D9.
-                    item.HitTarget.ZoomStep = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr ? Key.D8 : Key.D9;
+                    item.HitTarget.ZoomStep = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m ? Key.D8 : Key.D9;
                     item.HitTarget.ReInit(true);
                 }
             }
@@ -480,7 +480,7 @@ namespace ShotAnalyzer.Controls
 
                 if (item != null)
                 {
-                    item.HitTarget.ZoomStep = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr ? Key.D8 : Key.D9;
+                    item.HitTarget.ZoomStep = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m ? Key.D8 : Key.D9;
                     item.HitTarget.ReInit(true);
                 }
             }

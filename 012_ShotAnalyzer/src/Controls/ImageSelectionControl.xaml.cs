@@ -7,22 +7,9 @@ namespace ShotAnalyzer.Controls
     using System.Windows.Input;
     using System.Windows.Media.Imaging;
 
-    using ShotAnalyzer.Anlagen.Events;
+    using GALVATRA.ShotAnalyzer.BE.Events;
 
     using Image = System.Windows.Controls.Image;
-
-    /// <summary>
-    /// Event data for a picked image: the image name, the ImageArt the control held at the time,
-    /// and the row index the image sat in.
-    /// </summary>
-    public class SelectionArgs : EventArgs
-    {
-        public string ImageName { get; set; }
-
-        public string ImageArt { get; set; }
-
-        public int Index { get; set; }
-    }
 
     public partial class ImageSelectionControl : UserControl
     {

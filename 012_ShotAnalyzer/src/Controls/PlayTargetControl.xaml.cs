@@ -239,8 +239,8 @@ namespace ShotAnalyzer.Controls
 
                 // Rings inside the black area get a white stroke so they remain visible on black.
                 elipse.Stroke = (uBlackSize > tmpSize ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.Black);
-                // For ISSFTargetA, rings 10 and 11 are filled white.
-                if (i >= 10 && TargetType == Target.ISSFTargetA)
+                // For Pistole25m5Ringe, rings 10 and 11 are filled white.
+                if (i >= 10 && TargetType == Target.Pistole25m5Ringe)
                 {
                     elipse.Fill = System.Windows.Media.Brushes.White;
                 }

@@ -523,19 +523,19 @@ namespace ShotAnalyzer.Controls
             // Target types not listed here leave targetSize at 0, which makes the denominator 860.
             switch (ProviderFactory.Instance.TargetProvider.ActualTargetType)
             {
-                case Target.LG_KK_Feld:
-                case Target.LG_KK_Back:
+                case Target.Luftgewehr10m:
+                case Target.Luftpistole10m:
                     {
                         targetSize = 10000;
                         break;
                     }
-                case Target.Gewehr:
+                case Target.Kleinkaliber50m:
                     {
                         targetSize = 500 * 100;
                         break;
                     }
-                case Target.Laser:
-                case Target.WBF:
+                case Target.Bbr300:
+                case Target.Issfkal300:
                     {
                         targetSize = 3000 * 100;
                         break;
@@ -692,19 +692,19 @@ namespace ShotAnalyzer.Controls
             int targetSize = 0;
             switch (ProviderFactory.Instance.TargetProvider.ActualTargetType)
             {
-                case Target.LG_KK_Feld:
-                case Target.LG_KK_Back:
+                case Target.Luftgewehr10m:
+                case Target.Luftpistole10m:
                     {
                         targetSize = 10000;
                         break;
                     }
-                case Target.Gewehr:
+                case Target.Kleinkaliber50m:
                     {
                         targetSize = 500 * 100;
                         break;
                     }
-                case Target.Laser:
-                case Target.WBF:
+                case Target.Bbr300:
+                case Target.Issfkal300:
                     {
                         targetSize = 3000 * 100;
                         break;

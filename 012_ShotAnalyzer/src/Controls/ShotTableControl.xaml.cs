@@ -1334,13 +1334,13 @@ namespace ShotAnalyzer.Controls
             int index = this.SerienTable.SelectedIndex;
 
             // Sets the zoom step per target type; any other target type keeps the current step.
-            if (TargetType == Target.AirGun)
+            if (TargetType == Target.Luftgewehr10m)
                 TargetImage.ZoomStep = Key.D8;
-            if (TargetType == Target.AirPistol)
+            if (TargetType == Target.Luftpistole10m)
                 TargetImage.ZoomStep = Key.D7;
-            if (TargetType == Target.SmallBore)
+            if (TargetType == Target.Kleinkaliber50m)
                 TargetImage.ZoomStep = Key.D8;
-            if (TargetType == Target.LargeBore_25 || TargetType == Target.LargeBore_50)
+            if (TargetType == Target.Pistole25m || TargetType == Target.Pistole50m)
                 TargetImage.ZoomStep = Key.D7;
 
             Configuration = ProviderFactory.Instance.ConfigurationProvider.ActualConfig;

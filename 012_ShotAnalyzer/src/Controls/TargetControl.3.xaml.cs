@@ -4,7 +4,6 @@ using GALVATRA.ShotAnalyzer.BE.Convexhull;
 using GALVATRA.ShotAnalyzer.BE.Enums;
 using GALVATRA.ShotAnalyzer.BE.Interfaces;
 using ShotAnalyzer.BLL;
-using GALVATRA.ShotAnalyzer.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -235,7 +234,7 @@ namespace ShotAnalyzer.Controls
             // its centre sits on the shot. For example, _shotSize 20 gives size 10, and a shot at
             // (0, 0) gets Left = _centerX - 5.
             double size = _shotSize / 2;
-            if (TargetType == Target.Luftgewehr)
+            if (TargetType == Target.Luftgewehr10m)
             {
                 size = _shotSize / 4;
             }
@@ -328,11 +327,11 @@ namespace ShotAnalyzer.Controls
             // The "DeepPoint_" prefix makes CreateAnimation put these lines in the deep-point
             // list.
             sch.Name = "DeepPoint_" + (mShotCross.Count + 1).ToString();
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr)
+            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
             {
                 sch.StrokeThickness = _factor / 12;
             }
-            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.MoaAnthony || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Ringscheibe)
+            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300 || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
             {
                 sch.StrokeThickness = _factor;
             }
@@ -362,11 +361,11 @@ namespace ShotAnalyzer.Controls
 
             sch = new Polyline();
             sch.Name = "DeepPoint_" + (mShotCross.Count + 1).ToString();
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr)
+            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
             {
                 sch.StrokeThickness = _factor / 12;
             }
-            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.MoaAnthony || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Ringscheibe)
+            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300 || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
             {
                 sch.StrokeThickness = _factor;
             }

@@ -4,7 +4,6 @@ namespace ShotAnalyzer.Controls
     using GALVATRA.ShotAnalyzer.BE.Enums;
     using GALVATRA.ShotAnalyzer.BLL;
     using GALVATRA.ShotAnalyzer.Core.Extensions;
-    using GALVATRA.ShotAnalyzer.Core.Interfaces.Algorithmus;
     using Petzold.AnimationExtensions;
     using ShotAnalyzer.BLL;
     using ShotAnalyzer.Converter;
@@ -319,9 +318,9 @@ namespace ShotAnalyzer.Controls
             // the full _factor for the hunting targets, a third otherwise. LineThickness then
             // scales it relative to 100. AddLineToList uses the same rule so live and replayed
             // lines match.
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.LuftgewehrScheibe)
+            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                 mLiveAimingLine.StrokeThickness = _factor / 9;
-            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Jagscheibe8cm || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Jagscheibe12cm)
+            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300 || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
                 mLiveAimingLine.StrokeThickness = _factor;
             else
                 mLiveAimingLine.StrokeThickness = _factor / 3;
@@ -464,9 +463,9 @@ namespace ShotAnalyzer.Controls
             myLine.StrokeStartLineCap = PenLineCap.Round;
             myLine.StrokeLineJoin = PenLineJoin.Round;
 
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.LuftgewehrScheibe)
+            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                 myLine.StrokeThickness = _factor / 9;
-            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Jagscheibe8cm || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Jagscheibe12cm)
+            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300 || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
                 myLine.StrokeThickness = _factor;
             else
                 myLine.StrokeThickness = _factor / 3;

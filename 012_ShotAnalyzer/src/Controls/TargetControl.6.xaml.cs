@@ -1,8 +1,6 @@
 using Autofac;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BLL;
-using GALVATRA.ShotAnalyzer.Core;
-using GALVATRA.ShotAnalyzer.Core.Event;
 using Petzold.AnimationExtensions;
 using PlaybackElement;
 using ShotAnalyzer.Properties;

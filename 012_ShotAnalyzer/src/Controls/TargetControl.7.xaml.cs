@@ -31,7 +31,6 @@ using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Config;
 using GALVATRA.ShotAnalyzer.BE.Config.Interface;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.Core;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using PointF = System.Drawing.PointF;
 using UpdateTimer = System.Timers.Timer;
@@ -148,16 +147,16 @@ namespace ShotAnalyzer.Controls {
         break;
       }
 
-      // Zimmerstutzen lines are a ninth of the scale factor, DLR lines the full factor, other
+      // Zimmerstutzen15m lines are a ninth of the scale factor, Bbr300 and Issfkal300 lines the full factor, other
       // targets a third.
-      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen)
+      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
         line.StrokeThickness = _factor / 9d;
-      else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Metrisch
-          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Inch)
+      else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
+          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
         line.StrokeThickness = _factor;
       else
         line.StrokeThickness = _factor / 3d;
-      // LineThickness is a percentage. Example: factor 9, Zimmerstutzen, 50 gives 1 × 0.5 = 0.5.
+      // LineThickness is a percentage. Example: factor 9, Zimmerstutzen15m, 50 gives 1 × 0.5 = 0.5.
       line.StrokeThickness *= Configuration.LineThickness / 100d;
     }
 
@@ -292,10 +291,10 @@ namespace ShotAnalyzer.Controls {
       rand.SetValue(Canvas.TopProperty, _centerY + shotY * _factor - _shotSize / 2);
       rand.SetValue(Panel.ZIndexProperty, mShotNumber == ActualShotNumber && IsOnlyTarget ? 9000 : mZIndex);
 
-      // DLR targets also get a cross through the shot, with arms twice the dot size on each side,
+      // Bbr300 and Issfkal300 targets also get a cross through the shot, with arms twice the dot size on each side,
       // drawn in the value colour.
-      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Metrisch
-          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Inch) {
+      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
+          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300) {
         var myLine = new Polyline() { Name = $"ShotCross1{mShotList.Count + 1}" };
         myLine.StrokeThickness = _factor;
         myLine.Stroke = new SolidColorBrush(wertFarbe);
@@ -579,10 +578,10 @@ namespace ShotAnalyzer.Controls {
           myLine.Name = $"WinkelGerade_{mGeradeList.Count + 1}";
           // Thickness follows the same target rules as SetLineStyle, without the LineThickness
           // percentage.
-          if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen)
+          if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
             myLine.StrokeThickness = _factor / 9d;
-          else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Metrisch
-              || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.DLR_Inch)
+          else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
+              || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
             myLine.StrokeThickness = _factor;
           else
             myLine.StrokeThickness = _factor / 3d;

@@ -105,8 +105,8 @@ namespace ShotAnalyzer.Controls
             mLiveAimingLine = LiveAimingLine;
             // The control is its own binding source for the XAML.
             this.DataContext = this;
-            // Defaults: caliber Kal45, single-shot view, AutoZoom on, probe mode.
-            Kaliber = Enums.Kaliber.Kal45;
+            // Defaults: caliber Nr45, single-shot view, AutoZoom on, probe mode.
+            Kaliber = Enums.Kaliber.Nr45;
             ShowAllShots = false;
             ShowOnlyTheLastShot = false;
             AutoZoom = true;
@@ -478,7 +478,7 @@ namespace ShotAnalyzer.Controls
         }
 
         /// <summary>
-        /// Maps 0 and 1 to D1, and 9 and 10 to D9. SP10 never goes beyond D8. Anything else,
+        /// Maps 0 and 1 to D1, and 9 and 10 to D9. Luftpistole10m never goes beyond D8. Anything else,
         /// including negatives from the subtraction in CheckZoom, falls back to D1.
         /// </summary>
         Input.Key GetZoomKey(int value)
@@ -503,7 +503,7 @@ namespace ShotAnalyzer.Controls
                 case 8:
                     return Input.Key.D8;
                 case 9:
-                    if (TargetType != Enums.Target.SP10)
+                    if (TargetType != Enums.Target.Luftpistole10m)
                     {
                         return Input.Key.D9;
                     }
@@ -512,7 +512,7 @@ namespace ShotAnalyzer.Controls
                         return Input.Key.D8;
                     }
                 case 10:
-                    if (TargetType != Enums.Target.SP10)
+                    if (TargetType != Enums.Target.Luftpistole10m)
                     {
                         return Input.Key.D9;
                     }
@@ -636,24 +636,24 @@ namespace ShotAnalyzer.Controls
             if (enteredShot != null)
             {
                 // The range is turned back into a score along the X axis. Its integer part, minus
-                // 1 on GEWEHR_10M and SP10, picks the key. For example, 7.4 on GEWEHR_10M gives 6,
+                // 1 on Luftgewehr10m and Luftpistole10m, picks the key. For example, 7.4 on Luftgewehr10m gives 6,
                 // which maps to D6.
                 double schuss = ProviderFactory.Instance.CalcProvider.getSchusswert(new System.Drawing.PointF((float)(maxRange / 10), 0), TargetType, Kaliber);
 
                 int bigger10m = 0;
-                if (TargetType == Enums.Target.GEWEHR_10M || TargetType == Enums.Target.SP10)
+                if (TargetType == Enums.Target.Luftgewehr10m || TargetType == Enums.Target.Luftpistole10m)
                     bigger10m = 1;
 
                 Input.Key act = GetZoomKey((int)schuss - bigger10m);
                 if (act != mZoomKey)
                 {
                     // The comparisons rely on D0–D9 being consecutive in the Key enum. Preview and
-                    // a manual shot being moved cap at D7; SP10 caps at D8.
+                    // a manual shot being moved cap at D7; Luftpistole10m caps at D8.
                     if (ProviderFactory.Instance.PreviewProvider.ActualConfig.IsActive && act > Input.Key.D7)
                         act = Input.Key.D7;
                     else if (mManualEntryActive && ismoving && act > Input.Key.D7)
                         act = Input.Key.D7;
-                    else if (act > Input.Key.D8 && TargetType == Enums.Target.SP10)
+                    else if (act > Input.Key.D8 && TargetType == Enums.Target.Luftpistole10m)
                         act = Input.Key.D8;
 
                     // Both fields are set together, so the previous key matches the new one after

@@ -493,7 +493,7 @@ namespace ShotAnalyzer.Controls
 
             // _shotSize is the midpoint diameter in pixels. Example: calibre size 4.5 and factor 4
             // give 3.6 for Airgun and 9 otherwise.
-            _shotSize = TargetType == Target.Airgun ? (ProviderFactory.Instance.CalcProvider.getKaliberSize(Kaliber) / 5d) * factor : (ProviderFactory.Instance.CalcProvider.getKaliberSize(Kaliber) / 2d) * factor;
+            _shotSize = TargetType == Target.Luftgewehr10m ? (ProviderFactory.Instance.CalcProvider.getKaliberSize(Kaliber) / 5d) * factor : (ProviderFactory.Instance.CalcProvider.getKaliberSize(Kaliber) / 2d) * factor;
 
 			// Trace coordinates are a tenth of a radius unit, so _factor maps them straight to
 			// pixels: with factor 4, X = 1.2 lands 48 px right of the centre. This must follow the
@@ -537,7 +537,7 @@ namespace ShotAnalyzer.Controls
 			    aTargetEllipse.Stroke = dotrheight > eRadius ? Brushes.White : Brushes.Black;
 			    // For Airgun, rings 10 and 11 end up white-filled, overriding a black fill set
 			    // above.
-			    if (i >= 10 && TargetType == Target.Airgun)
+			    if (i >= 10 && TargetType == Target.Luftgewehr10m)
 			    {
 			        aTargetEllipse.Fill = Brushes.White;
 			    }
@@ -943,7 +943,7 @@ namespace ShotAnalyzer.Controls
                         convexPoints.Sum(n => n.y) / convexPoints.Count());
 			var canvas1 = new Polyline();
 			canvas1.Name="MsBeforeHoldArea_" + (mOverAllMsBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -966,7 +966,7 @@ namespace ShotAnalyzer.Controls
 
 			canvas1 = new Polyline();
 			canvas1.Name = "MsBeforeHoldArea_" + (mOverAllMsBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1013,7 +1013,7 @@ namespace ShotAnalyzer.Controls
 						convexPoints.Sum(n => n.y) / convexPoints.Count());
 			var canvas1 = new Polyline();
 			canvas1.Name="SecondBeforeHoldArea_" + (mOverAllSecondBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1033,7 +1033,7 @@ namespace ShotAnalyzer.Controls
 
 			canvas1 = new Polyline();
 			canvas1.Name = "SecondBeforeHoldArea_" + (mOverAllSecondBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1109,7 +1109,7 @@ namespace ShotAnalyzer.Controls
                 convexPoints.Sum(n => n.y) / convexPoints.Count());
 			var canvas1 = new Polyline();
 			canvas1.Name="MsBeforeHoldArea_" + (mOverAllSecondAfterCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1128,7 +1128,7 @@ namespace ShotAnalyzer.Controls
 
 			canvas1 = new Polyline();
 			canvas1.Name="MsBeforeHoldArea_" + (mOverAllSecondAfterCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1276,7 +1276,7 @@ namespace ShotAnalyzer.Controls
 
             var canvas1 = new Polyline();
 			canvas1.Name="ActShotPoint_" + (mOverAllSecondBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1296,7 +1296,7 @@ namespace ShotAnalyzer.Controls
 
 			canvas1 = new Polyline();
 			canvas1.Name = "ActShotPoint_" + (mOverAllSecondBeforeCross.Count + 1);
-			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+			if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 			{
 				canvas1.StrokeThickness = _factor / 9;
 			}
@@ -1367,7 +1367,7 @@ namespace ShotAnalyzer.Controls
                                               Name = "HoldArea_" + (mShotHoldArea.Count + 1),
                                           };
 
-                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                         {
                             canvas1.StrokeThickness = _factor / 9;
                         }
@@ -1393,7 +1393,7 @@ namespace ShotAnalyzer.Controls
                                                 StrokeLineJoin = PenLineJoin.Round
                                             };
 
-                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                         {
                             canvas2.StrokeThickness = _factor / 9;
                         }
@@ -1512,7 +1512,7 @@ namespace ShotAnalyzer.Controls
                                               StrokeStartLineCap = PenLineCap.Round,
                                               StrokeLineJoin = PenLineJoin.Round
                                           };
-                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                         {
                             canvas1.StrokeThickness = _factor / 9;
                         }
@@ -1532,7 +1532,7 @@ namespace ShotAnalyzer.Controls
                                               StrokeStartLineCap = PenLineCap.Round,
                                               StrokeLineJoin = PenLineJoin.Round
                                           };
-                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                        if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                         {
                             canvas2.StrokeThickness = _factor / 9;
                         }
@@ -1646,7 +1646,7 @@ namespace ShotAnalyzer.Controls
                                           StrokeStartLineCap = PenLineCap.Round,
                                           StrokeLineJoin = PenLineJoin.Round
                                       };
-                    if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                    if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                     {
                         canvas1.StrokeThickness = _factor / 9;
                     }
@@ -1668,7 +1668,7 @@ namespace ShotAnalyzer.Controls
                                           StrokeLineJoin = PenLineJoin.Round
                                       };
 
-                    if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+                    if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
                     {
                         canvas2.StrokeThickness = _factor / 9;
                     }
@@ -1790,7 +1790,7 @@ namespace ShotAnalyzer.Controls
 				               };
 
 				// die größe der Kreis eines Schusses
-				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 				{
 					polyline.StrokeThickness = _factor / 9; // circle line thickness
 				}
@@ -1879,7 +1879,7 @@ namespace ShotAnalyzer.Controls
 				};
 
 				// die größe der Kreis eines Schusses
-				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 				{
 					polyline.StrokeThickness = _factor / 9; // circle line thickness
 				}
@@ -1965,7 +1965,7 @@ namespace ShotAnalyzer.Controls
 				};
 
 				// die größe der Kreis eines Schusses
-				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Airgun)
+				if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Luftgewehr10m)
 				{
 					polyline.StrokeThickness = _factor / 9; // circle line thickness
 				}

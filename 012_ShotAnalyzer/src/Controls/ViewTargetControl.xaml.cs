@@ -34,19 +34,19 @@ namespace ShotAnalyzer.Controls
       // call, or zero before the first match.
       switch (ProviderFactory.Instance.TargetProvider.ActualTargetType)
       {
-        case Target.FiftyMeterTarget:
-        case Target.FiftyMeterDiabolo:
+        case Target.Luftgewehr10m:
+        case Target.Luftpistole10m:
           mDistance = 10000d;
           mRahmenbreite = 334;
           mScheibenbreite = 180;
           break;
-        case Target.Pistols50Meter:
+        case Target.Kleinkaliber50m:
           mDistance = 50000d;
           mRahmenbreite = 630;
           mScheibenbreite = 510;
           break;
-        case Target.P50m:
-        case Target.R50m:
+        case Target.Bbr300:
+        case Target.Issfkal300:
           mDistance = 300000d;
           mRahmenbreite = 3780;
           mScheibenbreite = 3060;

@@ -14,7 +14,6 @@ using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BE.WinPCap;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using GALVATRA.ShotAnalyzer.BLL.TargetSystem;
-using GALVATRA.ShotAnalyzer.Core;
 using ShotAnalyzer.BLL;
 using Label = System.Windows.Controls.Label;
 using MessageBox = System.Windows.Forms.MessageBox;

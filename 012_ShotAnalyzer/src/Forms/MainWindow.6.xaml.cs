@@ -55,7 +55,7 @@ namespace ShotAnalyzer.Forms
                             // The finally block restores the cursor.
                             if (ProviderFactory.Instance.FinalGameProvider.ActualConfig.Disziplin.Disziplin.ToString() == DisciplineEnums.Discipline10P60.ToString())
                             {
-                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Discipline)
+                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Luftgewehr10m)
                                 {
                                     MessageBox.Show(lang.GetText("Text409"), lang.GetText("Text204"));
                                     return;
@@ -64,7 +64,7 @@ namespace ShotAnalyzer.Forms
 
                             if (ProviderFactory.Instance.FinalGameProvider.ActualConfig.Disziplin.Disziplin.ToString() == DisciplineEnums.PistolSalon.ToString())
                             {
-                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Pistol)
+                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Luftpistole10m)
                                 {
                                     MessageBox.Show(lang.GetText("Text409"), lang.GetText("Text204"));
                                     return;
@@ -75,7 +75,7 @@ namespace ShotAnalyzer.Forms
                             if (ProviderFactory.Instance.FinalGameProvider.ActualConfig.Disziplin.Disziplin.ToString() == DisciplineEnums.Disc50P.ToString()
                                 || ProviderFactory.Instance.FinalGameProvider.ActualConfig.Disziplin.Disziplin.ToString() == DisciplineEnums.RotatingDeer.ToString())
                             {
-                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.CutWind)
+                                if (ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Kleinkaliber50m)
                                 {
                                     MessageBox.Show(lang.GetText("Text409"), lang.GetText("Text204"));
                                     return;
@@ -107,13 +107,13 @@ namespace ShotAnalyzer.Forms
 
                             // The shooter view is swapped only when the wrong one is visible. If
                             // neither view is visible, nothing changes.
-                            if (PistolShooterView.Visibility == Visibility.Visible && ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Pistol)
+                            if (PistolShooterView.Visibility == Visibility.Visible && ProviderFactory.Instance.TargetProvider.ActualTargetType != TargetKind.Luftpistole10m)
                             {
                                 PistolShooterView.Visibility = Visibility.Hidden;
                                 ShooterView.Visibility = Visibility.Visible;
                                 ShooterView.ReInit();
                             }
-                            else if (ShooterView.Visibility == Visibility.Visible && ProviderFactory.Instance.TargetProvider.ActualTargetType == TargetKind.Pistol)
+                            else if (ShooterView.Visibility == Visibility.Visible && ProviderFactory.Instance.TargetProvider.ActualTargetType == TargetKind.Luftpistole10m)
                             {
                                 ShooterView.Visibility = Visibility.Hidden;
                                 PistolShooterView.Visibility = Visibility.Visible;

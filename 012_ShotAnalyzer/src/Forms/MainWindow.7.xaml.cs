@@ -489,7 +489,7 @@ namespace ShotAnalyzer.Forms
             }
             // Pistol targets use their own shooter view. Every other target type shares
             // ShooterView.
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == GALVATRA.ShotAnalyzer.BE.Enums.Target.Pistole)
+            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == GALVATRA.ShotAnalyzer.BE.Enums.Target.Luftpistole10m)
             {
                 ShowControl(PistolShooterView);
                 PistolShooterView.ReInit();

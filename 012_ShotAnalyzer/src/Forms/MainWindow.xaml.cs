@@ -141,23 +141,23 @@ namespace ShotAnalyzer.Forms
 			// ActualKaliber the provider already had.
 			switch (ProviderFactory.Instance.TargetProvider.ActualTargetType)
 			{
-				case TargetType.Luftpistole_10m:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_45;
+				case TargetType.Luftpistole10m:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr45;
 					break;
-				case TargetType.Luftpistole_10m_ScheibeA:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_45;
+				case TargetType.Luftgewehr10m:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr45;
 					break;
-				case TargetType.Pistole_25m:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_45;
+				case TargetType.Pistole25m:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr45;
 					break;
-				case TargetType.Kleinkaliber_50m:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_56;
+				case TargetType.Kleinkaliber50m:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr56;
 					break;
-				case TargetType.Kleinkaliber_50m_Apen:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_762;
+				case TargetType.Bbr300:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr762;
 					break;
-				case TargetType.SchnellfeuerharzPistole_25m:
-					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.K_777;
+				case TargetType.Issfkal300:
+					ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.Nr777;
 					break;
 			}
 

@@ -331,9 +331,9 @@ namespace ShotAnalyzer.Forms
         {
             var disziplins = new List<Dicipline>
             {
-                CreateDisziplin(Target.Luftgewehr),
-                CreateDisziplin(Target.Luftpistole),
-                CreateDisziplin(Target.Gewehr50m),
+                CreateDisziplin(Target.Luftgewehr10m),
+                CreateDisziplin(Target.Luftpistole10m),
+                CreateDisziplin(Target.Kleinkaliber50m),
                 CreateDisziplin(Target.Pistole25m),
                 CreateDisziplin(Target.Pistole50m)
             };
@@ -629,11 +629,11 @@ namespace ShotAnalyzer.Forms
             ProviderFactory.Instance.ConfigurationProvider.Save();
 
             ProviderFactory.Instance.TargetProvider.ActualTargetType = ((Dicipline)DisziplinListBox.SelectedValue).KindOfTarget;
-            // Only Gewehr50m uses Kaliber.KK; every other discipline, both pistol distances
-            // included, gets Kaliber.ZL.
-            ProviderFactory.Instance.TargetProvider.ActualKaliber = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Gewehr50m
-                 ? Kaliber.KK
-                 : Kaliber.ZL;
+            // Only Kleinkaliber50m uses Kaliber.Nr56; every other discipline, both pistol distances
+            // included, gets Kaliber.Nr45.
+            ProviderFactory.Instance.TargetProvider.ActualKaliber = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber50m
+                 ? Kaliber.Nr56
+                 : Kaliber.Nr45;
 
         }
 

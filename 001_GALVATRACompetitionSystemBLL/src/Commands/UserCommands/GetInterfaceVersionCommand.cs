@@ -2,7 +2,6 @@ using System;
 using GALVATRA.CompetitionSystem.BLL.BE;
 using GALVATRA.CompetitionSystem.BLL.BE.Messages;
 using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
-using GALVATRA.ShotAnalyzer.Core.Extensions;
 using Newtonsoft.Json;
 using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.CompetitionSystem.BLL.GlobalSettings;

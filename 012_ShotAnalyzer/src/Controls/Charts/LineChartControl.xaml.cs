@@ -2306,8 +2306,8 @@ namespace ShotAnalyzer.Controls.Charts
                     recX.Fill = new SolidColorBrush(Colors.White);
                 }
 
-                // On Pistole_50m, rings 10 and 11 are filled white.
-                if (iRing >= 10 && (target == Target.Pistole_50m))
+                // On Pistole25m5Ringe, rings 10 and 11 are filled white.
+                if (iRing >= 10 && (target == Target.Pistole25m5Ringe))
                 {
                     recX.Fill = Brushes.White;
                 }

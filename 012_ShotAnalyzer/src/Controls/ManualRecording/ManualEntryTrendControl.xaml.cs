@@ -44,7 +44,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
             this.MaxShots = 60;
             // Draws the empty chart for the default range if a size is already known; otherwise
             // SizeChanged draws it later.
-            InitControl(null, GALVATRA.ShotAnalyzer.BE.Enums.Target.LG_4_5mm, Kaliber.Cal_4_5mm_BB);
+            InitControl(null, GALVATRA.ShotAnalyzer.BE.Enums.Target.Luftgewehr10m, Kaliber.Nr45);
         }
 
 

@@ -793,7 +793,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 								shotViewControl.Target.IsProbe = !serie.IsMatch;
 								// The small views use zoom step D8 for ZielscheibeKK and D7 for
 								// every other target, the same rule as in ResetAllShotView.
-								Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.ZielscheibeKK) ? Key.D8 : Key.D7;
+								Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber50m) ? Key.D8 : Key.D7;
 								shotViewControl.Target.SetZoomAndShot(zoom, new List<ElementTrace>
 								{
 									elementTrace3
@@ -993,7 +993,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					}
 					shotViewControl.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
 					shotViewControl.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-					Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.ZielscheibeKK) ? Key.D8 : Key.D7;
+					Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber50m) ? Key.D8 : Key.D7;
 					shotViewControl.Target.SetZoomAndShot(zoom, null);
 					shotViewControl.ShotNote.Visibility = Visibility.Collapsed;
 					shotViewControl.ShotResult.Content = "";

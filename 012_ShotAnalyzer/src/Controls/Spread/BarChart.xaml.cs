@@ -30,7 +30,7 @@ namespace ShotAnalyzer.Controls.Spread
         {
             InitializeComponent();
             // There are no shots yet, so this only stores defaults and leaves the canvas empty.
-            InitControl(null, Target.Luftgewehr, Kaliber.Kaliber45, null, null);
+            InitControl(null, Target.Luftgewehr10m, Kaliber.Nr45, null, null);
         }
 
         public void InitControl(List<ElementTrace> shots, Target targettype, Kaliber kaliber,

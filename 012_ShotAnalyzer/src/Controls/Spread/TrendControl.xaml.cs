@@ -51,7 +51,7 @@ namespace ShotAnalyzer.Controls.Spread
             MaxShots = 60;            
             // With no data yet this clears the canvas and sets up the default axis. No bars are
             // drawn, because the shot section needs both lists to be non-empty.
-            InitControl(null, Target.Luftpistole, Kaliber.k45, null, null);
+            InitControl(null, Target.Luftpistole10m, Kaliber.Nr45, null, null);
         }
         #endregion
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace ShotAnalyzer.BE
+namespace ShotAnalyzer.BE.Ruby
 {
     /// <summary>
     /// Beschreibt den Diagrammschritt einer Segserie

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ShotAnalyzer.BE
+namespace ShotAnalyzer.BE.Ruby
 {
     /// <summary>
     /// Beschreibt die Reihenfolge der Diagramme

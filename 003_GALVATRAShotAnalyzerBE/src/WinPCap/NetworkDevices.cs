@@ -1,4 +1,4 @@
-namespace ShotAnalyzer.BE.WinPCap
+namespace GALVATRA.ShotAnalyzer.BE.WinPCap
 {
     /// <summary>
     /// An adapter description whose values are fixed at construction, since every field is

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ShotAnalyzer.BE
+namespace ShotAnalyzer.BE.Ruby
 {
     /// <summary>
     /// Stellt ein Diagramm für die Auswertung dar

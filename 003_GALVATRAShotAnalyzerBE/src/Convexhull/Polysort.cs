@@ -1,6 +1,6 @@
-namespace ShotAnalyzer.Utilities
+namespace GALVATRA.ShotAnalyzer.BE.Convexhull
 {
-    class Polysort
+    public class Polysort
     {
         private static void swap<T>(T[] arr, int s, int t)
         {

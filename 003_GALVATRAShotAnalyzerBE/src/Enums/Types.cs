@@ -1,4 +1,4 @@
-namespace ShotAnalyzer.BE.Enums
+namespace GALVATRA.ShotAnalyzer.BE.Enums
 {
     /// <summary>
     /// Legt die verfügbaren Scheiben Typen fest
@@ -8,20 +8,48 @@ namespace ShotAnalyzer.BE.Enums
         /// <summary>
         /// Luftgewehr auf 10 Meter
         /// </summary>
-        Luftgewehr_10m,
+        Luftgewehr10m,
         /// <summary>
         /// Luftpistole auf 10 Meter
         /// </summary>
-        Luftpistole_10m,
+        Luftpistole10m,
         /// <summary>
         /// Zimmerstutzen auf 15 Meter
         /// </summary>
-        Zimmerstutzen_15m,
+        Zimmerstutzen15m,
         /// <summary>
         /// KK-Gewehr
         /// </summary>
-        Kleinkaliber_50m,
-        
+        Kleinkaliber50m,
+        /// <summary>
+        /// Pistole auf 25 Meter
+        /// </summary>
+        Pistole25m,
+        /// <summary>
+        /// Pistole auf 25 Meter, Ringe 10 und 11 weiß im Spiegel
+        /// </summary>
+        Pistole25m5Ringe,
+        /// <summary>
+        /// Pistole auf 50 Meter
+        /// </summary>
+        Pistole50m,
+        /// <summary>
+        /// Schnellfeuerpistole 25 Meter
+        /// </summary>
+        SpeeddisciplineApSp,
+        /// <summary>
+        /// Zentralfeuerpistole 25 Meter
+        /// </summary>
+        CenterfireApCf,
+        OrgPistol,
+        /// <summary>
+        /// BBR 300 Meter, Kaliber 7,62 mm
+        /// </summary>
+        Bbr300,
+        /// <summary>
+        /// ISSF 300 Meter, Kaliber 7,77 mm
+        /// </summary>
+        Issfkal300,
     }
 
     /// <summary>
@@ -120,24 +148,85 @@ namespace ShotAnalyzer.BE.Enums
     }
 
     /// <summary>
-    /// Enumeration für alle wichtigen Kaliberbundmaße
+    /// Enumeration für alle wichtigen Kaliberbundmaße (Durchmesser in 1/10 mm)
     /// </summary>
     public enum Kaliber
     {
         /// <summary>
-        /// Kaliber Luftgewehr Kaliber 4.5 mm
+        /// Luftgewehr, Luftpistole und Zimmerstutzen Kaliber 4,5 mm
         /// </summary>
-        LG = 45,
-        /// <summary>
-        /// Luftpistole Kaliber 4,5 mm
-        /// </summary>
-        LP = 45,
+        Nr45 = 45,
         /// <summary>
         /// Kleinkaliber 5,6mm Kaliber
         /// </summary>
-        KK = 56,
+        Nr56 = 56,
+        /// <summary>
+        /// Kaliber 7,62 mm (BBR 300 m)
+        /// </summary>
+        Nr762 = 76,
+        /// <summary>
+        /// Kaliber 7,77 mm (ISSF 300 m)
+        /// </summary>
+        Nr777 = 78,
     }
 
- 
+    /// <summary>
+    /// Disziplinen des Finales (FinalGameConfig.Disziplin); the competition service stores the
+    /// number.
+    /// </summary>
+    public enum DisciplineEnums
+    {
+        Discipline10P60,
+        PistolSalon,
+        Disc50P,
+        RotatingDeer,
+    }
 
+    /// <summary>
+    /// Scheibe (Stand) eines Finalisten, RangeData.TargetNumber
+    /// </summary>
+    public enum FinalRanges
+    {
+        Range1,
+        Range2,
+        Range3,
+        Range4,
+        Range5,
+        Range6,
+        Range7,
+        Range8,
+    }
+
+    /// <summary>
+    /// Ansagen des Finales. The sound files are named after the member or its number
+    /// ("LevelOk_de.mp3" or "0_de.mp3"), so the numbers stay as they are.
+    /// </summary>
+    public enum FinalCommands
+    {
+        LevelOk,
+        LevelNotOk,
+        LevelOkStillLeft,
+        LevelOkStillRight,
+        PleaseLevelGun,
+        PleaseLevelGunOkLevel,
+        ShootingDistance20,
+        ShootingDistance30,
+        ShootingDistanceCheckShooting,
+        StartingPositionTargetForce,
+        StartingPositionTargetForceUp,
+        StartingPositionTargetForceDown,
+        StartingPositionTargetForceLeft,
+        StartingPositionTargetForceRight,
+        StartingPositionTargetForceUpOk,
+        StartingPositionTargetForceDownOk,
+        ThrowMePill,
+        ThrowMePill1,
+        ThrowMePill2,
+        ThrowMePill3,
+        ThrowMePill4,
+        ThrowMePill5,
+        ThrowMePill9,
+        ThrowMePillAgain,
+        ThrowMePillRepeat,
+    }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 
-namespace ShotAnalyzer.BE
+namespace ShotAnalyzer.BE.Ruby
 {
   /// <summary>
   /// A chart line from a script; the defaults give a blue line, one unit thick, on z-index 1.
@@ -12,14 +12,14 @@ namespace ShotAnalyzer.BE
   {
     public RubyLine()
     {
-      this.Points = new List<BE.RubyPoint>();
+      this.Points = new List<RubyPoint>();
       this.ZIndex = 1;
       this.Color = Colors.Blue;
       this.LineThickness = 1;
       this.AnimationSpeed = 1;
     }
 
-    public List<BE.RubyPoint> Points { get; set; }
+    public List<RubyPoint> Points { get; set; }
     public Int32 ZIndex { get; set; }
     public Int32 LineThickness { get; set; }
     public Color Color { get; set; }

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ShotAnalyzer.BE;
 
-namespace ShotAnalyzer.Anlagen.Events
+namespace GALVATRA.ShotAnalyzer.BE.Events
 {
     /// <summary>
     /// A shot from any target system. The Meyton-specific fields stay unset for other sources, and
@@ -16,6 +15,11 @@ namespace ShotAnalyzer.Anlagen.Events
         public Byte[] Datas { get; set; }
         public string IP { get; set; }
         public string Lane { get; set; }
+        /// <summary>
+        /// Shooter, club and series totals a Meyton packet carries with the shot; null for other
+        /// sources.
+        /// </summary>
+        public MeytonMetaData MeytonMetaData { get; set; }
     }
 
     public class ElementTraceEventArgs : EventArgs

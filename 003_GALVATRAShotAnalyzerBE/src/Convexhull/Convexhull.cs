@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ShotAnalyzer.Utilities
+namespace GALVATRA.ShotAnalyzer.BE.Convexhull
 {
-    class Convexhull
+    public class Convexhull
     {
         /// <summary>
         /// Sorts the caller's array in place, since points is the same reference. Needs at least
         /// one point; n = 0 fails on points[0].
         /// </summary>
-        public static Point[] convexhull(Point[] pts)
+        public static ConvexhullPoint[] convexhull(ConvexhullPoint[] pts)
         {
             int n = pts.Length;
 
@@ -18,30 +18,30 @@ namespace ShotAnalyzer.Utilities
             // After sorting, L and R are the two extreme points, and the line L-R splits the set
             // into the lower and upper chains.
             Polysort.Quicksort(points);
-            Point L = points[0];
-            Point R = points[n - 1];
+            ConvexhullPoint L = points[0];
+            ConvexhullPoint R = points[n - 1];
 
-            var upper = new CDLL<Point>(L);
-            var lower = new CDLL<Point>(L);
+            var upper = new CDLL<ConvexhullPoint>(L);
+            var lower = new CDLL<ConvexhullPoint>(L);
 
             for (int i = 0; i < n; i++)
             {
                 // Points exactly on the line L-R (area 0), including L and R themselves, belong to
                 // neither chain; R is added explicitly afterwards.
-                double a = Point.Area2(L, R, points[i]);
+                double a = ConvexhullPoint.Area2(L, R, points[i]);
                 if (a > 0)
                 {
-                    lower = lower.Append(new CDLL<Point>(points[i]));
+                    lower = lower.Append(new CDLL<ConvexhullPoint>(points[i]));
                 }
                 else if (a < 0)
                 {
-                    upper = upper.Prepend(new CDLL<Point>(points[i]));
+                    upper = upper.Prepend(new CDLL<ConvexhullPoint>(points[i]));
                 }
             }
 
-            upper = upper.Prepend(new CDLL<Point>(R));
+            upper = upper.Prepend(new CDLL<ConvexhullPoint>(R));
             // Next moves the chain start past L, so L is held only once, in the upper chain.
-            lower = lower.Append(new CDLL<Point>(R)).Next;
+            lower = lower.Append(new CDLL<ConvexhullPoint>(R)).Next;
 
             eliminate(upper);
             eliminate(lower);
@@ -58,7 +58,7 @@ namespace ShotAnalyzer.Utilities
                 lower.Prev.Delete();
             }
 
-            var result = new Point[upper.Size() + lower.Size()];
+            var result = new ConvexhullPoint[upper.Size() + lower.Size()];
             upper.CopyInto(result, 0);
             lower.CopyInto(result, upper.Size());
 
@@ -70,10 +70,10 @@ namespace ShotAnalyzer.Utilities
         /// the required direction (negative Area2), stepping back one node after each removal so
         /// the newly adjacent triple is tested again.
         /// </summary>
-        private static void eliminate(CDLL<Point> start)
+        private static void eliminate(CDLL<ConvexhullPoint> start)
         {
-            CDLL<Point> p = start;
-            CDLL<Point> last = start.Prev;
+            CDLL<ConvexhullPoint> p = start;
+            CDLL<ConvexhullPoint> last = start.Prev;
             bool overrun = false;
             do
             {
@@ -83,7 +83,7 @@ namespace ShotAnalyzer.Utilities
                 if (p.Next == last)
                     overrun = true;
                 // Collinear points (area 0) are removed too, so the hull keeps only corner points.
-                if (Point.Area2(p.val, p.Next.val, p.Next.Next.val) < 0)
+                if (ConvexhullPoint.Area2(p.val, p.Next.val, p.Next.Next.val) < 0)
                     p = p.Next;
                 else
                 {
@@ -102,39 +102,39 @@ namespace ShotAnalyzer.Utilities
             } while (p.Next != start || !overrun);
         }
 
-        private static double dot(Point u, Point v)
+        private static double dot(ConvexhullPoint u, ConvexhullPoint v)
         {
             return u.x * v.x + u.y * v.y;
 
         }
-        static double norm2(Point v)
+        static double norm2(ConvexhullPoint v)
         {
             return dot(v, v);
         }
-        static double d(Point p1)
+        static double d(ConvexhullPoint p1)
         {
             return Math.Sqrt(Math.Pow(p1.x, 2) + Math.Pow(p1.y, 2));
         }
 
-        static double d(Point p1, Point p2)
+        static double d(ConvexhullPoint p1, ConvexhullPoint p2)
         {
             return Math.Sqrt(Math.Pow(p1.x - p2.x, 2) + Math.Pow(p1.y - p2.y, 2));
         }
 
-        static double d2(Point p1)
+        static double d2(ConvexhullPoint p1)
         {
             return Math.Pow(p1.x, 2) + Math.Pow(p1.y, 2);
         }
 
-        static double d2(Point p1, Point p2)
+        static double d2(ConvexhullPoint p1, ConvexhullPoint p2)
         {
             return Math.Pow(p1.x - p2.x, 2) + Math.Pow(p1.y - p2.y, 2);
         }
-        static double suby(Point p1, Point p2)
+        static double suby(ConvexhullPoint p1, ConvexhullPoint p2)
         {
             return p1.y - p2.y;
         }
-        static double subx(Point p1, Point p2)
+        static double subx(ConvexhullPoint p1, ConvexhullPoint p2)
         {
             return p1.x - p2.x;
         }
@@ -145,16 +145,16 @@ namespace ShotAnalyzer.Utilities
         /// middle point is removed and the search repeats. Needs at least three points; the mean
         /// midPunkt is not used in the result.
         /// </summary>
-        public static void kleinsterKreis(Point[] pts, ref Point mtp, ref double r)
+        public static void kleinsterKreis(ConvexhullPoint[] pts, ref ConvexhullPoint mtp, ref double r)
         {
             bool fertig = false;
-            var p = new Point(0, 0);
-            Point p1 = p, p2 = p, p3 = p;
+            var p = new ConvexhullPoint(0, 0);
+            ConvexhullPoint p1 = p, p2 = p, p3 = p;
             int i = 0;
             var max = 0.0;
             var umkreis = 0.0;
-            var dreieckPunkte = new List<Point>();
-            var midPunkt = new Point(0, 0);
+            var dreieckPunkte = new List<ConvexhullPoint>();
+            var midPunkt = new ConvexhullPoint(0, 0);
 
             foreach (var pt in pts)
             {
@@ -167,7 +167,7 @@ namespace ShotAnalyzer.Utilities
             midPunkt.y /= pts.Length;
             while (!fertig)
             {
-                var pt = new Point(0, 0);
+                var pt = new ConvexhullPoint(0, 0);
                 p1 = pt;
                 p2 = pt;
                 p3 = pt;
@@ -175,9 +175,9 @@ namespace ShotAnalyzer.Utilities
                 max = 0.0;
                 for (var ii = 0; ii < dreieckPunkte.Count; ii++)
                 {
-                    Point m;
-                    Point n;
-                    Point lp;
+                    ConvexhullPoint m;
+                    ConvexhullPoint n;
+                    ConvexhullPoint lp;
                     if (ii == 0)
                     {
                         m = dreieckPunkte[dreieckPunkte.Count - 1];
@@ -223,9 +223,9 @@ namespace ShotAnalyzer.Utilities
             r = d(mtp, p2);
         }
 
-        static Point Mittelpunkt(Point a, Point b, Point c)
+        static ConvexhullPoint Mittelpunkt(ConvexhullPoint a, ConvexhullPoint b, ConvexhullPoint c)
         {
-            var mtp = new Point(0, 0);
+            var mtp = new ConvexhullPoint(0, 0);
             // Twice the signed area of a, b, c; collinear points make it 0 and the division then
             // gives Infinity or NaN.
             var div = a.y * subx(c, b) + b.y * subx(a, c) + c.y * subx(b, a);
@@ -237,7 +237,7 @@ namespace ShotAnalyzer.Utilities
             return mtp;
         }
 
-        static double Umkreis(Point a, Point b, Point c)
+        static double Umkreis(ConvexhullPoint a, ConvexhullPoint b, ConvexhullPoint c)
         {
             // Any corner gives the same distance to the circumcentre, so only the last of the
             // three values is used.
@@ -247,7 +247,7 @@ namespace ShotAnalyzer.Utilities
             return r;
         }
 
-        static double Winkel(Point a, Point b, Point c)
+        static double Winkel(ConvexhullPoint a, ConvexhullPoint b, ConvexhullPoint c)
         {
             var r = d2(a, b) + d2(b, c) - d2(a, c);
             return r;

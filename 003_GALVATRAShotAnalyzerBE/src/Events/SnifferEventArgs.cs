@@ -1,6 +1,6 @@
 using System;
 
-namespace ShotAnalyzer.BE.WinPCap
+namespace GALVATRA.ShotAnalyzer.BE.Events
 {
 	 /// <summary>
 	 /// Carries one captured packet's raw bytes, its IP text and time.
