@@ -163,6 +163,10 @@ namespace GALVATRA.ShotAnalyzer.BE
         public int MTriggerSecBeforeShot { get; set; }
         public int MTriggerSecAfterShot { get; set; }
         public int MTriggerDisplayGraphAfterAddShot { get; set; }
+        /// <summary>
+        /// Name of the MTrigger's serial port without its number: "COM" gives COM1, COM2, ...
+        /// </summary>
+        public string MTriggerPortName { get; set; }
         public bool GenerateSound { get; set; }
         public int FrequenceStep { get; set; }
         public bool GALVATRACompetitionSet { get; set; }
@@ -431,6 +435,7 @@ namespace GALVATRA.ShotAnalyzer.BE
             MTriggerDisplayGraphAfterAddShot = 10;
             MTriggerChartRange = 10;
             MTriggerIsFoatend = false;
+            MTriggerPortName = "COM";
 
             HoldingAreaSound = true;
             AudioFeedbackRingSize = 8.0d;

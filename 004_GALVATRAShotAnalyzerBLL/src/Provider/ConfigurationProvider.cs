@@ -176,6 +176,11 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 					{
 						ActualConfig.Language = "German";
 					}
+					// Files from before the MTrigger port setting get the Windows name.
+					if (string.IsNullOrEmpty(ActualConfig.MTriggerPortName))
+					{
+						ActualConfig.MTriggerPortName = "COM";
+					}
 					// Always reset on load, whatever the file holds.
 					ActualConfig.Phase1Winkel = false;
 
