@@ -1,17 +1,30 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Windows.Forms;
 
-namespace ShotAnalyzer.BLL
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
-    public class ShooterProvider
+    public class ShooterProvider : BaseProvider
     {
+        public ShooterProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider)
+            : base(loggerProvider, configurationProvider)
+        {
+        }
+
         public ObservableCollection<Shooter> ShooterListe { get; set; }
+
+        /// <summary>
+        /// Der ausgewählte Schütze der Liste, null ohne Liste oder Auswahl.
+        /// </summary>
+        public Shooter CurrentShooter
+        {
+            get { return ShooterListe?.FirstOrDefault(n => n.IsSelected); }
+        }
 
         public void CreateTestShooter()
         {
@@ -21,7 +34,7 @@ namespace ShotAnalyzer.BLL
             s.Nachname = "Mustermann";
             s.Verein = "Testverein e.V.";
             s.IsSelected = true;
-            s.Setting = new CornSetting();
+            s.CornSetting = new CornSetting();
 
             if(ShooterListe == null)
             {

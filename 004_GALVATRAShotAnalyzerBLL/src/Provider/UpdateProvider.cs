@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ShotAnalyzer.Anlagen.Events;
+using GALVATRA.ShotAnalyzer.BE.Events;
 using System.Threading;
 using System.Reflection;
 using System.Net;
@@ -8,10 +8,15 @@ using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;
 
-namespace ShotAnalyzer.BLL
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
-    public class UpdateProvider : IDisposable
+    public class UpdateProvider : BaseProvider, IDisposable
     {
+        public UpdateProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider)
+            : base(loggerProvider, configurationProvider)
+        {
+        }
+
         public UpdateProgress Progress;
         public UpdateProgressError ProgressError;
         public HasNewVersion HasNewVersion;
@@ -44,8 +49,8 @@ namespace ShotAnalyzer.BLL
             Boolean newVersionFound = false;
             try
             {
-                // 1. Hole die aktuelle Version
-                Object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true);
+                // 1. Hole die aktuelle Version (des Programms, nicht dieser Bibliothek)
+                Object[] attributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true);
                 AssemblyFileVersionAttribute fileVersion = attributes.FirstOrDefault() as AssemblyFileVersionAttribute;
                 if (fileVersion != null)
                 {
