@@ -1,12 +1,8 @@
 using System;
-using System.Windows.Interop;
-using System.Windows;
-using ShotAnalyzer.Utilities;
-using log4net;
-using ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE;
 
 
-namespace ShotAnalyzer.Anlagen
+namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 {
     /// <summary>
     /// Holds the registered window message ids used to exchange messages with the ELRIDEX window.
@@ -115,13 +111,13 @@ namespace ShotAnalyzer.Anlagen
 
     }
 
-    public class Elridex : IDisposable
+    public class ElridexHandler : IDisposable
     {
         private IntPtr hwndServer;
         public ElridexMsg ElridexMsg { get; set; }
         private IntPtr hwndMainWindow;
 
-        public Elridex(IntPtr handle)
+        public ElridexHandler(IntPtr handle)
         {
             hwndMainWindow = handle;
         }
