@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using Xunit;
 
@@ -16,6 +17,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
     public class SensorProviderTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "mtrigger-" + Guid.NewGuid().ToString("N"));
+        private readonly LoggerProvider mLogger = new LoggerProvider();
+        private readonly ConfigurationProvider mConfiguration;
         private readonly SensorProvider mSensor;
         private readonly StringBuilder mReceived = new StringBuilder();
         private Process mSocat;
@@ -24,9 +27,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         public SensorProviderTests()
         {
             Directory.CreateDirectory(mDir);
-            var configurationProvider = new ConfigurationProvider(Path.Combine(mDir, "ShotAnalyzer.cfg"));
-            configurationProvider.ActualConfig.MTriggerPortName = Path.Combine(mDir, "mtrigger");
-            mSensor = new SensorProvider(new LoggerProvider(), configurationProvider);
+            mConfiguration = new ConfigurationProvider(Path.Combine(mDir, "ShotAnalyzer.cfg"));
+            mConfiguration.ActualConfig.MTriggerPortName = Path.Combine(mDir, "mtrigger");
+            mSensor = new SensorProvider(mLogger, mConfiguration);
         }
 
         [Fact]
@@ -53,6 +56,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal(1, samples[0].Channel);
             Assert.Equal(200.25, samples[0].Trigger);
             Assert.Equal(4, mSensor.GetCurrentSensorDatas(10).Count);
+
+            // A shot takes the samples from MTriggerSecBeforeShot before it to MTriggerSecAfterShot after it.
+            mConfiguration.ActualConfig.MTriggerSecAfterShot = 0;
+            var targetProvider = new TargetProvider();
+            var shotSource = new ShotSourceProvider(mLogger, mConfiguration, mSensor, new CalcProvider(mLogger, mConfiguration, targetProvider),
+                new WebCamProvider(mLogger, mConfiguration), targetProvider, new ShooterProvider(mLogger, mConfiguration));
+            shotSource.AddShot(new AnlagenShot() { Time = DateTime.Now }, true);
+            Assert.Equal(4, shotSource.Shots[1][0].SerialSensorDatas.Count);
 
             Assert.True(mSensor.CalibrateTriggerZero());
             Assert.Contains("ZERO\n", Received());
