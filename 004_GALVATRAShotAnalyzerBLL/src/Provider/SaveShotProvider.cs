@@ -1,29 +1,43 @@
 using System.Linq;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text;
 using System.IO;
 using System.Drawing;
-using ShotAnalyzer.BE;
+using System.Reflection;
+using GALVATRA.ShotAnalyzer.BE;
 using System.Windows.Forms;
 
 using Ionic.Zip;
 using System.Xml;
-using ShotAnalyzer.BLL;
-using ShotAnalyzer.BE.Enums;
-using ShotAnalyzer.Converter;
-using System.Windows;
-using MelnoTix;
+using GALVATRA.ShotAnalyzer.BE.Enums;
+using GALVATRA.ShotAnalyzer.BLL.MelnoTix;
 
-namespace ShotAnalyzer.Utilities
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
     /// <summary>
     /// Writes and reads the binary session file. Layout, in order: a version byte, security flag,
     /// target type, the NoElridex flag, shooter, shots, diary block, and feedback block. The reader
     /// accepts every version from 2 up and treats anything lower as the encrypted XML form.
     /// </summary>
-    public class SaveShot
+    public class SaveShotProvider : BaseProvider
     {
+        public SaveShotProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider, TargetProvider targetProvider,
+            DiaryProvider diaryProvider, ShotSourceProvider shotSourceProvider, CalcProvider calcProvider)
+            : base(loggerProvider, configurationProvider)
+        {
+            TargetProvider = targetProvider;
+            DiaryProvider = diaryProvider;
+            ShotSourceProvider = shotSourceProvider;
+            CalcProvider = calcProvider;
+        }
+
+        private TargetProvider TargetProvider { get; set; }
+        private DiaryProvider DiaryProvider { get; set; }
+        private ShotSourceProvider ShotSourceProvider { get; set; }
+        private CalcProvider CalcProvider { get; set; }
+
         /// <summary>
         /// Set by Load from the stored flag. It stays false for files older than version 3.
         /// </summary>
@@ -31,11 +45,16 @@ namespace ShotAnalyzer.Utilities
 
         /// <summary>
         /// Written by Save as an int. Load maps the stored int 0..3 to target and calibre on the
-        /// provider, not to this property; only the XML path assigns it.
+        /// provider and sets this property to the provider's target.
         /// </summary>
         public Target TargetTyp { get; set; }
 
         public bool NoElridex { get; set; }
+
+        /// <summary>
+        /// Automatische Korrektur, vom FileProvider vor Save und Load aus der Konfiguration gesetzt.
+        /// </summary>
+        public bool IsAutoCorrection { get; set; }
 
         #region Insert-Functions...
 
@@ -487,7 +506,7 @@ namespace ShotAnalyzer.Utilities
             // calibre already set on the provider. The target switch in Load must therefore run
             // before any shot is read.
             if (actResult == 0)
-                actResult = (ushort)(Calc.getSchusswert(new PointF((float)value[actIndex].X, (float)value[actIndex].Y), ProviderFactory.Instance.TargetProvider.ActualTargetType, ProviderFactory.Instance.TargetProvider.ActualKaliber) * 10);
+                actResult = (ushort)(CalcProvider.getSchusswert(new PointF((float)value[actIndex].X, (float)value[actIndex].Y), TargetProvider.ActualTargetType, TargetProvider.ActualKaliber) * 10);
 
 
             // Tenths back to the value, so 104 becomes 10.4.
@@ -519,7 +538,7 @@ namespace ShotAnalyzer.Utilities
                 // recomputed when 0.
                 ReadUShort(array, ref index, ref actResult);
                 if (actResult == 0)
-                    actResult = (ushort)(Calc.getSchusswert(new PointF((float)tempS.X, (float)tempS.Y), ProviderFactory.Instance.TargetProvider.ActualTargetType, ProviderFactory.Instance.TargetProvider.ActualKaliber) * 10);
+                    actResult = (ushort)(CalcProvider.getSchusswert(new PointF((float)tempS.X, (float)tempS.Y), TargetProvider.ActualTargetType, TargetProvider.ActualKaliber) * 10);
 
                 tempS.Result = (double)actResult / 10;
 
@@ -788,9 +807,9 @@ namespace ShotAnalyzer.Utilities
         /// <summary>
         /// Asks for a target path with a default name of first name, optional surname and a
         /// timestamp, for example Anna_Meier_24-03-05_14-30-00.dps. Nothing is saved if the dialog
-        /// is cancelled.
+        /// is cancelled. Without withDiary (a file of single shots) the diary block is left out.
         /// </summary>
-        public void Save(Dictionary<int, List<ElementTrace>> shots, Shooter shooter, List<SerieDiaryData> diaries, AnalyseData analyse, DiaryConfig commonDiaryDatas)
+        public void Save(Dictionary<int, List<ElementTrace>> shots, Shooter shooter, List<SerieDiaryData> diaries, AnalyseData analyse, DiaryConfig commonDiaryDatas, bool withDiary)
         {
             SaveFileDialog dlgSave = new SaveFileDialog();
             dlgSave.Filter = "DPS PerfectShot-File (*.dps)|*.dps";
@@ -802,7 +821,25 @@ namespace ShotAnalyzer.Utilities
 
             if (dlgSave.ShowDialog() == DialogResult.OK)
             {
-                Save(dlgSave.FileName, shots, shooter, false, diaries, analyse, commonDiaryDatas);
+                Save(dlgSave.FileName, shots, shooter, false, withDiary ? diaries : null, analyse, commonDiaryDatas);
+            }
+        }
+
+        /// <summary>
+        /// Lädt den Inhalt einer Datei; fileName gibt die Endung und damit das Format an.
+        /// </summary>
+        public LoadResults Load(byte[] content, string fileName)
+        {
+            string tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(fileName));
+            File.WriteAllBytes(tempFile, content);
+            try
+            {
+                Shooter shooter = new Shooter();
+                return Load(tempFile, ref shooter);
+            }
+            finally
+            {
+                File.Delete(tempFile);
             }
         }
 
@@ -831,11 +868,14 @@ namespace ShotAnalyzer.Utilities
                 string endung = file.Substring(file.LastIndexOf('.') + 1, file.Length - file.LastIndexOf('.') - 1);
                 if (endung.ToLower() == "elridex")
                 {
-                    //Load Elridex-File
-                    ElridexConverter c = new ElridexConverter();
+                    //Load Elridex-File: das Programm ElridexConverter (010) neben dieser Bibliothek wandelt sie in eine .dps
+                    string converted = Path.Combine(Path.GetTempPath(), "GALVATRAElridexConvert.dps");
+                    string converter = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ElridexConverter.exe");
+                    using (Process process = Process.Start(converter, "\"/f:" + file + "\" \"/o:" + converted + "\""))
+                        process.WaitForExit();
 
-                    lRes.Shots = c.Convert(file, ref shooter);
-
+                    lRes = Load(converted, ref shooter);
+                    File.Delete(converted);
                     return lRes;
                 }
                 else if (endung.ToLower() == "buli" || endung.ToLower() == "dps" || endung.ToLower() == "galvatra")
@@ -939,39 +979,40 @@ namespace ShotAnalyzer.Utilities
                             {
                                 case 0:
                                     {
-                                        ProviderFactory.Instance.TargetProvider.ActualTargetType = Target.Luftgewehr_10m;
-                                        ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.LG;
+                                        TargetProvider.ActualTargetType = Target.Luftgewehr10m;
+                                        TargetProvider.ActualKaliber = Kaliber.Nr45;
                                     }
                                     break;
                                 case 1:
                                     {
-                                        ProviderFactory.Instance.TargetProvider.ActualTargetType = Target.Luftpistole_10m;
-                                        ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.LG;
+                                        TargetProvider.ActualTargetType = Target.Luftpistole10m;
+                                        TargetProvider.ActualKaliber = Kaliber.Nr45;
                                     }
                                     break;
                                 case 2:
                                     {
-                                        ProviderFactory.Instance.TargetProvider.ActualTargetType = Target.Zimmerstutzen_15m;
-                                        ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.LG;
+                                        TargetProvider.ActualTargetType = Target.Zimmerstutzen15m;
+                                        TargetProvider.ActualKaliber = Kaliber.Nr45;
                                     }
                                     break;
                                 case 3:
                                     {
-                                        ProviderFactory.Instance.TargetProvider.ActualTargetType = Target.Kleinkaliber_50m;
-                                        ProviderFactory.Instance.TargetProvider.ActualKaliber = Kaliber.KK;
+                                        TargetProvider.ActualTargetType = Target.Kleinkaliber50m;
+                                        TargetProvider.ActualKaliber = Kaliber.Nr56;
                                     }
                                     break;
                             }
+                            TargetTyp = TargetProvider.ActualTargetType;
 
                             bool aktiveProSchieberin = false;
                             ReadBool(values, ref actIndex, ref aktiveProSchieberin);
                             NoElridex = aktiveProSchieberin;
                             // The flag is written into the global configuration, which is loaded
                             // first if it isn't yet.
-                            if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig == null)
-                                ProviderFactory.Instance.ConfigurationProvider.Load();
+                            if (ConfigurationProvider.ActualConfig == null)
+                                ConfigurationProvider.Load();
 
-                            ProviderFactory.Instance.ConfigurationProvider.ActualConfig.AllgemeinNoElridex = NoElridex;
+                            ConfigurationProvider.ActualConfig.AllgemeinNoElridex = NoElridex;
 
                             ReadShooter(values, ref actIndex, ref shooter);
 
@@ -999,10 +1040,10 @@ namespace ShotAnalyzer.Utilities
 
                                 // Clears the shared diary list; the loaded diaries are returned in
                                 // lRes, not placed there.
-                                if (ProviderFactory.Instance.DiaryProvider.DiaryDatas == null)
-                                    ProviderFactory.Instance.DiaryProvider.DiaryDatas = new List<SerieDiaryData>();
+                                if (DiaryProvider.DiaryDatas == null)
+                                    DiaryProvider.DiaryDatas = new List<SerieDiaryData>();
                                 else
-                                    ProviderFactory.Instance.DiaryProvider.DiaryDatas.Clear();
+                                    DiaryProvider.DiaryDatas.Clear();
 
                                 for (int i = 0; i < count; i++)
                                 {
@@ -1124,13 +1165,13 @@ namespace ShotAnalyzer.Utilities
                                                 //Luftgewehr
                                                 case 0:
                                                     {
-                                                        TargetTyp = Target.Luftgewehr_10m;
+                                                        TargetTyp = Target.Luftgewehr10m;
                                                     }
                                                     break;
                                                 //Luftpistole
                                                 case 1:
                                                     {
-                                                        TargetTyp = Target.Luftpistole_10m;
+                                                        TargetTyp = Target.Luftpistole10m;
                                                     }
                                                     break;
                                             }
@@ -1152,8 +1193,8 @@ namespace ShotAnalyzer.Utilities
                                                         // attributes. Coordinates are rounded to two
                                                         // decimals.
                                                         ElementTrace elTrace = new ElementTrace(DateTime.Parse(nodeTrace.Attributes["Time"].InnerText),
-                                                            Math.Round(Calc.ConvertToDouble(nodeTrace.Attributes["X"].InnerText), 2),
-                                                            Math.Round(Calc.ConvertToDouble(nodeTrace.Attributes["Y"].InnerText), 2),
+                                                            Math.Round(CalcProvider.ConvertToDouble(nodeTrace.Attributes["X"].InnerText), 2),
+                                                            Math.Round(CalcProvider.ConvertToDouble(nodeTrace.Attributes["Y"].InnerText), 2),
                                                             System.Drawing.Color.Blue,
                                                             false,
                                                             double.Parse(nodeTrace.Attributes["Result"].InnerText));
@@ -1167,17 +1208,17 @@ namespace ShotAnalyzer.Utilities
                                                             tempShot.Nr = int.Parse(nodeTrace.Attributes["AnlagenShotNr"].InnerText);
                                                             tempShot.Match = bool.Parse(nodeTrace.Attributes["AnlagenShotMatch"].InnerText);
                                                             elTrace.IsMatch = tempShot.Match;
-                                                            tempShot.X = Calc.ConvertToDouble(nodeTrace.Attributes["AnlagenShotX"].InnerText);
-                                                            tempShot.Y = Calc.ConvertToDouble(nodeTrace.Attributes["AnlagenShotY"].InnerText);
+                                                            tempShot.X = CalcProvider.ConvertToDouble(nodeTrace.Attributes["AnlagenShotX"].InnerText);
+                                                            tempShot.Y = CalcProvider.ConvertToDouble(nodeTrace.Attributes["AnlagenShotY"].InnerText);
                                                             //Prüfung auf alte Version !!!
                                                             if (tempShot.X == 0 && tempShot.Y == 0)
                                                             {
                                                                 tempShot.X = elTrace.X;
                                                                 tempShot.Y = elTrace.Y;
                                                             }
-                                                            tempShot.Result = Calc.ConvertToDouble(nodeTrace.Attributes["AnlagenShotResult"].InnerText);
+                                                            tempShot.Result = CalcProvider.ConvertToDouble(nodeTrace.Attributes["AnlagenShotResult"].InnerText);
                                                             tempShot.Time = DateTime.Parse(nodeTrace.Attributes["AnlagenShotTime"].InnerText);
-                                                            tempShot.TimeInSec = Calc.ConvertToDouble(nodeTrace.Attributes["AnlagenShotTimeInSec"].InnerText);
+                                                            tempShot.TimeInSec = CalcProvider.ConvertToDouble(nodeTrace.Attributes["AnlagenShotTimeInSec"].InnerText);
                                                             elTrace.AnlagenShot = tempShot;
                                                         }
                                                         shots.Add(elTrace);
@@ -1236,7 +1277,7 @@ namespace ShotAnalyzer.Utilities
                                                     // ShotIndex and Result mark and score the shot
                                                     // point. The index must lie within the points read.
                                                     var shotIndex = int.Parse(nodeShot.Attributes["ShotIndex"].InnerText);
-                                                    var shotResult = Calc.ConvertToDouble(nodeShot.Attributes["Result"].InnerText);
+                                                    var shotResult = CalcProvider.ConvertToDouble(nodeShot.Attributes["Result"].InnerText);
 
                                                     shots[shotIndex].IsShot = true;
                                                     shots[shotIndex].Result = shotResult;
