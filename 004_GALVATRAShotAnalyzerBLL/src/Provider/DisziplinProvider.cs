@@ -1,4 +1,3 @@
-using GALVATRA.ShotAnalyzer.BLL.Extensions;
 using System;
 using System.Collections.Generic;
 using GALVATRA.ShotAnalyzer.BE;

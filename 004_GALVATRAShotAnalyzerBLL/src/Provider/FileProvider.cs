@@ -67,7 +67,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         private int GetTypes()
         {
             string errorMessage = string.Empty;
-            if (global::ShotAnalyzer.Settings.getInstance().RegStatus == EnumStatus.Trial)
+            EnumStatus regStatus = RegistrationManager.StatusRegistration("ShotAnalyzer", "01.00.00");
+            if (regStatus == EnumStatus.Trial)
             {
                 // Teste, ob die Trialzeit schon vorüber…
                 int t = RegistrationManager.TrialDaysLeft("ShotAnalyzer", "01.00.00");
@@ -78,11 +79,11 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 // the XML and league exports.
                 return 36; 
             }
-            else if (global::ShotAnalyzer.Settings.getInstance().RegStatus == EnumStatus.TrialOver)
+            else if (regStatus == EnumStatus.TrialOver)
             {
                 errorMessage = "Die 30 Tage sind abgelaufen. Bitte registrieren Sie die Software!";
             }
-            else if (global::ShotAnalyzer.Settings.getInstance().RegStatus != EnumStatus.NoError)
+            else if (regStatus != EnumStatus.NoError)
             {
                 errorMessage = "Fehlerhafte Installation!\nBitte installieren Sie das Programm neu.";
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
 using GALVATRA.ShotAnalyzer.BE;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Provider

@@ -4,7 +4,6 @@ using GALVATRA.ShotAnalyzer.BE.WinPCap;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using SharpPcap;
 using SharpPcap.LibPcap;
-using SharpPcap.Npcap;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -20,7 +19,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         // key = IP (sender); value = bytes dictionary
         Dictionary<string, byte[]> mReceivedDatas;
 
-        NpcapDevice mDevice;
+        LibPcapLiveDevice mDevice;
         CaptureDeviceList mDevices;
 
         private Stopwatch sw = new Stopwatch();
@@ -76,7 +75,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             if (this.ConfigurationProvider.ActualConfig.Debug)
             {
-                foreach (NpcapDevice dev in mDevices.Cast<NpcapDevice>())
+                foreach (LibPcapLiveDevice dev in mDevices.Cast<LibPcapLiveDevice>())
                 {
                     string name = dev.Interface != null ? dev.Interface.FriendlyName : dev.Name;
                     if (dev.Addresses == null)
@@ -115,7 +114,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
 
             int device_index = -1;
-            var devices = mDevices.Cast<NpcapDevice>().Where(n => n.Addresses != null && n.Addresses.Count > 0 && n.Addresses.Any(m => m.Addr != null && m.Addr.ipAddress != null && !m.Addr.ipAddress.ToString().Contains("::"))).ToList();
+            var devices = mDevices.Cast<LibPcapLiveDevice>().Where(n => n.Addresses != null && n.Addresses.Count > 0 && n.Addresses.Any(m => m.Addr != null && m.Addr.ipAddress != null && !m.Addr.ipAddress.ToString().Contains("::"))).ToList();
             for (int i = 0; i < devices.Count; i++)
             {
                 var dev = devices[i];
@@ -152,7 +151,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             mDevice = devices[device_index];
             mDevice.OnPacketArrival += new PacketArrivalEventHandler(device_OnPacketArrival);
-            mDevice.Open(DeviceMode.Promiscuous);
+            mDevice.Open(DeviceModes.Promiscuous);
 
             string filter = CreateFilter(iplist);
             mDevice.Filter = filter;
@@ -250,7 +249,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 mDevices = CaptureDeviceList.New();
                 if (this.ConfigurationProvider.ActualConfig.Debug)
                 {
-                    foreach (NpcapDevice dev in mDevices.Cast<NpcapDevice>())
+                    foreach (LibPcapLiveDevice dev in mDevices.Cast<LibPcapLiveDevice>())
                     {
                         string name = dev.Interface != null ? dev.Interface.FriendlyName : dev.Name;
                         if (string.IsNullOrEmpty(name)) { continue; }
@@ -277,7 +276,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     }
                 }
 
-                var devices = mDevices.Cast<NpcapDevice>().Where(n => n.Addresses != null && n.Addresses.Count > 0 && n.Addresses.Any(m => m.Addr != null && m.Addr.ipAddress != null && !m.Addr.ipAddress.ToString().Contains("::"))).ToList();
+                var devices = mDevices.Cast<LibPcapLiveDevice>().Where(n => n.Addresses != null && n.Addresses.Count > 0 && n.Addresses.Any(m => m.Addr != null && m.Addr.ipAddress != null && !m.Addr.ipAddress.ToString().Contains("::"))).ToList();
                 int n_ctr = 0;
                 foreach (var dev in devices)
                 {
@@ -325,24 +324,25 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
         /// <summary> Called when device catches a packet....aufruf beim Datenempfang?!
         /// </summary>
-        private void device_OnPacketArrival(object sender, CaptureEventArgs e)
+        private void device_OnPacketArrival(object sender, PacketCapture e)
         {
             try
             {
+                RawCapture packet = e.GetPacket();
                 lock (lockObj)
                 {
                     DateTime now = DateTime.Now;
 
                     // Data start at offset 42
-                    byte[] data = new byte[e.Packet.Data.Length - 42];
-                    string ip = e.Packet.Data[26] + "." + e.Packet.Data[27] + "." + e.Packet.Data[28] + "." + e.Packet.Data[29];
+                    byte[] data = new byte[packet.Data.Length - 42];
+                    string ip = packet.Data[26] + "." + packet.Data[27] + "." + packet.Data[28] + "." + packet.Data[29];
 
                     if (string.IsNullOrEmpty(ip))
                     {
                         return;
                     }
 
-                    Array.Copy(e.Packet.Data, 42, data, 0, e.Packet.Data.Length - 42);
+                    Array.Copy(packet.Data, 42, data, 0, packet.Data.Length - 42);
 
                     if (!mReceivedDatas.ContainsKey(ip))
                     {
@@ -364,7 +364,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                         mReceivedDatas[ip] = newCacheData;
                     }
 
-                    if (ReceiveEvent != null && e.Packet.Data.Length < 1514)
+                    if (ReceiveEvent != null && packet.Data.Length < 1514)
                     {
                         var pds = new byte[mReceivedDatas[ip].Length];
                         Array.Copy(mReceivedDatas[ip], 0, pds, 0, mReceivedDatas[ip].Length);

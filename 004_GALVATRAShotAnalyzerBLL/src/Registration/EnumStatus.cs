@@ -19,5 +19,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Registration
         TimeManipulation ,
         Unknown ,
         Error ,
+        // FileProvider's name for a licensed program (kept last, so no value above moves)
+        NoError = Unlock,
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace LanveRex
+namespace GALVATRA.ShotAnalyzer.BLL.Registration
 {
     public class UserData
     {

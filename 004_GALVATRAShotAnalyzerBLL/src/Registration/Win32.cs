@@ -5,7 +5,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace LanveRex
+namespace GALVATRA.ShotAnalyzer.BLL.Registration
 {
     class Win32
     {

@@ -6,7 +6,7 @@ using System.Xml;
 using System.IO;
 using System.Windows;
 
-namespace LanveRex
+namespace GALVATRA.ShotAnalyzer.BLL.Registration
 {
     public class UserDataManager
     {
