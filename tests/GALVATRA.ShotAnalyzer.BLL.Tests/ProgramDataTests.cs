@@ -56,7 +56,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         }
 
         // The games' high scores: saved, loaded by a new provider; the pyramid game merges two
-        // entries of the same level on loading.
+        // entries of the same level on loading, an older tennis file gets the computer player.
         [Fact]
         public void HighScoresSurviveTheProgramDataFiles()
         {
@@ -72,6 +72,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
                 fallDown.ActualConfig.HighScoreList.Add(new FallDownGameHighScore { BorderValue = 9.5, ShotCount = 20 });
                 Assert.True(fallDown.SaveHighScore());
 
+                var tennis = new TennisGameProvider(new LoggerProvider(), null, null, null, null);
+                tennis.ActualConfig = new TennisGameConfig { Version = TennisGameConfig.Version100, HighScoreList = new List<TennisGameHighScore> { new TennisGameHighScore { Name = "Anna", Score = 6 } } };
+                Assert.True(tennis.SaveHighScore());
+
                 var pyramidBack = new PyramidGameProvider(new LoggerProvider(), null);
                 Assert.True(pyramidBack.LoadHighScore());
                 Assert.Equal(2, pyramidBack.ActualConfig.HighScoreList.Count);
@@ -80,7 +84,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
                 var fallDownBack = new FallDownGameProvider(new LoggerProvider(), null);
                 Assert.True(fallDownBack.LoadHighScore());
                 Assert.Equal(20, fallDownBack.ActualConfig.HighScoreList.Single().ShotCount);
-            }, "PyramidGame.cfg", "FallDownGame.cfg");
+
+                var tennisBack = new TennisGameProvider(new LoggerProvider(), null, null, null, null);
+                Assert.True(tennisBack.LoadHighScore());
+                Assert.Equal("Anna", tennisBack.ActualConfig.HighScoreList.Single().Name);
+                Assert.True(tennisBack.ActualConfig.IsComputer);
+                Assert.Equal(TennisGameConfig.ActualVersion, tennisBack.ActualConfig.Version);
+            }, "PyramidGame.cfg", "FallDownGame.cfg", "TennisGame.cfg");
         }
     }
 }
