@@ -14,11 +14,11 @@ namespace GALVATRA.ShotAnalyzer.BE
 		private static long freq;
 		private static DateTime dateTime;
 
-		[DllImport("Kernel32.dll")]
-		private static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
+		// Kernel32 does not exist under Mono; Stopwatch reads the same performance counter on
+		// Windows and the system's monotonic clock elsewhere.
+		private static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
 
-		[DllImport("Kernel32.dll")]
-		private static extern bool QueryPerformanceFrequency(out long lpFrequency);
+		private static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
 
 		/// <summary>
 		/// Runs once before first use. If the performance frequency cannot be read, it throws, and
