@@ -578,8 +578,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// <returns></returns>
         public bool SaveAsXML(string filename = "", Shooter shooter = null, bool noMsg = false)
         {
-            SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-
             if (GetTypes() == -44)
             {
                 MessageBox.Show(this.LanguageProvider.GetText("Text260"), this.LanguageProvider.GetText("Text182"));
@@ -589,6 +587,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             if (string.IsNullOrEmpty(filename))
             {
+                // Made only where it is shown: under Mono a file dialog needs the display as soon as it is made.
+                SaveFileDialog saveFileDialog1 = new SaveFileDialog();
                 saveFileDialog1.Filter = "Files (*.xml)|*.xml";
                 string t = Path.GetFileNameWithoutExtension(FileName);
                 saveFileDialog1.FileName = t + ".xml";
