@@ -53,8 +53,18 @@ namespace GALVATRA.ShotAnalyzer.BE
         public string MegaLinkDirectory { get; set; }
         public int MegaLinkLine { get; set; }
         public string SetaDirectory { get; set; }
+        /// <summary>
+        /// Folder of InBand Scoring's logfile.txt; empty: the VirtualStore copy of the "Inband
+        /// Scoring" folder under Program Files (x86).
+        /// </summary>
+        public string InBandDirectory { get; set; } = string.Empty;
         public string NetworkDeviceName { get; set; }
         public string MeytonIP { get; set; }
+        /// <summary>
+        /// Address the Meyton targets send their datagrams to (the all-hosts group); the sniffer
+        /// captures only what goes there.
+        /// </summary>
+        public string MeytonDestinationIP { get; set; } = "224.0.0.1";
         public string FTNetworkDeviceName { get; set; }
         public string FTIP { get; set; }
         public bool BravorioPerBravorioData { get; set; }
@@ -158,6 +168,10 @@ namespace GALVATRA.ShotAnalyzer.BE
         public string MySqlServer { get; set; }
         public string MySqlUser { get; set; }
         public string MySqlPassword { get; set; }
+        /// <summary>
+        /// Name of the Irosa's serial port without its number: "COM" gives COM1 to COM19.
+        /// </summary>
+        public string IrosaPortName { get; set; } = "COM";
         public bool MTriggerIsFoatend { get; set; }
         public int MTriggerChartRange { get; set; }
         public int MTriggerSecBeforeShot { get; set; }

@@ -189,7 +189,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
         private string CreateFilter(List<string> iplist)
         {
-            string filter = "dst host 224.0.0.1"; // discovery
+            string filter = "dst host " + this.ConfigurationProvider.ActualConfig.MeytonDestinationIP; // discovery
             if (iplist.Count == 1)
             {
                 filter += " and src host " + iplist[0];

@@ -107,8 +107,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             {
 
                 string localAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                // Searches only the direct subfolders of the 32-bit Program Files folder.
-                string inbandScoringPath = Directory.GetDirectories(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)).FirstOrDefault(n => n.EndsWith("Inband Scoring"));
+                // Without InBandDirectory, searches only the direct subfolders of the 32-bit Program
+                // Files folder.
+                string inbandScoringPath = !string.IsNullOrEmpty(cfg.InBandDirectory) ? cfg.InBandDirectory : Directory.GetDirectories(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)).FirstOrDefault(n => n.EndsWith("Inband Scoring"));
                 // if inband scoring is not installed
                 if (inbandScoringPath == null)
                 {
@@ -121,7 +122,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 // Only a "c:" prefix is removed. For example, "C:\Program Files (x86)\Inband
                 // Scoring" becomes "VirtualStore\program files (x86)\inband scoring" under the
                 // local application data folder.
-                var vsFolderPath = Path.Combine(localAppDataFolder, "VirtualStore" + inbandScoringPath.ToLowerInvariant().Replace("c:", string.Empty));
+                var vsFolderPath = !string.IsNullOrEmpty(cfg.InBandDirectory) ? cfg.InBandDirectory : Path.Combine(localAppDataFolder, "VirtualStore" + inbandScoringPath.ToLowerInvariant().Replace("c:", string.Empty));
 
                 // if VirtualStore folder doesn't exist
                 if (!Directory.Exists(vsFolderPath))

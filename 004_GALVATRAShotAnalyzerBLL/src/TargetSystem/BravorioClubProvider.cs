@@ -85,7 +85,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 this.LoggerProvider.Log(ex);
                 // The innermost exception message is shown because the outer ODBC wrapper message
                 // is usually less specific.
-                System.Windows.MessageBox.Show(GetInnerException(ex), "Verbindungsfehler");
+                MessageBox.Show(GetInnerException(ex), "Verbindungsfehler");
                 return false;
             }
             return true;

@@ -1,5 +1,4 @@
 using GALVATRA.ShotAnalyzer.BE;
-using GALVATRA.ShotAnalyzer.BLL.Interface;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using System;
 using System.Collections.Generic;

@@ -40,7 +40,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 // Cleared first so a failed read never leaves the previous shot in place.
                 AnlagenShot = null;
                 var localFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                var logfilepath = Directory.GetDirectories(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)).FirstOrDefault(n => n.EndsWith("Inband Scoring"));
+                var inBandDirectory = ConfigurationProvider.ActualConfig.InBandDirectory;
+                var logfilepath = !string.IsNullOrEmpty(inBandDirectory) ? inBandDirectory : Directory.GetDirectories(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)).FirstOrDefault(n => n.EndsWith("Inband Scoring"));
 
                 if (string.IsNullOrEmpty(logfilepath))
                 {
@@ -53,7 +54,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                 // Builds the VirtualStore path by dropping "c:" from the lower-cased program
                 // folder, so only a folder on drive C maps correctly.
-                var folder = Path.Combine(localFolder, $"VirtualStore{logfilepath.ToLowerInvariant().Replace("c:", string.Empty)}");
+                var folder = !string.IsNullOrEmpty(inBandDirectory) ? inBandDirectory : Path.Combine(localFolder, $"VirtualStore{logfilepath.ToLowerInvariant().Replace("c:", string.Empty)}");
                 if (!Directory.Exists(folder))
                 {
                     if (ConfigurationProvider.ActualConfig.Debug)

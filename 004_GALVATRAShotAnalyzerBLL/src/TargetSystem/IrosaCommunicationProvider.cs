@@ -9,8 +9,8 @@ using System.Threading;
 namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 {
     /// <summary>
-    /// Scans COM1 to COM19 for a device that answers as "irosa" and passes each received line to
-    /// OnReceived from a background thread.
+    /// Scans COM1 to COM19 (IrosaPortName plus 1 to 19) for a device that answers as "irosa" and
+    /// passes each received line to OnReceived from a background thread.
     /// </summary>
     public class IrosaCommunicationProvider : BaseProvider
     {
@@ -19,7 +19,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
         private int _dataBits = 8;
         private Handshake _handshake = Handshake.None;
         private Parity _parity = System.IO.Ports.Parity.None;
-        private string _portName = "COM";
         private StopBits _stopBits = StopBits.One;
 
         private bool IsRunning { get; set; }
@@ -130,7 +129,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         DataBits = this._dataBits,
                         Handshake = this._handshake,
                         Parity = this._parity,
-                        PortName = this._portName + i,
+                        PortName = ConfigurationProvider.ActualConfig.IrosaPortName + i,
                         StopBits = this._stopBits,
                         ReadTimeout = 2000,
                         WriteTimeout = 500,
