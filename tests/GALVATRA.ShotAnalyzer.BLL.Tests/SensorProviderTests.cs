@@ -70,7 +70,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
             mSocat.Kill();
             mSocat.WaitForExit();
-            for (int i = 0; i < 50 && mSensor.IsConnected; i++)
+            for (int i = 0; i < 50 && events.Count < 3; i++)
             {
                 Thread.Sleep(100);
             }
