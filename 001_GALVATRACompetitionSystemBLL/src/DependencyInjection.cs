@@ -1,5 +1,4 @@
 using Autofac;
-using GALVATRA.ShotAnalyzer.BLL.Services;
 
 namespace GALVATRA.CompetitionSystem.BLL
 {

@@ -1,5 +1,6 @@
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
+using Microsoft.EntityFrameworkCore;
 using System;
 
 namespace GALVATRA.CompetitionSystem.BLL.BE
@@ -11,12 +12,12 @@ namespace GALVATRA.CompetitionSystem.BLL.BE
     {
         public CompetitionSystemContext() : base()
         {
-            var cs = this.Database.Connection.ConnectionString;
+            var cs = this.Database.GetDbConnection().ConnectionString;
 
-            // Only works when the catalog appears exactly as "catalog=GALVATRACompetitionSystem;";
-            // any other spelling or case leaves the string unchanged.
-            this.Database.Connection.ConnectionString =
-                cs.Replace("catalog=GALVATRACompetitionSystem;", "catalog=GALVATRACompetitionSystem_{0};".Invariant(QueueInfrastructure.Instance.EnvironmentPrefix));
+            // Only works when the database appears exactly as "Database=GALVATRACompetitionSystem;"
+            // (the Npgsql keyword); any other spelling or case leaves the string unchanged.
+            this.Database.GetDbConnection().ConnectionString =
+                cs.Replace("Database=GALVATRACompetitionSystem;", "Database=GALVATRACompetitionSystem_{0};".Invariant(QueueInfrastructure.Instance.EnvironmentPrefix));
         }
     }
 }

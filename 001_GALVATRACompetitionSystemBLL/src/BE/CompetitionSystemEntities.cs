@@ -1,32 +1,66 @@
+using System.Configuration;
 using System.Data;
-using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
 
 namespace GALVATRA.CompetitionSystem.BLL.BE
 {
     /// <summary>
-    /// Retry strategy for SQL Server comes from CustomDbConfiguration, applied through this
-    /// attribute.
+    /// EF Core context on PostgreSQL (Npgsql). The tables are created by
+    /// Database/CompetitionSystem.sql; table and column names are the set and property names.
     /// </summary>
-    [DbConfigurationType(typeof(CustomDbConfiguration))]
     public class CompetitionSystemEntities : DbContext
     {
-        private DbContextTransaction transaction;
+        private IDbContextTransaction transaction;
 
         /// <summary>
         /// The connection string is read from the configuration entry "CompetitionSystemEntities".
         /// </summary>
         public CompetitionSystemEntities()
-            : base("name=CompetitionSystemEntities")
+            : base()
         {
+            Configuration = new ContextConfiguration(this);
         }
 
-        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            // The model comes from the configured mapping, so code-first model building is refused
-            // with this exception.
-            throw new UnintentionalCodeFirstException();
+            optionsBuilder.UseNpgsql(ConfigurationManager.ConnectionStrings["CompetitionSystemEntities"].ConnectionString);
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<CompetitionStatus>().ToTable("CompetitionStatus");
+            modelBuilder.Entity<User>().Ignore(n => n.ConnectionId);
+            modelBuilder.Entity<CompetitionShooter>().Ignore(n => n.AverageOfShot);
+
+            // Navigations whose foreign key is not named after them
+            modelBuilder.Entity<Competition>().HasOne(n => n.User).WithMany(n => n.Competitions).HasForeignKey(n => n.OwnerUserId);
+            modelBuilder.Entity<EloNumberCompetition>().HasOne(n => n.User).WithMany(n => n.EloNumberCompetitions).HasForeignKey(n => n.OpponentUserId);
+            modelBuilder.Entity<Friend>().HasOne(n => n.User).WithMany(n => n.Friends).HasForeignKey(n => n.UserId);
+            modelBuilder.Entity<Friend>().HasOne(n => n.FriendUser).WithMany(n => n.FriendUsers).HasForeignKey(n => n.FriendUserId);
+        }
+
+        /// <summary>
+        /// The EF6 context setting the services switch off before each query; EF Core loads only
+        /// what is included unless lazy-loading proxies are added.
+        /// </summary>
+        public ContextConfiguration Configuration { get; }
+
+        public class ContextConfiguration
+        {
+            private readonly DbContext context;
+
+            internal ContextConfiguration(DbContext context)
+            {
+                this.context = context;
+            }
+
+            public bool LazyLoadingEnabled
+            {
+                get => context.ChangeTracker.LazyLoadingEnabled;
+                set => context.ChangeTracker.LazyLoadingEnabled = value;
+            }
         }
 
         public virtual DbSet<Competition> Competitions { get; set; }

@@ -10,6 +10,8 @@ namespace GALVATRA.CompetitionSystem.BLL.BE
     using System.Data.Entity;
     using GALVATRA.ShotAnalyzer.Core.Extensions;
 
+    // EFCache is not served; nothing names this configuration (the context is EF Core).
+#if EFCACHE
     /// <summary>
     /// Adds an in-memory EFCache query cache; it takes effect only if a context names this
     /// configuration.
@@ -33,6 +35,8 @@ namespace GALVATRA.CompetitionSystem.BLL.BE
             };
         }
     }
+
+#endif
 
     public class CustomDbConfiguration : DbConfiguration
     {

@@ -127,7 +127,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         private Task Consumer_Received(object sender, BasicDeliverEventArgs @event)
         {
             QueueMessage resultMessage = null;
-            var body = @event.Body;
+            var body = @event.Body.ToArray();
             var props = @event.BasicProperties;
             var message = Encoding.Unicode.GetString(body);
             var queueMessage = JsonConvert.DeserializeObject<QueueMessage>(message);

@@ -16,7 +16,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
 
         public static QueueMessage GetMessage(this BasicDeliverEventArgs basicDeliverEventArgs)
         {
-            var body = basicDeliverEventArgs.Body;
+            var body = basicDeliverEventArgs.Body.ToArray();
             try
             {
                 return JsonConvert.DeserializeObject<QueueMessage>(Encoding.Unicode.GetString(body));

@@ -72,7 +72,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
 
                 consumer.Received += (model, ea) =>
                 {
-                    var body = ea.Body;
+                    var body = ea.Body.ToArray();
                     var message = Encoding.Unicode.GetString(body);
 
                     logger.Log("Received a new message.  ReplyQueue: '{0}' MessageId: '{1}' Expected MessageId: '{2}'".Invariant(replyQueueName, ea.BasicProperties.CorrelationId, correlationId));

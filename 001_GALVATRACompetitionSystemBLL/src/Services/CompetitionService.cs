@@ -4,7 +4,7 @@ using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Linq;
 
 namespace GALVATRA.CompetitionSystem.BLL.Services
@@ -76,7 +76,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 var h = new History
                 {
-                    HistoryTypeId = (int)History.HistoryTypes.CompetitionCreated,
+                    HistoryTypeId = (int)BE.Enum.HistoryTypes.CreateCompetiton,
                     ObjectId = competition.Id,
                     Created = DateTimeOffset.Now.ToUniversalTime(),
                     Message = "Competition successfully created."
@@ -115,10 +115,10 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 // An individual competition that is Running or Finished can only be deleted while
                 // no other user has recorded shots in it.
-                if (competition.CompetitionTypeId == (byte)Competition.CompetitionTypes.Individual)
+                if (competition.CompetitionTypeId == (byte)BE.Enum.CompetitionType.Public)
                 {
-                    if (competition.CompetitionStatusId == (byte)Competition.CompetitionStatuses.Running ||
-                        competition.CompetitionStatusId == (byte)Competition.CompetitionStatuses.Finished)
+                    if (competition.CompetitionStatusId == (byte)BE.Enum.CompetitionStatusType.Running ||
+                        competition.CompetitionStatusId == (byte)BE.Enum.CompetitionStatusType.Finished)
                     {
                         var shooter = ctx.CompetitionShooters.Include("Shots")
                             .Any(n => n.CompetitionId == competitionId && n.UserId != userId && n.Shots.Any());
@@ -132,9 +132,9 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 // A running team competition can only be deleted while no other user is enrolled,
                 // whether or not they have shots.
-                if (competition.CompetitionTypeId == (byte)Competition.CompetitionTypes.Team)
+                if (competition.CompetitionTypeId == (byte)BE.Enum.CompetitionType.Private)
                 {
-                    if (competition.CompetitionStatusId == (byte)Competition.CompetitionStatuses.Running)
+                    if (competition.CompetitionStatusId == (byte)BE.Enum.CompetitionStatusType.Running)
                     {
                         var shooter = ctx.CompetitionShooters.Any(n => n.CompetitionId == competitionId && n.UserId != userId);
                         if (shooter)
@@ -154,7 +154,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 var u = ctx.Users.FirstOrDefault(n => n.Id == userId);
                 var history = new History
                 {
-                    HistoryTypeId = (int)History.HistoryTypes.CompetitionDeleted,
+                    HistoryTypeId = (int)BE.Enum.HistoryTypes.DeleteCompetition,
                     ObjectId = competitionId,
                     Created = DateTime.Now.ToUniversalTime(),
                     Message = "User '{0}' deleted the competition.".Invariant(u.Nickname)
@@ -199,14 +199,14 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 // A start date in the future resets the status to NotStarted.
                 if (competition.StartDate > DateTime.Now.ToUniversalTime())
                 {
-                    competition.CompetitionStatusId = (byte)Competition.CompetitionStatuses.NotStarted;
+                    competition.CompetitionStatusId = (byte)BE.Enum.CompetitionStatusType.NotStarted;
                 }
 
                 // This check runs after the start-date check, so an end date in the past sets
                 // Finished even when the start check also matched.
                 if (competition.EndDate < DateTime.Now.ToUniversalTime())
                 {
-                    competition.CompetitionStatusId = (byte)Competition.CompetitionStatuses.Finished;
+                    competition.CompetitionStatusId = (byte)BE.Enum.CompetitionStatusType.Finished;
                 }
 
                 competition.Modified = DateTime.Now.ToUniversalTime();
@@ -217,7 +217,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 var u = ctx.Users.FirstOrDefault(n => n.Id == userId);
                 var history = new History
                 {
-                    HistoryTypeId = (int)History.HistoryTypes.CompetitionModified,
+                    HistoryTypeId = (int)BE.Enum.HistoryTypes.UpdateCompetition,
                     ObjectId = competitionModel.Id,
                     Created = DateTime.Now.ToUniversalTime(),
                     Message = "User '{0}' modified the competition.".Invariant(u.Nickname)
@@ -245,7 +245,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 // The ids are collected first and each competition is then handled in its own
                 // context. A failure on one competition then leaves the others already saved.
-                competitionIds = ctx.Competitions.Where(n => n.CompetitionStatusId == (int)Competition.CompetitionStatuses.NotStarted && n.StartDate <= currentDate)
+                competitionIds = ctx.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.NotStarted && n.StartDate <= currentDate)
                     .Select(n => n.Id)
                     .ToList();
 
@@ -270,17 +270,17 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                     // The status is checked again because it may have changed between collecting
                     // the ids and loading the competition.
-                    if (competition.CompetitionStatusId == (int)Competition.CompetitionStatuses.NotStarted)
+                    if (competition.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.NotStarted)
                     {
-                        competition.CompetitionStatusId = (int)Competition.CompetitionStatuses.Running;
+                        competition.CompetitionStatusId = (int)BE.Enum.CompetitionStatusType.Running;
                     }
 
                     var history = new History
                     {
-                        HistoryTypeId = (int)History.HistoryTypes.CompetitionStatusChanged,
+                        HistoryTypeId = (int)BE.Enum.HistoryTypes.CompetitionStatusChanged,
                         ObjectId = competitionId,
                         Created = currentDate,
-                        Message = "Status changed from '{0}' to '{1}'.".Invariant(Competition.CompetitionStatuses.NotStarted, Competition.CompetitionStatuses.Running)
+                        Message = "Status changed from '{0}' to '{1}'.".Invariant(BE.Enum.CompetitionStatusType.NotStarted, BE.Enum.CompetitionStatusType.Running)
                     };
 
                     ctx.Histories.Add(history);
@@ -304,7 +304,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 // The ids are collected first and each competition is then updated in its own
                 // short-lived context, the same way as the start job.
-                competitionIds = ctx.Competitions.Where(n => n.CompetitionStatusId == (int)Competition.CompetitionStatuses.Running && n.EndDate <= currentDate)
+                competitionIds = ctx.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Running && n.EndDate <= currentDate)
                     .Select(n => n.Id)
                     .ToList();
 
@@ -329,17 +329,17 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                     // The status is checked again in case another process changed it after the ids
                     // were read.
-                    if (competition.CompetitionStatusId == (int)Competition.CompetitionStatuses.Running)
+                    if (competition.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Running)
                     {
-                        competition.CompetitionStatusId = (int)Competition.CompetitionStatuses.Finished;
+                        competition.CompetitionStatusId = (int)BE.Enum.CompetitionStatusType.Finished;
                     }
 
                     var history = new History
                     {
-                        HistoryTypeId = (int)History.HistoryTypes.CompetitionStatusChanged,
+                        HistoryTypeId = (int)BE.Enum.HistoryTypes.CompetitionStatusChanged,
                         ObjectId = competitionId,
                         Created = currentDate,
-                        Message = "Status changed from '{0}' to '{1}'.".Invariant(Competition.CompetitionStatuses.Running, Competition.CompetitionStatuses.Finished)
+                        Message = "Status changed from '{0}' to '{1}'.".Invariant(BE.Enum.CompetitionStatusType.Running, BE.Enum.CompetitionStatusType.Finished)
                     };
 
                     ctx.Histories.Add(history);
@@ -382,9 +382,9 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 // Anyone may see individual competitions, while team competitions appear only to
                 // their owner, and in both cases only while Running. A filter value of -1, or an
                 // empty name, turns that filter off.
-                var competitionCount = ctx.Competitions.Count(n => ((n.CompetitionTypeId == (int)Competition.CompetitionTypes.Individual
-                        || (n.CompetitionTypeId == (int)Competition.CompetitionTypes.Team && n.OwnerUserId == userId))
-                    && n.CompetitionStatusId == (int)Competition.CompetitionStatuses.Running
+                var competitionCount = ctx.Competitions.Count(n => ((n.CompetitionTypeId == (int)BE.Enum.CompetitionType.Public
+                        || (n.CompetitionTypeId == (int)BE.Enum.CompetitionType.Private && n.OwnerUserId == userId))
+                    && n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Running
                     && !n.IsDeleted)
 
                     && (filter.Status == -1 ? true : n.CompetitionStatusId == (byte)filter.Status)
@@ -396,9 +396,9 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 var competitions = ctx.Competitions.Include("CompetitionShooters")
                     .Include("Country")
                     .Include("CompetitionStatus")
-                    .Where(n => ((n.CompetitionTypeId == (int)Competition.CompetitionTypes.Individual
-                        || (n.CompetitionTypeId == (int)Competition.CompetitionTypes.Team && n.OwnerUserId == userId))
-                    && n.CompetitionStatusId == (int)Competition.CompetitionStatuses.Running
+                    .Where(n => ((n.CompetitionTypeId == (int)BE.Enum.CompetitionType.Public
+                        || (n.CompetitionTypeId == (int)BE.Enum.CompetitionType.Private && n.OwnerUserId == userId))
+                    && n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Running
                     && !n.IsDeleted)
 
                     && (filter.Status == -1 ? true : n.CompetitionStatusId == (byte)filter.Status)
@@ -459,7 +459,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 ctx.Configuration.LazyLoadingEnabled = false;
 
                 var competitionCount = ctx.Competitions.Count(n => !n.IsDeleted
-                    && n.CompetitionStatusId == (int)Competition.CompetitionStatuses.Finished
+                    && n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Finished
 
                     && (filter.Status == -1 ? true : n.CompetitionStatusId == (byte)filter.Status)
                     && (filter.Discipline == -1 ? true : n.Discipline == (byte)filter.Discipline)
@@ -469,7 +469,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                     .Include("Country")
                     .Include("CompetitionStatus")
                     .Where(n => !n.IsDeleted
-                        && n.CompetitionStatusId == (int)Competition.CompetitionStatuses.Finished
+                        && n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Finished
 
                         && (filter.Status == -1 ? true : n.CompetitionStatusId == (byte)filter.Status)
                         && (filter.Discipline == -1 ? true : n.Discipline == (byte)filter.Discipline)

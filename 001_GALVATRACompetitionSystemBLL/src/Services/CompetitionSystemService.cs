@@ -3,7 +3,6 @@ using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
 using GALVATRA.CompetitionSystem.BLL.Util;
 using GALVATRA.ShotAnalyzer.BE;
-using GALVATRA.ShotAnalyzer.BLL.Services;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
             using (var db = new CompetitionSystemContext())
             {
                 db.BeginReadUncommited();
-                var result = db.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatus.Closed && n.EloCalculationFinished == false);
+                var result = db.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Finished && n.EloCalculationFinished == false);
                 db.EndReadUncommited();
 
                 // Each competition is recalculated in its own context; one that is no longer
@@ -30,7 +30,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
             {
                 db.BeginReadUncommited();
                 var competition = db.Competitions.FirstOrDefault(n => n.Id == competitionId);
-                if (competition == null || competition.CompetitionStatusId != (int)BE.Enum.CompetitionStatus.Closed)
+                if (competition == null || competition.CompetitionStatusId != (int)BE.Enum.CompetitionStatusType.Finished)
                 {
                     return false;
                 }
@@ -145,7 +145,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                                 CompetitionId = competitionId,
                                 OpponentUserId = eloNumberCollection[j].UserId,
                                 OldEloNumber = eloNumberCollection[cnt].Number,
-                                NewEloNumber = (int)Math.Round(newEloNumberA, 0),
+                                NewEloNumber = newEloNumberA,
                                 Created = DateTime.Now.ToUniversalTime(),
                                 IsDeleted = false
                             };

@@ -3,6 +3,7 @@ using GALVATRA.CompetitionSystem.BLL.BE.Enum;
 using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using MsgReader.Outlook;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -154,7 +155,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                     switch (templateId)
                     {
-                        case BE.Enum.EmailTemplate.PasswordForgotten:
+                        case BE.Enum.EmailTemplate.PasswordResetCode:
                             fillValues.Add("PasswordCode", user.PasswordCode);
                             break;
                         default:
@@ -226,7 +227,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                         }
 
                         // File name is user, template and UTC time to milliseconds, e.g.
-                        // 42_PasswordForgotten_2020-01-31_13-05-07-123.eml.
+                        // 42_PasswordResetCode_2020-01-31_13-05-07-123.eml.
                         var fileName = Path.Combine(archivePath, "{0}_{1}_{2}.eml".Invariant(currentUserId, templateId.ToString(), DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd_HH-mm-ss-fff", CultureInfo.InvariantCulture)));
 
                         mailMessage.SaveMailMessage(fileName);
@@ -248,7 +249,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
         private MailMessage CreateEmail(BE.Enum.EmailTemplate templateId, string language, Dictionary<string, string> fillValues)
         {
             var templateFolder = ConfigurationManager.AppSettings["EmailTemplatePath"];
-            // Template files are named <template>_<language>.msg, e.g. PasswordForgotten_GER.msg.
+            // Template files are named <template>_<language>.msg, e.g. PasswordResetCode_GER.msg.
             var templateFileName = templateId.ToString() + "_" + language;
             templateFileName = Path.Combine(templateFolder, templateFileName + ".msg");
 

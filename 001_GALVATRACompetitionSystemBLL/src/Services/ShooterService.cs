@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Text;
 
 namespace GALVATRA.CompetitionSystem.BLL.Services
@@ -48,7 +48,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 context.Configuration.LazyLoadingEnabled = false;
                 // Only the shooter row is loaded here; no navigation properties are included.
                 CompetitionShooter shooter = context.CompetitionShooters.FirstOrDefault(n => n.CompetitionId == competitionId && n.UserId == userId);
-                context.BeginReadUncommited();
+                context.EndReadUncommited(false);
 
 
 
@@ -125,7 +125,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 var history = new History()
                 {
-                    HistoryTypeId = (int)HistoryTypes.JoinCompetition,
+                    HistoryTypeId = (int)BE.Enum.HistoryTypes.AddShooterToCompetition,
                     ObjectId = competitionId,
                     Created = DateTime.Now.ToUniversalTime(),
                     Message = "User '{0}' joins the competition.".Invariant(user.Nickname)
@@ -186,7 +186,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                 var history = new History()
                 {
-                    HistoryTypeId = (int)HistoryTypes.LeftCompetition,
+                    HistoryTypeId = (int)BE.Enum.HistoryTypes.RemoveShooterFromCompetition,
                     ObjectId = competitionId,
                     Created = DateTime.Now.ToUniversalTime(),
                     Message = "User '{0}' left the competition.".Invariant(user.Nickname)
@@ -203,7 +203,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
             {
                 // Only shooters of a started competition are found, so a competition that has not
                 // started or has ended is reported the same way as a missing membership.
-                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)CompetitionStatuses.Started);
+                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)BE.Enum.CompetitionStatusType.Running);
 
                 if (shooter == null)
                 {
@@ -378,7 +378,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
             using (CompetitionSystemContext context = new CompetitionSystemContext())
             {
-                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)CompetitionStatuses.Started);
+                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)BE.Enum.CompetitionStatusType.Running);
 
                 if (shooter == null)
                 {
@@ -515,7 +515,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
         {
             using (CompetitionSystemContext context = new CompetitionSystemContext())
             {
-                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)CompetitionStatuses.Started);
+                var shooter = context.CompetitionShooters.Include("Competition").FirstOrDefault(n => n.UserId == userId && n.CompetitionId == competitionId && n.Competition.CompetitionStatusId == (long)BE.Enum.CompetitionStatusType.Running);
 
                 if (shooter == null)
                 {

@@ -4,7 +4,7 @@ using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.Linq;
 
 namespace GALVATRA.CompetitionSystem.BLL.Services

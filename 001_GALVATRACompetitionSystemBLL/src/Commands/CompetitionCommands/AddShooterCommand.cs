@@ -1,6 +1,4 @@
-using GALVATRA.CompetitionSystem.BLL.BE.Extensions;
 using GALVATRA.CompetitionSystem.BLL.BE.Messages;
-using GALVATRA.CompetitionSystem.BLL.BE.Shooting.ProcessMessages;
 using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
 using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;

@@ -1,6 +1,5 @@
 using GALVATRA.CompetitionSystem.BLL.BE.Messages;
 using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
-using GALVATRA.CompetitionSystem.BLL.Enums;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using System;
 

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GALVATRA.CompetitionSystem.BLL.Commands;
-using EFCache;
 
 namespace GALVATRA.CompetitionSystem.BLL.Commands.UserCommands
 {
@@ -21,7 +20,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Commands.UserCommands
             using (var context = new CompetitionSystemContext())
             {
                 context.Configuration.LazyLoadingEnabled = false;
-                var results = context.Countries.Cached().Select(Convert).ToList();
+                var results = context.Countries.Select(Convert).ToList();
                 if (results == null) throw new Exception("Couldn't find any countries in the database.");
 
                 var specialCountryIsoCodes = new List<string>() {"AUT", "CHE", "DEU", "ITA", "USA"};
