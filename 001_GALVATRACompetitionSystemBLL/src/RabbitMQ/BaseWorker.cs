@@ -21,6 +21,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         internal ILog loggerQueueMessage;
 
         private readonly Guid workerId;
+        private IConnection connection;
         private IModel channel;
         private AsyncEventingBasicConsumer consumer;
 
@@ -47,6 +48,8 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         {
             cancellationTokenSource.Cancel();
             channel?.Close();
+            // the worker's own connection: left open, it keeps the process alive
+            connection?.Close();
 
             LogInfo("Worker stopped.");
         }
@@ -97,7 +100,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         {
             try
             {
-                var connection = QueueInfrastructureAsync.Instance.GetNewConnection();
+                connection = QueueInfrastructureAsync.Instance.GetNewConnection();
 
                 if (connection == null)
                 {

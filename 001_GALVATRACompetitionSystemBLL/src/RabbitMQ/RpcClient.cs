@@ -19,6 +19,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         private readonly ConcurrentQueue<string> respQueue = new ConcurrentQueue<string>();
         private readonly string queueName;
 
+        private IConnection connection;
         private IModel channel;
 
         private string replyQueueName;
@@ -57,7 +58,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
 
             try
             {
-                var connection = QueueInfrastructure.Instance.GetNewConnection();
+                connection = QueueInfrastructure.Instance.GetNewConnection();
                 channel = connection.CreateModel();
                 replyQueueName = channel.QueueDeclare().QueueName;
                 consumer = new EventingBasicConsumer(channel);
@@ -167,6 +168,9 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
                     logger.Log("Delete queue '{0}'.".Invariant(replyQueueName));
                     channel.QueueDeleteNoWait(replyQueueName, false, false);
                 }
+
+                // Each call opens its own connection; left open, they pile up and keep the process alive.
+                connection?.Close();
             }
         }
     }

@@ -210,7 +210,8 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                             client.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["SmtpUser"], ConfigurationManager.AppSettings["SmtpPw"]);
                             client.Host = ConfigurationManager.AppSettings["SmtpHost"];
                             client.Port = int.Parse(ConfigurationManager.AppSettings["SmtpPort"], CultureInfo.InvariantCulture);
-                            client.EnableSsl = true;
+                            // "SmtpEnableSsl" false for a server without TLS; TLS when it is not set
+                            client.EnableSsl = ConfigurationManager.AppSettings["SmtpEnableSsl"] != "false";
                             
                             client.Send(mailMessage);
 
