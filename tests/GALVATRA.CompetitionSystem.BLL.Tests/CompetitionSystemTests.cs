@@ -175,6 +175,11 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
 
             Assert.True(Result<bool>(Call(CompetitionMessageDistributorWorker.QUEUENAME, "RemoveShooter", ("CompetitionId", competition.Id), ("UserId", user.Id))));
             Assert.Equal(2, GetUser(user).CountOfCredits);
+
+            // a credit taken for a join that did not happen is given back
+            Assert.True(Result<bool>(Call(UserMessageDistributorWorker.QUEUENAME, "ReduceCredit", ("UserId", user.Id))));
+            Assert.True(Result<bool>(Call(UserMessageDistributorWorker.QUEUENAME, "GetBackCredit", ("UserId", user.Id), ("CompetitionId", competition.Id))));
+            Assert.Equal(2, GetUser(user).CountOfCredits);
             Assert.Empty(Result<List<CompetitionShooterModel>>(Call(CompetitionMessageDistributorWorker.QUEUENAME, "GetShootersOfCompetition", ("CompetitionId", competition.Id))));
         }
 

@@ -112,10 +112,10 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                         var csA = competitionShooters.FirstOrDefault(n => n.UserId == eloNumberCollection[cnt].UserId);
                         var csB = competitionShooters.FirstOrDefault(n => n.UserId == eloNumberCollection[j].UserId);
 
-                        // A scores 1 only when its placement value is larger than B's, and 0.5 on
-                        // a tie, so a higher placement number counts as the better result here.
-                        var s1 = csA.Placement > csB.Placement ? 1 : (csA.Placement == csB.Placement ? 0.5 : 0);
-                        var s2 = csB.Placement > csA.Placement ? 1 : (csB.Placement == csA.Placement ? 0.5 : 0);
+                        // A scores 1 only when it is placed before B (CalculateRank gives the best
+                        // placement 1), and 0.5 on a tie.
+                        var s1 = csA.Placement < csB.Placement ? 1 : (csA.Placement == csB.Placement ? 0.5 : 0);
+                        var s2 = csB.Placement < csA.Placement ? 1 : (csB.Placement == csA.Placement ? 0.5 : 0);
 
                         // With K = 10, A at 100 beating B at 100 gives 100 + 10 * (1 - 0.5) = 105.
                         var newEloNumberA = (int)Math.Round(numberA + eloNumberPoints * (s1 - percentage), 0);

@@ -37,9 +37,9 @@ namespace GALVATRA.CompetitionSystem.BLL.Commands.UserCommands
                 return CreateSuccessBooleanMessageObject(false);
             }
 
-            bool success = this.UserService.ReduceCredit(userId);
+            this.UserService.UnuseCredit(userId);
 
-            return CreateSuccessBooleanMessageObject(success);
+            return CreateSuccessBooleanMessageObject(true);
         }
     }
 }
