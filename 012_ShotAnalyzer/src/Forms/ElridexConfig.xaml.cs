@@ -294,7 +294,7 @@ namespace ShotAnalyzer.Forms
             }
             // The outer ring radius of the current target type divided by 20 and rounded to two
             // decimals; it becomes the scale reference for the canvas.
-            double widthRadius = Math.Round(Calc.getMaxRadius(1, ProviderFactory.Instance.TargetProvider.ActualTargetType) / 20d, 2);
+            double widthRadius = Math.Round(ProviderFactory.Instance.CalcProvider.getMaxRadius(1, ProviderFactory.Instance.TargetProvider.ActualTargetType) / 20d, 2);
             
             double centerX = width / 2d;
             double centerY = height / 2d;

@@ -159,8 +159,8 @@ namespace ShotAnalyzer.Forms
         private void NewGame_Click(object sender, RoutedEventArgs e)
         {
             LanguageProvider lp = ProviderFactory.Instance.LanguageProvider;
-            ProviderFactory.Instance.TennisGameProvider.ActualConfig.MinValue = Calc.ConvertToDouble(MinValue.Content.ToString());
-            ProviderFactory.Instance.TennisGameProvider.ActualConfig.PCDelay = Calc.ConvertToDouble(ComputerDelayValue.Content.ToString());
+            ProviderFactory.Instance.TennisGameProvider.ActualConfig.MinValue = ProviderFactory.Instance.CalcProvider.ConvertToDouble(MinValue.Content.ToString());
+            ProviderFactory.Instance.TennisGameProvider.ActualConfig.PCDelay = ProviderFactory.Instance.CalcProvider.ConvertToDouble(ComputerDelayValue.Content.ToString());
             ProviderFactory.Instance.TennisGameProvider.ActualConfig.Games = int.Parse(GamesValue.Content.ToString());
 
             // The strength buttons share one group, so at most one of these branches runs. If none
