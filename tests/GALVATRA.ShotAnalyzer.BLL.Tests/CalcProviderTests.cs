@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Drawing;
 using System.Linq;
+using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Enums;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using Xunit;
@@ -99,6 +102,57 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal(10, values.Count);
             Assert.Equal(1000, values.Sum(n => (int)System.Math.Round(n * 10)));
             Assert.True(values.Max() <= 10.9);
+        }
+
+        // A recorded trace and the target system's hit merged by the shot source, as a recording
+        // ends: the trace is cut at its gaps, the approach runs straight down (270 degrees), the aim
+        // holds a 2 x 2 mm square in the second before the shot and a 1 x 1 mm square 0.3 to 1 s
+        // after it; the hit 1 mm right of the trace's shot moves the areas by 1 mm, its Teiler is
+        // 1.5 mm = 150.
+        [Fact]
+        public void RecordedShotGetsItsMeasureValues()
+        {
+            var logger = new LoggerProvider();
+            var configuration = new ConfigurationProvider(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg"));
+            var targetProvider = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var shotSource = new ShotSourceProvider(logger, configuration, new SensorProvider(logger, configuration),
+                new CalcProvider(logger, configuration, targetProvider), new WebCamProvider(logger, configuration), targetProvider,
+                new ShooterProvider(logger, configuration));
+
+            var t0 = new DateTime(2024, 1, 1, 12, 0, 0);
+            var square = new[] { new[] { -1.0, -1 }, new[] { 1.0, -1 }, new[] { 1.0, 1 }, new[] { -1.0, 1 } };
+            var trace = new List<ElementTrace> { new ElementTrace(t0.AddSeconds(-3), 9, 9, Color.White, false, ShotValue.NoHit) };
+            for (int ms = -1500; ms <= 1200; ms += 20)
+            {
+                double x = 0, y = (ms + 1000) / 100.0, result = ShotValue.NoHit;
+                if (ms >= -1000 && ms < 0)
+                {
+                    x = square[(ms / 20) & 3][0];
+                    y = square[(ms / 20) & 3][1];
+                }
+                else if (ms == 0)
+                {
+                    x = 0.5;
+                    y = 0;
+                    result = 9.9;
+                }
+                else if (ms > 0)
+                {
+                    x = 0.5 + square[(ms / 20) & 3][0] / 2;
+                    y = square[(ms / 20) & 3][1] / 2;
+                }
+                trace.Add(new ElementTrace(t0.AddMilliseconds(ms), x, y, Color.White, false, result));
+            }
+            shotSource.Step1Completed(trace);
+            shotSource.Step2Completed(new AnlagenShot { X = 1.5, Y = 0, Result = 9.9, Time = t0 }, "");
+
+            var shot = shotSource.Shots[1].Single(n => n.Result != ShotValue.NoHit);
+            Assert.Equal(t0.AddMilliseconds(-1500), shotSource.Shots[1][0].Time);
+            Assert.Equal(270, shot.Phase1Winkel, 6);
+            Assert.Equal(4, shot.Phase2Halteflaeche, 6);
+            Assert.Equal(1, shot.Phase2HalteflaecheMiddlePoint.x, 6);
+            Assert.Equal(1, shot.Phase3Halteflaeche, 6);
+            Assert.Equal(150, shot.Phase2Teiler, 6);
         }
     }
 }
