@@ -2,6 +2,7 @@ using GALVATRA.ShotAnalyzer.BE.Extension;
 using GALVATRA.ShotAnalyzer.BE.Enums.Elridex;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using System;
+using System.Xml.Serialization;
 
 namespace GALVATRA.ShotAnalyzer.BE
 {
@@ -12,6 +13,7 @@ namespace GALVATRA.ShotAnalyzer.BE
         public String HardwareVersion { get; set; }
         public String FirmwareVersion { get; set; }
         public String SerialNumber { get; set; }
+        [XmlIgnore] // a device saved in ElridexExpert.cfg: XmlSerializer takes no enum without members
         public ElridexWifiDeviceMode DeviceMode { get; set; }
         public String IpAddress { get; set; }
         public Int32 Port { get; set; }

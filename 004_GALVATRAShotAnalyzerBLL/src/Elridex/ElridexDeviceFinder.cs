@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Management;
 using System.Net;
@@ -19,6 +20,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
         private readonly DiscoveryAnswerConverter converter;
         private static int pid = 0x2017;
         private static int vid = 0x1224;
+        // Where the find command goes: the broadcast address, or the app setting
+        // "ElridexDiscoveryAddress" (a run on this machine points it at 127.0.0.1).
+        private static readonly IPAddress discoveryAddress = IPAddress.Parse(ConfigurationManager.AppSettings["ElridexDiscoveryAddress"] ?? IPAddress.Broadcast.ToString());
         private bool stopReceiving;
 
         private static object lockObj = new object();
@@ -40,9 +44,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
         public void Search()
         {
             var findBytes = System.Text.Encoding.UTF8.GetBytes(FIND_COMMAND);
-            var broadcastEndpoint = new IPEndPoint(IPAddress.Broadcast, PORT);
+            var broadcastEndpoint = new IPEndPoint(discoveryAddress, PORT);
 
-            var addresses = GetAddressesFromMultipleInterfaces();
+            // A search on the loopback address is sent from the loopback address alone.
+            var addresses = IPAddress.IsLoopback(discoveryAddress) ? new[] { discoveryAddress.ToString() } : GetAddressesFromMultipleInterfaces();
             foreach (var s in addresses)
             {
                 UdpClient client = null;

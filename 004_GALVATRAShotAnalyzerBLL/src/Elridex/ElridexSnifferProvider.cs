@@ -4,10 +4,12 @@ using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using GALVATRA.ShotAnalyzer.BLL.Elridex.Converter;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
+using PacketDotNet;
 using SharpPcap;
-using SharpPcap.Npcap;
+using SharpPcap.LibPcap;
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Elridex
@@ -34,7 +36,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
         public event CalibrationDataReceived OnCalibrationDataReceived;
         public event EventCommandAnswerReceived OnCommandAnswerReceived;
 
-        private NpcapDevice mDevice = null;
+        protected LibPcapLiveDevice mDevice = null;
         private CaptureDeviceList mDevices;
 
         public ElridexSnifferProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider) : base(loggerProvider, configurationProvider)
@@ -70,6 +72,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                     return -1;
                 }
 
+                // A device on this machine's loopback (127.0.0.1: the stand-in that a run here
+                // talks to) is captured on the loopback adapter, which has no broadcast address.
+                var isLoopback = IPAddress.IsLoopback(IPAddress.Parse(this.elridexDevice.IpAddress));
+
                 //Example 192.168.64
                 var elridexDeviceNetworkWithoutDot = this.elridexDevice.IpAddress.Substring(0, this.elridexDevice.IpAddress.LastIndexOf("."));
 
@@ -78,6 +84,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                 networkInterfaces = networkInterfaces
                     .Where(o =>
                     {
+                        if (isLoopback)
+                        {
+                            return o.NetworkInterfaceType == NetworkInterfaceType.Loopback;
+                        }
                         return o.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up &&
                                o.NetworkInterfaceType != NetworkInterfaceType.Tunnel &&
                                o.NetworkInterfaceType != NetworkInterfaceType.Loopback;
@@ -104,7 +114,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                         this.LoggerProvider.Log("ElridexSniffer: Id: {0} Name: {1}".Invariant(oNetworkInterface.Id, oNetworkInterface.Name));
                     }
 
-                    foreach (NpcapDevice device in mDevices.AsQueryable().Cast<NpcapDevice>())
+                    foreach (LibPcapLiveDevice device in mDevices.AsQueryable().Cast<LibPcapLiveDevice>())
                     {
 
                         string name = device.Name;
@@ -141,14 +151,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                 // Windows, so this ties the capture device to an interface that is up and is not a
                 // tunnel or loopback. Only addresses that also have a broadcast address are taken
                 // into account.
-                mDevice = mDevices.AsQueryable().Cast<NpcapDevice>().FirstOrDefault(
+                mDevice = mDevices.AsQueryable().Cast<LibPcapLiveDevice>().FirstOrDefault(
                             n => networkInterfaces.Any(w => n.Name.Contains(w.Id))
 
                             && n.Addresses != null && n.Addresses.Count > 0 &&
                             n.Addresses.Any(
                             m => m.Addr != null && m.Addr.ipAddress != null &&
                             m.Addr.ipAddress.ToString().StartsWith(mainIpAddress) &&
-                            m.Broadaddr != null && m.Broadaddr.ipAddress != null)
+                            (isLoopback || m.Broadaddr != null && m.Broadaddr.ipAddress != null))
                             );
 
 
@@ -169,7 +179,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                 // packet arrives without it.
                 mDevice.OnPacketArrival +=
                     new PacketArrivalEventHandler(Device_OnPacketArrival);
-                mDevice.Open(DeviceMode.Normal);
+                mDevice.Open(DeviceModes.None);
 
                 if (this.ConfigurationProvider.ActualConfig.Debug)
                 {
@@ -220,30 +230,44 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
             return "(tcp and port 5001 and dst host " + sourceIp + " or src host " + sourceIp + ")";
         }
 
-        private void Device_OnPacketArrival(object sender, CaptureEventArgs e)
+        private void Device_OnPacketArrival(object sender, PacketCapture e)
         {
             try
             {
+                var rawCapture = e.GetPacket();
 
-                DateTime now = DateTime.Now;
-
-                // 54 bytes is the Ethernet (14), IPv4 (20) and TCP (20) headers without options,
-                // so a frame of exactly that length carries no payload, such as a bare
-                // acknowledgement.
-                if (e.Packet.Data.Length == 54)
+                // PacketDotNet reads the link layer the adapter has (Ethernet on Npcap and on
+                // Linux's lo) and the TCP header with its options (Linux sends timestamps), so
+                // the payload is found without a fixed 54-byte offset. A segment without payload,
+                // such as a bare acknowledgement, carries no ElridexWifiPackage.
+                var tcpPacket = Packet.ParsePacket(rawCapture.LinkLayerType, rawCapture.Data).Extract<TcpPacket>();
+                if (tcpPacket == null || tcpPacket.PayloadData == null || tcpPacket.PayloadData.Length == 0)
                 {
                     return;
                 }
 
+                // A packet whose source is not the device was sent to it.
+                var toDevice = ((IPPacket)tcpPacket.ParentPacket).SourceAddress.ToString() != elridexDevice.IpAddress;
+                this.ProcessPackage(tcpPacket.PayloadData, toDevice, rawCapture.Timeval.Date.ToLocalTime());
+            }
+            catch (Exception ex)
+            {
+                var e2 = ex.Message;
+            }
+        }
 
-                // Remove header so that we have just the ElridexWifiPackage (incl. ElridexWifiResponseHeader)
-                byte[] bHeader = new byte[e.Packet.Data.Length - 54];
-                System.Array.Copy(e.Packet.Data, 54, bHeader, 0, bHeader.Length);
-
+        /// <summary>
+        /// Decodes one ElridexWifiPackage (incl. ElridexWifiResponseHeader), or a request sent to
+        /// the device, and raises its event.
+        /// </summary>
+        protected void ProcessPackage(byte[] bHeader, bool toDevice, DateTime receiveTime)
+        {
+            try
+            {
                 var headerConverter = new ResponseHeaderConverter();
 
                 //Packet sent to the Elridex Device...
-                if (e.Packet.Data[26].ToString() + "." + e.Packet.Data[27].ToString() + "." + e.Packet.Data[28].ToString() + "." + e.Packet.Data[29].ToString() != elridexDevice.IpAddress)
+                if (toDevice)
                 {
                     ElridexWifiRequestHeader requestHeader;
                     var commandConverter = new ElridexWifiCommandConverter();
@@ -256,7 +280,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                         // share the same array, which holds the whole payload.
                         var command = new ElridexWifiCommandAnswer
                         {
-                            ReceiveTime = e.Packet.Timeval.Date.ToLocalTime(),
+                            ReceiveTime = receiveTime,
                             CommandId = bHeader[1],
                             Data = bHeader,
                             RawCommand = bHeader,
@@ -289,7 +313,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 
                                 if (eventData != null)
                                 {
-                                    eventData.ReceiveTime = e.Packet.Timeval.Date.ToLocalTime();
+                                    eventData.ReceiveTime = receiveTime;
                                     if (answerHeader.CommandId == (byte)ElridexWifiEventPackageTypes.InDownEvent)
                                     {
                                         // An in/down event is raised only for bodies of 12 or 14
@@ -341,7 +365,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 
                                     if (simMode.PackageId != ElridexWifiRealTimeDataPackageTypes.NoDataPackage)
                                     {
-                                        simMode.ReceiveTime = e.Packet.Timeval.Date.ToLocalTime();
+                                        simMode.ReceiveTime = receiveTime;
                                         if (simMode != null)
                                         {
                                             if (simMode.PackageId == ElridexWifiRealTimeDataPackageTypes.CalibrationInProcess)
@@ -360,7 +384,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                                     {
                                         var convRealtimeNoData = new RealTimeNoDataConverter();
                                         var dataNoData = convRealtimeNoData.ConvertBytes<ElridexWifiRealTimeNoData>(b);
-                                        dataNoData.ReceiveTime = e.Packet.Timeval.Date.ToLocalTime();
+                                        dataNoData.ReceiveTime = receiveTime;
 
 
                                         if (dataNoData != null)
@@ -387,7 +411,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 
                                     var command = new ElridexWifiCommandAnswer
                                     {
-                                        ReceiveTime = e.Packet.Timeval.Date.ToLocalTime(),
+                                        ReceiveTime = receiveTime,
                                         CommandId = answerHeader.CommandId,
                                         Data = b,
                                         PackageIndex = answerHeader.PackageIndex,
