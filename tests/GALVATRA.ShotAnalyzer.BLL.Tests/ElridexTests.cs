@@ -222,7 +222,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal(7, realtime.Index);
             Assert.Equal(52f, realtime.XRotated);
             Assert.Equal(3.9, realtime.Voltage);
-            Assert.Equal(DateTime.Today, realtime.ReceiveTime.Date);
+            Assert.InRange((DateTime.Now - realtime.ReceiveTime).TotalSeconds, 0, 60);
             Assert.Equal(ElridexWifiEventPackageTypes.InDownEvent, eventData.PackageId);
             Assert.Equal(125, eventData.PowerOffTimer);
         }
