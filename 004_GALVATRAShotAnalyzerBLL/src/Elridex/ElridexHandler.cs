@@ -15,7 +15,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
             StartInterval = 2,
             StopInterval = 3,
             StopAiming = 4,
-            StopSession = 5
+            StopSession = 5,
+            // Namen, unter denen das Hauptfenster Start und Ende des Zielens liest
+            Reasonpoint = StartAiming,
+            Reasonstop = StopAiming
         }
 
         /// <summary>
