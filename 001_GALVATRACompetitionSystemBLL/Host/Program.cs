@@ -23,11 +23,20 @@ namespace GALVATRA.CompetitionSystem.Host
             // The <log4net> section of this program's config
             log4net.Config.XmlConfigurator.Configure();
 
-            // The 004 types the workers resolve, registered as Bootstrap.Configure does
+            // The 004 types the commands resolve (RpcClient: LoggerProvider, AddFile: SaveShotProvider
+            // and CalcProvider) with those they take, registered as Bootstrap.Configure does
+            // (Bootstrap.cs is not in 004's build yet)
             var builder = new ContainerBuilder();
+            builder.RegisterType<CalcProvider>().SingleInstance();
+            builder.RegisterType<ConfigurationProvider>().SingleInstance();
+            builder.RegisterType<DiaryProvider>().SingleInstance();
             builder.RegisterType<LoggerProvider>().SingleInstance();
             builder.RegisterType<SaveShotProvider>().SingleInstance();
-            builder.RegisterType<CalcProvider>().SingleInstance();
+            builder.RegisterType<SensorProvider>().SingleInstance();
+            builder.RegisterType<ShotSourceProvider>().SingleInstance();
+            builder.RegisterType<ShooterProvider>().SingleInstance();
+            builder.RegisterType<TargetProvider>().SingleInstance();
+            builder.RegisterType<WebCamProvider>().SingleInstance();
             DependencyInjection.Container = builder.Build();
 
             BaseWorker[] workers =

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,6 +15,8 @@ using GALVATRA.CompetitionSystem.BLL.BE.Messages;
 using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
 using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE.Enums;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using GALVATRA.ShotAnalyzer.Core.Extensions;
 using netDumbster.smtp;
@@ -35,7 +38,6 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
         {
             var builder = new ContainerBuilder();
             builder.RegisterType<LoggerProvider>().SingleInstance();
-            builder.RegisterType<SaveShotProvider>().SingleInstance();
             DependencyInjection.Container = builder.Build();
 
             if (Answers(3000))
@@ -251,9 +253,57 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
         }
 
         [Fact]
+        public void UploadedShotFileReplacesTheShots()
+        {
+            var user = CreateUser();
+            var competition = CreateCompetition(user, 10);
+            var shooter = Join(competition, user, false);
+            Assert.True(Result<bool>(Call(ShooterMessageDistributorWorker.QUEUENAME, "AddShot", ("UserId", user.Id), ("CompetitionId", competition.Id), ("Shot", new ShotModel { Result = 5, Timestamp = DateTimeOffset.UtcNow }))));
+
+            // the program's shot file, with a sighter traced up to the shot and two match shots
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var logger = new LoggerProvider();
+                var config = new ConfigurationProvider(Path.Combine(dir, "ShotAnalyzer.cfg"));
+                var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+                var saver = new SaveShotProvider(logger, config, target, new DiaryProvider(logger, config), null, new CalcProvider(logger, config, target));
+                var t0 = DateTime.Now;
+                var shots = new Dictionary<int, List<ElementTrace>>
+                {
+                    { 1, new List<ElementTrace> { new ElementTrace(t0, 3, 4, Color.Blue, true, -1), new ElementTrace(t0.AddMilliseconds(40), 2, 2, Color.Blue, true, -1), new ElementTrace(t0.AddMilliseconds(80), 1, 1, Color.Blue, true, 9.8) { IsShot = true } } },
+                    { 2, new List<ElementTrace> { new ElementTrace(t0.AddSeconds(30), 0.5, 0, Color.Blue, true, 10.2) { IsShot = true, IsMatch = true } } },
+                    { 3, new List<ElementTrace> { new ElementTrace(t0.AddSeconds(60), -1, 1.5, Color.Blue, true, 9.1) { IsShot = true, IsMatch = true } } }
+                };
+                saver.TargetTyp = Target.Luftgewehr10m;
+                string file = Path.Combine(dir, user.Nickname + ".dps");
+                saver.Save(file, shots, new Shooter { Vorname = user.Nickname }, false, new List<SerieDiaryData>(), new AnalyseData(), config.ActualConfig.Diary);
+
+                Assert.True(Result<bool>(Call(ShooterMessageDistributorWorker.QUEUENAME, "AddFile", ("UserId", user.Id), ("CompetitionId", competition.Id),
+                    ("FileName", Path.GetFileName(file)), ("FileContent", Convert.ToBase64String(File.ReadAllBytes(file))), ("FileHashValue", file.GetMD5HashFromFile()))));
+
+                var back = Result<List<ShotModel>>(Call(ShooterMessageDistributorWorker.QUEUENAME, "GetShotsOfShooter", ("CompetitionShooterId", shooter.CompetitionShooterId))).OrderBy(n => n.Number).ToList();
+                Assert.Equal(new[] { 9.8, 10.2, 9.1 }, back.Select(n => n.Result));
+                Assert.Equal(new[] { false, true, true }, back.Select(n => n.IsMatch));
+                Assert.Equal(new[] { 1.0, 0.5, -1.0 }, back.Select(n => n.PositionX));
+                Assert.Equal(3, Result<ElridexDataModel>(Call(ElridexDataMessageDistributorWorker.QUEUENAME, "GetElridexDataOfShot", ("ShotId", back[0].Id))).Points.Count);
+
+                // the same file again is refused
+                var again = Call(ShooterMessageDistributorWorker.QUEUENAME, "AddFile", ("UserId", user.Id), ("CompetitionId", competition.Id),
+                    ("FileName", Path.GetFileName(file)), ("FileContent", Convert.ToBase64String(File.ReadAllBytes(file))), ("FileHashValue", file.GetMD5HashFromFile()));
+                Assert.Equal("The file was uploaded. Please use another file.", again.Exception.Message);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void PasswordResetSendsTheCodeByMail()
         {
-            using (var smtp = Configuration.Configure().WithAddress(IPAddress.Loopback).WithPort(2525).Build())
+            using (var smtp = netDumbster.smtp.Configuration.Configure().WithAddress(IPAddress.Loopback).WithPort(2525).Build())
             {
                 var user = CreateUser();
                 Assert.True(Result<bool>(Call(UserMessageDistributorWorker.QUEUENAME, "ResetPassword", ("Email", user.Email.GetMD5Hash()))));
