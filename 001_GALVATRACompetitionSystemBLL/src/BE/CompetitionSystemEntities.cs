@@ -42,8 +42,8 @@ namespace GALVATRA.CompetitionSystem.BLL.BE
         }
 
         /// <summary>
-        /// The EF6 context setting the services switch off before each query; EF Core loads only
-        /// what is included unless lazy-loading proxies are added.
+        /// EF6's context settings, which the services use to switch lazy loading off before each
+        /// query; in EF Core that is the change tracker's switch.
         /// </summary>
         public ContextConfiguration Configuration { get; }
 
