@@ -29,7 +29,10 @@ namespace Microsoft.AspNet.SignalR
         public HubServer(HubConfiguration configuration)
         {
             mConfiguration = configuration ?? new HubConfiguration();
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            // A hub derives from Hub, so only the assemblies that reference this one are looked
+            // into (Mono cannot even test the types of others, such as those with WPF-typed fields).
+            string host = typeof(Hub).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == host)))
             {
                 Type[] types;
                 try

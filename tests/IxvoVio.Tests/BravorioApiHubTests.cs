@@ -11,7 +11,8 @@ namespace IxvoVio.Tests
     /// The server as a client reaches it: BravorioApiClient → hub → IxvoVio → CommServiceSocket →
     /// the device stand-in, and the devices' messages back through RCIFactory to every client.
     /// </summary>
-    public class BravorioApiHubTests : IClassFixture<ServerFixture>, IDisposable
+    [Collection(ServerFixture.Collection)]
+    public class BravorioApiHubTests : IDisposable
     {
         private readonly ServerFixture mServer;
         private readonly BravorioApiClient mClient;

@@ -18,6 +18,11 @@ namespace IxvoVio.Tests
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
+        /// <summary>
+        /// The test classes that share the one server and stand-in (port 4200 and the IxvoVio singleton).
+        /// </summary>
+        public const string Collection = "Server";
+
         public const string Url = "http://127.0.0.1:8081";
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
@@ -94,5 +99,10 @@ namespace IxvoVio.Tests
             mDevices.WaitForExit();
             mDevices.Dispose();
         }
+    }
+
+    [CollectionDefinition(ServerFixture.Collection)]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
     }
 }

@@ -27,6 +27,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
         private Dictionary<string, int> mNextEventOrdinal;
         private BravorioApiClient mBravorioApiClient;
         private string mConnectionString = string.Empty;
+        private Process mServer;
 
         #endregion declarations
 
@@ -71,8 +72,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             this.terminateListening = false;
             ServiceController sc = new ServiceController("BravorioCommService");
             // Only a stopped service is refused. Other states, such as a pending start, pass this
-            // check.
-            if (sc.Status == ServiceControllerStatus.Stopped)
+            // check. Mono has no service manager (Status throws NotImplementedException there), so
+            // under Mono the check is left out.
+            if (Type.GetType("Mono.Runtime") == null && sc.Status == ServiceControllerStatus.Stopped)
             {
                 return "The BravorioCommService isn't running!";
             }
@@ -96,11 +98,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Starts the local API server from the IxvoVio folder beside this assembly, only
-            // if no process of that name is running.
-            if (!Process.GetProcessesByName("IxvoVio").Any())
+            // if no process of that name is running. Mono names a managed program's process
+            // "mono-sgen", not after the program, so there the server is found by the command line
+            // that /proc holds of each process.
+            if (!Process.GetProcessesByName("IxvoVio").Any() && !Process.GetProcesses().Any(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains("IxvoVio.exe")))
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "IxvoVio"), "IxvoVio.exe")) { WindowStyle = ProcessWindowStyle.Minimized };
-                Process.Start(startInfo);
+                // Mono: the server runs until its standard input ends, and there it would share this
+                // program's, which has often ended already; an input of its own, kept open here,
+                // keeps it running as long as this program.
+                startInfo.RedirectStandardInput = Type.GetType("Mono.Runtime") != null;
+                startInfo.UseShellExecute = !startInfo.RedirectStandardInput;
+                this.mServer = Process.Start(startInfo);
             }
         }
 
