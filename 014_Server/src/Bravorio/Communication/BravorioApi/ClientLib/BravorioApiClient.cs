@@ -13,9 +13,9 @@ namespace Bravorio.Communication.BravorioApi.ClientLib
     {
         private const string cHubName = "BravorioApiHub";
         /// <summary>
-        /// Without a URL the client goes to the server on this machine, at the server's default URL.
+        /// Without a URL the client goes to the server on this machine, at the URL of IxvoVio.exe.config.
         /// </summary>
-        private const string cDefaultUrl = "http://localhost:8081";
+        private const string cDefaultUrl = "http://127.0.0.1:8081";
 
         private HubConnection mConnection;
         private IHubProxy mHubProxy;
