@@ -1,7 +1,5 @@
 using GALVATRA.ShotAnalyzer.BLL;
-using GALVATRA.ShotAnalyzer.BLL.Interface;
 using ShotAnalyzer.BLL;
-using ShotAnalyzer.BLL.Repository;
 using System;
 using Autofac;
 using GALVATRA.ShotAnalyzer.BLL.Provider;

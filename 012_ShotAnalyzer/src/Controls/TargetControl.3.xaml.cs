@@ -2,7 +2,6 @@ using Autofac;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.BE.Interfaces;
 using ShotAnalyzer.BLL;
 using System;
 using System.Collections.Generic;

@@ -6,11 +6,7 @@ namespace ShotAnalyzer.Controls
     using GALVATRA.ShotAnalyzer.Core.Extensions;
     using Petzold.AnimationExtensions;
     using ShotAnalyzer.BLL;
-    using ShotAnalyzer.Converter;
-    using ShotAnalyzer.Helpers;
-    using ShotAnalyzer.Interface;
     using ShotAnalyzer.Model;
-    using ShotAnalyzer.Services;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -2,7 +2,6 @@ using Autofac;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BLL;
 using Petzold.AnimationExtensions;
-using PlaybackElement;
 using ShotAnalyzer.Properties;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.Resources.Localisation;
 using Configuration = GALVATRA.ShotAnalyzer.BE.Configuration;
 using Point = System.Windows.Point;
 

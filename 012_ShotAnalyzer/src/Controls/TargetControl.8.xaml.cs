@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using ShotAnalyzer.BLL;
-using GALVATRA.ShotAnalyzer.BLL.Extensions;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using GALVATRA.ShotAnalyzer.BE;
 

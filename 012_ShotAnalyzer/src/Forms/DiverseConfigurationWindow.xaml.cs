@@ -14,7 +14,9 @@ using System.Collections.ObjectModel;
 
 using ShotAnalyzer.BLL;
 using ShotAnalyzer.BE;
-using ShotAnalyzer.Utilities;
+using ShotAnalyzer.BE.Ruby;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
 
 using Xceed.Wpf.Toolkit;
 using Microsoft.Win32;

@@ -12,7 +12,6 @@ namespace ShotAnalyzer.Forms
     using System.Windows.Shapes;
 
     using ShotAnalyzer.BLL;
-    using ShotAnalyzer.Utilities;
 
     /// <summary>
     /// Interaktionslogik für ElridexConfig.xaml

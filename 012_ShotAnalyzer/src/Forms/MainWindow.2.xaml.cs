@@ -14,12 +14,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
-using GALVATRA.ShotAnalyzer.BE.Meyton;
 using GALVATRA.ShotAnalyzer.BLL;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
-using GALVATRA.ShotAnalyzer.BLL.Translation;
-using GALVATRA.ShotAnalyzer.BLL.Updater;
-using ShotAnalyzer.Resources;
 namespace ShotAnalyzer.Forms
 {
 	public partial class MainWindow : Window, IDisposable, IComponentConnector

@@ -1,10 +1,7 @@
 using GALVATRA.ShotAnalyzer.BE;
 
-using ShotAnalyzer.BE.Elridex;
 using ShotAnalyzer.BLL;
 using ShotAnalyzer.Controls;
-using ShotAnalyzer.Forms.Shooter;
-using ShotAnalyzer.Forms.Switch;
 
 using System;
 using System.Data;

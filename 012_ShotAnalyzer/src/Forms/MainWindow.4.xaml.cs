@@ -11,11 +11,8 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
-using GALVATRA.ShotAnalyzer.BE.Providers.Interfaces;
 using ShotAnalyzer.BLL;
-using ShotAnalyzer.Classes;
 using ShotAnalyzer.Controls;
-using ShotAnalyzer.Helper;
 using File = System.IO.File;
 
 namespace ShotAnalyzer.Forms

@@ -13,7 +13,6 @@ using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL;
 using GALVATRA.ShotAnalyzer.BLL.Registration;
-using GALVATRA.ShotAnalyzer.BLL.ServiceClient;
 using ShotAnalyzer.BLL;
 using ShotAnalyzer.Controls;
 using Timer = System.Timers.Timer;

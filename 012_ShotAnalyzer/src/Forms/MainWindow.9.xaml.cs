@@ -4,16 +4,11 @@ using GALVATRA.ShotAnalyzer.BLL.Provider;
 using ShotAnalyzer.BLL;
 using ShotAnalyzer.Controls;
 using ShotAnalyzer.Controls.ManualRecording;
-using ShotAnalyzer.DLL;
-using ShotAnalyzer.Domain;
-using ShotAnalyzer.Foundation;
-using ShotAnalyzer.ResourceDictionary;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using ShotAnalyzer.Foundation.Environment;
 
 namespace ShotAnalyzer.Forms
 {

@@ -12,8 +12,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ShotAnalyzer.BLL.Counting.V2;
-using ShotAnalyzer.BLL.MTrigger;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL;
@@ -26,37 +24,16 @@ using ShotAnalyzer.Controls.PyramidGame;
 using ShotAnalyzer.Controls.ReachTheTarget;
 using ShotAnalyzer.Controls.TennisGame;
 using ShotAnalyzer.Controls.TenthsGame;
-using ShotAnalyzer.Controls.Windows.Dialogs;
-using ShotAnalyzer.Timers;
-using ShotAnalyzer.Tools;
-using ShotAnalyzer.Schuetzen;
 using System.Windows.Documents.Serialization;
 using System.Windows.Xps.Packaging;
 using ShotAnalyzer.Controls.Charts;
 using GALVATRA.ShotAnalyzer.BE.Enums;
 using System.Windows.Xps;
-using ShotAnalyzer.BLL.Counting;
-using GALVATRA.ShotAnalyzer.BLL.Counting.V1;
-using GALVATRA.ShotAnalyzer.BLL.Correction;
-using GALVATRA.ShotAnalyzer.BE.Configuration;
 using ShotAnalyzer.BLL;
-using ShotAnalyzer.Controls.Anlagen;
-using ShotAnalyzer.Controls.Configuration;
-using ShotAnalyzer.Controls.Anlagen.Exceptions;
-using ShotAnalyzer.Controls.Windows.Registration;
 using System.Runtime.CompilerServices;
-using ShotAnalyzer.BLL.Comet;
-using GALVATRA.ShotAnalyzer.BLL.Licence;
-using Anlagen=ShotAnalyzer.Controls.Anlagen;
-using ShotAnalyzer.Controls.Windows;
 using ShotAnalyzer.Controls.Pistol;
-using GALVATRA.ShotAnalyzer.BE.Licence;
 using Autofac.Core;
-using ShotAnalyzer.Controls.Windows.Calnerio;
-using ShotAnalyzer.Tools.Languages;
 using Xceed.Wpf.Toolkit;
-using GALVATRA.ShotAnalyzer.BLL.AnlagenLog;
-using GALVATRA.ShotAnalyzer.BE.AnlagenLog.Events;
 #endregion
 #region Library Directives
 using Color = System.Windows.Media.Color;
@@ -65,7 +42,6 @@ using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using TargetType = GALVATRA.ShotAnalyzer.BE.Enums.Target;
 using System.ServiceModel;
-using GALVATRA.ShotAnalyzer.BLL.Configuration;
 #endregion
 
 namespace ShotAnalyzer.Forms

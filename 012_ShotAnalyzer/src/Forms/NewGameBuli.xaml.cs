@@ -7,6 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using ShotAnalyzer.BE;
 using ShotAnalyzer.BLL;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
 using ComboBox = System.Windows.Controls.ComboBox;
 using StackPanel = System.Windows.Controls.StackPanel;
 using TextBox = System.Windows.Controls.TextBox;

@@ -1,7 +1,8 @@
 using ShotAnalyzer.BE;
 using ShotAnalyzer.BLL;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
 using ShotAnalyzer.Properties;
-using ShotAnalyzer.Utilities;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using ShotAnalyzer.BLL;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
 
 namespace ShotAnalyzer.Forms
 {

@@ -1,6 +1,5 @@
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using GALVATRA.ShotAnalyzer.BLL.Registration;
-using GALVATRA.ShotAnalyzer.BLL.Registrierung;
 using ShotAnalyzer.RegService;
 using ShotAnalyzer.BLL;
 using System;

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ShotAnalyzer.UserControls;
 using GALVATRA.ShotAnalyzer.BE;
 using ShotAnalyzer.BLL;
 

@@ -16,7 +16,6 @@ using ShotAnalyzer.Controls.PyramidGame;
 using ShotAnalyzer.Controls.TenthsGame;
 using System.Threading;
 using ShotAnalyzer.Controls.FallDownGame;
-using ShotAnalyzer.InputManagers;
 
 namespace ShotAnalyzer.Controls.ReachTheTarget
 {

@@ -6,7 +6,6 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using ShotAnalyzer.Annotations;
 using GALVATRA.ShotAnalyzer.BE;
-using ShotAnalyzer.InputManagers;
 
 namespace ShotAnalyzer.Controls.Sensor
 {

@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.BE.Search;
 using ShotAnalyzer.BLL;
-using Point3D = GALVATRA.ShotAnalyzer.BE.Search.Point3D;
 
 namespace ShotAnalyzer.Controls.Spread
 {

@@ -1,0 +1,13 @@
+using System;
+
+namespace ShotAnalyzer.Annotations
+{
+   /// <summary>
+   /// Marks the method that raises PropertyChanged (SensorControl.OnPropertyChanged) for code
+   /// analysis; it has no effect at run time.
+   /// </summary>
+   [AttributeUsage(AttributeTargets.Method)]
+   public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+   {
+   }
+}
