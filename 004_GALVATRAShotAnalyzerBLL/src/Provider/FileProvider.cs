@@ -67,7 +67,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         private int GetTypes()
         {
             string errorMessage = string.Empty;
-            if (global::ShotAnalyzer.Settings.getInstance().RegStatus == EnumStatus.Trial)
+            EnumStatus regStatus = RegistrationManager.StatusRegistration("ShotAnalyzer", "01.00.00");
+            if (regStatus == EnumStatus.Trial)
             {
                 // Teste, ob die Trialzeit schon vorüber…
                 int t = RegistrationManager.TrialDaysLeft("ShotAnalyzer", "01.00.00");
@@ -78,11 +79,11 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 // the XML and league exports.
                 return 36; 
             }
-            else if (global::ShotAnalyzer.Settings.getInstance().RegStatus == EnumStatus.TrialOver)
+            else if (regStatus == EnumStatus.TrialOver)
             {
                 errorMessage = "Die 30 Tage sind abgelaufen. Bitte registrieren Sie die Software!";
             }
-            else if (global::ShotAnalyzer.Settings.getInstance().RegStatus != EnumStatus.NoError)
+            else if (regStatus != EnumStatus.NoError)
             {
                 errorMessage = "Fehlerhafte Installation!\nBitte installieren Sie das Programm neu.";
             }
@@ -577,8 +578,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// <returns></returns>
         public bool SaveAsXML(string filename = "", Shooter shooter = null, bool noMsg = false)
         {
-            SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-
             if (GetTypes() == -44)
             {
                 MessageBox.Show(this.LanguageProvider.GetText("Text260"), this.LanguageProvider.GetText("Text182"));
@@ -588,6 +587,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             if (string.IsNullOrEmpty(filename))
             {
+                // Made only where it is shown: under Mono a file dialog needs the display as soon as it is made.
+                SaveFileDialog saveFileDialog1 = new SaveFileDialog();
                 saveFileDialog1.Filter = "Files (*.xml)|*.xml";
                 string t = Path.GetFileNameWithoutExtension(FileName);
                 saveFileDialog1.FileName = t + ".xml";
