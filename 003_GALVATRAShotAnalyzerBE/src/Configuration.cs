@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Xml.Serialization;
 using GALVATRA.ShotAnalyzer.BE.Enums;
+using ShotAnalyzer.BE.Ruby;
 
 namespace GALVATRA.ShotAnalyzer.BE
 {
@@ -195,6 +196,14 @@ namespace GALVATRA.ShotAnalyzer.BE
         ///  nicht verwenden für FTIP
         /// </summary>
         public List<string> FTIps { get; set; }
+        /// <summary>
+        /// Ausgabe von selbsterstellen oder installierten Ruby Scripts
+        /// </summary>
+        public List<RubyChartScript> RubyScripts { get; set; }
+        /// <summary>
+        /// Ausführung von Ruby Scripts nach jedem Schuss
+        /// </summary>
+        public List<RubyScript> RubyAutoRunScripts { get; set; }
         /// <summary>
         /// nicht verwenden für MeytonIp, verwende stattdessen Properties.MeytonIp!
         /// </summary>
@@ -438,6 +447,8 @@ namespace GALVATRA.ShotAnalyzer.BE
             FrequenceStep = 200;
             ViewDiffShowHoldingAreaSecondBefore = true;
             FTIps = new List<string>();
+            RubyScripts = new List<RubyChartScript>();
+            RubyAutoRunScripts = new List<RubyScript>();
 
             // These values match the upgrade to 123. Changing one without the other gives new and
             // upgraded files different database settings.
@@ -626,6 +637,16 @@ namespace GALVATRA.ShotAnalyzer.BE
             if (Version < Version115)
             {
                 this.FrequenceStep = 200;
+            }
+
+            if (Version < Version116)
+            {
+                this.RubyScripts = new List<RubyChartScript>();
+            }
+
+            if (Version < Version117)
+            {
+                this.RubyAutoRunScripts = new List<RubyScript>();
             }
 
             if (Version < Version118)

@@ -183,6 +183,47 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
         }
 
+        // The start dialog's searches report the devices that answer on this machine: ElridexW2 the
+        // Expert's binary answer, ElridexTap01 a TAP-01's address; neither takes the other's answer.
+        [Fact]
+        public void StartDialogSearchesReportTheirDevices()
+        {
+            var cfgFile = Path.GetTempFileName();
+            File.Delete(cfgFile);
+            var w2 = new ElridexW2();
+            var tap01 = new ElridexTap01(new LoggerProvider(), new ConfigurationProvider(cfgFile));
+            System.Collections.Generic.List<ElridexWifiDiscoveryAnswer> w2Devices = null;
+            System.Collections.Generic.List<ElridexTap01DiscoveryAnswer> tap01Devices = null;
+            w2.OnDeviceFound += (s, e) => { if (e.Count > 0) w2Devices = e; };
+            tap01.OnDeviceFound += (s, e) => { if (e.Count > 0) tap01Devices = e; };
+            using (var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 5002)))
+            {
+                device.Client.ReceiveTimeout = 3000;
+                w2.Start();
+                tap01.Start();
+                try
+                {
+                    for (var deadline = DateTime.Now.AddSeconds(10); (w2Devices == null || tap01Devices == null) && DateTime.Now < deadline;)
+                    {
+                        var from = new IPEndPoint(IPAddress.Any, 0);
+                        device.Receive(ref from);
+                        var reply = DiscoveryAnswer(new byte[0]);
+                        device.Send(reply, reply.Length, from);
+                        reply = Encoding.ASCII.GetBytes("127.0.0.1");
+                        device.Send(reply, reply.Length, from);
+                    }
+                }
+                finally
+                {
+                    w2.Stop();
+                    tap01.Stop();
+                    File.Delete(cfgFile);
+                }
+            }
+            Assert.Equal("ELRIDEX_12345678", Assert.Single(w2Devices).Ssid);
+            Assert.Equal("127.0.0.1", Assert.Single(tap01Devices).IpAddress);
+        }
+
         // The device's packets on loopback TCP port 5001, captured on lo (libpcap; runs as root).
         [Fact]
         public void SnifferRaisesTheDevicePacketsCapturedOnLoopback()

@@ -15,14 +15,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 {
     public class ElridexDeviceFinder : IDisposable
     {
-        private const int PORT = 5002;
-        private const string FIND_COMMAND = "ELRIDEX-SEARCH\r\nUUID:CD48899B-E825-4A14-BB08-3151E87E6B9E\r\n";
+        internal const int PORT = 5002;
+        internal const string FIND_COMMAND = "ELRIDEX-SEARCH\r\nUUID:CD48899B-E825-4A14-BB08-3151E87E6B9E\r\n";
         private readonly DiscoveryAnswerConverter converter;
         private static int pid = 0x2017;
         private static int vid = 0x1224;
         // Where the find command goes: the broadcast address, or the app setting
         // "ElridexDiscoveryAddress" (a run on this machine points it at 127.0.0.1).
-        private static readonly IPAddress discoveryAddress = IPAddress.Parse(ConfigurationManager.AppSettings["ElridexDiscoveryAddress"] ?? IPAddress.Broadcast.ToString());
+        internal static readonly IPAddress discoveryAddress = IPAddress.Parse(ConfigurationManager.AppSettings["ElridexDiscoveryAddress"] ?? IPAddress.Broadcast.ToString());
         private bool stopReceiving;
 
         private static object lockObj = new object();

@@ -447,7 +447,7 @@ namespace ShotAnalyzer.Forms
 			{
 				BravorioData.IsChecked = true;
 			}
-			HasBravorioServer.IsChecked = mConfig.BravorioHasServer;
+			BravorioHasServer.IsChecked = mConfig.BravorioHasServer;
 			BravorioIP.Text = mConfig.BravorioServerIP;
 			// In BravorioData mode the address is editable only when a server is set; in Bravorio API mode
 			// it is always editable.

@@ -17,6 +17,7 @@ using ShotAnalyzer.BE;
 using ShotAnalyzer.BE.Ruby;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
+using GALVATRA.ShotAnalyzer.Core.Extensions;
 
 using Xceed.Wpf.Toolkit;
 using Microsoft.Win32;
@@ -163,7 +164,7 @@ namespace ShotAnalyzer.Forms
       mCommonColor.AvailableColors = this.mCustomerColors;
       mCommonColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mCommonColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mCommonColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mCommonColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mCommonColor.Margin = new Thickness(10, 5, 0, 0);
       CommonColor.Children.Add(mCommonColor);
 
@@ -174,7 +175,7 @@ namespace ShotAnalyzer.Forms
       mPhase1GeradeColor.AvailableColors = this.mCustomerColors;
       mPhase1GeradeColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mPhase1GeradeColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mPhase1GeradeColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mPhase1GeradeColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mPhase1GeradeColor.Margin = new Thickness(10, 5, 0, 0);
       Phase1GeradeColor.Children.Add(mPhase1GeradeColor);
 
@@ -185,7 +186,7 @@ namespace ShotAnalyzer.Forms
       mDeepPointColor.AvailableColors = this.mCustomerColors;
       mDeepPointColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mDeepPointColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mDeepPointColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mDeepPointColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mDeepPointColor.Margin = new Thickness(10, 5, 0, 0);
       DeepPointColor.Children.Add(mDeepPointColor);
 
@@ -196,7 +197,7 @@ namespace ShotAnalyzer.Forms
       mDeepPointLineColor.AvailableColors = this.mCustomerColors;
       mDeepPointLineColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mDeepPointLineColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mDeepPointLineColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mDeepPointLineColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mDeepPointLineColor.Margin = new Thickness(10, 5, 0, 0);
       DeepPointLineColor.Children.Add(mDeepPointLineColor);
 
@@ -207,7 +208,7 @@ namespace ShotAnalyzer.Forms
       mSecondsBeforShotColor.AvailableColors = this.mCustomerColors;
       mSecondsBeforShotColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mSecondsBeforShotColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mSecondsBeforShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mSecondsBeforShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mSecondsBeforShotColor.Margin = new Thickness(10, 5, 0, 0);
       SecondBeforShotColor.Children.Add(mSecondsBeforShotColor);
 
@@ -218,7 +219,7 @@ namespace ShotAnalyzer.Forms
       mMillisecondsBeforShotColor.AvailableColors = this.mCustomerColors;
       mMillisecondsBeforShotColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mMillisecondsBeforShotColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mMillisecondsBeforShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mMillisecondsBeforShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mMillisecondsBeforShotColor.Margin = new Thickness(10, 5, 0, 0);
       MillisecondsBeforeShotColor.Children.Add(mMillisecondsBeforShotColor);
 
@@ -229,7 +230,7 @@ namespace ShotAnalyzer.Forms
       mSecondsAfterShotColor.AvailableColors = this.mCustomerColors;
       mSecondsAfterShotColor.AvailableColorsHeader = languageProvider.GetText("Text189");
       mSecondsAfterShotColor.StandardColorsHeader = languageProvider.GetText("Text190");
-      this.mSecondsAfterShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(this.mColorPicker_SelectedColorChanged);
+      this.mSecondsAfterShotColor.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color?>(this.mColorPicker_SelectedColorChanged);
       mSecondsAfterShotColor.Margin = new Thickness(10, 5, 0, 0);
       SecondsAfterShotColor.Children.Add(mSecondsAfterShotColor);
 
@@ -240,7 +241,7 @@ namespace ShotAnalyzer.Forms
     /// Every colour change writes the whole dialog state into mConfig immediately, not only on
     /// Save.
     /// </summary>
-    private void mColorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color> e)
+    private void mColorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
     {
       if (IgnoreUpdateData)
       {
@@ -546,13 +547,13 @@ namespace ShotAnalyzer.Forms
         mConfig.SecondsAfterShotMax = 0;
       }
 
-      mConfig.BaseBeforShotLineColor = mCommonColor.SelectedColor.ToDrawColor();
-      mConfig.Phase1GeradeColor = mPhase1GeradeColor.SelectedColor.ToDrawColor();
-      mConfig.DeepPointColor = mDeepPointColor.SelectedColor.ToDrawColor();
-      mConfig.DeepPointLineColor = mDeepPointLineColor.SelectedColor.ToDrawColor();
-      mConfig.SecondsBeforShotColor = mSecondsBeforShotColor.SelectedColor.ToDrawColor();
-      mConfig.MillisecondsBeforShotColor = mMillisecondsBeforShotColor.SelectedColor.ToDrawColor();
-      mConfig.SecondsAfterShotColor = mSecondsAfterShotColor.SelectedColor.ToDrawColor();
+      mConfig.BaseBeforShotLineColor = mCommonColor.SelectedColor.Value.ToDrawColor();
+      mConfig.Phase1GeradeColor = mPhase1GeradeColor.SelectedColor.Value.ToDrawColor();
+      mConfig.DeepPointColor = mDeepPointColor.SelectedColor.Value.ToDrawColor();
+      mConfig.DeepPointLineColor = mDeepPointLineColor.SelectedColor.Value.ToDrawColor();
+      mConfig.SecondsBeforShotColor = mSecondsBeforShotColor.SelectedColor.Value.ToDrawColor();
+      mConfig.MillisecondsBeforShotColor = mMillisecondsBeforShotColor.SelectedColor.Value.ToDrawColor();
+      mConfig.SecondsAfterShotColor = mSecondsAfterShotColor.SelectedColor.Value.ToDrawColor();
 
       this.mConfig.GALVATRACompetitionServer = GALVATRACompServer.Text;
       this.mConfig.GALVATRACompetitionPort = GALVATRACompPort.Text;
