@@ -50,7 +50,11 @@ namespace ShotAnalyzer
         public static IContainer Container { get; set; }
 
         public Boolean IsOnlyCompetitionRecord { get; set; }
-        public GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus RegStatus { get; set; }
+        /// <summary>
+        /// Checked when the settings are first made, so nothing reads the licence status before
+        /// the check has run (the enum's default value would read as Unlock).
+        /// </summary>
+        public GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus RegStatus { get; set; } = GALVATRA.ShotAnalyzer.BLL.Registration.RegistrationManager.StatusRegistration(PRODUKTNAME, VERSION_PRODUKT);
 
         public string StartUpPath { get; set; }
         public bool OpenFromStartpPath { get; set; }

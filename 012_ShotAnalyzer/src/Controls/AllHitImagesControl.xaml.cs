@@ -52,10 +52,10 @@ namespace ShotAnalyzer.Controls
             HitImagesProbe.Children.Clear();
             HitImagesMatch.Children.Clear();
 
-            // Without shots, or without licence or registration status, the else branch shows a
+            // Without shots, or without a licence, the else branch shows a
             // single empty practice target instead.
             if (ProviderFactory.Instance.ShotSourceProvider.Shots != null && ProviderFactory.Instance.ShotSourceProvider.Shots.Count > 0
-                && (Settings.getInstance().RegStatus == GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus.eLicence || Settings.getInstance().RegStatus == GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus.eRegistered))
+                && Settings.getInstance().RegStatus == GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus.Unlock)
             {
                 //Alle Fehlschussen werden aus die Serien herausfiltert
                 List<ElementTrace[]> SerieSorted = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(n => n.Value.Count > 0).Select(n => new ElementTrace[] { n.Value.First(), n.Value.First(m => m.Result != -1d), n.Value.Last() }).ToList();

@@ -42,16 +42,16 @@ namespace ShotAnalyzer.Forms
             {
                 txtVersion.Text = "01.00.00";
             }
-            // Trial text is the default and stays for every status other than Ok or Illegal, e.g.
+            // Trial text is the default and stays for every status other than Unlock or TrialOver, e.g.
             // with 12 days left it reads "Trial ( 12 " plus Text176 plus " )".
             string status = string.Format("{0} ( {1} " + languageProvider.GetText("Text176") + " )", EnumStatus.Trial, RegistrationManager.TrialDaysLeft("ShotAnalyzer", "01.00.00"));
             txtRegStatus.Foreground = System.Windows.Media.Brushes.Yellow;
-            if (Settings.getInstance().RegStatus == EnumStatus.Ok)
+            if (Settings.getInstance().RegStatus == EnumStatus.Unlock)
             {
                 status = languageProvider.GetText("Text177");
                 txtRegStatus.Foreground = System.Windows.Media.Brushes.Green;
             }
-            else if (Settings.getInstance().RegStatus == EnumStatus.Illegal)
+            else if (Settings.getInstance().RegStatus == EnumStatus.TrialOver)
             {
                 status = languageProvider.GetText("Text178");
                 txtRegStatus.Foreground = System.Windows.Media.Brushes.Red;

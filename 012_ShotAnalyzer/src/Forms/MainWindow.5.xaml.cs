@@ -494,10 +494,9 @@ namespace ShotAnalyzer.Forms
 
 		private void SaveTempFile()
 		{
-			// The temp file is written only for the registration states Einzelplatz and
-			// Netzwerkplatz. Every other state returns without saving.
-			if (Settings.getInstance().RegStatus != EnumStatus.Einzelplatz &&
-			    Settings.getInstance().RegStatus != EnumStatus.Netzwerkplatz)
+			// The temp file is written only for a licensed program (single-seat or network seat).
+			// Every other state returns without saving.
+			if (Settings.getInstance().RegStatus != EnumStatus.Unlock)
 			{
 				return;
 			}

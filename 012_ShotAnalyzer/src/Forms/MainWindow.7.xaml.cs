@@ -267,9 +267,9 @@ namespace ShotAnalyzer.Forms
         {
             var lan = ProviderFactory.Instance.LanguageProvider;
             string message = string.Empty;
-            // Returns 36 for a wrong password or an expired trial, 35 when registered, and -33 for
+            // Returns 36 in the trial, 35 when unlocked, and -33 for
             // any other status after showing a message.
-            if (Settings.getInstance().RegStatus == EnumStatus.WRONG_PASSWORD_OR_TRIAL_EXPIRED)
+            if (Settings.getInstance().RegStatus == EnumStatus.Trial)
             {
                 // The remaining trial days are read only to fill the message text.
                 int TrialDaysLeft = RegistrationManager.TrialDaysLeft("ShotAnalyzer", "01.00.00");
@@ -278,11 +278,11 @@ namespace ShotAnalyzer.Forms
                 return 36;
             }
 
-            if (Settings.getInstance().RegStatus == EnumStatus.NO_REGISTRATION)
+            if (Settings.getInstance().RegStatus == EnumStatus.TrialOver)
             {
                 message = lan.GetText("Text38");
             }
-            else if (Settings.getInstance().RegStatus != EnumStatus.REGISTERED)
+            else if (Settings.getInstance().RegStatus != EnumStatus.Unlock)
             {
                 message = lan.GetText("Text56");
             }

@@ -421,9 +421,9 @@ namespace ShotAnalyzer.Forms
 			EnumStatus status = Settings.getInstance().RegStatus;
 			var lp = ProviderFactory.Instance.LanguageProvider;
 			// The dialog opens only for these states; any other status just shows the message.
-			if (status == EnumStatus.NotRegistered || status == EnumStatus.ValidationFailed || status == EnumStatus.RegCodeValidated || status == EnumStatus.ComComponentUseLimitExceeded)
+			if (status == EnumStatus.Trial || status == EnumStatus.RegistrationFileDefect || status == EnumStatus.Unlock || status == EnumStatus.TrialOver)
 			{
-				if(status == EnumStatus.ComComponentUseLimitExceeded)
+				if(status == EnumStatus.TrialOver)
 				{
 					MessageBox.Show(lp.GetText("Text442"), lp.GetText("Text182"));
 				}

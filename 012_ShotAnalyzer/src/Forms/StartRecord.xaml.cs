@@ -273,16 +273,16 @@ namespace ShotAnalyzer.Forms
             switch (Settings.getInstance().RegStatus)
             {
                 // Trial: the banner shows the remaining days, and Start stays available.
-                case EnumStatus.Error_NoUserInfo:
+                case EnumStatus.Trial:
                     this.RegistrationDockPanel.Visibility = Visibility.Visible;
                     var trialDaysLeft = RegistrationManager.TrialDaysLeft("ShotAnalyzer", "01.00.00");
                     this.RegistrationMessage.Text = String.Format(langProvider.GetText("Text113"), trialDaysLeft.ToString());
                     this.RegistrationMessage.Foreground = System.Windows.Media.Brushes.Orange;
                     this.RegistrationButton.Visibility = Visibility.Visible;
                     break;
-                // Registered without a licence hides Start. Nothing in this window makes it
+                // An expired trial hides Start. Nothing in this window makes it
                 // visible again.
-                case EnumStatus.Registred_NoLicence:
+                case EnumStatus.TrialOver:
                     this.RegistrationDockPanel.Visibility = Visibility.Visible;
                     this.RegistrationMessage.Text = langProvider.GetText("Text38");
                     this.RegistrationMessage.Foreground = System.Windows.Media.Brushes.Orange;
@@ -290,8 +290,8 @@ namespace ShotAnalyzer.Forms
                     Button_START.Visibility = Visibility.Collapsed;
                     break;
                 default:
-                    // Any other status except OK also hides Start.
-                    if (Settings.getInstance().RegStatus == EnumStatus.OK) break;
+                    // Any other status except Unlock also hides Start.
+                    if (Settings.getInstance().RegStatus == EnumStatus.Unlock) break;
 
                     this.RegistrationDockPanel.Visibility = Visibility.Visible;
                     this.RegistrationMessage.Text = langProvider.GetText("Text56");
@@ -303,8 +303,8 @@ namespace ShotAnalyzer.Forms
 
         private bool CheckInfo()
         {
-            return Settings.getInstance().RegStatus == EnumStatus.Error_NoUserInfo ||
-                   Settings.getInstance().RegStatus == EnumStatus.OK;
+            return Settings.getInstance().RegStatus == EnumStatus.Trial ||
+                   Settings.getInstance().RegStatus == EnumStatus.Unlock;
         }
 
         /// <summary>
@@ -659,12 +659,12 @@ namespace ShotAnalyzer.Forms
 
             Settings.getInstance().RegStatus = status;
             // A licence problem blocks the start unless the program runs in
-            // competition-record-only mode. Missing user info (trial) still passes.
-            if (Settings.getInstance().RegStatus != EnumStatus.OK &&
-                Settings.getInstance().RegStatus != EnumStatus.Error_NoUserInfo &&
+            // competition-record-only mode. The trial still passes.
+            if (Settings.getInstance().RegStatus != EnumStatus.Unlock &&
+                Settings.getInstance().RegStatus != EnumStatus.Trial &&
                 Settings.getInstance().IsOnlyCompetitionRecord == false)
             {
-                if (Settings.getInstance().RegStatus == EnumStatus.Registred_NoLicence)
+                if (Settings.getInstance().RegStatus == EnumStatus.TrialOver)
                 {
                     MessageBox.Show(langProvider.GetText("Text203"), langProvider.GetText("Text182"));
                     return;
