@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LanveRex;
+using GALVATRA.ShotAnalyzer.BLL.Registration;
 using ShotAnalyzer.Utilities;
 
 namespace ShotAnalyzer.Registrierung
@@ -13,7 +13,7 @@ namespace ShotAnalyzer.Registrierung
     public partial class reg_wizard2 : UserControl
     {
         private UserData m_userdata;
-        private ShotAnalyzer.BLL.LanguageProvider mLanguageProvider;
+        private GALVATRA.ShotAnalyzer.BLL.Provider.LanguageProvider mLanguageProvider;
 
         public event EventHandler<EventArgsUserReg> saveAndCloseRegistration;
         public event EventHandler<EventArgsUserReg> nextRegStep;
@@ -43,7 +43,7 @@ namespace ShotAnalyzer.Registrierung
 
         private void SetLanguage()
         {
-            ShotAnalyzer.BLL.LanguageProvider languageProvider = ShotAnalyzer.BLL.ProviderFactory.Instance.LanguageProvider;
+            GALVATRA.ShotAnalyzer.BLL.Provider.LanguageProvider languageProvider = ShotAnalyzer.BLL.ProviderFactory.Instance.LanguageProvider;
             this.textbl_schritt_Ueberschrift.Text = languageProvider.GetText("Text273");
             this.Step3Box.Header = languageProvider.GetText("Text284");
             this.textbl_schritt0.Text = languageProvider.GetText("Text301");

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LanveRex;
+using GALVATRA.ShotAnalyzer.BLL.Registration;
 using ShotAnalyzer.Utilities;
 
 namespace ShotAnalyzer.Registrierung
@@ -43,7 +43,7 @@ namespace ShotAnalyzer.Registrierung
 
         private void SetLanguage()
         {
-            ShotAnalyzer.BLL.LanguageProvider languageProvider = ShotAnalyzer.BLL.ProviderFactory.Instance.LanguageProvider;
+            GALVATRA.ShotAnalyzer.BLL.Provider.LanguageProvider languageProvider = ShotAnalyzer.BLL.ProviderFactory.Instance.LanguageProvider;
             this.textbl_schritt_Ueberschrift.Text = languageProvider.GetText("Text273");
             this.UnLockBox.Header = languageProvider.GetText("Text302");
             this.ProductName.Text = languageProvider.GetText("Text279") + ":";
