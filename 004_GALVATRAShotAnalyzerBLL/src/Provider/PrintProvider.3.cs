@@ -10,13 +10,12 @@ using System.Windows.Media;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.BLL.Core;
 using Brushes = System.Drawing.Brushes;
 using Pen = System.Drawing.Pen;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
-    public class PrintProvider : BaseProvider, IDisposable
+    public partial class PrintProvider : BaseProvider, IDisposable
     {
         private LanguageProvider mLangProvider;
 

@@ -9,9 +9,7 @@ using System.Linq;
 using Autofac;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Convexhull;
-using GALVATRA.ShotAnalyzer.BE.DTO;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.BLL.Extensions;
 using Font = System.Drawing.Font;
 
 #endregion
@@ -28,8 +26,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
         #region Private Properties
 
-        private CalcProvider CalcProvider { get; set; }
-        private ShotSourceProvider ShotSourceProvider { get; set; }
         private SmallestCircleProvider SmallestCircleProvider { get; set; }
 
         #endregion

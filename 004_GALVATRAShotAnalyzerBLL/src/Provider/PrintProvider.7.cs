@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Enums;
-using GALVATRA.ShotAnalyzer.BE.Helper;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Provider {
     public partial class PrintProvider : BaseProvider, IDisposable {

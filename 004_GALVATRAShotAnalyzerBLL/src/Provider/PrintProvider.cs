@@ -14,7 +14,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
     /// ProbeIndex / WettkampfIndex, so state kept in fields carries a long report across several
     /// PrintPage calls.
     /// </summary>
-    public class PrintProvider : BaseProvider, IDisposable
+    public partial class PrintProvider : BaseProvider, IDisposable
     {
   		/// <summary>
   		/// Draws as many ten-shot lines as fit on the page, first the Probe series, then the
@@ -225,7 +225,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 					double sum = 0;
 					int value = 0;
 					double scale = 0;
-					ElementTrace sums = new ElementTrace(first.Time, 0, 0, Color.Green);
+					ElementTrace sums = new ElementTrace(first.Time, 0, 0, Color.Green, false, 0);
 					float maxY = 0;
 					int Diffs = 0;
                     for (int j = startIndex; j <= endIndex; j++)
@@ -514,7 +514,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 					double sum = 0;
 					int value = 0;
 					double scale = 0;
-					ElementTrace sums = new ElementTrace(first.Time, 0, 0, Color.Green);
+					ElementTrace sums = new ElementTrace(first.Time, 0, 0, Color.Green, false, 0);
 					float maxY = 0;
 					int Diffs = 0;
                     for (int j = startIndex; j <= endIndex; j++)

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Media.Imaging;
+using GALVATRA.ShotAnalyzer.BE;
 
-namespace ShotAnalyzer.BLL
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
-    public partial class PrintProvider : IDisposable
+    public partial class PrintProvider : BaseProvider, IDisposable
     {
         /// <summary>
         /// Draws the report header on the page: shooter and discipline on the left, date and
@@ -43,9 +44,9 @@ namespace ShotAnalyzer.BLL
 
             string mystring1 = "";
 
-            var Discipline = new ShotAnalyzer.BE.Disziplin();
-            Discipline.Scheibenart = mTargetTyp;
-            mystring1 = Discipline.ToString();
+            var Discipline = new Dicipline();
+            Discipline.KindOfTarget = mTargetTyp;
+            mystring1 = DisziplinProvider.GetDisziplinName(Discipline);
 
             e.Graphics.DrawString(mystring1, boldHeading, Brushes.Black, e.MarginBounds.Left - 50, 80 - boldHeading.Size - 3);
 
@@ -87,7 +88,7 @@ namespace ShotAnalyzer.BLL
             // Tagebuch
             float ColWidth = ColWidthBereich / 6;
 
-            ShotAnalyzer.BE.DiaryConfig config = ShotAnalyzer.BLL.ProviderFactory.Instance.ConfigurationProvider.ActualConfig.Diary;
+            DiaryConfig config = ConfigurationProvider.ActualConfig.Diary;
 
             //Temperatur
             string theString = mLangProvider.GetText("Text333");

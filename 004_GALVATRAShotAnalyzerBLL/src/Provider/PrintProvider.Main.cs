@@ -2,39 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Printing;
-using System.Windows.Media;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media.Imaging;
-using System.Drawing.Drawing2D;
 using System.Drawing;
-using System.Media;
+using GALVATRA.ShotAnalyzer.BE;
 
-namespace ShotAnalyzer.BLL
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
     /// <summary>
     /// this class manages prints
     /// </summary>
-    public partial class PrintProvider : IDisposable
+    public partial class PrintProvider : BaseProvider, IDisposable
     {
-        private LanguageProvider mLangProvider = null;
-
         // format
         readonly StringFormat m_strFormatCenter = null;
         readonly StringFormat m_strFormatNear = null;
 
         //# members shot number list
-        private Dictionary<int, List<BE.ElementTrace>> mShots;
+        private Dictionary<int, List<ElementTrace>> mShots;
 
         //# members config
-        private BE.Configuration mCfg;
+        private Configuration mCfg;
         private BE.Enums.Target mTargetTyp;
-        private BE.Enums.Kaliber mKaliber;
         private int ProbeIndex = 0;
         private int WettkampfIndex = 0;
-        private BE.Shooter mShooter;
+        private Shooter mShooter;
 
         private bool mIsShotsPrinted = false;
         private bool mIsChartPrinted = false;
@@ -45,14 +36,30 @@ namespace ShotAnalyzer.BLL
         private DateTime mEndTime;
         private int mPageCounter = 1;
 
-        private List<List<BE.ElementTrace>> Probe = new List<List<BE.ElementTrace>>();
-        private List<List<BE.ElementTrace>> Wettkampf = new List<List<BE.ElementTrace>>();
+        private List<List<ElementTrace>> Probe = new List<List<ElementTrace>>();
+        private List<List<ElementTrace>> Wettkampf = new List<List<ElementTrace>>();
+
+        private TrefferBildProvider TrefferBildProvider { get; set; }
+        private DisziplinProvider DisziplinProvider { get; set; }
 
         /// <summary>
         /// Near and centered string formats for drawing text on the pages.
         /// </summary>
-        public PrintProvider()
+        public PrintProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider,
+            LanguageProvider languageProvider, ShotSourceProvider shotSourceProvider, TargetProvider targetProvider,
+            DiaryProvider diaryProvider, CalcProvider calcProvider, TrefferBildProvider trefferBildProvider,
+            SmallestCircleProvider smallestCircleProvider, DisziplinProvider disziplinProvider)
+            : base(loggerProvider, configurationProvider)
         {
+            mLangProvider = languageProvider;
+            ShotSourceProvider = shotSourceProvider;
+            TargetProvider = targetProvider;
+            DiaryProvider = diaryProvider;
+            CalcProvider = calcProvider;
+            TrefferBildProvider = trefferBildProvider;
+            SmallestCircleProvider = smallestCircleProvider;
+            DisziplinProvider = disziplinProvider;
+
             m_strFormatNear = new StringFormat();
             m_strFormatNear.Alignment = StringAlignment.Near;
 
@@ -65,22 +72,10 @@ namespace ShotAnalyzer.BLL
         /// <summary>
         /// Preview runs the same setup as Print and renders through the same page handler.
         /// </summary>
-        public void PrintPreview(Dictionary<int, List<BE.ElementTrace>> shots, BE.Configuration cfg
-            , BE.Shooter shooter, BE.Enums.Target targetTyp, BE.Enums.Kaliber kaliber)
+        public void PrintPreview(Dictionary<int, List<ElementTrace>> shots, Configuration cfg
+            , Shooter shooter, BE.Enums.Target targetTyp, BE.Enums.Kaliber kaliber)
         {
-            // The language provider is fetched before the null check, so it is updated even when
-            // nothing is printed.
-            this.mLangProvider = ProviderFactory.Instance.LanguageProvider;
-
             if (shots == null)
-            {
-                return;
-            }
-
-            // notendruck
-            ShotAnalyzer.Forms.PrintConfig pC = new ShotAnalyzer.Forms.PrintConfig();
-            // Cancelling the content selection aborts before any state is changed.
-            if (!pC.ShowDialog().Value)
             {
                 return;
             }
@@ -92,8 +87,8 @@ namespace ShotAnalyzer.BLL
             // Each flag means "already printed", so true skips that section. Series/measured
             // values and statistics are printed only if selected in the current configuration, and
             // the diary is never printed from here.
-            this.mIsShotsPrinted = !ProviderFactory.Instance.ConfigurationProvider.ActualConfig.PrintSerienAndMesswerte;
-            this.mIsChartPrinted = !ProviderFactory.Instance.ConfigurationProvider.ActualConfig.PrintStatistik;
+            this.mIsShotsPrinted = !ConfigurationProvider.ActualConfig.PrintSerienAndMesswerte;
+            this.mIsChartPrinted = !ConfigurationProvider.ActualConfig.PrintStatistik;
             this.mIsDiaryPrinted = true;
 
             // Page handler cursors into Wettkampf and Probe. They restart at 0 so a new print
@@ -121,7 +116,7 @@ namespace ShotAnalyzer.BLL
                 mStarteTime = shots.First().Value.First().Time;
                 mEndTime = shots.Last().Value.Last().Time;
             }
-            foreach (KeyValuePair<int, List<BE.ElementTrace>> shotList in mShots)
+            foreach (KeyValuePair<int, List<ElementTrace>> shotList in mShots)
             {
                 // Scan from the last shot backwards and skip shots whose Result is -1. The last
                 // shot that has a result decides whether the whole series counts as match or
@@ -161,30 +156,21 @@ namespace ShotAnalyzer.BLL
         #region print
 
         /// <summary>
-        /// Returns false if shots is null, the selection is cancelled, or the printer dialog is not
-        /// confirmed.
+        /// Returns false if shots is null or the printer dialog is not confirmed. The caller asks
+        /// for the content selection (PrintConfig) first.
         /// </summary>
-        public bool Print(Dictionary<int, List<BE.ElementTrace>> shots, BE.Configuration cfg
-            , BE.Shooter shooter, BE.Enums.Target targetTyp, BE.Enums.Kaliber kaliber)
+        public bool Print(Dictionary<int, List<ElementTrace>> shots, Configuration cfg
+            , Shooter shooter, BE.Enums.Target targetTyp, BE.Enums.Kaliber kaliber)
         {
-            this.mLangProvider = ProviderFactory.Instance.LanguageProvider;
-
             if (shots == null)
-            {
-                return false;
-            }
-
-            // notendruck
-            ShotAnalyzer.Forms.PrintConfig pC = new ShotAnalyzer.Forms.PrintConfig();
-            if (!pC.ShowDialog().Value)
             {
                 return false;
             }
 
             this.mFirstShotTime = DateTime.Now;
             this.mPageCounter = 1;
-            this.mIsShotsPrinted = !ProviderFactory.Instance.ConfigurationProvider.ActualConfig.PrintSerienAndMesswerte;
-            this.mIsChartPrinted = !ProviderFactory.Instance.ConfigurationProvider.ActualConfig.PrintStatistik;
+            this.mIsShotsPrinted = !ConfigurationProvider.ActualConfig.PrintSerienAndMesswerte;
+            this.mIsChartPrinted = !ConfigurationProvider.ActualConfig.PrintStatistik;
             this.mIsDiaryPrinted = true;
 
             WettkampfIndex = 0;
@@ -204,7 +190,7 @@ namespace ShotAnalyzer.BLL
                 mStarteTime = shots.First().Value.First().Time;
                 mEndTime = shots.Last().Value.Last().Time;
             }
-            foreach (KeyValuePair<int, List<BE.ElementTrace>> shotList in mShots)
+            foreach (KeyValuePair<int, List<ElementTrace>> shotList in mShots)
             {
                 for (int index = shotList.Value.Count - 1; index >= 0; index--)//search for matcheven index of last match shot
                 {
@@ -258,7 +244,8 @@ namespace ShotAnalyzer.BLL
 
         private List<string> GetImages(string imageArt)
         {
-            System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+            // The pictures are the program's (ShotAnalyzer), not this library's: the entry assembly.
+            System.Reflection.Assembly asm = System.Reflection.Assembly.GetEntryAssembly();
             // WPF compiles resources into "<assembly name>.g.resources". That is the same store
             // the pack URIs below read from.
             string resName = asm.GetName().Name + ".g.resources";

@@ -10,10 +10,9 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using System.Linq;
-using ShotAnalyzer.BE;
-using ShotAnalyzer.BE.Enums;
-using ShotAnalyzer.Controls;
-using ShotAnalyzer.Utilities;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE.Convexhull;
+using GALVATRA.ShotAnalyzer.BE.Enums;
 using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 using Brush = System.Drawing.Brush;
@@ -22,14 +21,14 @@ using Pen = System.Drawing.Pen;
 using Image = System.Drawing.Image;
 using FontStyle = System.Drawing.FontStyle;
 
-namespace ShotAnalyzer.BLL
+namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
     /// <summary>
     /// Renders target images with GDI+ from shot traces. Most methods store per-call state in
     /// fields (TargetTyp, mCfg, mKaliber, zoom values), so one instance must not draw two images at
     /// the same time.
     /// </summary>
-    public class TrefferBildProvider
+    public partial class TrefferBildProvider : BaseProvider
     {
         private int center_x;
         private int center_y;
@@ -60,9 +59,16 @@ namespace ShotAnalyzer.BLL
         private int shot_size;
         private int ten_size;
 
-        public TrefferBildProvider()
+        public TrefferBildProvider(LoggerProvider loggerProvider, ConfigurationProvider configurationProvider,
+            CalcProvider calcProvider, SmallestCircleProvider smallestCircleProvider)
+            : base(loggerProvider, configurationProvider)
         {
+            Calc = calcProvider;
+            SmallestCircleProvider = smallestCircleProvider;
         }
+
+        private CalcProvider Calc { get; set; }
+        private SmallestCircleProvider SmallestCircleProvider { get; set; }
 
         public Point Klicks
         {
@@ -136,11 +142,11 @@ namespace ShotAnalyzer.BLL
 
             // Ring spacing per target type is 2.5 mm for the air rifle and 8 mm for the air
             // pistol. Any other type leaves distance unchanged from the previous call.
-            if (TargetTyp == Target.Luftgewehr_10m)
+            if (TargetTyp == Target.Luftgewehr10m)
             {
                 distance = (int)(2.5 * mmToPixel);
             }
-            else if (TargetTyp == Target.Luftpistole_10m)
+            else if (TargetTyp == Target.Luftpistole10m)
             {
                 distance = (int)(8 * mmToPixel);
             }
@@ -186,10 +192,10 @@ namespace ShotAnalyzer.BLL
             int blackrings = 6;
             switch (TargetTyp)
             {
-                case Target.Luftgewehr_10m:
+                case Target.Luftgewehr10m:
                     blackrings = 6;
                     break;
-                case Target.Luftpistole_10m:
+                case Target.Luftpistole10m:
                     blackrings = 3;
                     // The pistol zoom is capped at 40 and sizes are recomputed, because larger
                     // pistol zooms are not used.
@@ -327,10 +333,10 @@ namespace ShotAnalyzer.BLL
 
             switch (TargetTyp)
             {
-                case Target.Luftgewehr_10m:
+                case Target.Luftgewehr10m:
                     blackrings = 6;
                     break;
-                case Target.Luftpistole_10m:
+                case Target.Luftpistole10m:
                     blackrings = 3;
                     if (zoom > 40)
                     {
@@ -946,7 +952,7 @@ namespace ShotAnalyzer.BLL
         /// <param name="g"></param>
         /// <param name="hullpoints"></param>
         /// <param name="mittelPt"></param>
-        private void DrawTrefferbildRand(Graphics g, Utilities.Point[] hullpoints, PointF mittelPt)
+        private void DrawTrefferbildRand(Graphics g, ConvexhullPoint[] hullpoints, PointF mittelPt)
         {
             float x;
             float y;
@@ -954,7 +960,7 @@ namespace ShotAnalyzer.BLL
             //Zeichner des Trefferbildes
             int i = 0;
             PointF[] points = new PointF[hullpoints.Length];
-            foreach (Utilities.Point punkt in hullpoints)
+            foreach (ConvexhullPoint punkt in hullpoints)
             {
                 x = (float)(center_x + punkt.x * mmToPixel + mVerschiebung.X);
                 y = (float)(center_y + punkt.y * mmToPixel + mVerschiebung.Y);
@@ -1009,13 +1015,11 @@ namespace ShotAnalyzer.BLL
             g.DrawLine(new Pen(Brushes.LimeGreen, pen_width), x, (float)(y - max_x * mmToPixel * 0.5), x, (float)(y + max_x * mmToPixel * 0.5));
 
             //smallest circle malen
-            Utilities.Point smalles_circle_point = new Utilities.Point(0.0, 0.0);
+            ConvexhullPoint smalles_circle_point = new ConvexhullPoint(0.0, 0.0);
             double smallest_circle_rad = 0.0;
-            SmallestCircle sc = new SmallestCircle();
-
             // The circle is computed on the hull points, which already include the hole outlines,
             // so it encloses whole holes.
-            sc.Calc(hullpoints.ToList(), ref smalles_circle_point, ref smallest_circle_rad);
+            SmallestCircleProvider.Calc(hullpoints.ToList(), ref smalles_circle_point, ref smallest_circle_rad);
 
             // Converts the circle centre to its top-left bounding corner: centre minus radius on
             // both axes.
@@ -1079,42 +1083,13 @@ namespace ShotAnalyzer.BLL
         /// </summary>
         /// <param name="p"></param>
         /// <param name="list"></param>
-        private void GetKreisPunkte(Utilities.Point p, List<Utilities.Point> list)
+        private void GetKreisPunkte(ConvexhullPoint p, List<ConvexhullPoint> list)
         {
             for (double i = 0; i < 2 * Math.PI; i += Math.PI / 180)
             {
-                Utilities.Point p2 = new Utilities.Point(mKaliber / 20 * Math.Sin(i), mKaliber / 20 * Math.Cos(i));
-                list.Add(new Utilities.Point(p.x + p2.x, p.y + p2.y));
+                ConvexhullPoint p2 = new ConvexhullPoint(mKaliber / 20 * Math.Sin(i), mKaliber / 20 * Math.Cos(i));
+                list.Add(new ConvexhullPoint(p.x + p2.x, p.y + p2.y));
             }
-        }
-
-        /// <summary>
-        /// WPF path: lays out a TargetControl, renders it at 96 dpi and converts the result to a
-        /// GDI+ image via PNG. vonTreffer, aktTreffer and cfg are not passed to the control.
-        /// </summary>
-        public System.Drawing.Image GetTrefferBildEx(List<ElementTrace> shots, int width, int height, int vonTreffer, int aktTreffer,
-            Target typ, Kaliber kaliber, Configuration cfg)
-        {
-            var tc = new TargetControl();
-            tc.Width = width;
-            tc.Height = height;
-            tc.Kaliber = kaliber;
-            tc.TargetType = typ;
-            tc.ReInit();
-            tc.Elemente = shots;
-
-            RenderTargetBitmap bmp = new RenderTargetBitmap((int) tc.Width,
-                (int) tc.Height, 96d, 96d, PixelFormats.Pbgra32);
-            bmp.Render(tc);
-            PngBitmapEncoder png = new PngBitmapEncoder();
-            png.Frames.Add(BitmapFrame.Create(bmp));
-            var stream = new MemoryStream();
-            // The stream stays open because a GDI+ Image created from a stream needs it for its
-            // whole lifetime.
-            png.Save(stream);
-
-            var newimg = System.Drawing.Image.FromStream(stream);
-            return newimg;
         }
 
 
@@ -1163,8 +1138,8 @@ namespace ShotAnalyzer.BLL
             double max = 0;
             double fc;
             int i = 0;
-            List<Utilities.Point> liste = new List<Utilities.Point>();
-            Utilities.Point[] hullpoints;
+            List<ConvexhullPoint> liste = new List<ConvexhullPoint>();
+            ConvexhullPoint[] hullpoints;
 
             double x;
             double y;
@@ -1197,12 +1172,12 @@ namespace ShotAnalyzer.BLL
                 {
                     max = fc;
                 }
-                this.GetKreisPunkte(new Utilities.Point(x, y), liste);
+                this.GetKreisPunkte(new ConvexhullPoint(x, y), liste);
 
                 i++;
             }
 
-            hullpoints = new Utilities.Point[shots.Count];
+            hullpoints = new ConvexhullPoint[shots.Count];
 
             // Scheibengröße anpassen
             double size = 0;
@@ -1214,10 +1189,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - (max + 3) * 2;  // BLACK SIZE MM
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - (max + 10) * 2;
                         break;
                 }
@@ -1226,10 +1201,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = 8.0;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = 11.0;
                         break;
                 }
@@ -1253,8 +1228,8 @@ namespace ShotAnalyzer.BLL
                 // Summe bilden
                 i = 0;
 
-                hullpoints = new Utilities.Point[liste.Count];
-                foreach (Utilities.Point p in liste)
+                hullpoints = new ConvexhullPoint[liste.Count];
+                foreach (ConvexhullPoint p in liste)
                 {
                       hullpoints[i] = p;
                       i = ++i;
@@ -1300,7 +1275,7 @@ namespace ShotAnalyzer.BLL
             double max = 0;
             double fc;
             int i = 0;
-            List<Utilities.Point> liste = new List<Utilities.Point>();
+            List<ConvexhullPoint> liste = new List<ConvexhullPoint>();
 
             double x;
             double y;
@@ -1330,7 +1305,7 @@ namespace ShotAnalyzer.BLL
                     max = fc;
                 }
 
-                this.GetKreisPunkte(new Utilities.Point(x, y), liste);
+                this.GetKreisPunkte(new ConvexhullPoint(x, y), liste);
                 i++;
             }
 
@@ -1340,10 +1315,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - (max + 3) * 2;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - (max + 10) * 2;
                         break;
                 }
@@ -1352,10 +1327,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = 8.0;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = 11.0;
                         break;
                 }
@@ -1402,7 +1377,7 @@ namespace ShotAnalyzer.BLL
             double max = 0;
             double fc;
             int i = 0;
-            List<Utilities.Point> liste = new List<Utilities.Point>();
+            List<ConvexhullPoint> liste = new List<ConvexhullPoint>();
             double x;
             double y;
             PointF richtung = new PointF(0, 0);
@@ -1428,7 +1403,7 @@ namespace ShotAnalyzer.BLL
                     max = fc;
                 }
 
-                this.GetKreisPunkte(new Utilities.Point(x, y), liste);
+                this.GetKreisPunkte(new ConvexhullPoint(x, y), liste);
                 i++;
             }
 
@@ -1436,10 +1411,10 @@ namespace ShotAnalyzer.BLL
             double size = 0;
             switch (typ)
             {
-                case Target.Luftgewehr_10m:
+                case Target.Luftgewehr10m:
                     size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - 4; // BLACK SIZE MM
                     break;
-                case Target.Luftpistole_10m:
+                case Target.Luftpistole10m:
                     size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - 4;
                     break;
             }
@@ -1493,29 +1468,6 @@ namespace ShotAnalyzer.BLL
             return r;
         }
 
-        /// <summary>
-        /// WPF single-shot image: the control is set to show only the target at zoom step D9, with
-        /// the shot number marked.
-        /// </summary>
-        public System.Drawing.Image GetSchussBildEx(ElementTrace shot, int width, int height, int TrefferNr,
-            Target typ, Kaliber kaliber, Configuration cfg)
-        {
-
-            TargetControl tc = new TargetControl()
-            {
-                Width = width,
-                Height = height,
-                ActualShotNumber = TrefferNr,
-                Configuration = cfg,
-                Kaliber = kaliber,
-                TargetType = typ,
-                IsOnlyTarget = true,
-                ZoomStep = Key.D9
-            };
-            tc.Elemente = new List<ElementTrace> { shot };
-
-            return this.ConvertControlToImage((FrameworkElement)tc);
-        }
         /// <summary>
         /// bild mit nur einem schuss aber immer dem status der bildanzeige uebernehmen.
         /// </summary>
@@ -1591,10 +1543,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
                 }
@@ -1603,10 +1555,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = 8.0;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = 11.0;
                         break;
                 }
@@ -1740,7 +1692,7 @@ namespace ShotAnalyzer.BLL
 
                 //Den kritischen Status berrechen
                 Brush brush = new SolidBrush(dn_d > xd ? Color.DarkGray : Color.Black);
-                if (kreis >= 10 && targettype == Target.Luftgewehr_10m)
+                if (kreis >= 10 && targettype == Target.Luftgewehr10m)
                     SetEllipse(g, InnerFactor, cx, cy, factor, brush, false);
                 else
                     SetEllipse(g, InnerFactor, cx, cy, factor, brush, false);
@@ -1909,10 +1861,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
                 }
@@ -1921,10 +1873,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = 8.0;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = 11.0;
                         break;
                 }
@@ -2010,10 +1962,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = Calc.getMaxRadius(1, this.TargetTyp) / 10 - max * 2;
                         break;
                 }
@@ -2022,10 +1974,10 @@ namespace ShotAnalyzer.BLL
             {
                 switch (typ)
                 {
-                    case Target.Luftgewehr_10m:
+                    case Target.Luftgewehr10m:
                         size = 8.0;
                         break;
-                    case Target.Luftpistole_10m:
+                    case Target.Luftpistole10m:
                         size = 11.0;
                         break;
                 }
