@@ -1,12 +1,8 @@
 using System;
-using System.Windows.Interop;
-using System.Windows;
-using ShotAnalyzer.Utilities;
-using log4net;
-using ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE;
 
 
-namespace ShotAnalyzer.Anlagen
+namespace GALVATRA.ShotAnalyzer.BLL.Elridex
 {
     /// <summary>
     /// Holds the registered window message ids used to exchange messages with the ELRIDEX window.
@@ -19,7 +15,10 @@ namespace ShotAnalyzer.Anlagen
             StartInterval = 2,
             StopInterval = 3,
             StopAiming = 4,
-            StopSession = 5
+            StopSession = 5,
+            // Namen, unter denen das Hauptfenster Start und Ende des Zielens liest
+            Reasonpoint = StartAiming,
+            Reasonstop = StopAiming
         }
 
         /// <summary>
@@ -115,13 +114,13 @@ namespace ShotAnalyzer.Anlagen
 
     }
 
-    public class Elridex : IDisposable
+    public class ElridexHandler : IDisposable
     {
         private IntPtr hwndServer;
         public ElridexMsg ElridexMsg { get; set; }
         private IntPtr hwndMainWindow;
 
-        public Elridex(IntPtr handle)
+        public ElridexHandler(IntPtr handle)
         {
             hwndMainWindow = handle;
         }
