@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Reflection;
+using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE.Enums;
+using GALVATRA.ShotAnalyzer.BLL.Provider;
+using Xunit;
+
+namespace GALVATRA.ShotAnalyzer.BLL.Tests
+{
+    /// <summary>
+    /// Print/PrintPreview sort the shots into match and practice series and hand the pages to
+    /// printDoc_PrintPage behind a WinForms dialog. Under Mono the page header (PrintHeader, its
+    /// diary icons are WPF BitmapImages) and the statistics page (WPF brushes) cannot run: Mono has
+    /// no PresentationCore. The test sets the state Print sets and draws the first page as
+    /// printDoc_PrintPage does without PrintHeader: the series block with its header, target
+    /// picture and shot values (PrintShotsEx), then the footer.
+    /// </summary>
+    public class PrintProviderTests
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        [Fact]
+        public void ShotsPage_HasSeriesHeaderTargetPictureAndShotValues()
+        {
+            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+            var log = new LoggerProvider();
+            var cfg = new ConfigurationProvider(cfgFile);
+            File.Delete(cfgFile);
+            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var calc = new CalcProvider(log, cfg, target);
+            var circle = new SmallestCircleProvider(log, cfg, target);
+            var lang = new LanguageProvider(log, cfg);
+            var printProvider = new PrintProvider(log, cfg, lang, new ShotSourceProvider(log, cfg, null, calc, null, target, null),
+                target, new DiaryProvider(log, cfg), calc, new TrefferBildProvider(log, cfg, calc, circle), circle,
+                new DisziplinProvider(log, cfg, lang));
+
+            // three match shots, each the last point of its aiming trace
+            var start = new DateTime(2024, 5, 4, 10, 0, 0);
+            var match = new List<List<ElementTrace>>();
+            var positions = new[] { new PointF(0.1f, -0.2f), new PointF(0.9f, 0.4f), new PointF(-1.6f, 1.1f) };
+            for (int i = 0; i < positions.Length; i++)
+            {
+                var time = start.AddSeconds(40 * i);
+                var result = calc.getSchusswert(positions[i], Target.Luftgewehr10m, Kaliber.Nr45);
+                match.Add(new List<ElementTrace>
+                {
+                    new ElementTrace(time.AddSeconds(-1), 3, 3, Color.Green, false, -1) { IsMatch = true },
+                    new ElementTrace(time, positions[i].X, positions[i].Y, Color.Red, false, result) { IsMatch = true },
+                });
+            }
+
+            // the state Print sets before the page handler runs
+            var type = typeof(PrintProvider);
+            type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
+            type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
+            type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
+            ((List<List<ElementTrace>>)type.GetField("Wettkampf", Private).GetValue(printProvider)).AddRange(match);
+
+            using (var page = new Bitmap(850, 1100))
+            using (var g = Graphics.FromImage(page))
+            {
+                g.Clear(Color.White);
+                var e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
+                type.GetMethod("PrintShotsEx", Private).Invoke(printProvider, new object[] { e });
+                type.GetMethod("PrintFooter", Private).Invoke(printProvider, new object[] { e });
+
+                // the statistics page follows (PrintStatistik is on by default)
+                Assert.True(e.HasMorePages);
+                Assert.True(Ink(page, 50, 90, 100, 15) > 0, "series header label");
+                Assert.True(Ink(page, 150, 90, 60, 15) > 0, "series total");
+                Assert.True(Ink(page, 650, 90, 100, 100) > 1000, "target picture");
+                Assert.True(Ink(page, 120, 210, 150, 90) > 500, "shot pictures and values");
+                Assert.True(Ink(page, 50, 999, 750, 3) > 700, "footer rule");
+            }
+        }
+
+        private static int Ink(Bitmap page, int x, int y, int width, int height)
+        {
+            int count = 0;
+            for (int i = x; i < x + width; i++)
+                for (int j = y; j < y + height; j++)
+                    if (page.GetPixel(i, j).GetBrightness() < 0.9f)
+                        count++;
+            return count;
+        }
+    }
+}
