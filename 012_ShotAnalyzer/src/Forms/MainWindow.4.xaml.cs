@@ -112,7 +112,7 @@ namespace ShotAnalyzer.Forms
             // it is routed.
             if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.Debug)
             {
-                Methods.LogInstance.Log(
+                ProviderFactory.Instance.LoggerProvider.Log(
                     $"IP: '{e.IP}' Lane: '{e.Lane}' ShotNbr: {e.Shot.Nr} ShotValue: {e.Shot.Result}");
             }
 
@@ -173,7 +173,7 @@ namespace ShotAnalyzer.Forms
                         // or did not reach the final.
                         foreach (var item in ProviderFactory.Instance.FinalGameProvider.ActualConfig.RangeDatas)
                         {
-                            Methods.LogInstance.Log($"RangeNbr: '{item.RangeNbr}' IsMeyton: {item.IsMeyton}");
+                            ProviderFactory.Instance.LoggerProvider.Log($"RangeNbr: '{item.RangeNbr}' IsMeyton: {item.IsMeyton}");
                         }
                     }
                     // For Meyton, RangeNbr is compared with the sender IP rather than a lane, and
@@ -182,7 +182,7 @@ namespace ShotAnalyzer.Forms
                     {
                         if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.Debug)
                         {
-                            Methods.LogInstance.Log("Add to Final");
+                            ProviderFactory.Instance.LoggerProvider.Log("Add to Final");
                         }
                         Dispatcher.Invoke(DispatcherPriority.Normal, new Action<AnlagenShot, bool>(ProviderFactory.Instance.ShotSourceProvider.AddShot), e.Shot, false);
                         Dispatcher.Invoke(DispatcherPriority.Normal, new Action<string>(AddShotToFinalGame), e.IP);
