@@ -3,6 +3,7 @@ namespace ShotAnalyzer.Controls
 	#region Using Directives
 
 	using System.Windows;
+	using GALVATRA.ShotAnalyzer.BE;
 	using System.Windows.Controls;
 	using System.Windows.Media;
 	using System.Windows.Media.Animation;
@@ -36,7 +37,7 @@ namespace ShotAnalyzer.Controls
 		{
 			this.InitializeComponent();
 
-			this.Setting = new BE.CornSetting();
+			this.Setting = new CornSetting();
 			this.Setting.RingkornDurchmessser = 3.8;
 			this.Setting.RingkornDicke = 0.4;
 
@@ -52,7 +53,7 @@ namespace ShotAnalyzer.Controls
 			this.Setting.Zoom = 400;
 		}
 
-		public ShotAnalyzer.BE.CornSetting Setting { get; set; }
+		public CornSetting Setting { get; set; }
 			
 		
 		/// <summary>

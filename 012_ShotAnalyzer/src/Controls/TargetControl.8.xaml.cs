@@ -492,7 +492,7 @@ namespace ShotAnalyzer.Controls
         private void AudioFeedbackAreaSave_Click(object sender, RoutedEventArgs e)
         {
             var lng = ProviderFactory.Instance.LanguageProvider;
-            double d = AudioFeedbackAreaSize.Text.ConvertToDouble();
+            double d = ProviderFactory.Instance.CalcProvider.ConvertToDouble(AudioFeedbackAreaSize.Text);
             // The bounds are inclusive. Size is checked before time, and nothing is saved if
             // either fails.
             if (d < 0 || d > 10.8)
@@ -501,7 +501,7 @@ namespace ShotAnalyzer.Controls
                     lng.GetText("Text182"));
                 return;
             }
-            double s = AudioFeedbackAreaMaxTime.Text.ConvertToDouble();
+            double s = ProviderFactory.Instance.CalcProvider.ConvertToDouble(AudioFeedbackAreaMaxTime.Text);
             if (s < 1 || s > 10)
             {
                 MessageBox.Show($"The range should be between 1.0 and 10.0.",

@@ -19,6 +19,17 @@ namespace ShotAnalyzer.BE.Ruby
         /// </summary>
         public string ScriptFile { get; set; }
 
+        /// <summary>
+        /// Gibt oder setzt die Zelle (und ihre Spannweite) im Raster des Diagrammschritts
+        /// </summary>
+        public int Row { get; set; }
+
+        public int RowSpan { get; set; }
+
+        public int Column { get; set; }
+
+        public int ColumnSpan { get; set; }
+
         public override string ToString()
         {
             // Shows only the file name of ScriptFile, without the directory.

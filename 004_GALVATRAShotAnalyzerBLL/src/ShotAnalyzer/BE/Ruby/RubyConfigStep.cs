@@ -55,6 +55,13 @@ namespace ShotAnalyzer.BE.Ruby
         public List<RubyOutput> OnlineCharts { get; set; }
 
         /// <summary>
+        /// Gibt oder setzt die Anzahl der Zeilen und Spalten des Rasters, in dem die Diagramme liegen
+        /// </summary>
+        public int Rows { get; set; }
+
+        public int Columns { get; set; }
+
+        /// <summary>
         /// Erstellt ein neues Offline-Diagramm
         /// </summary>
         /// <returns></returns>
@@ -84,6 +91,8 @@ namespace ShotAnalyzer.BE.Ruby
             c.Invisible = this.Invisible;
             c.IsMatch = this.IsMatch;
             c.ShotNbr = this.ShotNbr;
+            c.Rows = this.Rows;
+            c.Columns = this.Columns;
 
             // Only the online charts are copied; Charts stays empty in the copy.
             foreach (var output in this.OnlineCharts)

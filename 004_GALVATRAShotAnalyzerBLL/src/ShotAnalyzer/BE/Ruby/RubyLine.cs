@@ -17,6 +17,7 @@ namespace ShotAnalyzer.BE.Ruby
       this.Color = Colors.Blue;
       this.LineThickness = 1;
       this.AnimationSpeed = 1;
+      this.Visible = true;
     }
 
     public List<RubyPoint> Points { get; set; }
@@ -25,6 +26,8 @@ namespace ShotAnalyzer.BE.Ruby
     public Color Color { get; set; }
     public DateTime AnimationHideTime { get; set; }
     public Double AnimationSpeed { get; set; }
+    public Boolean Visible { get; set; }
+    public Boolean Fill { get; set; }
 
 		/// <summary>
 		/// Points are copied one by one so changes to the copy never reach this line's points.
@@ -37,6 +40,8 @@ namespace ShotAnalyzer.BE.Ruby
 			result.Color = this.Color;
 			result.LineThickness = this.LineThickness;
 			result.ZIndex = this.ZIndex;
+			result.Visible = this.Visible;
+			result.Fill = this.Fill;
 			foreach (RubyPoint item in this.Points)
 			{
 				result.Points.Add(item.Copy());
