@@ -36,10 +36,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         public void OpenFindsTheSensorKeepsSamplesByTimeAnswersAndReportsTheLoss()
         {
             StartSensor("mtrigger2");
-            var events = new List<string>();
-            mSensor.OnConnected += (s, e) => events.Add("connected");
-            mSensor.OnError += (s, e) => events.Add("error");
-            mSensor.OnDisconnected += (s, e) => events.Add("disconnected");
+            var events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            mSensor.OnConnected += (s, e) => events.Enqueue("connected");
+            mSensor.OnError += (s, e) => events.Enqueue("error");
+            mSensor.OnDisconnected += (s, e) => events.Enqueue("disconnected");
 
             Assert.Equal(string.Empty, mSensor.OpenPort(1));
             Assert.Equal(2, mSensor.CurrentPort());
@@ -70,7 +70,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
             mSocat.Kill();
             mSocat.WaitForExit();
-            for (int i = 0; i < 50 && mSensor.IsConnected; i++)
+            for (int i = 0; i < 50 && (mSensor.IsConnected || events.Count < 3); i++)
             {
                 Thread.Sleep(100);
             }

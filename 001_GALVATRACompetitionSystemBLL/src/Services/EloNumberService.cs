@@ -12,7 +12,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
             using (var db = new CompetitionSystemContext())
             {
                 db.BeginReadUncommited();
-                var result = db.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatus.Closed && n.EloCalculationFinished == false);
+                var result = db.Competitions.Where(n => n.CompetitionStatusId == (int)BE.Enum.CompetitionStatusType.Finished && n.EloCalculationFinished == false);
                 db.EndReadUncommited();
 
                 // Each competition is recalculated in its own context; one that is no longer
@@ -30,7 +30,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
             {
                 db.BeginReadUncommited();
                 var competition = db.Competitions.FirstOrDefault(n => n.Id == competitionId);
-                if (competition == null || competition.CompetitionStatusId != (int)BE.Enum.CompetitionStatus.Closed)
+                if (competition == null || competition.CompetitionStatusId != (int)BE.Enum.CompetitionStatusType.Finished)
                 {
                     return false;
                 }
@@ -112,10 +112,10 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                         var csA = competitionShooters.FirstOrDefault(n => n.UserId == eloNumberCollection[cnt].UserId);
                         var csB = competitionShooters.FirstOrDefault(n => n.UserId == eloNumberCollection[j].UserId);
 
-                        // A scores 1 only when its placement value is larger than B's, and 0.5 on
-                        // a tie, so a higher placement number counts as the better result here.
-                        var s1 = csA.Placement > csB.Placement ? 1 : (csA.Placement == csB.Placement ? 0.5 : 0);
-                        var s2 = csB.Placement > csA.Placement ? 1 : (csB.Placement == csA.Placement ? 0.5 : 0);
+                        // A scores 1 only when it is placed before B (CalculateRank gives the best
+                        // placement 1), and 0.5 on a tie.
+                        var s1 = csA.Placement < csB.Placement ? 1 : (csA.Placement == csB.Placement ? 0.5 : 0);
+                        var s2 = csB.Placement < csA.Placement ? 1 : (csB.Placement == csA.Placement ? 0.5 : 0);
 
                         // With K = 10, A at 100 beating B at 100 gives 100 + 10 * (1 - 0.5) = 105.
                         var newEloNumberA = (int)Math.Round(numberA + eloNumberPoints * (s1 - percentage), 0);
@@ -145,7 +145,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                                 CompetitionId = competitionId,
                                 OpponentUserId = eloNumberCollection[j].UserId,
                                 OldEloNumber = eloNumberCollection[cnt].Number,
-                                NewEloNumber = (int)Math.Round(newEloNumberA, 0),
+                                NewEloNumber = newEloNumberA,
                                 Created = DateTime.Now.ToUniversalTime(),
                                 IsDeleted = false
                             };
