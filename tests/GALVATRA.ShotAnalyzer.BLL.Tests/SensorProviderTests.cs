@@ -40,6 +40,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             mSensor.OnConnected += (s, e) => events.Enqueue("connected");
             mSensor.OnError += (s, e) => events.Enqueue("error");
             mSensor.OnDisconnected += (s, e) => events.Enqueue("disconnected");
+            var received = new System.Collections.Concurrent.ConcurrentQueue<double>();
+            mSensor.OnDataReceived += (s, e) => received.Enqueue(e.Trigger);
 
             Assert.Equal(string.Empty, mSensor.OpenPort(1));
             Assert.Equal(2, mSensor.CurrentPort());
@@ -67,6 +69,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
             Assert.True(mSensor.CalibrateTriggerZero());
             Assert.Contains("ZERO\n", Received());
+            // each sample also went to the main window's target as it came (read before ZERO's answer)
+            Assert.Equal(new[] { 100.5, 7, 200.25, 300 }, received);
 
             mSocat.Kill();
             mSocat.WaitForExit();

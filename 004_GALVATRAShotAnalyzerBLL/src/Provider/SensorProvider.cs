@@ -52,6 +52,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// The port was lost while open; the text says why.
         /// </summary>
         public event EventHandler<string> OnError;
+        /// <summary>
+        /// Each sample as it comes in, on the port's reader thread.
+        /// </summary>
+        public event EventHandler<SerialSensorData> OnDataReceived;
         #endregion
 
         public bool IsConnected { get; private set; }
@@ -223,14 +227,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     && int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out channel)
                     && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out trigger))
                 {
+                    var data = new SerialSensorData() { Time = time, Channel = channel, Trigger = trigger };
                     lock (mLock)
                     {
-                        mSensorDatas.Enqueue(new SerialSensorData() { Time = time, Channel = channel, Trigger = trigger });
+                        mSensorDatas.Enqueue(data);
                         while (mSensorDatas.Peek().Time < time.AddSeconds(-KeepSeconds))
                         {
                             mSensorDatas.Dequeue();
                         }
                     }
+                    OnDataReceived?.Invoke(this, data);
                 }
                 else
                 {

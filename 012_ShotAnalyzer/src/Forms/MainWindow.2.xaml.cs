@@ -16,6 +16,8 @@ using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
+using GALVATRA.ShotAnalyzer.BLL.Registration;
+using ShotAnalyzer.BLL;
 namespace ShotAnalyzer.Forms
 {
 	public partial class MainWindow : Window, IDisposable, IComponentConnector
@@ -256,11 +258,11 @@ namespace ShotAnalyzer.Forms
 
         private void AddShotToSerienPanel()
         {
-            // Only REGISTERED or TRIAL status continues. Any other status returns before any view
+            // Only an unlocked or a trial licence continues. Any other status returns before any view
             // is updated.
-            if (Settings.getInstance().RegStatus != Registration.EnumStatus.REGISTERED)
+            if (Settings.getInstance().RegStatus != EnumStatus.Unlock)
             {
-                if (Settings.getInstance().RegStatus != Registration.EnumStatus.TRIAL)
+                if (Settings.getInstance().RegStatus != EnumStatus.Trial)
                 {
                     return;
                 }
@@ -274,7 +276,9 @@ namespace ShotAnalyzer.Forms
             }
             if (FinalGame.Visibility == Visibility.Visible)
             {
-                FinalGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                // The final counts the shot on the range of its lane.
+                var finalShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                FinalGame.AddShot(finalShot?.AnlagenShot?.Lane, finalShot);
             }
             if (ReachTargetGame.Visibility == Visibility.Visible)
             {

@@ -681,37 +681,6 @@ namespace ShotAnalyzer.Forms
         
         #region private Methoden
 
-        private void AddShotToTennisGame()
-        {
-            // If no source type is set, or that lane has no shot yet, os stays null and the
-            // right-hand shot is not changed.
-            OtherShot os = null;
-            if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsMeytonDefault)
-            {
-                // For Meyton, the Lane field of the stored shots holds the IP. LastOrDefault picks
-                // the newest shot from that source.
-                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
-                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.MeytonIP).LastOrDefault();
-            }
-            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsBravorioDefault)
-            {
-                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
-                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.BravorioLane).LastOrDefault();
-            }
-            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsESADefault)
-            {
-                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
-                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.ESALane.ToString()).LastOrDefault();
-            }
-            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsDisagDefault)
-            {
-                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
-                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.DisagLane.ToString(CultureInfo.InvariantCulture)).LastOrDefault();
-            }
-
-            if (os != null)
-                TennisGame.RightShot = os.Data.Where(n => n.Result != -1).FirstOrDefault();
-        }
         #endregion
     }
 }

@@ -489,6 +489,100 @@ namespace ShotAnalyzer.Forms
         }
         #endregion
 
+        private void AddShotToTennisGame()
+        {
+            // If no source type is set, or that lane has no shot yet, os stays null and the
+            // right-hand shot is not changed.
+            OtherShot os = null;
+            if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsMeytonDefault)
+            {
+                // For Meyton, the Lane field of the stored shots holds the IP. LastOrDefault picks
+                // the newest shot from that source.
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.MeytonIP).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsBravorioDefault)
+            {
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.BravorioLane).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsBravorioClubDefault)
+            {
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.BravorioClubLane).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsESADefault)
+            {
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.ESALane.ToString()).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsDisagDefault)
+            {
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.DisagLane.ToString(CultureInfo.InvariantCulture)).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsMegaLinkDefault)
+            {
+                os = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(
+                    n => n.Lane == ProviderFactory.Instance.TennisGameProvider.ActualConfig.MegaLinkLane.ToString(CultureInfo.InvariantCulture)).LastOrDefault();
+            }
+
+            if (os != null)
+                TennisGame.RightShot = os.Data.Where(n => n.Result != -1).FirstOrDefault();
+        }
+
+        private void AddShotToBuLiGame()
+        {
+            OtherShot shot = null;
+            if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsMeytonDefault == true)
+            {
+                // Other shot sources are matched by lane. For Meyton the lane string is the
+                // configured IP, for Bravorio it is the lane string, and for ESA it is the lane number
+                // turned into text. The last shot from that lane is used.
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.MeytonIP).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsBravorioDefault == true)
+            {
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.BravorioLane).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsBravorioClubDefault == true)
+            {
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.BravorioClubLane).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsESADefault == true)
+            {
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.ESALane.ToString()).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsDisagDefault == true)
+            {
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.DisagLane.ToString(CultureInfo.InvariantCulture)).LastOrDefault();
+            }
+            else if (ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsMegaLinkDefault == true)
+            {
+                shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == ProviderFactory.Instance.BuliGameProvider.ActualConfig.MegaLinkLane.ToString(CultureInfo.InvariantCulture)).LastOrDefault();
+            }
+            // If no source flag is set or no shot came from the lane, RightShot keeps its previous
+            // value.
+            if (shot != null)
+            {
+                // Entries with Result -1 carry no scored result and are skipped. The first scored
+                // entry becomes the right-hand shot.
+                BuliGame.RightShot = shot.Data.Where(n => n.Result != -1).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The newest shot of a final's range: the receive handlers have just added it to the other
+        /// lanes' shots under its lane (for Meyton the IP).
+        /// </summary>
+        private void AddShotToFinalGame(string lane)
+        {
+            var shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == lane).LastOrDefault();
+            if (shot != null)
+            {
+                FinalGame.AddShot(lane, shot.Data.Where(n => n.Result != -1).FirstOrDefault());
+            }
+        }
 
         #endregion
 

@@ -509,5 +509,186 @@ namespace ShotAnalyzer.Forms
                 }
             }
         }
+
+        private void ScheibensichtBtn_Click(object sender, RoutedEventArgs e)
+        {
+            ShowControl(Target);
+            UpdateTargetSettings();
+
+            // The target is rebuilt only when the target type changed, so an unchanged target
+            // keeps its state.
+            if (Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+            {
+                Target.ReInit(true);
+            }
+            if (ShotTable.AllShots != null && ShotTable.AllShots.Count > 0)
+            {
+                if (Target.Visibility == Visibility.Visible)
+                {
+                    Target.ShotElemente = ShotTable.AllShots;
+                }
+            }
+            else
+            {
+                if (ShotTable.SerienTable.SelectedItem != null && Target.Visibility == Visibility.Visible
+                    && ShotTable.SerienTable.SelectedIndex >= 0)
+                {
+                    SerienTableRow elem = ShotTable.SerienTable.SelectedItem as SerienTableRow;
+
+                    Target.Elemente = elem.ShotDatas;
+                }
+            }
+        }
+
+        private void PyramidGameBtn_Click(object sender, RoutedEventArgs e)
+        {
+            // The game view is shown before the dialog; if the dialog is cancelled the game view
+            // stays visible without a new game.
+            ShowControl(PyramidGame);
+
+            NewGamePyramid newGame = new NewGamePyramid();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            // ShowDialog returns a nullable bool; .Value reads the dialog result.
+            if (res.Value)
+            {
+                // The game takes target type and calibre from the target control, not from the
+                // target provider.
+                PyramidGame.TargetType = Target.TargetType;
+                PyramidGame.Kaliber = Target.Kaliber;
+                PyramidGame.MinValue = (double) newGame.ShotMin.Value;
+                PyramidGame.IsRevert = (bool) newGame.Umkehren.IsChecked.Value;
+                PyramidGame.StartNewGame();
+            }
+        }
+        private void TennisGameBtn_Click(object sender, RoutedEventArgs e)
+        {
+            ShowControl(TennisGame);
+
+            NewGameTennis newGame = new NewGameTennis();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                TennisGame.MinValue = (double) newGame.ShotMin.Value;
+                TennisGame.PCShotDelay = (int) newGame.ComputerDelay.Value;
+                // The opponent is the PC unless a Meyton or BRAVORIO device is chosen and an entry is
+                // selected in its list.
+                TennisGame.Gegner = "PC";
+                if (newGame.MeytonDevice.IsChecked != null && (bool) newGame.MeytonDevice.IsChecked &&
+                    newGame.MeytonIps.SelectedItem != null)
+                {
+                    TennisGame.Gegner = (string) newGame.MeytonIps.SelectedItem;
+                }
+                else if (newGame.BravorioDevice.IsChecked != null && (bool) newGame.BravorioDevice.IsChecked &&
+                         newGame.BravorioLaneNbrs.SelectedItem != null)
+                {
+                    TennisGame.Gegner = (string) newGame.BravorioLaneNbrs.SelectedItem;
+                }
+                TennisGame.StartNewGame();
+            }
+        }
+        private void FallDownGameBtn_Click(object sender, RoutedEventArgs e)
+        {
+            ShowControl(FallDownGame);
+
+            NewGameFallDown newGame = new NewGameFallDown();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                FallDownGame.TargetType = Target.TargetType;
+                FallDownGame.Kaliber = Target.Kaliber;
+                FallDownGame.BorderValue = ProviderFactory.Instance.FallDownGameProvider.ActualConfig.BorderValue;
+                FallDownGame.RescueValue = ProviderFactory.Instance.FallDownGameProvider.ActualConfig.RescueValue;
+                FallDownGame.ShotCount = ProviderFactory.Instance.FallDownGameProvider.ActualConfig.ShotCount;
+                FallDownGame.StartNewGame();
+            }
+        }
+
+        private void TenthsGameBtn_OnClick(object sender, RoutedEventArgs e)
+        {
+            ShowControl(TenthsGame);
+
+            NewGameTenths newGame = new NewGameTenths();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                TenthsGame.TargetType = Target.TargetType;
+                TenthsGame.Kaliber = Target.Kaliber;
+                TenthsGame.BorderValue = ProviderFactory.Instance.TenthsGameProvider.ActualConfig.BorderValue;
+                TenthsGame.ShotCount = ProviderFactory.Instance.TenthsGameProvider.ActualConfig.ShotCount;
+                TenthsGame.StartNewGame();
+            }
+        }
+
+        private void BuliGameBtn_OnClick(object sender, RoutedEventArgs e)
+        {
+            // The Buli game uses the collapsed table; ShowControl leaves the target out of TV mode
+            // for it.
+            ShowControl(BuliGame, true);
+
+            NewGameBuli newGame = new NewGameBuli();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                BuliGame.TargetType = Target.TargetType;
+                BuliGame.Kaliber = Target.Kaliber;
+                BuliGame.ShotCount = ProviderFactory.Instance.BuliGameProvider.ActualConfig.ShotCount;
+                BuliGame.StartNewGame();
+            }
+        }
+
+        /// <summary>
+        /// As the other games: the game view first, then its dialog, which stores the target and
+        /// the shot count in the game's configuration.
+        /// </summary>
+        private void ReachTargetGameBtn_Click(object sender, RoutedEventArgs e)
+        {
+            ShowControl(ReachTargetGame);
+
+            NewGameReachTarget newGame = new NewGameReachTarget();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                ReachTargetGame.StartNewGame();
+            }
+        }
+
+        /// <summary>
+        /// The final shows its ranges (FinalGameProvider's configuration) in the collapsed-table
+        /// view; the shots of the ranges reach it through AddShotToFinalGame.
+        /// </summary>
+        private void FinalGameBtn_OnClick(object sender, RoutedEventArgs e)
+        {
+            ShowControl(FinalGame, true);
+            FinalGame.InitControl();
+        }
+
+        /// <summary>
+        /// A view button stops the game on screen (ShowControl). While a final or a Bundesliga duel
+        /// is running, the user is asked first; true keeps the game and its view.
+        /// </summary>
+        private bool ShouldNotStopTheCurrentGame()
+        {
+            var final = ProviderFactory.Instance.FinalGameProvider.ActualConfig;
+            var buli = ProviderFactory.Instance.BuliGameProvider.ActualConfig;
+            if (!(FinalGame.Visibility == Visibility.Visible && final != null && final.IsStarted)
+                && !(BuliGame.Visibility == Visibility.Visible && buli != null && buli.IsStarted))
+            {
+                return false;
+            }
+            var lp = ProviderFactory.Instance.LanguageProvider;
+            return MessageBox.Show("Das laufende Spiel wird beendet. Fortfahren?", lp.GetText("Text182"), MessageBoxButton.YesNo) != MessageBoxResult.Yes;
+        }
     }
 }

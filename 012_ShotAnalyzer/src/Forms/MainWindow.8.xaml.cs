@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
@@ -119,6 +121,230 @@ namespace ShotAnalyzer.Forms
 		}
 
 		
+
+		/// <summary>
+		/// The single files of a recording: the files in its folder whose name begins with the
+		/// recording's file name (the recording itself excepted), each with the time of its first
+		/// shot, which MergeAndSave matches to the recording's shots.
+		/// </summary>
+		private List<KeyValuePair<DateTime, string>> GetSingleFiles(string path, string fileName)
+		{
+			var files = new List<KeyValuePair<DateTime, string>>();
+			foreach (var file in Directory.GetFiles(path, fileName + "*"))
+			{
+				if (string.Equals(System.IO.Path.GetFullPath(file), System.IO.Path.GetFullPath(ProviderFactory.Instance.FileProvider.FileName), StringComparison.OrdinalIgnoreCase))
+				{
+					continue;
+				}
+				Shooter dummy = new Shooter();
+				var loadResults = ProviderFactory.Instance.SaveShotProvider.Load(file, ref dummy);
+				var first = loadResults.Shots != null ? loadResults.Shots.Values.SelectMany(n => n).FirstOrDefault(n => n.Result != -1) : null;
+				if (first != null)
+				{
+					files.Add(new KeyValuePair<DateTime, string>(first.Time, file));
+				}
+			}
+			return files;
+		}
+
+		private void UpdateMergeProgress(int index, int count)
+		{
+			WaitInfoText.Text = ProviderFactory.Instance.LanguageProvider.GetText("Text35") + " " + (index + 1) + " / " + count;
+			WaitInfoControl.Visibility = Visibility.Visible;
+			GifAnimation.Visibility = Visibility.Visible;
+		}
+
+		private void SaveMergeProgress()
+		{
+			WaitInfoText.Text = ProviderFactory.Instance.LanguageProvider.GetText("Text115") + " …";
+		}
+
+		/// <summary>
+		/// Ends the merge on the UI thread: the wait panel goes, the buttons come back, and the
+		/// result is reported.
+		/// </summary>
+		private void FinishMerge(bool saved)
+		{
+			var lp = ProviderFactory.Instance.LanguageProvider;
+			WaitInfoControl.Visibility = Visibility.Collapsed;
+			this.EnableButtons(true);
+			this.Cursor = Cursors.Arrow;
+			MessageBox.Show(lp.GetText(saved ? "Text262" : "Text204"), lp.GetText("Text182"));
+		}
+
+		private void ChangeModus(bool isNormal)
+		{
+			// The preview provider is active exactly when the window is not in normal mode.
+			ProviderFactory.Instance.PreviewProvider.ActualConfig.IsActive = !isNormal;
+
+			if (isNormal)
+			{
+				ShowAllConrols();
+			}
+			else
+			{
+				this.ControlHide(this.ShotTable);
+				this.ControlHide(this.ScheibensichtBtn);
+				this.ControlHide(this.SchuetzenansichtBtn);
+				this.ControlHide(this.TrefferbilderBtn);
+				this.ControlHide(this.ViewDiffBtn);
+				this.ControlHide(this.Spread);
+				this.ControlHide(this.Diary);
+				this.ControlHide(this.BuliGameBtn);
+				this.ControlHide(this.TenthsGameBtn);
+				this.ControlHide(this.TennisGameBtn);
+				this.ControlHide(this.PyramidGameBtn);
+				this.ControlHide(this.FallDownGameBtn);
+				this.ShowControl(this.PreviewTargets, true);
+			}
+		}
+
+		/// <summary>
+		/// Re-applies the current target type and caliber to every view and game after the
+		/// configuration changes.
+		/// </summary>
+		private void UpdateAllTargets(bool force)
+		{
+			this.UpdateTargetSettings();
+			// A view is reinitialised only when its target type differs from the current one; a
+			// caliber change alone does not trigger ReInit.
+			if (Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				Target.ReInit(true);
+			}
+			this.UpdateViewDiffSettings();
+			if (ViewDiffView.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				ViewDiffView.ReInit();
+			}
+			this.UpdateShotTable(force);
+			if (TenthsGame.Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				TenthsGame.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				TenthsGame.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				TenthsGame.Target.ReInit(true);
+			}
+			if (FallDownGame.Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				FallDownGame.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				FallDownGame.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				FallDownGame.Target.ReInit(true);
+			}
+			if (TennisGame.RightTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				TennisGame.RightTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				TennisGame.RightTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				TennisGame.RightTarget.ReInit(true);
+			}
+			if (TennisGame.LeftTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				TennisGame.LeftTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				TennisGame.LeftTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				TennisGame.LeftTarget.ReInit(true);
+			}
+			if (BuliGame.RightTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				BuliGame.RightTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				BuliGame.RightTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				BuliGame.RightTarget.ReInit(true);
+			}
+			if (BuliGame.LeftTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			{
+				BuliGame.LeftTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+				BuliGame.LeftTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+				BuliGame.LeftTarget.ReInit(true);
+			}
+			// Spread and diary views are always reinitialised with no data, which clears their
+			// content.
+			SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+			SpreadView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			SpreadView.InitControl(null, null);
+			DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+			DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			// A fresh AnalyseData discards the diary analysis computed for the previous settings.
+			ProviderFactory.Instance.DiaryProvider.Analyse = new AnalyseData();
+			DiaryView.InitControl(null, null, DateTime.MinValue, DateTime.MinValue);
+		}
+
+		private void UpdateControlsAfterOpenFile()
+		{
+			if (ProviderFactory.Instance.ShotSourceProvider.Shots.Count > 0)
+			{
+				if (this.HitView.Visibility == Visibility.Visible)
+				{
+					this.HitView.Update();
+				}
+				this.UpdateTargetSettings();
+				if (Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+				{
+					Target.ReInit(true);
+				}
+				this.UpdateViewDiffSettings();
+				if (ViewDiffView.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+				{
+					ViewDiffView.ReInit();
+				}
+				this.UpdateShotTable();
+
+				// Only the first selected shooter is used; with none selected the window title is
+				// left unchanged.
+				var shooter = ProviderFactory.Instance.ShooterProvider.ShooterListe.Where(n => n.IsSelected).FirstOrDefault();
+				if (shooter != null)
+				{
+					// Shots.Count > 0 guarantees a first entry here, but First() on its list
+					// throws if that entry's list is empty.
+					var firstShotKVP = ProviderFactory.Instance.ShotSourceProvider.Shots.First();
+					var firstShot = firstShotKVP.Value.First();
+					this.Title = "ShotAnalyzer (" + Assembly.GetExecutingAssembly().GetName().Version + ") - " + shooter.Vorname + " " + shooter.Nachname + " (" + firstShot.Time.ToString("dd.MM.yyyy HH:mm:ss") + ")-";
+				}
+				if(this.SpreadView.Visibility == Visibility.Visible)
+				{
+					// Each list in Shots is one recorded entry; an entry qualifies when it holds a
+					// scored (Result != -1) element flagged as match, and the first scored element
+					// of that entry represents it in the spread statistics.
+					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != -1).FirstOrDefault()).ToList();
+					if (shoterShots.Count > 0)
+					{
+						this.SpreadView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+						this.SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).ToList();
+						this.SpreadView.InitControl(shoterShots, matchesShots);
+					}
+				}
+				if (this.DiaryView.Visibility == Visibility.Visible)
+				{
+					// The diary uses the inverse filter to the spread view: only entries whose
+					// scored elements include a non-match one, i.e. training shots.
+					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && !m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != -1).FirstOrDefault()).ToList();
+					if (shoterShots.Count > 0)
+					{
+						this.DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+						this.DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+						// The match list passed alongside is built with the match filter, so the
+						// diary receives training shots plus the match entries for comparison.
+						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).ToList();
+						this.DiaryView.InitControl(shoterShots, matchesShots, ProviderFactory.Instance.ShotSourceProvider.StartProbe, ProviderFactory.Instance.ShotSourceProvider.StartMatch);
+					}
+				}
+			}
+			// Runs even when nothing was loaded, so the table selection is reset in both cases.
+			this.ShotTable.SelectFirst();
+		}
+
+		private bool Save()
+		{
+			if (ProviderFactory.Instance.ShotSourceProvider.Shots != null && ProviderFactory.Instance.ShotSourceProvider.Shots.Count > 0)
+			{
+				// The modified flag is cleared before saving, so it stays cleared even when
+				// SaveFile returns false.
+				this.hasmodify = false;
+				if (ProviderFactory.Instance.FileProvider.SaveFile())
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 
 		private bool Export()
 		{

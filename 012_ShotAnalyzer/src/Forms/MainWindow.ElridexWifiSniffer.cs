@@ -188,7 +188,7 @@ namespace ShotAnalyzer.Forms
             }
             if (IsAiming && e.IsAiming)
             {
-                var aimPoint = new ElementTrace(e.ReceiveTime, e.XRotated, e.YRotated, System.Drawing.Color.Green);
+                var aimPoint = new ElementTrace(e.ReceiveTime, e.XRotated, e.YRotated, System.Drawing.Color.Green, false, -1);
                 // Filtering runs before scoring, so a shot is scored at its smoothed position.
                 ApplyFilter(aimPoint);
                 if (e.IsShot)

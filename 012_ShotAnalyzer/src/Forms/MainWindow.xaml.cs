@@ -16,6 +16,7 @@ using GALVATRA.ShotAnalyzer.BE;
 using GALVATRA.ShotAnalyzer.BE.Events;
 using GALVATRA.ShotAnalyzer.BLL;
 using GALVATRA.ShotAnalyzer.BLL.Elridex;
+using GALVATRA.ShotAnalyzer.BLL.Registration;
 using ShotAnalyzer.Controls;
 using ShotAnalyzer.Controls.BuliGame;
 using ShotAnalyzer.Controls.FallDownGame;
@@ -189,6 +190,14 @@ namespace ShotAnalyzer.Forms
 			elridexTap01SnifferProvider.OnCalibrationDataReceived += ElridexSnifferProvider_OnCalibrationDataReceived;
 			elridexTap01SnifferProvider.OnCommandAnswerReceived += ElridexSnifferProvider_OnCommandAnserReceived;
 
+			// The trigger sensor (MTrigger, opened in MTriggerInfo): its state shows in the status
+			// image and the chart, its samples on the target. The samples come on the port's reader
+			// thread.
+			ProviderFactory.Instance.SensorProvider.OnConnected += SensorProvider_OnConnected;
+			ProviderFactory.Instance.SensorProvider.OnDisconnected += SensorProvider_OnDisconnected;
+			ProviderFactory.Instance.SensorProvider.OnError += SensorProvder_OnError;
+			ProviderFactory.Instance.SensorProvider.OnDataReceived += (sender, data) => Dispatcher.BeginInvoke(new Action<object, SerialSensorData>(OnSerialSensorDataReceived), sender, data);
+
 			// The expert configuration is loaded before it is handed to the W2 processor, so the
 			// processor never gets an unloaded instance.
 			ProviderFactory.Instance.ElridexExpertConfigurationProvider.Load();
@@ -232,7 +241,7 @@ namespace ShotAnalyzer.Forms
 			// Matching keys are collected first, so the dictionary is not enumerated while it is
 			// being worked on.
 			var keysToEdit = new List<int>();
-			foreach (var item in ProviderFactory.Instance.ShotSourceProvider.Shots.Where(tr => tr.Value.Any(tre => tre.ManualEntryShotNbr == e.Shot.ManualEntryShotNbr)))
+			foreach (var item in ProviderFactory.Instance.ShotSourceProvider.Shots.Where(tr => tr.Value.Any(tre => tre.ManualEntryShotNbr == e.ManualEntryShotNbr)))
 			{
 				keysToEdit.Add(item.Key);
 			}
@@ -320,6 +329,140 @@ namespace ShotAnalyzer.Forms
 			hasmodify = true;
 
 			this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(SaveTempFile));
+		}
+
+		void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			// The registration status is stored in the settings before anything else loads, so
+			// later code can read it.
+			EnumStatus status = RegistrationManager.StatusRegistration("ShotAnalyzer", "01.00.00");
+			Settings.getInstance().RegStatus = status;
+
+			// If the shooter list cannot be loaded, a test shooter is created so that later code
+			// finds at least one entry.
+			bool resShooterLoad = ProviderFactory.Instance.ShooterProvider.LoadShooterList();
+			if (!resShooterLoad)
+			{
+				ProviderFactory.Instance.ShooterProvider.CreateTestShooter();
+			}
+
+			string[] commandLineArguments = System.Environment.GetCommandLineArgs();
+			// A file passed on the command line takes priority over the leftover temp file, which
+			// is then not restored.
+			if (commandLineArguments.Count() > 1)
+			{
+				LoadCommandLineFile(commandLineArguments[1]);
+			}
+			else
+			{
+				if (ProviderFactory.Instance.FileProvider.ExistsTmpFile())
+				{
+					bool resLoadTmpFile = ProviderFactory.Instance.FileProvider.LoadTmpFile();
+					if (resLoadTmpFile)
+					{
+						// If a restored temp session breaks the controls, the temp file is deleted
+						// so the same failure does not repeat on the next start. hasmodify marks
+						// the restored data as unsaved, so STOP saves it.
+						try
+						{
+							UpdateControlsAfterOpenFile();
+							hasmodify = true;
+						}
+						catch (Exception)
+						{
+							ProviderFactory.Instance.FileProvider.DeleteTmpFile();
+						}
+					}
+				}
+			}
+			ProviderFactory.Instance.FileProvider.CleanUpOldTempFiles();
+			App.SplashWindow.Close();
+
+			//Check if a newer version is available ...
+			ProviderFactory.Instance.UpdateProvider.HasNewVersion += new HasNewVersion(HasNewVersion);
+			// The handler is attached before CheckUpdate so that the result is not missed.
+			// HasNewVersion may be raised off the UI thread, which is why StartUpdateDlg is
+			// dispatched.
+			ProviderFactory.Instance.UpdateProvider.CheckUpdate();
+		}
+
+		private void HasNewVersion(object sender, bool value)
+		{
+			if (value == true)
+			{
+				if (System.Windows.MessageBox.Show("Ein neues Update steht zur Verfügung.\n\nMöchten Sie updaten?", "Hinweis", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+				{
+					this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(StartUpdateDlg));
+				}
+			}
+		}
+
+		private void StartUpdateDlg()
+		{
+			Update updWindow = new Update();
+			updWindow.Show();
+		}
+
+		/// <summary>
+		/// Window closing
+		/// </summary>
+		/// <param name="sender">The event sender</param>
+		/// <param name="e">The event args</param>
+		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			// Games and device providers are stopped before saving, so no new data arrives while
+			// the session is written.
+			this.Cursor = Cursors.Wait;
+
+			PyramidGame.Stop();
+			PyramidGame.StopAnimation();
+			FallDownGame.Stop();
+			FallDownGame.StopAnimation();
+			TenthsGame.Stop();
+			TenthsGame.StopAnimation();
+			ProviderFactory.Instance.AnlagenProvider.Stop();
+			elridexSnifferProvider.Stop();
+			elridexUsbSnifferProvider.Stop();
+			elridexTap01SnifferProvider.Stop();
+			ProviderFactory.Instance.SensorProvider.Close();
+
+			// The pyramid high score is saved only when a pyramid configuration was loaded.
+			if (ProviderFactory.Instance.PyramidGameProvider.ActualConfig != null)
+			{
+				ProviderFactory.Instance.PyramidGameProvider.SaveHighScore();
+			}
+
+			// The session is saved only when it was modified; the temporary file is deleted only
+			// after that save.
+			if (hasmodify)
+			{
+				Save();
+				ProviderFactory.Instance.FileProvider.DeleteTmpFile();
+			}
+
+
+			this.Cursor = Cursors.Arrow;
+		}
+
+		/// <summary>
+		/// All key releases of the window are passed to CustomerKeyUp.
+		/// </summary>
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			CustomerKeyUp(this, e);
+		}
+
+		private void Target_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			if (e.HeightChanged)
+			{
+				// The series table takes the height left below the target image; a negative value
+				// would be invalid for Height, so it is skipped.
+				if (Target.ActualHeight - ShotTable.TargetImage.ActualHeight >= 0)
+				{
+					ShotTable.SerienTable.Height = Target.ActualHeight - ShotTable.TargetImage.ActualHeight;
+				}
+			}
 		}
 
 		#endregion

@@ -24,6 +24,9 @@ namespace ShotAnalyzer.Controls.FinalGame
             mLanguageProvider = ProviderFactory.Instance.LanguageProvider;
             BtnProbe.Content = mLanguageProvider.GetText("Text241");
             BtnMatch.Content = mLanguageProvider.GetText("Text242");
+            // Das Hauptfenster liest die Stände schon beim Start einer Aufnahme
+            if (!ProviderFactory.Instance.FinalGameProvider.Load())
+                ProviderFactory.Instance.FinalGameProvider.ActualConfig = new FinalGameConfig();
         }
 
         private FinalGameConfig Config
