@@ -357,6 +357,7 @@ namespace ShotAnalyzer.Controls.Charts
                         newLineChart.MakeBigEvent += lineChart_MakeBigEvent;
                         // Add Make small event to user control.
                         newLineChart.MakeSmallEvent += lineChart_MakeSmallEvent;
+                        newLineChart.OnResizeFinish += lineChart_OnResizeFinish;
                         // Set flag if this Ruby chart use a big view
                         newLineChart.IsBig = false;
                         // Set chart parameter
