@@ -55,6 +55,8 @@ namespace GALVATRA.ShotAnalyzer.ElridexConverter.Tests
 
                 var builder = new ContainerBuilder();
                 Bootstrap.Configure(builder);
+                // loading writes a setting of the file into the configuration: the test's own
+                builder.RegisterInstance(new ConfigurationProvider(Path.Combine(dir, "ShotAnalyzer.cfg")));
                 using (IContainer container = builder.Build())
                 {
                     var saver = container.Resolve<SaveShotProvider>();
