@@ -162,8 +162,13 @@ namespace Bravorio.Communication.CommService
                     Send(client, new RemoteCommand(command.LogicalSource, cServiceName, RemoteCommand.CommandType.cGetConnectedDevicesAnswer, Convert.ToBase64String(stream.ToArray())));
                     break;
                 case RemoteCommand.CommandType.cRCICommand:
-                    Console.WriteLine("{0} {1}", command.LogicalDestination, command.Parameter);
-                    Answer(command);
+                    // printed and answered under the lanes' lock: a message injected once the line
+                    // is seen comes after the answer (a log entry is not also in a recovery's replay)
+                    lock (sLock)
+                    {
+                        Console.WriteLine("{0} {1}", command.LogicalDestination, command.Parameter);
+                        Answer(command);
+                    }
                     break;
                 default:
                     Console.WriteLine("{0} {1} {2}", command.LogicalDestination, command.Command, command.Parameter);

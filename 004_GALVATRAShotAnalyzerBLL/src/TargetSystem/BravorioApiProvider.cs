@@ -188,10 +188,12 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         int intLane = 0;
                         if (int.TryParse(lane, out intLane))
                         {
-                            this.mBravorioApiClient.RequestIdle(new BravorioDevice(intLane, 0, null));
                             // -1 marks a lane whose idle reply has not arrived yet. The RCI
-                            // handler only updates lanes already present in the dictionary.
+                            // handler only updates lanes already present in the dictionary, so
+                            // the lane is entered before the request: the reply can come before
+                            // RequestIdle returns.
                             this.mNextEventOrdinal.Add(lane, -1);
+                            this.mBravorioApiClient.RequestIdle(new BravorioDevice(intLane, 0, null));
                             startTime = DateTime.Now;
                             // Waits until the idle reply replaces the -1 placeholder. After 3
                             // seconds without it, the lane is removed and gets no recovery.
