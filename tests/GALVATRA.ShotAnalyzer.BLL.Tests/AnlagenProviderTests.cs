@@ -36,6 +36,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
         public AnlagenProviderTests()
         {
+            // The systems of the tests before keep threads of the pool waiting (the program runs one
+            // system at a time); enough pool threads keep a read's timeout from waiting for one.
+            ThreadPool.SetMinThreads(64, 64);
             Directory.CreateDirectory(mDir);
             mConfiguration = new ConfigurationProvider(Path.Combine(mDir, "ShotAnalyzer.cfg"));
             Cfg.IsMeytonDefault = false;
@@ -166,10 +169,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             mAnlagen.BravorioIsConnected += (s, e) => connected.Set();
             Assert.True(mAnlagen.Start(Cfg));
             var accept = server.AcceptTcpClientAsync();
-            Assert.True(accept.Wait(10000));
+            Assert.True(accept.Wait(10000), "no connect");
             var lane = accept.Result.GetStream();
             mStandIns.Add(accept.Result);
-            Assert.True(connected.Wait(10000));
+            Assert.True(connected.Wait(10000), "not connected");
 
             void Send(string line)
             {
