@@ -378,6 +378,41 @@ namespace ShotAnalyzer.Controls
     }
 
     /// <summary>
+    /// Removes every overlay and animation group and starts a new storyboard; InitControl and
+    /// InitControlAllShots draw from there.
+    /// </summary>
+    private void ResetOverlays()
+    {
+      mZIndex = 0;
+      mAnimationLastTime = 0;
+
+      // New dictionaries drop all earlier animation groups before the storyboard is rebuilt.
+      mAnimateControls = new Dictionary<double, List<Shape>>();
+      mAnimateLabelControls = new Dictionary<double, List<Label>>();
+      mAnimateGeradeControls = new Dictionary<double, List<Shape>>();
+      mAnimateDeepPointControls = new Dictionary<double, List<Shape>>();
+      mLastPolyline = null;
+
+      RemoveAllLines();
+      RemoveAllMomentanShots();
+      RemoveAllShots();
+      RemoveShotValue();
+      RemoveDiopter();
+      RemoveSensor();
+
+      RemoveShotValues();
+      RemoveAnimationSlider();
+      RemoveWinnerSign();
+      RemoveAllGeraden();
+      RemoveAllDeepPoints();
+      RemoveManualEntryShot();
+      RemoveHoldingAreaButton();
+      RemoveAudioFeedbackButton();
+
+      CreateStoryboard();
+    }
+
+    /// <summary>
     /// Tears down every overlay and rebuilds it from mElements. The remove calls must run before
     /// any drawing so nothing is added twice.
     /// </summary>
@@ -385,33 +420,7 @@ namespace ShotAnalyzer.Controls
     {
       try
       {
-        mZIndex = 0;
-        mAnimationLastTime = 0;
-
-        // New dictionaries drop all earlier animation groups before the storyboard is rebuilt.
-        mAnimateControls = new Dictionary<double, List<Shape>>();
-        mAnimateLabelControls = new Dictionary<double, List<Label>>();
-        mAnimateGeradeControls = new Dictionary<double, List<Shape>>();
-        mAnimateDeepPointControls = new Dictionary<double, List<Shape>>();
-        mLastPolyline = null;
-
-        RemoveAllLines();
-        RemoveAllMomentanShots();
-        RemoveAllShots();
-        RemoveShotValue();
-        RemoveDiopter();
-        RemoveSensor();
-
-        RemoveShotValues();
-        RemoveAnimationSlider();
-        RemoveWinnerSign();
-        RemoveAllGeraden();
-        RemoveAllDeepPoints();
-        RemoveManualEntryShot();
-        RemoveHoldingAreaButton();
-        RemoveAudioFeedbackButton();
-
-        CreateStoryboard();
+        ResetOverlays();
         CalcMoving(mElements, reset_moving);
 
         // Load runs only when no configuration is held yet, because it is read straight below.

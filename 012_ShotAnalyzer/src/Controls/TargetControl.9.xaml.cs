@@ -64,30 +64,7 @@ namespace ShotAnalyzer.Controls
         {
             try
             {
-                mZIndex = 0;
-                mAnimationLastTime = 0;
-                mAnimateControls = new Dictionary<double, List<Shape>>();
-                mAnimateLabelControls = new Dictionary<double, List<Label>>();
-                mAnimateGeradeControls = new Dictionary<double, List<Shape>>();
-                mAnimateDeepPointControls = new Dictionary<double, List<Shape>>();
-                mLastPolyline = null;
-
-                RemoveAllLines();
-                RemoveAllMomentanShots();
-                RemoveAllShots();
-                RemoveShotValue();
-                RemoveDiopter();
-                RemoveSensor();
-                RemoveShotValues();
-                RemoveAnimationSlider();
-                RemoveWinnerSign();
-                RemoveAllGeraden();
-                RemoveAllDeepPoints();
-                RemoveManualEntryShot();
-                RemoveHoldingAreaButton();
-                RemoveAudioFeedbackButton();
-
-                CreateStoryboard();
+                ResetOverlays();
                 CalcMoving(null, reset_moving);
                 if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig == null)
                     ProviderFactory.Instance.ConfigurationProvider.Load();
