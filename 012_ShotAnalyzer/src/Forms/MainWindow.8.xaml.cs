@@ -218,41 +218,14 @@ namespace ShotAnalyzer.Forms
 				ViewDiffView.ReInit();
 			}
 			this.UpdateShotTable(force);
-			if (TenthsGame.Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+			foreach (var gameTarget in new[] { TenthsGame.Target, FallDownGame.Target, TennisGame.RightTarget, TennisGame.LeftTarget, BuliGame.RightTarget, BuliGame.LeftTarget })
 			{
-				TenthsGame.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				TenthsGame.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				TenthsGame.Target.ReInit(true);
-			}
-			if (FallDownGame.Target.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
-			{
-				FallDownGame.Target.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				FallDownGame.Target.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				FallDownGame.Target.ReInit(true);
-			}
-			if (TennisGame.RightTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
-			{
-				TennisGame.RightTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				TennisGame.RightTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				TennisGame.RightTarget.ReInit(true);
-			}
-			if (TennisGame.LeftTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
-			{
-				TennisGame.LeftTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				TennisGame.LeftTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				TennisGame.LeftTarget.ReInit(true);
-			}
-			if (BuliGame.RightTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
-			{
-				BuliGame.RightTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				BuliGame.RightTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				BuliGame.RightTarget.ReInit(true);
-			}
-			if (BuliGame.LeftTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
-			{
-				BuliGame.LeftTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-				BuliGame.LeftTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-				BuliGame.LeftTarget.ReInit(true);
+				if (gameTarget.TargetType != ProviderFactory.Instance.TargetProvider.ActualTargetType)
+				{
+					gameTarget.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+					gameTarget.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+					gameTarget.ReInit(true);
+				}
 			}
 			// Spread and diary views are always reinitialised with no data, which clears their
 			// content.
