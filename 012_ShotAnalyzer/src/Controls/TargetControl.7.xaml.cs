@@ -134,13 +134,7 @@ namespace ShotAnalyzer.Controls {
 
       // Zimmerstutzen15m lines are a ninth of the scale factor, Bbr300 and Issfkal300 lines the full factor, other
       // targets a third.
-      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
-        line.StrokeThickness = _factor / 9d;
-      else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
-          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
-        line.StrokeThickness = _factor;
-      else
-        line.StrokeThickness = _factor / 3d;
+      line.StrokeThickness = TargetLineThickness();
       // LineThickness is a percentage. Example: factor 9, Zimmerstutzen15m, 50 gives 1 × 0.5 = 0.5.
       line.StrokeThickness *= Configuration.LineThickness / 100d;
     }
@@ -548,6 +542,20 @@ namespace ShotAnalyzer.Controls {
     }
 
     /// <summary>
+    /// Line thickness for the current target before the LineThickness percentage.
+    /// </summary>
+    private double TargetLineThickness()
+    {
+      if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
+        return _factor / 9d;
+      else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
+          || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
+        return _factor;
+      else
+        return _factor / 3d;
+    }
+
+    /// <summary>
     /// Den Winkel, Blickwinkel vom Schuss anzeigen, der aktuell eingestellt ist (Phase 1)
     /// </summary>
     /// <param name="shot">Der eingestellte Schuss</param>
@@ -563,13 +571,7 @@ namespace ShotAnalyzer.Controls {
           myLine.Name = $"WinkelGerade_{mGeradeList.Count + 1}";
           // Thickness follows the same target rules as SetLineStyle, without the LineThickness
           // percentage.
-          if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
-            myLine.StrokeThickness = _factor / 9d;
-          else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
-              || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
-            myLine.StrokeThickness = _factor;
-          else
-            myLine.StrokeThickness = _factor / 3d;
+          myLine.StrokeThickness = TargetLineThickness();
           myLine.Stroke = new SolidColorBrush(Configuration.Phase1GeradeColor.ToWPFColor());
           myLine.Opacity = visible ? 1 : 0;
           var shotX = shot.AnlagenShot == null ? shot.X : shot.AnlagenShot.X;

@@ -522,13 +522,7 @@ namespace ShotAnalyzer.Controls
 
             var myLine = new Polyline();
             myLine.Name = $"DeepPoint_{mDeepPointList.Count + 1}";
-            if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Zimmerstutzen15m)
-                myLine.StrokeThickness = _factor / 9d;
-            else if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Bbr300
-                || ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Issfkal300)
-                myLine.StrokeThickness = _factor;
-            else
-                myLine.StrokeThickness = _factor / 3d;
+            myLine.StrokeThickness = TargetLineThickness();
             myLine.Stroke = new SolidColorBrush(Configuration.DeepPointLineColor.ToWPFColor());
             myLine.Opacity = visible ? 1 : 0;
             var y = _centerY + (shotY + shot.Phase2DeepPoint) * _factor;
