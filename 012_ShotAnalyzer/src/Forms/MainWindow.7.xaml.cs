@@ -666,12 +666,21 @@ namespace ShotAnalyzer.Forms
 
         /// <summary>
         /// The final shows its ranges (FinalGameProvider's configuration) in the collapsed-table
-        /// view; the shots of the ranges reach it through AddShotToFinalGame.
+        /// view; its dialog sets the discipline and the ranges and saves them (FinalGame.cfg).
+        /// The shots of the ranges reach it through AddShotToFinalGame.
         /// </summary>
         private void FinalGameBtn_OnClick(object sender, RoutedEventArgs e)
         {
             ShowControl(FinalGame, true);
-            FinalGame.InitControl();
+
+            NewGameFinal newGame = new NewGameFinal();
+            newGame.Owner = this;
+            var res = newGame.ShowDialog();
+
+            if (res.Value)
+            {
+                FinalGame.InitControl();
+            }
         }
 
         /// <summary>
