@@ -254,6 +254,7 @@ namespace ShotAnalyzer.Controls.Presentation
 
     private void PresentationMainControl_OnSizeChanged(object sender, SizeChangedEventArgs e)
     {
+      MakeOverview();
     }
   }
 }
