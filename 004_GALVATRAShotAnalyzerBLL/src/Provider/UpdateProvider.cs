@@ -7,6 +7,7 @@ using System.Net;
 using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Configuration;
 
 namespace GALVATRA.ShotAnalyzer.BLL.Provider
 {
@@ -20,6 +21,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         public UpdateProgress Progress;
         public UpdateProgressError ProgressError;
         public HasNewVersion HasNewVersion;
+
+        // Where update.txt and ShotAnalyzerUpdate.exe are downloaded from: the app setting
+        // "UpdateAddress" (a run on this machine points it at the stand-in stubs/UpdateServer).
+        private static readonly string updateAddress = ConfigurationManager.AppSettings["UpdateAddress"] ?? "http://updates.example/download/";
 
         #region Fields
 
@@ -59,7 +64,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     // 2. Suche nach einer neueren Version.
                     WebClient client = new WebClient();
                     string tempFile = Path.GetTempFileName();
-                    client.DownloadFile("http://updates.example/download/update.txt", tempFile);
+                    client.DownloadFile(updateAddress + "update.txt", tempFile);
                     var checkVersion = File.ReadAllText(tempFile);
                     if (!String.IsNullOrEmpty(checkVersion))
                     {
@@ -142,7 +147,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             var tempFolder = Path.GetTempFileName();
             tempFolder = Path.Combine(Path.GetDirectoryName(tempFolder), Path.GetFileNameWithoutExtension(tempFolder) + ".exe");
             this.mTempFile = tempFolder;
-            client.DownloadFileAsync(new Uri("http://updates.example/download/ShotAnalyzerUpdate.exe"), tempFolder);
+            client.DownloadFileAsync(new Uri(updateAddress + "ShotAnalyzerUpdate.exe"), tempFolder);
             
         }
 
