@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
 using ShotAnalyzer.BLL;
+using GALVATRA.ShotAnalyzer.BE;
 using MathNet.Numerics.Statistics;
 
 namespace ShotAnalyzer.BE
