@@ -2,7 +2,7 @@ using System;
 using System.Windows.Data;
 using System.Windows;
 using System.Globalization;
-using ShotAnalyzer.Utilities;
+using ShotAnalyzer.BLL;
 
 namespace ShotAnalyzer.Converter
 {
@@ -15,7 +15,7 @@ namespace ShotAnalyzer.Converter
         {
             try
             {
-                return Calc.ConvertToDouble(value.ToString()) * Calc.ConvertToDouble(parameter.ToString());
+                return ProviderFactory.Instance.CalcProvider.ConvertToDouble(value.ToString()) * ProviderFactory.Instance.CalcProvider.ConvertToDouble(parameter.ToString());
             }
             catch
             {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Data;
-using ShotAnalyzer.Utilities;
+using ShotAnalyzer.BLL;
 
 namespace ShotAnalyzer.Converter
 {
@@ -50,7 +50,7 @@ namespace ShotAnalyzer.Converter
         {
             try
             {
-                double val = Calc.ConvertToDouble(value.ToString());
+                double val = ProviderFactory.Instance.CalcProvider.ConvertToDouble(value.ToString());
 
                 return string.Format("{0:F1}", val);
             }
@@ -72,7 +72,7 @@ namespace ShotAnalyzer.Converter
         {
             try
             {
-                double val = Calc.ConvertToDouble(value.ToString());
+                double val = ProviderFactory.Instance.CalcProvider.ConvertToDouble(value.ToString());
 
                 // F0 rounds to the nearest whole number instead of truncating.
                 return string.Format("{0:F0}", val);
@@ -95,7 +95,7 @@ namespace ShotAnalyzer.Converter
         {
             try
             {
-                double val = Calc.ConvertToDouble(value.ToString());
+                double val = ProviderFactory.Instance.CalcProvider.ConvertToDouble(value.ToString());
 
                 // Invariant culture keeps a dot as separator with exactly two decimals, whatever
                 // the user's locale.
