@@ -14,7 +14,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
     /// </summary>
     public class ProgramDataTests
     {
-        private static void WithProgramDataFiles(Action test, params string[] names)
+        internal static void WithProgramDataFiles(Action test, params string[] names)
         {
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ShotAnalyzer");
             Directory.CreateDirectory(dir);

@@ -719,7 +719,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         }
         #endregion
         /// <summary>
-        /// Always writes version 8. The buffer goes to a temp file, is copied to a fixed name in
+        /// Always writes version 9. The buffer goes to a temp file, is copied to a fixed name in
         /// the temp folder so the zip entry name is constant, and is then zipped to the target.
         /// Load reads the first zip entry.
         /// </summary>
@@ -728,7 +728,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             string tempFile = Path.GetTempFileName();
             List<byte> array = new List<byte>();
             // The version byte must come first; Load and ReadDiary both read it from index 0.
-            array.Add((byte)8);
+            array.Add((byte)9);
             InsertBool(issecurity, ref array);
             InsertInt((int)TargetTyp, ref array);
             InsertBool(NoElridex, ref array);
@@ -739,8 +739,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 InsertShot(pair.Key, pair.Value, ref array);
             }
 
-            // With diaries missing, only a count of 0 is written. Analyse and common data are then
-            // omitted, and the reader relies on that count to skip them.
+            // With diaries missing, a count of 0 is written.
             if (diaries != null)
             {
                 InsertInt(diaries.Count, ref array);
@@ -748,15 +747,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 {
                     InsertDiary(item, ref array);
                 }
-                // Analyse and common data carry no presence flag. The reader detects them only by
-                // bytes remaining, so skipping one here shifts everything after it.
-                if (analyse != null)
-                    InsertAnalyse(analyse, ref array);
-                if (commonDiaryDatas != null)
-                    InsertCommonDiaryDatas(commonDiaryDatas, ref array);
             }
             else
                 InsertInt(0, ref array);
+            // Analyse and common data carry no presence flag and the feedback block follows them, so
+            // both are written at every count (empty ones when none are given) and Load reads them.
+            InsertAnalyse(analyse ?? new AnalyseData(), ref array);
+            InsertCommonDiaryDatas(commonDiaryDatas ?? new DiaryConfig(), ref array);
 
             // This count must equal the number of records InsertFeedback writes below, which skips
             // shots with no feedback.
@@ -807,7 +804,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// <summary>
         /// Asks for a target path with a default name of first name, optional surname and a
         /// timestamp, for example Anna_Meier_24-03-05_14-30-00.dps. Nothing is saved if the dialog
-        /// is cancelled. Without withDiary (a file of single shots) the diary block is left out.
+        /// is cancelled. Without withDiary (a file of single shots) the diary entries are left out.
         /// </summary>
         public void Save(Dictionary<int, List<ElementTrace>> shots, Shooter shooter, List<SerieDiaryData> diaries, AnalyseData analyse, DiaryConfig commonDiaryDatas, bool withDiary)
         {
@@ -1033,16 +1030,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                             {
                                 count = 0;
                                 ReadInt(values, ref actIndex, ref count);
-                                // A diary count of 0 ends the load here, so no common data or
-                                // feedback is read after it. Save writes feedback even then.
-                                if (count == 0)
+                                // Up to version 8 a diary count of 0 may stand alone or be followed
+                                // by analyse and common data, so such a file ends the load here; from
+                                // version 9 on both follow at every count, then the feedback.
+                                if (count == 0 && version < 9)
                                     return lRes;
 
-                                // Clears the shared diary list; the loaded diaries are returned in
-                                // lRes, not placed there.
+                                // Clears the shared diary list when the file holds diaries (a single
+                                // file loaded while merging holds none and leaves the session's list);
+                                // the loaded diaries are returned in lRes, not placed there.
                                 if (DiaryProvider.DiaryDatas == null)
                                     DiaryProvider.DiaryDatas = new List<SerieDiaryData>();
-                                else
+                                else if (count > 0)
                                     DiaryProvider.DiaryDatas.Clear();
 
                                 for (int i = 0; i < count; i++)
