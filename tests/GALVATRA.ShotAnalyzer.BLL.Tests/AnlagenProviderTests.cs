@@ -100,6 +100,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Nothing();
             Replace("2/herg001.dat", EsaFile(new[] { "1|10.9|0|0", "2|10.0|150.0|200.0", "3|10.6|-60.0|-80.0" }));
             Expect("2", 3, -0.6, 0.8, 10.6);
+            Replace("2/herg001.dat", EsaFile(new[] { "1|10.9|0|0", "2|10.0|150.0|200.0", "3|10.6|-60.0|-80.0" }, new[] { "1|9.5|300.0|300.0", "2|10.0|150.0|200.0" }));
+            Assert.True(Expect("2", 2, 1.5, -2.0, 10.0).Match);
         }
 
         [Fact]
@@ -329,14 +331,19 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         /// <summary>
         /// The sighting section: marker, three lines, the count of earlier shots, then nine lines a
         /// shot (number, ring, -, x, y in 1/100 mm, -, -, time, seconds); "-1" after the match marker:
-        /// no match shot yet.
+        /// no match shot yet, else four lines, the count and the match shots alike.
         /// </summary>
-        private static string EsaFile(string[] shots)
+        private static string EsaFile(string[] shots, string[] match = null)
         {
             var lines = new List<string> { "\"Probe :\"", "0", "0", "0", (shots.Length - 1).ToString() };
-            foreach (string[] shot in shots.Select(n => n.Split('|')))
-                lines.AddRange(new[] { shot[0], shot[1], "0", shot[2], shot[3], "0", "0", "\"12:00:0" + shot[0] + "\"", shot[0] + ".5" });
-            lines.AddRange(new[] { "\"Match :\"", "-1", "" });
+            void Add(string[] section)
+            {
+                foreach (string[] shot in section.Select(n => n.Split('|')))
+                    lines.AddRange(new[] { shot[0], shot[1], "0", shot[2], shot[3], "0", "0", "\"12:00:0" + shot[0] + "\"", shot[0] + ".5" });
+            }
+            Add(shots);
+            lines.AddRange(match == null ? new[] { "\"Match :\"", "-1", "" } : new[] { "\"Match :\"", "0", "0", "0", "0", (match.Length - 1).ToString() });
+            Add(match ?? new string[0]);
             return string.Join("\r\n", lines);
         }
 

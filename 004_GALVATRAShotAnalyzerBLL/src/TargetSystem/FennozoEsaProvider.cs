@@ -448,6 +448,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         j += 4;
                         line = lines[j];
                         int num4 = int.Parse(line);
+                        j++;
                         j += num4 * 9;
                         line = lines[j];
                         j++;
