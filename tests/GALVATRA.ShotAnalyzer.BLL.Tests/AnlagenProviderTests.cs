@@ -36,9 +36,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
         public AnlagenProviderTests()
         {
-            // The systems of the tests before keep threads of the pool waiting (the program runs one
-            // system at a time); enough pool threads keep a read's timeout from waiting for one.
-            ThreadPool.SetMinThreads(64, 64);
             Directory.CreateDirectory(mDir);
             mConfiguration = new ConfigurationProvider(Path.Combine(mDir, "ShotAnalyzer.cfg"));
             Cfg.IsMeytonDefault = false;
@@ -241,6 +238,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
             // The device answers the identification with two lines and the mode command with one.
             var ready = new ManualResetEventSlim();
+            var stopped = new ManualResetEventSlim();
             new Thread(() =>
             {
                 try
@@ -249,6 +247,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
                     {
                         if (line.StartsWith("1?F")) Send("IROSA 2.1\r\nready\r\n");
                         if (line.StartsWith("2$7:1")) { Send("ok\r\n"); ready.Set(); }
+                        if (line.StartsWith("MG")) stopped.Set();
                     }
                 }
                 catch (IOException) { }
@@ -262,6 +261,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Nothing();
             Send("MC:2:-600:-800\r\n");
             Expect("999", 2, -0.6, 0.8, 10.6);
+            // Stopped, the program ends the device's measuring while the port is still there.
+            mAnlagen.Stop();
+            Assert.True(stopped.Wait(10000));
         }
 
         [Fact]
