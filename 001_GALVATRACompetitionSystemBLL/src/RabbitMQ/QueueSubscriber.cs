@@ -10,6 +10,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
     {
         private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
+        private IConnection connection;
         private IModel model;
         private AsyncEventingBasicConsumer consumer;
 
@@ -28,6 +29,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         {
             cancellationTokenSource?.Cancel();
             model?.Close();
+            connection?.Dispose();
         }
 
         private void Init(string exchange, string topic)
@@ -42,7 +44,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         {
             try
             {
-                var connection = QueueInfrastructureAsync.Instance.GetNewConnection();
+                connection = QueueInfrastructureAsync.Instance.GetNewConnection();
 
                 model = connection.CreateModel();
 
@@ -64,6 +66,8 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
             }
             catch (Exception)
             {
+                connection?.Dispose();
+                connection = null;
                 Console.WriteLine("Couldn't connect to the queue server.");
                 return false;
             }
@@ -79,6 +83,8 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
         public void Dispose()
         {
             cancellationTokenSource.Cancel();
+            model?.Dispose();
+            connection?.Dispose();
         }
     }
 }
