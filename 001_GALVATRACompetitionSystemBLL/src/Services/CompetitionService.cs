@@ -73,6 +73,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 // entry needs as its ObjectId.
                 ctx.SaveChanges();
                 competitionId = competition.Id;
+                competition.IdHash = competition.Id.ToString().GetMD5Hash();
 
                 var h = new History
                 {
@@ -576,6 +577,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                         var maxSeries = competition.CountOfShots / 10;
 
                         var rankedShooters = sameAverageShooters.ToDictionary(x => x, y => y.Series(maxSeries));
+                        var placed = false;
 
                         // Ties are broken from the last series backwards. The first series in
                         // which all tied shooters have distinct values decides their order.
@@ -615,9 +617,26 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                                 // group size minus one, together with the loop's own decrement,
                                 // steps past the rest of the group in the sorted array.
                                 i -= (rankedShooter.Count - 1);
+                                placed = true;
                                 break;
 
                             }
+                        }
+
+                        if (!placed)
+                        {
+                            foreach (var tiedShooter in sameAverageShooters)
+                            {
+                                if (tiedShooter.Placement != position)
+                                {
+                                    listShooters.Add(tiedShooter);
+                                }
+
+                                tiedShooter.Placement = position;
+                                position += 1;
+                            }
+
+                            i -= (sameAverageShooters.Count - 1);
                         }
                     }
                 }
