@@ -20,9 +20,9 @@ namespace GALVATRA.ShotAnalyzer.BE
         public override string ToString()
         {
             string text = LaneDetail;
-            // LaneDetail must not be null, because its Length is read before WithoutPath is
+            // LaneDetail may be null; its Length is read only when it is set, before WithoutPath is
             // checked.
-            if (text.Length > 40)
+            if (text != null && text.Length > 40)
                 text = text.Substring(0, 40) + "...";
             return !WithoutPath ? LaneNbr + "  " + text : LaneNbr.ToString(CultureInfo.InvariantCulture);
         }
