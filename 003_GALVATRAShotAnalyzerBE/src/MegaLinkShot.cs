@@ -90,6 +90,18 @@ namespace GALVATRA.ShotAnalyzer.BE
 		}
 
 		/// <summary>
+		/// Returns a hash code for this instance.
+		/// </summary>
+		/// <returns>A hash code for this instance, based on lane and shot number.</returns>
+		public override int GetHashCode()
+		{
+			unchecked
+			{
+				return (Lane * 397) ^ Number;
+			}
+		}
+
+		/// <summary>
 		/// Returns a <see cref="System.String" /> that represents this instance.
 		/// </summary>
 		/// <returns>A <see cref="System.String" /> that represents this instance.</returns>
