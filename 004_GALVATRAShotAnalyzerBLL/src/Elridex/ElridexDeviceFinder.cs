@@ -81,6 +81,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                         lock (lockObj)
                         {
                             openClients.Remove(openClient);
+                            openClient.Dispose();
                         }
                     }
 
