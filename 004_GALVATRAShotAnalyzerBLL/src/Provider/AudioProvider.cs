@@ -268,6 +268,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             // Reports completion right away so callers waiting on OnStopped move on when a command
             // has no audio.
+            positionTimer.Stop();
+            positionTimer = null;
             if (this.OnStopped != null)
                 this.OnStopped(this, null);
         }
@@ -330,6 +332,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 return;
             }
 
+            positionTimer.Stop();
+            positionTimer = null;
             if (this.OnStopped != null)
                 this.OnStopped(this, null);
         }
