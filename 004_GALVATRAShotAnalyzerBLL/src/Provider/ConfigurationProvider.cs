@@ -193,8 +193,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 			}
 			catch
 			{
+				if (ActualConfig == null)
+				{
+					var cfg = new Configuration();
+					cfg.SetDefault();
+					ActualConfig = cfg;
+				}
 			}
-			// Any read or parse error leaves the previous ActualConfig in place.
+			// Any read or parse error leaves the previous ActualConfig in place, or defaults when there was none.
 			return false;
 		}
 
