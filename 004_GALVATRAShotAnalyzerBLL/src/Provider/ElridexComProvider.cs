@@ -92,6 +92,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         {
             mStopReceiving = true;
             mStopWorker.Set();
+            mWorkerThread?.Join();
         }
 
         private void DoWork(object param)
@@ -115,7 +116,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 comProvider.mTcpClientReceiver.Bind(localEndpoint);
                 comProvider.mTcpClientReceiver.Listen(100);
 
-                // The flag is read once per accepted connection, not while waiting.
+                // The flag is read after each accepted connection or Stop, not while waiting.
                 while (!mStopReceiving)
                 {
                     comProvider.allDone.Reset();
@@ -123,10 +124,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     Console.WriteLine("Waiting for a connection...");
                     comProvider.mTcpClientReceiver.BeginAccept(new AsyncCallback(AcceptCallback), comProvider.mTcpClientReceiver);
 
-                    // Blocks until a connection arrives. Stop sets only the flag and mStopWorker,
-                    // so the loop exits, and the listener closes, only after one more accept
-                    // completes.
-                    comProvider.allDone.WaitOne();
+                    // Blocks until a connection arrives or Stop sets mStopWorker; the loop then
+                    // exits and the listener closes.
+                    WaitHandle.WaitAny(new WaitHandle[] { comProvider.allDone, comProvider.mStopWorker });
                 }
 
                 comProvider.mTcpClientReceiver.Close();
@@ -144,7 +144,19 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             // away; the loop therefore keeps exactly one accept pending at a time.
             allDone.Set();
             var listener = ar.AsyncState as Socket;
-            var handler = listener.EndAccept(ar);
+            Socket handler;
+            try
+            {
+                handler = listener.EndAccept(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (SocketException)
+            {
+                return;
+            }
 
             // Create the state object.
             var state = new StateObject();
@@ -162,41 +174,48 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             Socket handler = state.workSocket;
 
             // Read data from the client socket.   
-            int bytesRead = handler.EndReceive(ar);
-
-            // Zero bytes means the peer closed the connection; the partial text is then dropped
-            // with no event raised.
-            if (bytesRead > 0)
+            try
             {
-                // There  might be more data, so store the data received so far.  
-                state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
+                int bytesRead = handler.EndReceive(ar);
 
-                // Check for end-of-file tag. If it is not there, read   
-                // more data.  
-                content = state.sb.ToString();
-                // The whole accumulated text is parsed once the closing tag appears; anything
-                // after that tag in the same read goes into the parse as well. After a message, no
-                // further receive is started, so each connection yields at most one message.
-                if (content.IndexOf("</ElridexComMessage>") > -1)
+                // Zero bytes means the peer closed the connection; the partial text is then dropped
+                // with no event raised.
+                if (bytesRead > 0)
                 {
-                    var serializer = Serializer.CreateDefaultXmlSerializer(typeof(ElridexComMessage));
+                    // There  might be more data, so store the data received so far.  
+                    state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
 
-                    using (var ms = new MemoryStream())
+                    // Check for end-of-file tag. If it is not there, read   
+                    // more data.  
+                    content = state.sb.ToString();
+                    // The whole accumulated text is parsed once the closing tag appears; anything
+                    // after that tag in the same read goes into the parse as well. After a message, no
+                    // further receive is started, so each connection yields at most one message.
+                    if (content.IndexOf("</ElridexComMessage>") > -1)
                     {
-                        byte[] data = Encoding.ASCII.GetBytes(content);
-                        ms.Write(data, 0, data.Length);
-                        ms.Seek(0, SeekOrigin.Begin);
-                        var message = (ElridexComMessage)serializer.Deserialize(ms);
-                        // Raised on a thread-pool callback thread, not the thread that called
-                        // Start.
-                        OnReceived?.Invoke(this, message);
+                        var serializer = Serializer.CreateDefaultXmlSerializer(typeof(ElridexComMessage));
+
+                        using (var ms = new MemoryStream())
+                        {
+                            byte[] data = Encoding.ASCII.GetBytes(content);
+                            ms.Write(data, 0, data.Length);
+                            ms.Seek(0, SeekOrigin.Begin);
+                            var message = (ElridexComMessage)serializer.Deserialize(ms);
+                            // Raised on a thread-pool callback thread, not the thread that called
+                            // Start.
+                            OnReceived?.Invoke(this, message);
+                        }
+                    }
+                    else
+                    {
+                        // Not all data received. Get more.  
+                        handler.BeginReceive(state.buffer, 0, 2048, SocketFlags.None, new AsyncCallback(ReadCallback), state);
                     }
                 }
-                else
-                {
-                    // Not all data received. Get more.  
-                    handler.BeginReceive(state.buffer, 0, 2048, SocketFlags.None, new AsyncCallback(ReadCallback), state);
-                }
+            }
+            catch (Exception ex)
+            {
+                LoggerProvider.Log(ex);
             }
         }
         private void RequestCallback(IAsyncResult ar)
