@@ -54,9 +54,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 			using (MemoryStream msg = new MemoryStream())
 			{
 				mySerializer.Serialize(msg, elridexComMessage);
-				// GetBuffer returns the whole internal buffer, which can be longer than the
-				// serialized data and end in unused bytes.
-				byte[] result = msg.GetBuffer();
+				// ToArray returns only the serialized data, without unused buffer bytes.
+				byte[] result = msg.ToArray();
 				// The same pipe name is used for sending and listening, so the other process must
 				// listen on it and reply on it too.
 				pipeClient.Send(result, PIPENAME, 1000);
