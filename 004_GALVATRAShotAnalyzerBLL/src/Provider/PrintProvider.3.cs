@@ -83,6 +83,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 {
                     from1 -= 0.1;
                 }
+                from1 = Math.Round(from1, 1);
                 yMsr = Math.Round(to - from1, 1) * 10;
             }
 
@@ -221,16 +222,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
 
             // draw center line
-            var lineY = (int)((to - middle) * 10) + 1;
+            var lineY = (int)Math.Round((to - middle) * 10) + 1;
             var middleHeigth = (double)(lblHeight * lineY) + lblHeight / 2;
 
             // The upper average is the count-weighted mean of scores above middle, expressed as an
             // offset in tenths above the centre line. Example: keys 10.6 x2 and 10.8 x2 with
             // middle 10.4 give a mean of 10.7, norm 0.3 and three rows up. If no key is above
-            // middle, count1 is zero and the division yields NaN.
+            // middle, count1 is zero and the line stays on the centre line.
             var sum1 = datas.Where(n => n.Key > middle).Select(n => n.Key * n.Value).Sum();
             var count1 = datas.Where(n => n.Key > middle).Select(n => n.Value).Sum();
-            var norm = Math.Round(Math.Round(sum1 / count1, 1) - middle, 1);
+            var norm = count1 > 0 ? Math.Round(Math.Round(sum1 / count1, 1) - middle, 1) : 0;
             var lineY2 = (int)(norm * 10);
 
             var half_line = middleHeigth - ((double)lblHeight * (double)lineY2);
@@ -239,7 +240,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             // the centre line. Keys equal to middle are counted in neither average.
             var sum2 = datas.Where(n => n.Key < middle).Select(n => n.Key * n.Value).Sum();
             var count2 = datas.Where(n => n.Key < middle).Select(n => n.Value).Sum();
-            var min_from = Math.Round(sum2 / count2, 1);
+            var min_from = count2 > 0 ? Math.Round(sum2 / count2, 1) : middle;
             var lineY3 = (int)(Math.Round(middle - min_from, 1) * 10);
             var half_lines_from = middleHeigth + ((double)lblHeight * (double)lineY3);
 
