@@ -249,6 +249,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider {
                 }
             }
 
+            elapsedMax = Math.Abs(elapsedMax);
             var elapsedMaxTime = new DateTime().AddMilliseconds(elapsedMax);
             var buf = (elapsedMaxTime.Hour <= 0) ? new DateTime().AddMilliseconds(elapsedMax).ToString("mm\\:ss", CultureInfo.InvariantCulture) : new DateTime().AddMilliseconds(elapsedMax).ToString("hh\\:mm\\:ss", CultureInfo.InvariantCulture);
             buffer = buf;
