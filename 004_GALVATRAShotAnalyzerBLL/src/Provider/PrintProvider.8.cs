@@ -33,7 +33,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 // Rhythm averages only over shots not counted in nullTimeCount, while the other
                 // metrics divide by all end shots. For example, 150 s with end 6 and nullTimeCount
                 // 1 gives 30 s.
-                var allgemRythmus = sumElement.AllgemRythmus / (end - nullTimeCount);
+                var allgemRythmus = end - nullTimeCount > 0 ? sumElement.AllgemRythmus / (end - nullTimeCount) : 0;
 
                 // This splits seconds into minutes and remainder: 95 gives rmin 1 and rsec 35,
                 // printed as "01:35".
@@ -174,7 +174,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     // so 75 s prints "01:15". Only minutes within the hour show, so 3675 s also
                     // prints "01:15".
                     var dtime = new DateTime();
-                    dtime = dtime.AddSeconds(liste[t - start].AllgemRythmus);
+                    dtime = dtime.AddSeconds(liste[t - start].AllgemRythmus < 0 ? 0 : liste[t - start].AllgemRythmus);
                     text = dtime.ToString("mm:ss", CultureInfo.InvariantCulture);
 
                     msize = e.Graphics.MeasureString(text, font8);
