@@ -136,7 +136,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 	            	List<List<ElementTrace>> templist= new List<List<ElementTrace>>();
 				
 	                //für die letzte Seite der vorhergehenden Serie
-	                if (i > ProbeIndex)
+	                if (i > 0)
 	                {
 		                for(int x2 = (i-1)*10; x2 < ((i-1)*10+10); x2++)
 								templist.Add(Probe[x2]);
@@ -157,10 +157,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 					//Schusszeit
 					ElementTrace first = linelist.First().First();
 					ElementTrace last = linelist[linelist.Count -1].Last();
-                	// The start time falls back in this order: configured StartProbe (first line
-                	// drawn on this call only), then the end of the previous line, then this
+                	// The start time falls back in this order: configured StartProbe (first Probe
+                	// line only), then the end of the previous line, then this
                 	// line's first trace.
-                	if ((i == ProbeIndex) && (this.ShotSourceProvider.StartProbe != DateTime.MinValue))
+                	if ((i == 0) && (this.ShotSourceProvider.StartProbe != DateTime.MinValue))
 						text = this.ShotSourceProvider.StartProbe.ToString("HH:mm");
                 	else if (templist.Count > 0) 
 						text = templist.Last().Last().Time.ToString("HH:mm");
@@ -184,11 +184,11 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     // StartProbe. The first line otherwise runs from StartProbe to its last trace.
                     // The final line runs up to StartMatch when that is set. Other lines run from
                     // the previous line's end, or from their own first trace.
-                    if ((i == ProbeIndex) && (i + 1 == lineCount)
+                    if ((i == 0) && (i + 1 == lineCount)
                     	&& (this.ShotSourceProvider.StartProbe != DateTime.MinValue)
                     	&& (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
                     	duration = this.ShotSourceProvider.StartMatch.Subtract(this.ShotSourceProvider.StartProbe);
-                	else if ((i == ProbeIndex) && (this.ShotSourceProvider.StartProbe != DateTime.MinValue))
+                	else if ((i == 0) && (this.ShotSourceProvider.StartProbe != DateTime.MinValue))
 						duration = last.Time.Subtract(this.ShotSourceProvider.StartProbe);
                 	else if ((i + 1 == lineCount) && (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
                 	{
@@ -387,13 +387,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                         StartY = StartY + img.Width + imgsize;
                     // The page break check adds maxY once more on top of the advanced StartY, so
                     // it leaves room for another block of the same height. The early return
-                    // happens only while lines remain. Otherwise drawing goes on into the
-                    // Wettkampf section on this page.
+                    // happens while lines remain, or when the Wettkampf section follows; it then
+                    // starts on the next page.
                     if (StartY + maxY + imgsize+45 > e.MarginBounds.Bottom)
                     {
        					e.HasMorePages = true;
 						ProbeIndex = i+1;
 		               	if (ProbeIndex < lineCount)
+		               		return e;
+		               	ProbeIndex = -1;
+		               	if (Wettkampf.Count > 0)
 		               		return e;
                     }
 	                
@@ -434,7 +437,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 	            	List<List<ElementTrace>> templist= new List<List<ElementTrace>>();
 				
 	                //für die letzte Seite der vorhergehenden Serie
-	                if (i > WettkampfIndex)
+	                if (i > 0)
 	                {
 		                for(int x2 = (i-1)*10; x2 < ((i-1)*10+10); x2++)
 								templist.Add(Wettkampf[x2]);
@@ -457,9 +460,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 					//Schusszeit
 					ElementTrace first = linelist.FirstOrDefault().FirstOrDefault();
 					ElementTrace last = linelist[linelist.Count -1].LastOrDefault();
-                	// Only the first match line drawn on this call uses the configured StartMatch
+                	// Only the first match line uses the configured StartMatch
                 	// as its start time.
-                	if ((i == WettkampfIndex) && (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
+                	if ((i == 0) && (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
 						text = this.ShotSourceProvider.StartMatch.ToString("HH:mm");
 					else
 						text = first.Time.ToString("HH:mm");
@@ -473,10 +476,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     // Both branches with StartMatch measure from StartMatch to the line's last
                     // trace. Other lines run from the previous line's end or from their own first
                     // trace.
-                    if ((i == WettkampfIndex) && (i + 1 == lineCount)
+                    if ((i == 0) && (i + 1 == lineCount)
                     	&& (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
                     	duration = last.Time.Subtract(this.ShotSourceProvider.StartMatch);
-                	else if ((i == WettkampfIndex) && (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
+                	else if ((i == 0) && (this.ShotSourceProvider.StartMatch != DateTime.MinValue))
 						duration = last.Time.Subtract(this.ShotSourceProvider.StartMatch);
                 	else if (i + 1 == lineCount)
                 	{
