@@ -21,6 +21,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
         private AnlagenShot _mRecordAnlagenShot = null;
 
+        private string _mRecordStand = string.Empty;
+
         private readonly object _lockObj = new object();
 
         private bool[] _steps = new bool[2];
@@ -176,7 +178,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     // If the before-shot window would reach back into the previous shot's
                     // after-window, it starts 1 ms after that window instead, so no sensor reading
                     // belongs to two shots.
-                    if (positiveTime.Ticks < last.Time.Ticks)
+                    if (positiveTime.Ticks < last.Time.AddSeconds(ConfigurationProvider.ActualConfig.MTriggerSecAfterShot).Ticks)
                     {
                         positiveTime = last.Time.AddSeconds(ConfigurationProvider.ActualConfig.MTriggerSecAfterShot).AddMilliseconds(1);
                     }
@@ -294,12 +296,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         {
             _mRecordDatas = shotdatas;
             _steps[0] = true;
-            MergeRecordSteps();
+            MergeRecordSteps(_mRecordStand);
         }
 
         public void Step2Completed(AnlagenShot shot, string stand)
         {
             _mRecordAnlagenShot = shot;
+            _mRecordStand = stand;
             _steps[1] = true;
             MergeRecordSteps(stand);
         }
@@ -402,6 +405,20 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     firstShot.AnlagenShot = _mRecordAnlagenShot;
 
                     var firstRecord = _mRecordDatas.FirstOrDefault();
+                    if (_mRecordAnlagenShot != null)
+                    {
+                        // The match flag from the scoring target overrides the flag on the trace.
+                        // IsElridexMatch can still force it to true.
+                        firstShot.IsMatch = _mRecordAnlagenShot.Match;
+                    }
+                    if (!firstShot.IsMatch && IsElridexMatch)
+                    {
+                        firstShot.IsMatch = true;
+                    }
+                    if (firstShot.IsMatch && StartMatch == DateTime.MinValue)
+                    {
+                        StartMatch = firstRecord?.Time ?? firstShot.Time;
+                    }
                     if (last.Value != null && firstRecord != null)
                     {
                         var lastRecord = last.Value.LastOrDefault();
@@ -420,20 +437,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                                 firstShot.AllgemRythmus = firstRecord.Time.Subtract(lastRecord.Time).TotalSeconds;
                             } 
                         }
-                    }
-                    if (_mRecordAnlagenShot != null)
-                    {
-                        // The match flag from the scoring target overrides the flag on the trace.
-                        // IsElridexMatch can still force it to true.
-                        firstShot.IsMatch = _mRecordAnlagenShot.Match;
-                    }
-                    if (!firstShot.IsMatch && IsElridexMatch)
-                    {
-                        firstShot.IsMatch = true;
-                    }
-                    if (firstShot.IsMatch && StartMatch == DateTime.MinValue)
-                    {
-                        StartMatch = firstRecord?.Time ?? firstShot.Time;
                     }
 
                     // Without a scoring machine, the previous shot's manually corrected offset is
@@ -524,8 +527,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     LoggerProvider.Log("Call RecordCompleted");
                     RecordCompleted(this, e);
                     TestWatch.Stop();
-                    // State is cleared for the next record only when a RecordCompleted handler is
-                    // attached. Otherwise both step flags stay set.
+                    // State is cleared for the next record here, and again in finally when no
+                    // handler is attached or the merge fails.
                     StartRecord();
                 }
                 TestWatch.Stop();
@@ -533,6 +536,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             catch (Exception exc)
             {
                 LoggerProvider.Log(exc);
+            }
+            finally
+            {
+                StartRecord();
             }
         }
 
@@ -542,6 +549,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             _steps = new bool[2];
             _mRecordDatas = null;
             _mRecordAnlagenShot = null;
+            _mRecordStand = string.Empty;
         }
 
         public void CleanUp(List<ElementTrace> list)
