@@ -171,13 +171,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 double b2 = 0.0;
                 double r = double.MaxValue;
                 bool PointFound = false;
-                // Brute force over every triple in the sample keeps the smallest circumscribed
-                // circle that contains the whole sample.
+                // Brute force over every triple in the sample, and every pair (k == j, the circle
+                // with the two points as diameter), keeps the smallest circle that contains the
+                // whole sample.
                 for (i = 0; i < howMany; i++)
                 {
                     for (j = i + 1; j < howMany; j++)
                     {
-                        for (int k = j + 1; k < howMany; k++)
+                        for (int k = j; k < howMany; k++)
                         {
                             double c1 = 0;
                             double c2 = 0;
