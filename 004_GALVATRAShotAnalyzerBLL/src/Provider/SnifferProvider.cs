@@ -119,6 +119,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             {
                 var dev = devices[i];
                 string mac = "";
+                if (dev.Interface == null || dev.Interface.MacAddress == null)
+                {
+                    continue;
+                }
                 string macPlainText = dev.Interface.MacAddress.ToString();
                 for (int y = 0; y < macPlainText.Length; y += 2)
                 {
@@ -281,6 +285,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 foreach (var dev in devices)
                 {
                     string mac = string.Empty;
+                    if (dev.Interface == null || dev.Interface.MacAddress == null)
+                    {
+                        continue;
+                    }
                     string macPlainText = dev.Interface.MacAddress.ToString();
                     for (int i = 0; i < macPlainText.Length; i += 2)
                     {
@@ -355,7 +363,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     }
                     else
                     {
-                        byte[] newCacheData = new byte[data.Length + mReceivedDatas[ip].Length];
+                        byte[] newCacheData = new byte[Math.Max(data.Length - 8, 0) + mReceivedDatas[ip].Length];
                         Array.Copy(mReceivedDatas[ip], 0, newCacheData, 0, mReceivedDatas[ip].Length);
                         if (data.Length > 8)
                         {
