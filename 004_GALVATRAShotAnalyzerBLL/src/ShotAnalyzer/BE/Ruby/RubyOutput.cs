@@ -353,6 +353,9 @@ namespace ShotAnalyzer.BE.Ruby
                 Title = this.Title,
                 TotalCommaMatch = this.TotalCommaMatch,
                 TotalCommaSighter = this.TotalCommaSighter,
+                TotalMatch = this.TotalMatch,
+                TotalSighter = this.TotalSighter,
+                TelNetCommands = new List<string>(this.TelNetCommands),
                 UseAnimation = this.UseAnimation,
                 UseTime = this.UseTime,
                 XAxisCaption = this.XAxisCaption,
@@ -375,8 +378,6 @@ namespace ShotAnalyzer.BE.Ruby
                 ret.Lines.Add(line.Copy());
             }
 
-            // TelNetCommands, AxisVisibility-independent totals TotalMatch and TotalSighter are
-            // not in the initializer, so the copy keeps the constructor defaults for those.
             foreach (var shape in this.Shapes.ToArray())
             {
                 ret.Shapes.Add(shape.Copy());
