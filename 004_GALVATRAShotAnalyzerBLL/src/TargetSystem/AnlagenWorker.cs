@@ -248,6 +248,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
       {
          mIsSeta = false;
          mIsMegaLink = false;
+         mIsInBand = false;
          mIsESA = true;
          mIsMeyton = false;
          mIsDisag = false;
@@ -761,8 +762,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
       /// <summary>
       /// Polling step for the file- and database-based systems. The timer is one-shot (period 0),
       /// so each call disposes it and each branch schedules the next tick only while Working is
-      /// true. An exception anywhere in a branch is logged in the catch below, and no new timer is
-      /// created, so polling stays stopped until StartWatcher runs again. Called from the timer, so
+      /// true. An exception anywhere in a branch is logged in the catch below, which schedules the
+      /// next tick after 500 ms while Working is true. Called from the timer, so
       /// ShotReceiveEvent handlers run off the UI thread.
       /// </summary>
       public void Check()
@@ -1004,12 +1005,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                if (ConfigurationProvider.ActualConfig.MegaLinkLine != 0)
                {
                   var mainLane = ConfigurationProvider.ActualConfig.MegaLinkLaneNbrs.FirstOrDefault(n => n.LaneNbr == ConfigurationProvider.ActualConfig.MegaLinkLine);
-                  tmplanes.Add(mainLane);
+                  if (mainLane != null)
+                     tmplanes.Add(mainLane);
                }
                if (BuliGameProvider.ActualConfig.MegaLinkLane != 0 && BuliGameProvider.ActualConfig.IsStarted)
                {
                   var mainLane = ConfigurationProvider.ActualConfig.MegaLinkLaneNbrs.FirstOrDefault(n => n.LaneNbr == BuliGameProvider.ActualConfig.MegaLinkLane);
-                  if (tmplanes.All(n => n.LaneNbr != mainLane.LaneNbr))
+                  if (mainLane != null && tmplanes.All(n => n.LaneNbr != mainLane.LaneNbr))
                   {
                      tmplanes.Add(mainLane);
                   }
@@ -1017,7 +1019,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                if (TennisGameProvider.ActualConfig.MegaLinkLane != 0 && TennisGameProvider.ActualConfig.IsStarted)
                {
                   var mainLane = ConfigurationProvider.ActualConfig.MegaLinkLaneNbrs.FirstOrDefault(n => n.LaneNbr == TennisGameProvider.ActualConfig.MegaLinkLane);
-                  if (tmplanes.All(n => n.LaneNbr != mainLane.LaneNbr))
+                  if (mainLane != null && tmplanes.All(n => n.LaneNbr != mainLane.LaneNbr))
                   {
                      tmplanes.Add(mainLane);
                   }
@@ -1058,6 +1060,12 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             {
                LoggerProvider.Log(ex.Message);
                LoggerProvider.Log(ex.StackTrace);
+            }
+            if (Working)
+            {
+               if (mTimer != null)
+                  mTimer.Dispose();
+               mTimer = new System.Threading.Timer(OnTimerTick, this, 500, 0);
             }
          }
       }
