@@ -135,6 +135,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 this.mBravorioApiClient.LoginResponseReceived -= this.mBravorioApiClient_LoginResponseReceived;
                 this.mBravorioApiClient.LoginResponseReceived += this.mBravorioApiClient_LoginResponseReceived;
                 // A new GUID is used as the login identifier on every attempt.
+                this.isLoggedIn = false;
                 this.mBravorioApiClient.Login(Guid.NewGuid().ToString());
 
                 DateTime startTime = DateTime.Now;
@@ -210,7 +211,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                             foreach (var kvp in this.mNextEventOrdinal)
                             {
                                 intLane = 0;
-                                if (int.TryParse(kvp.Key, out intLane))
+                                if (kvp.Key == lane && int.TryParse(kvp.Key, out intLane))
                                 {
                                     // Requests replay of log entries from the stored ordinal
                                     // onward. They arrive as RCILogEntry messages and pass the
