@@ -75,6 +75,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             if (mStopWorker != null)
             {
                 mStopWorker.WaitOne();
+                mStopWorker = null;
             }
 
             if (_listenThread != null)
@@ -177,10 +178,20 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                     catch (IOException)
                     {
-                        _isFirstStart = false;
-                        IsConnected?.Invoke(null, null);
-                        stringBuilder.Clear();
-                        continue;
+                        if (_isFirstStart)
+                        {
+                            _isFirstStart = false;
+                            IsConnected?.Invoke(null, null);
+                            stringBuilder.Clear();
+                            continue;
+                        }
+
+                        if (_terminateListening)
+                        {
+                            break;
+                        }
+
+                        notReceivedCounter = 10;
                     }
                     catch (Exception ex)
                     {
