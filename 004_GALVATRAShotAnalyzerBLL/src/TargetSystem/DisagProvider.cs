@@ -155,12 +155,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     return false;
                 }
                 Boolean doubledOldShot = false;
+                Boolean laneShotSeen = false;
 
                 for (int i = shotLogs.Count - 1; i >= 0; i--)
                 {
                     shot = this.ReadShotNodeContent(shotLogs[i]);
                     if(shot != null)
                     {
+                        laneShotSeen = true;
                         if (this.mLastShots == null)
                         {
                             this.mLastShots = new List<AnlagenShot>();
@@ -179,11 +181,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                             //Read the first position!!
                             if (shot.ReseiveTime > lastShot.ReseiveTime)
                             {
-                                // The stored shot is compared with the new X divided by 100 and
-                                // the new Y divided by 100 and negated. For example, a raw X of
-                                // 250 is compared against 2.5.
-                                if ((shot.X / 100) != lastShot.X ||
-                                    (shot.Y / 100) * -1 != lastShot.Y ||
+                                // The stored shot is compared with the new shot by its raw X
+                                // and Y, its match flag and its number.
+                                if (shot.X != lastShot.X ||
+                                    shot.Y != lastShot.Y ||
                                     shot.Match != lastShot.Match ||
                                     shot.Nr != lastShot.Nr)
                                 {
@@ -197,8 +198,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                             //Set flag if old shot are doubled
                             if ((shot.ReseiveTime == lastShot.ReseiveTime) &&
-                                (shot.X / 100 == lastShot.X) &&
-                                (shot.Y / 100) * -1 == lastShot.Y)
+                                (shot.X == lastShot.X) &&
+                                shot.Y == lastShot.Y)
                             {
                                 doubledOldShot = true;
                             }
@@ -213,9 +214,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                 }
 
-                // shot holds the result for the last entry examined, so the placeholder is sent
-                // only when that entry yielded nothing and no repeat was detected.
-                if (doubledOldShot || shot != null)
+                // The placeholder is sent only when no entry of this lane was found and no
+                // repeat was detected.
+                if (doubledOldShot || laneShotSeen)
                 {
                     return foundShot;
                 }
