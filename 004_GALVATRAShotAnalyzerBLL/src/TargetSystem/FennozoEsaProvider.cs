@@ -64,10 +64,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             int int1 = int.Parse(splits[0]);
             int num = int.Parse(splits[1]);
             double num3 = 1.0;
-            // The divisor is 10 raised to the fractional digit count minus one, so a fraction line
-            // ending in "\r" keeps its digits right. Example: "25\r" has length 3, so the divisor
+            // The divisor is 10 raised to the fractional digit count, ignoring surrounding
+            // whitespace such as a trailing "\r". Example: "25\r" has two digits, so the divisor
             // is 100.
-            for (int i = 0; i < (splits[1].Length - 1); i++)
+            for (int i = 0; i < splits[1].Trim().Length; i++)
             {
                 num3 *= 10.0;
             }
@@ -234,7 +234,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         shot.Y = this.StringToDouble(line);
                         line = lines[j];
                         j++;
-                        shot.Time = DateTime.Parse(line.Replace("\"", ""));
+                        DateTime dt;
+                        string timeString = line.Replace("\"", "");
+                        var timeSplits = timeString.Split(':');
+                        if (!DateTime.TryParse(timeString, out dt) && timeSplits.Length == 4)
+                        {
+                            timeString = string.Format(CultureInfo.InvariantCulture, "{0}:{1}:{2}.{3}", timeSplits[0], timeSplits[1], timeSplits[2], timeSplits[3]);
+                        }
+                        shot.Time = DateTime.Parse(timeString);
                         line = lines[j];
                         shot.TimeInSec = this.StringToDouble(line);
                         break;
