@@ -84,7 +84,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 {
                     try
                     {
-                        using (FileStream fileStream = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read))
+                        using (FileStream fileStream = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             buffer1 = new byte[fileStream.Length];
                             // A single Read call is assumed to fill the whole buffer.
@@ -205,7 +205,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             {
                 // Parsing uses the current culture, so a decimal mark that the culture does not
                 // accept makes the line get skipped.
-                if (!double.TryParse(dataArray[0], out result))
+                if (!double.TryParse(dataArray[0], NumberStyles.Float, CultureInfo.CurrentCulture, out result))
                 {
                     return null;
                 }
@@ -213,13 +213,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
 
             double ScoreX;
-            if (!double.TryParse(dataArray[1], out ScoreX))
+            if (!double.TryParse(dataArray[1], NumberStyles.Float, CultureInfo.CurrentCulture, out ScoreX))
             {
                 return null;
             }
 
             double ScoreY;
-            if (!double.TryParse(dataArray[2], out ScoreY))
+            if (!double.TryParse(dataArray[2], NumberStyles.Float, CultureInfo.CurrentCulture, out ScoreY))
             {
                 return null;
             }
