@@ -974,11 +974,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 for (int i = 0; i < hitCount3; i++)
                 {
                     // Each hit is read as a 32-byte window. The window is taken before the length
-                    // is known, so it must be copied in full even when the record turns out
-                    // shorter. If fewer than 32 bytes remain, Array.Copy throws and the loop
-                    // stops.
+                    // is known, so it is filled with as many of the 32 bytes as remain, and any
+                    // missing tail stays zero when the last record is shorter.
                     byte[] HitData = new byte[32];
-                    Array.Copy(data, pos, HitData, 0, HitData.Length);
+                    Array.Copy(data, pos, HitData, 0, Math.Min(HitData.Length, data.Length - pos));
                     mX = Get4BytesValue(HitData, 0); //XImage
                     mY = Get4BytesValue(HitData, 4); //YImage
 
