@@ -89,7 +89,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     foreach (var gameInfo in xDoc.Descendants("Game_information"))
                     {
                         var mGameType = gameInfo.Elements("game_type");
-                        if (mGameType == null)
+                        if (!mGameType.Any())
                         {
                             continue;
                         }
