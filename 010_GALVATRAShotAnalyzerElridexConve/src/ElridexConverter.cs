@@ -197,7 +197,7 @@ namespace GALVATRA.ShotAnalyzer.ElridexConverter
                     int last = (int)lastPropertyInfo.GetValue(valueRange);
 
                     //Vor dem Schuss
-                    for (int ring = first * 10; ring < last * 10; ring += 2)
+                    for (int ring = first * 10; ring < last * 10; ring += 10)
                     {
                         float x = ((float)getXMethodInfo.Invoke(valueRange, new object[] { ring / 10 }));
                         float y = ((float)getYMethodInfo.Invoke(valueRange, new object[] { ring / 10 }));
@@ -221,7 +221,7 @@ namespace GALVATRA.ShotAnalyzer.ElridexConverter
                     last = (int)lastPropertyInfo.GetValue(valueRange);
 
                     //Kurz vor dem Schuss
-                    for (int ring = first * 10; ring < last * 10; ring += 2)
+                    for (int ring = first * 10; ring < last * 10; ring += 10)
                     {
                         float x = (float)getXMethodInfo.Invoke(valueRange, new object[] { ring / 10 });
                         float y = (float)getYMethodInfo.Invoke(valueRange, new object[] { ring / 10 });
@@ -242,7 +242,7 @@ namespace GALVATRA.ShotAnalyzer.ElridexConverter
                     last = (int)lastPropertyInfo.GetValue(valueRange);
 
                     //Nach dem Schuss
-                    for (int ring = first * 10; ring < last * 10; ring += 2)
+                    for (int ring = first * 10; ring < last * 10; ring += 10)
                     {
 
                         float x = (float)getXMethodInfo.Invoke(valueRange, new object[] { ring / 10 });
