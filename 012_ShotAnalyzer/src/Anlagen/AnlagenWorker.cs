@@ -318,7 +318,7 @@ namespace ShotAnalyzer.Anlagen
             try
             {
                 // The current timer is disposed first. If an exception occurs before the re-arm
-                // below, polling stops for good, because the catch does not restart it.
+                // below, the catch re-arms it while Working is set.
                 mTimer.Dispose();
 
                 ShotEventArgs shotEventArgs;
@@ -409,6 +409,11 @@ namespace ShotAnalyzer.Anlagen
                 {
                     ProviderFactory.Instance.LoggerProvider.Log(ex.Message);
                     ProviderFactory.Instance.LoggerProvider.Log(ex.StackTrace);
+                }
+
+                if (Working && (IsESA || IsDisag))
+                {
+                    mTimer = new Timer(OnTimerTick, this, IsESA ? 500 : 50, 0);
                 }
             }
         }
