@@ -78,6 +78,7 @@ namespace ShotAnalyzer.Anlagen
                     new EventHandler<LoginResponseEventArgs>
                     (mBravorioApiClient_LoginResponseReceived);
                 // A fresh GUID is used as the login name on each start.
+                isLoggedIn = false;
                 mBravorioApiClient.Login(Guid.NewGuid().ToString());
                 DateTime start = DateTime.Now;
                 // Waits up to about 3000 ms in 50 ms steps. On timeout terminateListening is set,
@@ -143,12 +144,12 @@ namespace ShotAnalyzer.Anlagen
                                 }
                             }
 
-                            // Runs after every lane, so lanes handled earlier are asked for
-                            // recovery again on each later lane.
+                            // Runs after every lane and requests recovery only for the lane just
+                            // handled.
                             foreach (var pair in mNextEventOrdinal)
                             {
                                 subnetNbr = 0;
-                                if (int.TryParse(pair.Key, out subnetNbr))
+                                if (pair.Key == laneNbr && int.TryParse(pair.Key, out subnetNbr))
                                 {
                                     mBravorioApiClient.RecoveryFrom(new BravorioDevice(subnetNbr, 0, null), pair.Value);
                                 }
