@@ -33,10 +33,13 @@ namespace ShotAnalyzer.Anlagen
             int unten = int.Parse(parts[1]);
             double rest = 1;
 
-            for(int i = 0; i < parts[1].Length - 1; i++)
+            for(int i = 0; i < parts[1].Trim().Length; i++)
             {
                 rest *= 10;
             }
+
+            if (parts[0].Trim().StartsWith("-"))
+                return hoch - (unten / rest);
 
             return hoch + (unten / rest);
         }
