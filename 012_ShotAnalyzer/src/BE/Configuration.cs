@@ -371,6 +371,9 @@ namespace ShotAnalyzer.BE
             // Lists start empty rather than null so callers can add and enumerate without null
             // checks.
             MeytonIps = new List<string>();
+            BravorioLaneNbrs = new List<string>();
+            ESALaneNbrs = new List<LaneConfig>();
+            DisagLaneNbrs = new List<LaneConfig>();
 
             BravorioPerBravorioData = true;
             BravorioPerBravorioAPI = false;
@@ -457,10 +460,9 @@ namespace ShotAnalyzer.BE
                 ESALaneNbrs = new List<LaneConfig>();
                 if (!String.IsNullOrEmpty(ESADirectory))
                 {
-                    // The old ESA setting had no lane number, so the migrated ESA directory is
-                    // always given lane 1.
+                    // The migrated ESA directory keeps the old ESA lane number.
                     var lane = new LaneConfig();
-                    lane.LaneNbr = 1;
+                    lane.LaneNbr = ESALine;
                     lane.LaneDetail = ESADirectory;
                     ESALaneNbrs.Add(lane);
                 }
