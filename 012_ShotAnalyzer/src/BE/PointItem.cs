@@ -45,11 +45,14 @@ namespace ShotAnalyzer.BE
     {
       _points.CollectionChanged -= _points_CollectionChanged;
       _points.Clear();
-      // An empty list fails on the last line, since index -1 is read.
+      // An empty list raises "Points" once for the clear, since there is no last point.
       for (int i = 0; i < points.Count - 1; i++)
         _points.Add(points[i]);
       _points.CollectionChanged += _points_CollectionChanged;
-      _points.Add(points[points.Count - 1]);
+      if (points.Count == 0)
+        _points_CollectionChanged(_points, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+      else
+        _points.Add(points[points.Count - 1]);
     }
     public event PropertyChangedEventHandler PropertyChanged;
 
