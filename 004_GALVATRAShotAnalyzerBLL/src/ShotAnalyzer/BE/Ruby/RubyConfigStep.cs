@@ -94,7 +94,9 @@ namespace ShotAnalyzer.BE.Ruby
             c.Rows = this.Rows;
             c.Columns = this.Columns;
 
-            // Only the online charts are copied; Charts stays empty in the copy.
+            // The online charts are copied; the offline charts are taken over by reference.
+            c.Charts.AddRange(this.Charts);
+
             foreach (var output in this.OnlineCharts)
             {
                 RubyOutput o = output.Copy();
