@@ -244,9 +244,8 @@ namespace ShotAnalyzer.BE
 		}
 
 		/// <summary>
-		/// Shapes, TelNetCommands, TotalMatch, TotalSighter, ChartColor axis text and the like are
-		/// set here, but Shapes and TelNetCommands start empty in the copy and are not carried
-		/// over.
+		/// TelNetCommands, TotalMatch, TotalSighter, ChartColor axis text and the like are set
+		/// here, but Shapes start empty in the copy and are not carried over.
 		/// </summary>
 		public RubyOutput Copy()
 		{
@@ -274,6 +273,9 @@ namespace ShotAnalyzer.BE
 			result.Title = this.Title;
 			result.TotalCommaMatch = this.TotalCommaMatch;
 			result.TotalCommaSighter = this.TotalCommaSighter;
+			result.TotalMatch = this.TotalMatch;
+			result.TotalSighter = this.TotalSighter;
+			result.TelNetCommands = new List<String>(this.TelNetCommands);
 			result.UseAnimation = this.UseAnimation;
 			result.UseTime = this.UseTime;
 			result.XAxisCaption = this.XAxisCaption;
