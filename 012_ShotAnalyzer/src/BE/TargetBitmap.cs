@@ -123,7 +123,7 @@ namespace ShotAnalyzer.BE
 			ShotSize = (int)(double)ProviderFactory.Instance.TargetProvider.ActualKaliber/10.0 * (double)mmToPixel;
 
 			// This must stay positive, because new Font rejects a size of zero or less.
-			font_size = distance / 2;
+			font_size = Math.Max(1, distance / 2);
 		}
 
 		private void CreateLGTarget(Graphics g)
