@@ -189,7 +189,7 @@ namespace ShotAnalyzer.BE.WinPCap
                         mReceivedDatas[ip] = data;
                 else
                 {
-                    var newdata = new byte[(data.Length + ipdata.Length)];
+                    var newdata = new byte[(Math.Max(data.Length - 8, 0) + ipdata.Length)];
                     Array.Copy(ipdata, 0, newdata, 0, ipdata.Length);
 
                     if(data.Length > 8)
