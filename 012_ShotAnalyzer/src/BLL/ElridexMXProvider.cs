@@ -547,7 +547,8 @@ namespace ShotAnalyzer.BLL
         {
             if (mWorkerThread != null)
             {
-                mWorkerThread.Abort();
+                mStopReceiving = true;
+                mWorkerThread.Join();
                 mWorkerThread = null;
             }
             try
