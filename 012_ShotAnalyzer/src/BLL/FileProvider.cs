@@ -816,17 +816,33 @@ namespace ShotAnalyzer.BLL
 
 
             // The sum is checked to lie within 100 points below the maximum of 10 per shot: with
-            // 40 shots it must be above 300 and at most 400. Otherwise no file is written, yet the
-            // completion message below is still shown.
+            // 40 shots it must be above 300 and at most 400. Otherwise no file is written and no
+            // completion message is shown.
             var all = allMatch.Sum(n => (int)n.Result);
             if (all > (allMatch.Count() * 10 - 100) && all <= (allMatch.Count() * 10))
             {
+                var max = allMatch.OrderByDescending(n => n.Time).FirstOrDefault();
+                // With no match shots the method returns before the session is cleared, without
+                // writing a file or showing a message.
+                if (max == null)
+                {
+                    return;
+                }
+                var min = allMatch.OrderBy(n => n.Time).FirstOrDefault();
+
+                // Match shots spanning 50 minutes or more from first to last are refused; the
+                // session is left as it is.
+                if ((int)max.Time.Subtract(min.Time).TotalMinutes >= 50)
+                {
+                    System.Windows.Forms.MessageBox.Show(languageProvider.GetText("Text263"), languageProvider.GetText("Text182"));
+                    return;
+                }
+
                 // From here the current session shots are cleared and rebuilt from the selected
                 // shots; the original traces are not restored afterwards.
                 ProviderFactory.Instance.ShotSourceProvider.Reset();
 
                 // kopiere alle tmpShots in aktuelle Dictionary
-                var max = allShots.OrderByDescending(n => n.Time).FirstOrDefault();
                 foreach (var shot in allShots)
                 {
                     var aShot = new AnlagenShot();
@@ -841,23 +857,6 @@ namespace ShotAnalyzer.BLL
                     ProviderFactory.Instance.ShotSourceProvider.AddShot(aShot, false);
                 }
 
-
-                max = allMatch.OrderByDescending(n => n.Time).FirstOrDefault();
-                // With no match shots the method returns after the practice shots were copied,
-                // without writing a file or showing a message.
-                if (max == null)
-                {
-                    return;
-                }
-                var min = allMatch.OrderBy(n => n.Time).FirstOrDefault();
-
-                // Match shots spanning 50 minutes or more from first to last are refused; the
-                // session stays replaced by the copied practice shots.
-                if ((int)max.Time.Subtract(min.Time).TotalMinutes >= 50)
-                {
-                    System.Windows.Forms.MessageBox.Show(languageProvider.GetText("Text263"), languageProvider.GetText("Text182"));
-                    return;
-                }
 
                 // kopiere alle tmpShots in aktuelle Dictionary
                 foreach (var shot in allMatch)
@@ -877,8 +876,8 @@ namespace ShotAnalyzer.BLL
                 // Each export gets a new name made from a GUID without dashes, so earlier files in
                 // the folder are never overwritten.
                 saveShotLib.Save(Path.Combine(dirPath, Guid.NewGuid().ToString().Replace("-", "") + ".buli"), ProviderFactory.Instance.ShotSourceProvider.Shots, sh, true, null, null, null);
+                System.Windows.Forms.MessageBox.Show(languageProvider.GetText("Text262"), languageProvider.GetText("Text182"));
             }
-            System.Windows.Forms.MessageBox.Show(languageProvider.GetText("Text262"), languageProvider.GetText("Text182"));
         }
     }
 }
