@@ -148,6 +148,12 @@ namespace ShotAnalyzer.BLL
 
             mStart = true;
 
+            // Created before the thread starts, so a stop issued right after this call is kept.
+            lock (mLockObject)
+            {
+                mStopWorker = new AutoResetEvent(false);
+            }
+
             // The thread itself only waits for the stop signal; the work runs on timer callbacks
             // started from it.
             mCalcThread = new Thread(DoWork);
@@ -163,8 +169,7 @@ namespace ShotAnalyzer.BLL
             // its timer.
             mStart = false;
 
-            // mStopWorker is created on the calc thread, so a stop issued right after StartRecord
-            // can find it still null and the signal is lost.
+            // mStopWorker is created by StartRecord, so it is null only before the first start.
             if (mStopWorker != null)
             {
                 try
@@ -261,16 +266,9 @@ namespace ShotAnalyzer.BLL
                 return;
             }
 
-            // Any event left from an earlier session is released before a new one is made.
-            if (provider.mStopWorker != null)
-            {
-                provider.mStopWorker.Close();
-                provider.mStopWorker.Dispose();
-                provider.mStopWorker = null;
-            }
-            
-            provider.mStopWorker = new AutoResetEvent(false);
-            provider.mStopWorker.Reset();
+            // The event made by StartRecord for this session; this thread keeps its own reference
+            // and releases only that one.
+            AutoResetEvent stopWorker = provider.mStopWorker;
 
             // Called on this instance, not on provider; both are the same object because
             // StartRecord passes this.
@@ -279,8 +277,8 @@ namespace ShotAnalyzer.BLL
             try
             {
                 // Blocks until StopRecord sets the event; the timer chain runs meanwhile.
-                provider.mStopWorker.WaitOne();
-                provider.mStopWorker.Close();
+                stopWorker.WaitOne();
+                stopWorker.Close();
             }
             catch (Exception)
             {
@@ -292,11 +290,14 @@ namespace ShotAnalyzer.BLL
             }
 
             // Disposes the current timer; a tick already running may still create one more timer,
-            // but since mStart is false the chain then ends.
-            if (provider.mTimer != null)
+            // but since mStart is false the chain then ends. A newer session's timer is left alone.
+            lock (provider.mLockObject)
             {
-                provider.mTimer.Dispose();
-                provider.mTimer = null;
+                if ((provider.mStopWorker == null || provider.mStopWorker == stopWorker) && provider.mTimer != null)
+                {
+                    provider.mTimer.Dispose();
+                    provider.mTimer = null;
+                }
             }
         }
 
@@ -517,8 +518,13 @@ namespace ShotAnalyzer.BLL
         /// <param name="disposing"></param>
         protected void Dispose(bool disposing)
         {
-            // Only the stop event is released here; the timer and calc thread are left as they
-            // are.
+            // A running recording is stopped first, which ends the timer chain and the calc
+            // thread; then the stop event is released.
+            if (disposing)
+            {
+                StopRecord();
+            }
+
             if (disposing && mStopWorker != null)
             {
                 mStopWorker.Close();
