@@ -374,15 +374,14 @@ namespace ShotAnalyzer.BLL
                     }
 
                     // Breaks the page when another row of the same height would pass the bottom
-                    // margin. If this was the last row, the loop simply ends and the competition
-                    // section continues on the same page.
+                    // margin. If this was the last row, the competition section starts on the next page.
                     if (y + TextSizeNew + Row_Marge + StaticProperties.TARGET_SIZE + StaticProperties.TARGET_PRINT_MARGIN > e.MarginBounds.Bottom)
                     {
                         e.HasMorePages = true;
                         // The next page resumes at the following row.
                         ProbeIndex = tmpProbePage + 1;
 
-                        if (ProbeIndex < Times)
+                        if (ProbeIndex < Times || Wettkampf.Count > 0)
                         {
                             // Return to render the new page
                             return e;
