@@ -308,7 +308,7 @@ namespace ShotAnalyzer.BLL
                 // spans at least 1.1 points.
                 for (int i = (int)rangePoints; i <= 10; i++)
                 {
-                    minvalue -= 0.1;
+                    minvalue = Math.Round(minvalue - 0.1, 1);
                 }
                 rangePoints = Math.Round(max - minvalue, 1) * 10;
             }
@@ -435,11 +435,11 @@ namespace ShotAnalyzer.BLL
             // The middle line sits one row below the row of max, offset by (max - middle) tenths;
             // e.g. max 10.8, middle 10.3 gives 5 rows plus one, then half a row to reach the line
             // centre.
-            var ypositionmiddle = (yTextHeight * ((int)((max - middle) * 10) + 1)) + yTextHeight / 2;
+            var ypositionmiddle = (yTextHeight * ((int)Math.Round((max - middle) * 10) + 1)) + yTextHeight / 2;
             // Weighted mean of the shot values above middle, each value counted as often as it
-            // occurred; with no value above middle both sums are zero and the result is NaN.
-            var averagetop = Math.Round(datas.Where(n => n.Key > middle).Sum(n => n.Key * n.Value) /
-                    datas.Where(n => n.Key > middle).Sum(n => n.Value), 1);
+            // occurred; with no value above middle the middle itself is used.
+            var averagetop = datas.Any(n => n.Key > middle) ? Math.Round(datas.Where(n => n.Key > middle).Sum(n => n.Key * n.Value) /
+                    datas.Where(n => n.Key > middle).Sum(n => n.Value), 1) : middle;
             // Distance of the upper average from middle in tenths, e.g. average 10.6 and middle
             // 10.3 gives 3 rows above the middle line.
             var averageformiddletop = (int)((Math.Round(averagetop - middle, 1) * 10));
@@ -448,8 +448,8 @@ namespace ShotAnalyzer.BLL
 
             // Same weighted mean for values below middle; values equal to middle belong to neither
             // average.
-            var averagebottom = Math.Round(datas.Where(n => n.Key < middle).Sum(n => n.Key * n.Value) /
-                datas.Where(n => n.Key < middle).Sum(n => n.Value), 1);
+            var averagebottom = datas.Any(n => n.Key < middle) ? Math.Round(datas.Where(n => n.Key < middle).Sum(n => n.Key * n.Value) /
+                datas.Where(n => n.Key < middle).Sum(n => n.Value), 1) : middle;
             var averageformiddlebottom = (int)((Math.Round(middle - averagebottom, 1) * 10));
 
             var averagelocationbottom = ypositionmiddle + (yTextHeight * averageformiddlebottom);
