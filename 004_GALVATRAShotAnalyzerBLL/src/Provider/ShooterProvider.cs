@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GALVATRA.ShotAnalyzer.BE;
 using System.Collections.ObjectModel;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Windows.Forms;
@@ -243,6 +244,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     using (Stream stream = File.Open(file, FileMode.Open))
                     {
                         BinaryFormatter bin = new BinaryFormatter();
+                        bin.Binder = new ShooterBinder();
                         s = (Shooter)bin.Deserialize(stream);
                     }
                 }
@@ -255,6 +257,32 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
 
             return s;
+        }
+
+        private sealed class ShooterBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = Type.GetType(typeName + ", " + assemblyName, false);
+                if (t == null || !IsAllowed(t))
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return t;
+            }
+
+            private static bool IsAllowed(Type t)
+            {
+                if (t.IsArray) return IsAllowed(t.GetElementType());
+                if (t.IsGenericType)
+                {
+                    string ns = t.Namespace;
+                    if (t.Assembly != typeof(Shooter).Assembly && ns != "System.Collections.Generic" && ns != "System.Collections.ObjectModel" && t.GetGenericTypeDefinition() != typeof(Nullable<>))
+                        return false;
+                    return t.GetGenericArguments().All(IsAllowed);
+                }
+                // A shooter file also holds the sight colours, the passport photo and the holding area points.
+                return t.Assembly == typeof(Shooter).Assembly || t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(TimeSpan) || t == typeof(Guid)
+                    || t == typeof(System.Drawing.Color) || t == typeof(System.Drawing.Bitmap) || t == typeof(System.Windows.Point);
+            }
         }
 
     }
