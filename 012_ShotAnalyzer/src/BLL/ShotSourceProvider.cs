@@ -74,7 +74,7 @@ namespace ShotAnalyzer.BLL
             }
 
             var elem = new ElementTrace(shot.Time, shot.X, shot.Y, System.Drawing.Color.Green, false, shot.Result) { AnlagenShot = shot, IsMatch = isOTB || shot.Match };
-            if (Shots.Count > 0)
+            if (Shots != null && Shots.Count > 0)
             {
                 var lastPair = Shots.Last();
                 if (lastPair.Value != null)
@@ -93,8 +93,8 @@ namespace ShotAnalyzer.BLL
                 }
             }
 
-            // This null check comes after Shots.Count has already been read above, so Shots must
-            // be set before AddShot is called.
+            // Shots may still be unset when AddShot is called first, so it is created here before
+            // a shot is stored.
             if (Shots == null)
                 Reset();
             // A shot is stored only when converting, or in shot-only mode when its lane equals the
@@ -145,7 +145,7 @@ namespace ShotAnalyzer.BLL
         {
             mRecordDatas = shotdatas;
             steps[0] = true;
-            MergeRecordSteps();
+            MergeRecordSteps(mRecordStand);
         }
 
         /// <summary>
@@ -155,6 +155,7 @@ namespace ShotAnalyzer.BLL
         public void Step2Completed(AnlagenShot shot, string stand)
         {
             mRecordAnlagenShot = shot;
+            mRecordStand = stand;
             steps[1] = true;
             MergeRecordSteps(stand);
         }
@@ -304,6 +305,10 @@ namespace ShotAnalyzer.BLL
                     ProviderFactory.Instance.LoggerProvider.Log(ec.StackTrace);
                 }
             }
+            finally
+            {
+                StartRecord();
+            }
         }
 
         /// <summary>
@@ -321,8 +326,10 @@ namespace ShotAnalyzer.BLL
 
             mRecordDatas = null;
             mRecordAnlagenShot = null;
+            mRecordStand = null;
         }
         List<ElementTrace> mRecordDatas;
         AnlagenShot mRecordAnlagenShot;
+        string mRecordStand;
     }
 }
