@@ -327,6 +327,10 @@ namespace ShotAnalyzer.BLL {
                 if (!isConnected)
                 {
                     Dns.Resolve(Dns.GetHostName());
+                    if (sender != null)
+                    {
+                        try { sender.Close(); } catch { }
+                    }
                     sender = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                     int port = 11000;
