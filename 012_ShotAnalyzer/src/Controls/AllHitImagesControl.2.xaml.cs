@@ -40,10 +40,9 @@ namespace ShotAnalyzer.Controls
             {
                 var shots = ProviderFactory.Instance.ShotSourceProvider.Shots;
                 // Each entry pairs the first trace of a shot with its first trace whose Result is
-                // not -1. First() throws if a shot has traces but none with a Result other than
-                // -1.
+                // not -1. Shots that have no trace with a Result other than -1 are skipped.
                 var overallHits = (from n in shots
-                                   where n.Value.Count > 0
+                                   where n.Value.Count > 0 && n.Value.Any(m => m.Result != -1)
                                    select new ElementTrace[]
                                   {
                                       n.Value.First(),
