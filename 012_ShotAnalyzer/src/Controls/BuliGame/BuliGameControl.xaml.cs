@@ -610,6 +610,15 @@ namespace ShotAnalyzer.Controls.BuliGame
                         }
                     }
                 }
+                else
+                {
+                    this.actualShotIndex++;
+                    if (this.mTimer != null)
+                    {
+                        this.mTimer.Dispose();
+                        this.mTimer = null;
+                    }
+                }
 
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(this.UpdateValues));
             }
