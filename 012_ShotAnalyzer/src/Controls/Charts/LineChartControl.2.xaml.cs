@@ -137,7 +137,8 @@ namespace ShotAnalyzer.Controls.Charts
                     // Only polylines whose name contains "MeasureLine_" or "XAxisCaption" are
                     // removed, and among labels only those containing "XAxisCaption". Anything
                     // named otherwise survives this redraw, so the name prefixes used by the
-                    // drawing methods are part of this contract.
+                    // drawing methods are part of this contract. Labels need the "XAxisCaption_"
+                    // form, so the axis caption label itself is kept.
                     if (cap.Name.IndexOf("MeasureLine_", StringComparison.Ordinal) != -1)
                     {
                         BackgroundCanvas.Children.RemoveAt(n);
@@ -151,7 +152,7 @@ namespace ShotAnalyzer.Controls.Charts
                 if (uie is Label)
                 {
                     var cap = uie as Label;
-                    if (cap.Name.IndexOf("XAxisCaption", StringComparison.Ordinal) != -1)
+                    if (cap.Name.IndexOf("XAxisCaption_", StringComparison.Ordinal) != -1)
                     {
                         BackgroundCanvas.Children.RemoveAt(n);
                     }
@@ -199,9 +200,7 @@ namespace ShotAnalyzer.Controls.Charts
             string timeFormat = string.Empty;
 
             double xSteps = 0;
-            // X tick labels take vertical space only when the axis is shown. This differs from
-            // DrawChart, which always reserves it.
-            if (output.AxisVisibility)
+            // X tick labels always take vertical space, as in DrawChart.
             {
                 if (!output.UseTime)
                 {
@@ -458,10 +457,9 @@ namespace ShotAnalyzer.Controls.Charts
                 pixelPerXValue = mWidth/(output.ChartXAxisMax - output.ChartXAxisMin);
                 xMax = pixelPerXValue*(output.ChartXAxisMax - output.ChartXAxisMin);
             }
-            // yMax is computed here from the scale set at 395, before the recomputation on the
-            // next line.
-            yMax = pixelPerYValue*(output.ChartYAxisMax - output.ChartYAxisMin);
+            // yMax is computed from the scale recomputed on the line before it.
             pixelPerYValue = mHeight/(output.ChartYAxisMax - output.ChartYAxisMin);
+            yMax = pixelPerYValue*(output.ChartYAxisMax - output.ChartYAxisMin);
 
             // Add Chart Title
             var titleCaptionControl = new Label
@@ -897,7 +895,7 @@ namespace ShotAnalyzer.Controls.Charts
                 for (int i = 0; i < rubyLine.Points.Count; i++)
                 {
                     double xValue = 0;
-                    if (rubyLine.Points[i].X != double.NaN && rubyLine.Points[i].Y != double.NaN &&
+                    if (!double.IsNaN(rubyLine.Points[i].X) && !double.IsNaN(rubyLine.Points[i].Y) &&
                         rubyLine.Points[i].X != double.NegativeInfinity && rubyLine.Points[i].Y !=
                         double.NegativeInfinity
                         && rubyLine.Points[i].X != double.PositiveInfinity && rubyLine.Points[i].Y !=
@@ -978,7 +976,7 @@ namespace ShotAnalyzer.Controls.Charts
                         if (i == 0)
                             animationTimestamp = rubyLine.Points[i].AnimationTime;
 
-                        if (rubyLine.Points[i].X != double.NaN && rubyLine.Points[i].Y != double.NaN &&
+                        if (!double.IsNaN(rubyLine.Points[i].X) && !double.IsNaN(rubyLine.Points[i].Y) &&
                             rubyLine.Points[i].X != double.NegativeInfinity && rubyLine.Points[i].Y != double.NegativeInfinity
                             && rubyLine.Points[i].X != double.PositiveInfinity && rubyLine.Points[i].Y != double.PositiveInfinity
                             && rubyLine.Points[i].X != double.MaxValue && rubyLine.Points[i].Y != double.MaxValue
@@ -1032,6 +1030,7 @@ namespace ShotAnalyzer.Controls.Charts
                                     line.Stroke = new SolidColorBrush(rubyLine.Color);
                                     line.StrokeThickness = rubyLine.LineThickness;
                                     line.SetValue(Panel.ZIndexProperty, rubyLine.ZIndex);
+                                    line.Name = "MeasureLine_" + counter;
                                     foreach (Point point in points)
                                         line.Points.Add(point);
 
@@ -1102,6 +1101,7 @@ namespace ShotAnalyzer.Controls.Charts
                     line.Stroke = new SolidColorBrush(rubyLine.Color);
                     line.StrokeThickness = rubyLine.LineThickness;
                     line.SetValue(Panel.ZIndexProperty, rubyLine.ZIndex);
+                    line.Name = "MeasureLine_" + counter;
 
                     for (int i = 0; i < rubyLine.Points.Count; i++)
                     {
@@ -1161,6 +1161,7 @@ namespace ShotAnalyzer.Controls.Charts
             Polyline line = new Polyline();
             line.Opacity = visibility ? 1 : 0;
             line.Stroke = new SolidColorBrush(rubyLine.Points[i - 1].SDMinusColor);
+            line.Name = "MeasureLine_SDMinus";
             line.Fill = new SolidColorBrush(rubyLine.Points[i - 1].SDMinusColor);
             line.SetValue(Panel.ZIndexProperty, rubyLine.ZIndex);
 
@@ -1347,6 +1348,7 @@ namespace ShotAnalyzer.Controls.Charts
             Polyline line = new Polyline();
             line.Opacity = visibility ? 1 : 0;
             line.Stroke = new SolidColorBrush(rubyLine.Points[i - 1].SDPlusColor);
+            line.Name = "MeasureLine_SDPlus";
             line.Fill = new SolidColorBrush(rubyLine.Points[i - 1].SDPlusColor);
             line.SetValue(Panel.ZIndexProperty, rubyLine.ZIndex);
 
