@@ -384,11 +384,14 @@ namespace ShotAnalyzer.Controls.Charts
       {
         foreach (var onLineResult in step.OnlineCharts)
         {
-          var tmp = Charts.FirstOrDefault(n => n.Number == onLineResult.Number);
-          if (tmp != null)
+          this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<RubyOutput>(r =>
           {
-            this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<RubyOutput>(tmp.UpdateLines), onLineResult);
-          }
+            var tmp = Charts.FirstOrDefault(n => n.Number == r.Number);
+            if (tmp != null)
+            {
+              tmp.UpdateLines(r);
+            }
+          }), onLineResult);
         }
       }
     }
