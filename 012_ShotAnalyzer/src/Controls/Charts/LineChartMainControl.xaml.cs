@@ -315,6 +315,7 @@ namespace ShotAnalyzer.Controls.Charts
             {
                 mStopChartUpdate = false;
                 Charts.Clear();
+                mDrawedCharts.Clear();
                 ChartBox.Children.Clear();
                 int count = 0;
                 foreach (RubyConfigStep step in config.Steps)
