@@ -169,6 +169,16 @@ namespace ShotAnalyzer.Controls.Diary
           SightFilterCombo.SelectedIndex = data.SightColor;
           SightPolyCombo.SelectedIndex = data.SightPoly;
           TunnelFilterCombo.SelectedIndex = data.TunnelColor;
+          if (SightFilterCombo.SelectedIndex >= 0)
+            SightFilter.Source = GetPicture(mFilterImages[SightFilterCombo.SelectedIndex]);
+          if (SightPolyCombo.SelectedIndex >= 0)
+            SightPoly.Source = GetPicture(mPolyImages[SightPolyCombo.SelectedIndex]);
+          if (TunnelFilterCombo.SelectedIndex >= 0)
+            TunnelFilter.Source = GetPicture(mFilterImages[TunnelFilterCombo.SelectedIndex]);
+          SightValue.Content = data.SightDiameter ?? "";
+          SightValueText.Text = data.SightDiameter ?? "";
+          TunnelValue.Content = data.TunnelDiameter ?? "";
+          TunnelValueText.Text = data.TunnelDiameter ?? "";
         }
       }
 
