@@ -193,6 +193,18 @@ namespace ShotAnalyzer.Controls.Diary
                     SightFilterCombo.SelectedIndex = diaryData.SightColor;
                     SightPolyCombo.SelectedIndex = diaryData.SightPoly;
                     TunnelFilterCombo.SelectedIndex = diaryData.TunnelColor;
+
+                    var sightFilterItem = SightFilterCombo.SelectedItem as Image;
+                    if (sightFilterItem != null) SightFilter.Source = sightFilterItem.Source;
+                    var sightPolyItem = SightPolyCombo.SelectedItem as Image;
+                    if (sightPolyItem != null) SightPoly.Source = sightPolyItem.Source;
+                    var tunnelFilterItem = TunnelFilterCombo.SelectedItem as Image;
+                    if (tunnelFilterItem != null) TunnelFilter.Source = tunnelFilterItem.Source;
+
+                    SightValue.Content   = diaryData.SightDiameter ?? "";
+                    SightValueText.Text  = diaryData.SightDiameter ?? "";
+                    TunnelValue.Content  = diaryData.TunnelDiameter ?? "";
+                    TunnelValueText.Text = diaryData.TunnelDiameter ?? "";
                 }
             }
 
