@@ -286,9 +286,9 @@ namespace ShotAnalyzer.Controls.FallDownGame
                 var minHighScore = highScore.Shooter.Count > 0 ? highScore.Shooter.Min(n => n.Score) : 0.0;
                 var maxHighScore = highScore.Shooter.Count > 0 ? highScore.Shooter.Max(n => n.Score) : 0.0;
                 
-                if (mTotalSum > minHighScore || highScore.Shooter.Count < 10 || mShotCount == ShotCount) 
+                if (mTotalSum > minHighScore || highScore.Shooter.Count < 10) 
                 {
-                    if (highScore.Shooter.Count > 10)
+                    if (highScore.Shooter.Count >= 10)
                     {
                         var shooter = highScore.Shooter.OrderByDescending(n => n.Score).Take(9).ToList();
                         highScore.Shooter.Clear();
