@@ -946,6 +946,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			// The trend chart always scales for ten shots, whatever the series holds.
 			this.TrendChart.MaxShots = 10;
 			this.TrendChart.InitControl(list2, this.TargetType, this.Kaliber);
+			this.BarChart.InitControl(list2, this.TargetType, this.Kaliber, this.Colors, list3);
 		}
 
 		/// <summary>
@@ -1292,6 +1293,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			// new or edited.
 			this.mIsDryFire = false;
 			this.mShotQuality = 0;
+			this.mIsSkipped = false;
 			this.Cursor = Cursors.Arrow;
 			return true;
 		}
@@ -1482,6 +1484,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			{
 				this.ResetStyles();
 				this.IsEditMode = true;
+				this.mIsSkipped = false;
 				// The clicked view's last trace supplies dry fire, note and grade for editing. An
 				// empty view only sets the shot number, starting a fresh entry for that slot.
 				ElementTrace elementTrace = shotViewControl.Target.Elemente.LastOrDefault<ElementTrace>();
