@@ -368,34 +368,11 @@ namespace ShotAnalyzer.Controls
         }
 
         /// <summary>
-        /// Replays on the UI thread, since this runs after the empty DoWork. The Sleep loop blocks
-        /// the UI until the last key has elapsed, so intermediate SetPoints calls are not rendered.
+        /// Runs on the UI thread after DoWork has replayed the trace in the background.
         /// </summary>
         private void mPlayThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            mPlayStart = DateTime.Now;
-            var max = mPointList.Last();
             double ms = (DateTime.Now.Subtract(mPlayStart)).TotalMilliseconds;
-            while (max.Key >= DateTime.Now.Subtract(mPlayStart).TotalMilliseconds)
-            {
-                List<Point> lst = new List<Point>();
-                // Relies on the dictionary enumerating in insertion order, which here is ascending
-                // time.
-                foreach (var ce in mPointList)
-                {
-                    if (ce.Key > ms)
-                    {
-                        break;
-                    }
-                    foreach (var pi in ce.Value)
-                    {
-                        lst.Add(new Point(pi.X, pi.Y));
-                    }
-                }
-                SetPoints(lst);
-                Thread.Sleep(10);
-                ms = (DateTime.Now.Subtract(mPlayStart)).TotalMilliseconds;
-            }
 
             // A final pass at the last measured time shows every point once the loop has ended.
             var last = new List<Point>();
@@ -416,6 +393,29 @@ namespace ShotAnalyzer.Controls
 
         void mPlayThread_DoWork(object sender, DoWorkEventArgs e)
         {
+            mPlayStart = DateTime.Now;
+            var max = mPointList.Last();
+            double ms = (DateTime.Now.Subtract(mPlayStart)).TotalMilliseconds;
+            while (max.Key >= DateTime.Now.Subtract(mPlayStart).TotalMilliseconds)
+            {
+                List<Point> lst = new List<Point>();
+                // Relies on the dictionary enumerating in insertion order, which here is ascending
+                // time.
+                foreach (var ce in mPointList)
+                {
+                    if (ce.Key > ms)
+                    {
+                        break;
+                    }
+                    foreach (var pi in ce.Value)
+                    {
+                        lst.Add(new Point(pi.X, pi.Y));
+                    }
+                }
+                this.Dispatcher.Invoke(new Action(() => SetPoints(lst)));
+                Thread.Sleep(10);
+                ms = (DateTime.Now.Subtract(mPlayStart)).TotalMilliseconds;
+            }
         }
 
         #region IDisposable Member
