@@ -348,7 +348,6 @@ namespace ShotAnalyzer.Controls
 
             mPlayThread = new BackgroundWorker();
             mPlayThread.DoWork += new System.ComponentModel.DoWorkEventHandler(mPlayThread_DoWork);
-            mPlayThread.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(mPlayThread_RunWorkerCompleted);
             mPlayThread.RunWorkerAsync();
         }
 
@@ -356,7 +355,7 @@ namespace ShotAnalyzer.Controls
         /// Replays the trace. Each pass collects every point whose time key has elapsed, publishes
         /// it, and sleeps 10 ms. The loop ends once the elapsed time passes the last key.
         /// </summary>
-        void mPlayThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        void mPlayThread_DoWork(object sender, DoWorkEventArgs e)
         {
             mPlayStart = DateTime.Now;
 
@@ -380,7 +379,7 @@ namespace ShotAnalyzer.Controls
                     }
                 }
 
-                SetPoints(tmp);
+                this.Dispatcher.Invoke(new Action(() => SetPoints(tmp)));
                 Thread.Sleep(10);
                 diff = DateTime.Now.Subtract(mPlayStart).TotalMilliseconds;
             }
@@ -399,11 +398,7 @@ namespace ShotAnalyzer.Controls
                 }
             }
 
-            SetPoints(tmp2);
-        }
-
-        void mPlayThread_DoWork(object sender, DoWorkEventArgs e)
-        {
+            this.Dispatcher.Invoke(new Action(() => SetPoints(tmp2)));
         }
 
         private BackgroundWorker mPlayThread;
