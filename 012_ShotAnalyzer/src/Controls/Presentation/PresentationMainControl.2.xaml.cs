@@ -37,6 +37,10 @@ namespace ShotAnalyzer.Controls.Presentation
         {
             BackgroundCanvas.CacheMode = new BitmapCache();
             BackgroundCanvas.Children.Clear();
+            if (Targets != null)
+            {
+                Targets.Clear();
+            }
             mWidth = (int)(ActualWidth == 0 ? Width : ActualWidth);
             mHeight = (int)(ActualHeight == 0 ? Height : ActualHeight);
             if (mWidth <= 0 || mHeight <= 0)
