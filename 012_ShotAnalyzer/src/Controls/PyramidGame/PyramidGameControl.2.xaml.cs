@@ -55,6 +55,8 @@ namespace ShotAnalyzer.Controls.PyramidGame
         private int mMultiFaktor;
 
         private bool IsGameOver;
+
+        private HashSet<PyramidControl> mRemoving = new HashSet<PyramidControl>();
         
         private ShotAnalyzer.BLL.LanguageProvider langProvider;
        
@@ -238,6 +240,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
             #endregion
            
             this.mDiabolos = new List<Image>();
+            this.mRemoving.Clear();
 
             this.DisplayShots.Children.Clear();
             // One icon per allowed shot; the 30 here must match the 30-shot limit in RemoveControl
@@ -347,14 +350,21 @@ namespace ShotAnalyzer.Controls.PyramidGame
         /// <param name="pc"></param>
         private void StartRemoveAnimation(PyramidControl pc)
         {
-            // This sleep runs on whichever thread calls AddShot; on the UI thread it blocks the UI
-            // for the configured Delay in seconds before the block starts to animate.
-            System.Threading.Thread.Sleep((int)(BLL.ProviderFactory.Instance.PyramidGameProvider.ActualConfig.Delay * 1000));
-           
-            // The block is removed from the simulator, canvas and mList only when its animation
-            // completes, so mList still contains it until then.
-            pc.AnimationCompletedEvent += new AnimationCompleted(pc_AnimationCompletedEvent );
-            pc.Animation.Begin();
+            // A timer waits the configured Delay in seconds before the block starts to animate.
+            this.mRemoving.Add(pc);
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = TimeSpan.FromMilliseconds((int)(BLL.ProviderFactory.Instance.PyramidGameProvider.ActualConfig.Delay * 1000));
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                if (!this.GameContent.Children.Contains(pc))
+                    return;
+                // The block is removed from the simulator, canvas and mList only when its animation
+                // completes, so mList still contains it until then.
+                pc.AnimationCompletedEvent += new AnimationCompleted(pc_AnimationCompletedEvent );
+                pc.Animation.Begin();
+            };
+            timer.Start();
         }
               
         void pc_AnimationCompletedEvent(object sender, EventArgs e)
@@ -370,7 +380,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
         {
             // Rejects shots while the pyramid is still being built, after the game ended, or after
             // Stop.
-            if (!this.CanShotReceive)
+            if (!this.CanShotReceive || this.mShots.Count >= 30)
                 return;
                             
             #region Workaround fehlerhafte Schusserkennung
@@ -399,7 +409,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
             {
                 // Blocks are matched by parsing their displayed text, so the label format and the
                 // rounding to one decimal must stay consistent with InitQuater.
-                searchlist = (from n in this.mList where Calc.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(dshotvalue, 1) select n).ToList();
+                searchlist = (from n in this.mList where Calc.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(dshotvalue, 1) && !this.mRemoving.Contains(n) select n).ToList();
 
                 if (searchlist.Count > 0)
                 {
@@ -428,7 +438,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
                     // the board down to MinValue is used instead.
                     for (double i = dshotvalue; i >= this.MinValue; i -= 0.1)
                     {
-                        searchlist = (from n in this.mList where Calc.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(i, 1) select n).ToList();
+                        searchlist = (from n in this.mList where Calc.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(i, 1) && !this.mRemoving.Contains(n) select n).ToList();
                         if (searchlist.Count > 0)
                         {
                             int rnd = mRand.Next(1, searchlist.Count);
@@ -486,6 +496,11 @@ namespace ShotAnalyzer.Controls.PyramidGame
             // Shot markers are only collected here; they are put on the canvas later by DoPlay for
             // the replay.
             this.mShots.Add(sc);
+            if (this.mShots.Count >= 30 && this.mRemoving.Count == 0)
+            {
+                this.IsGameOver = true;
+                this.GameFinish();
+            }
             #endregion
         }
 
@@ -523,11 +538,12 @@ namespace ShotAnalyzer.Controls.PyramidGame
             #endregion
 
             this.mList.Remove(pc);
+            this.mRemoving.Remove(pc);
 
             #region Prüfe auf Spielende
             // The game ends when the board is empty or 30 shots have been used. IsGameOver is set
             // only by the shot limit; clearing the board with fewer shots counts as finished.
-            if (this.mList.Count == 0 || this.mShots.Count >= 30)
+            if (this.mList.Count == 0 || (this.mShots.Count >= 30 && this.mRemoving.Count == 0))
             {
                 this.IsGameOver = this.mShots.Count >= 30 ? true : false;
 
