@@ -31,6 +31,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
 		private System.Windows.Controls.ComboBox HighScoreMinValues;
 		private Random mRand = new Random();
 		private List<PyramidControl> mList;
+		private HashSet<PyramidControl> mRemoving = new HashSet<PyramidControl>();
 		private List<ShotControl> mShots;
 		private List<System.Windows.Controls.Image> mDiabolos;
 		private double mControlWidth;
@@ -123,6 +124,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
 			mControlWidth = tmpwidth / 2.0;
 
 			mList = new List<PyramidControl>();
+			mRemoving.Clear();
 			mShots = new List<ShotControl>();
 
 			// Each value gets one row, and each row has one tile fewer than the one before:
@@ -261,14 +263,24 @@ namespace ShotAnalyzer.Controls.PyramidGame
 
 		private void StartRemoveAnimation(PyramidControl pc)
 		{
-			// The delay is configured in seconds. The sleep runs on the thread that calls AddShot,
-			// before the tile's animation starts.
-			Thread.Sleep((int)(ProviderFactory.Instance.PyramidGameProvider.ActualConfig.Delay * 1000));
+			// The delay is configured in seconds. A dispatcher timer waits it out, then the tile's
+			// animation starts.
+			mRemoving.Add(pc);
+			var delayTimer = new System.Windows.Threading.DispatcherTimer();
+			delayTimer.Interval = TimeSpan.FromMilliseconds((int)(ProviderFactory.Instance.PyramidGameProvider.ActualConfig.Delay * 1000));
 
 			// When the animation completes, the tile is removed from the simulator, the canvas and
 			// mList.
 			pc.AnimationCompletedEvent += new GALVATRA.ShotAnalyzer.BE.Events.AnimationCompleted(pc_AnimationCompletedEvent);
-			pc.Animation.Begin();
+			delayTimer.Tick += (s, args) =>
+			{
+				delayTimer.Stop();
+				// A tile taken off the board by Stop or a new game during the delay is left alone.
+				if (!GameContent.Children.Contains(pc))
+					return;
+				pc.Animation.Begin();
+			};
+			delayTimer.Start();
 		}
 
 		private void pc_AnimationCompletedEvent(object sender, EventArgs e)
@@ -294,7 +306,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
 				if (val >= MinValue)
 				{
 					//passende PyramidControle zum Schuss finden
-					List<PyramidControl> OnlySamePyramidControl = mList.Where(n => ProviderFactory.Instance.CalcProvider.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(val, 1)).ToList();
+					List<PyramidControl> OnlySamePyramidControl = mList.Where(n => ProviderFactory.Instance.CalcProvider.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(val, 1) && !mRemoving.Contains(n)).ToList();
 					if (OnlySamePyramidControl.Count > 0)
 					{
 						// Next(1, Count + 1) returns 1..Count, so subtracting one picks any
@@ -321,7 +333,7 @@ namespace ShotAnalyzer.Controls.PyramidGame
 						// shot removes a 10.7 tile and adds 10.9 times the multiplier.
 						for (double i = val; i >= MinValue; i = i - 0.1)
 						{
-							OnlySamePyramidControl = mList.Where(n => ProviderFactory.Instance.CalcProvider.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(i, 1)).ToList();
+							OnlySamePyramidControl = mList.Where(n => ProviderFactory.Instance.CalcProvider.ConvertToDouble(n.ShotValue.Content.ToString()) == Math.Round(i, 1) && !mRemoving.Contains(n)).ToList();
 
 							if (OnlySamePyramidControl.Count > 0)
 							{
@@ -456,9 +468,9 @@ namespace ShotAnalyzer.Controls.PyramidGame
 				// than 10 are stored.
 				if (mScore > minhighscore || hs.Shooter.Count < 10 || mShots.Count == 30)
 				{
-					// Trimming only happens above 10 entries: the best 9 are kept and the new
+					// Trimming happens at 10 or more entries: the best 9 are kept and the new
 					// entry makes 10.
-					if (hs.Shooter.Count > 10)
+					if (hs.Shooter.Count >= 10)
 					{
 						List<PyramidGameHighScoreShooter> sortedlist = hs.Shooter.OrderByDescending(n => n.Score).Take(9).ToList();
 						hs.Shooter.Clear();
