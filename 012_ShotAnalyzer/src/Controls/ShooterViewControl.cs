@@ -931,7 +931,7 @@ namespace ShotAnalyzer.Controls
             // Zoom is set first so InitControl copies the stored zoom rather than the previous one
             // into the setting.
             ZoomSlider.Value = CornSetting.Zoom;
-            IsDuplexActive.IsChecked = false;
+            IsDuplexActive.IsChecked = CornSetting.IsDuplexActive;
             InitControl(true);
             if (Ringkorn.IsChecked.Value)
             {
@@ -985,7 +985,7 @@ namespace ShotAnalyzer.Controls
         {
             if (Shooter == null)
             {
-                Shooter = new Shooter();
+                mShooter = new Shooter();
             }
             // A placeholder name is written when both names are empty, and it stays on the
             // shooter.
