@@ -1093,9 +1093,9 @@ namespace ShotAnalyzer.Controls
             // Setting the slider raises ZoomSlider_ValueChanged, whose debounced UpdateZoom saves
             // the zoom.
             this.ZoomSlider.Value = this.CornSetting.Zoom;
-            // When the box was checked, unchecking it raises IsDuplexActive_Checked, which stores
-            // false into the CornSetting just assigned.
-            IsDuplexActive.IsChecked = false;
+            // Changing the box raises IsDuplexActive_Checked, which stores its state back into the
+            // CornSetting just assigned.
+            IsDuplexActive.IsChecked = this.CornSetting.IsDuplexActive;
             this.InitControl();
 
             // The radio button is already checked, so no Checked event fires. The handler is
@@ -1156,7 +1156,7 @@ namespace ShotAnalyzer.Controls
         {
             if (Shooter == null)
             {
-                Shooter = new Shooter();
+                this.mShooter = new Shooter();
             }
             // The placeholder name and club are written only when both names are empty. They are
             // set on the current Shooter itself, not on a copy.
