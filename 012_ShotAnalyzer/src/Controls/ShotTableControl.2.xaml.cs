@@ -41,6 +41,8 @@ namespace ShotAnalyzer.Controls
 
         public ShotTableControl(Target target, Kaliber kaliber, Configuration cfg)
         {
+            langProvider = ProviderFactory.Instance.LanguageProvider;
+            InitializeComponent();
             TargetType = target;
             Kaliber = kaliber;
             Configuration = cfg;
@@ -400,9 +402,9 @@ namespace ShotAnalyzer.Controls
                 // shot. Every non-empty entry must contain such an element, because First() throws
                 // otherwise.
                 var shotlist = shots.Where(n => n.Value.Count > 0).Select(n => new[] { n.Value.First(), n.Value.Where(m => m.Result != -1.0).First() }).ToList();
-                // This list keeps every entry, including empty ones, while shotlist drops empty
-                // entries. It is indexed with the same index as shotlist.
-                var shotdatalist = shots.Select(n => n.Value).ToList();
+                // This list drops empty entries just like shotlist. It is indexed with the same
+                // index as shotlist.
+                var shotdatalist = shots.Where(n => n.Value.Count > 0).Select(n => n.Value).ToList();
 
                 int generalSerienIndex = 1;
                 int matchSerienIndex = 1;
