@@ -62,6 +62,10 @@ namespace ShotAnalyzer.Controls
         /// </summary>
         public ShotTableControl(Target target, Kaliber kaliber, Configuration cfg)
         {
+            langProvider = ProviderFactory.Instance.LanguageProvider;
+
+            InitializeComponent();
+
             TargetType = target;
             Kaliber = kaliber;
             Configuration = cfg;
@@ -692,7 +696,7 @@ namespace ShotAnalyzer.Controls
                                     // starting at 1.
                                     SerienTableRow scheiheader = new SerienTableRow
                                     {
-                                        ShotDatas = elementshotslist[i],
+                                        ShotDatas = shots.ElementAt(i).Value,
                                         Nr = counter,
                                         ShotValue = result,
                                         ShotValueStr = string.Format("{0:F1}", result),
@@ -883,7 +887,7 @@ namespace ShotAnalyzer.Controls
 
                                     // The next shot's time is measured from the end of this shot's
                                     // trace.
-                                    laststarttime = elementshotslist[i].Last().Time;
+                                    laststarttime = lstShots[i][2].Time;
                                 }
                             }
                         }
