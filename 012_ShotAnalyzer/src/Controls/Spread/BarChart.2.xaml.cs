@@ -361,7 +361,7 @@ namespace ShotAnalyzer.Controls.Spread
             // Steps the font down until the text fits the shortest bar's height and the bar width
             // minus margins. The smallest size tried is 5; if nothing fits, the last size tried is
             // used.
-            for (var fontSize = (int)fontWith; fontSize > 4; fontSize--)
+            for (var fontSize = Math.Max((int)fontWith, 5); fontSize > 4; fontSize--)
             {
                 shotCountTextBlock = new TextBlock
                 {
