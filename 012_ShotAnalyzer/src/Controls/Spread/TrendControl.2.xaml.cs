@@ -164,7 +164,7 @@ namespace ShotAnalyzer.Controls.Spread
             // um die Darstellung immer auf einem Zehnerblock zu halten 
             double residue = anzahl / 10d - (int)(anzahl / 10d);
 
-            if (residue > 0)
+            if (residue > 0 && !(shots != null && shots.Count > 60))
             {
                 anzahl += ((1d - residue) * 10);
             }
@@ -261,7 +261,7 @@ namespace ShotAnalyzer.Controls.Spread
             }
 
             // jetzt kommen die Linien für middle, max und min, die müssen abgesetzt von den Zehntelwerten gezeichnet werden
-            int heightPartValue = (int)((maxLabel - middle) * 10) + 1;
+            int heightPartValue = (int)Math.Round((maxLabel - middle) * 10) + 1;
             double yMax = (heightLabeling * heightPartValue) + (heightLabeling / 2);
             Polyline PoliyLineYAchseMax = new Polyline();
             PoliyLineYAchseMax.Stroke = System.Windows.Media.Brushes.Red;
