@@ -182,12 +182,12 @@ namespace ShotAnalyzer.Controls.Spread
                 double xLeftMax = 0;               // Position Links
 
                 // The column count is rounded up to a whole series of ten (23 shots give 30
-                // columns). The grid, the last separator and the last series labels all use this
-                // padded count.
+                // columns), unless there are more shots than MaxShots. The grid, the last
+                // separator and the last series labels all use this padded count.
                 double anzahl =  shots != null ? shots.Count : MaxShots * 1d;
                 double comma = anzahl / 10 - (int)(anzahl / 10);
                 
-                if (comma > 0)
+                if (comma > 0 && !(shots != null && shots.Count > MaxShots))
                     anzahl += (1 - comma) * 10; 
 
                 // Höhe eines Schusswertes
@@ -321,7 +321,7 @@ namespace ShotAnalyzer.Controls.Spread
                 }                
 
                 // Berechnung der kleinsten, grössten und durchschnitts Wert Linie
-                int importentiaTop = (int)((axisMax - middle) * 10) + 1;
+                int importentiaTop = (int)Math.Round((axisMax - middle) * 10) + 1;
                 // Row index of the middle value. The +1 accounts for the top row at axisMax+0.1.
                 // Example: axisMax 10.3 and middle 9.9 give (0.4*10)+1 = 5, and row 5 reads 9.9.
                 double middlePoint = axisWidth * importentiaTop + axisWidth / 2;
