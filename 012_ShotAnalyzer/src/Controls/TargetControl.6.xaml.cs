@@ -116,7 +116,7 @@ public partial class TargetControl : UserControl
                             var ptback = new LinearPointCollectionKeyFrame
                             {
                                 KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(0)),
-                                Value = mKeyFrameList.ElementAt(lastIndex - (i + 1)).Value.KeyFrames.Last().Value
+                                Value = ani.Value.KeyFrames.Last().Value
                             };
                             PtsAnimation.KeyFrames.Add(ptback);
                             ptback = new LinearPointCollectionKeyFrame
