@@ -122,6 +122,7 @@ namespace ShotAnalyzer.Controls.TennisGame
                 mTestThread.Abort();
             }
             GameFinish = false;
+            TestRunning = false;
             LeftServe = true;
             mLeftShot = null;
             mRightShot = null;
@@ -771,6 +772,10 @@ namespace ShotAnalyzer.Controls.TennisGame
                     DoPC();
                 }
             }
+            else
+            {
+                TestRunning = false;
+            }
         }
 
         /// <summary>
@@ -868,6 +873,7 @@ namespace ShotAnalyzer.Controls.TennisGame
         private void TestBtn_Click(object sender, RoutedEventArgs e)
         {
             InitControl(true);
+            StartShotReceive();
             StartTestRunning();
         }
 
