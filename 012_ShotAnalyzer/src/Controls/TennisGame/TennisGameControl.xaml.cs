@@ -102,6 +102,7 @@ namespace ShotAnalyzer.Controls.TennisGame
                 this.mTestThread.Abort();
             }
             GameFinish = false;
+            TestRunning = false;
             LeftServe = true;
             this.mLeftShot = null;
             this.mRightShot = null;
@@ -149,8 +150,8 @@ namespace ShotAnalyzer.Controls.TennisGame
                 AnimationLeft.Source = GetPicture("WartenLinks");
                 AnimationRight.Source = GetPicture("AufschlagRechts");
             }
-            // Stop and the test button reset the board but leave shot reception off. Only a normal
-            // start accepts shots again.
+            // Stop resets the board but leaves shot reception off. A normal start and the test
+            // button accept shots again.
             if (isstop)
             {
                 return;
@@ -321,6 +322,10 @@ namespace ShotAnalyzer.Controls.TennisGame
                 {
                     DoPC();
                 }
+            }
+            else
+            {
+                TestRunning = false;
             }
         }
 
@@ -724,7 +729,7 @@ namespace ShotAnalyzer.Controls.TennisGame
 
         private void TestBtn_Click(object sender, RoutedEventArgs e)
         {
-            this.InitControl(true);
+            this.InitControl(false);
             this.StartTestRunning();
         }
 
