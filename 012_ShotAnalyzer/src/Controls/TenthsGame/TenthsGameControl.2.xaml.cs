@@ -457,7 +457,7 @@ namespace ShotAnalyzer.Controls.TenthsGame
                 // 4 / 10 = 10.0.
                 var minShotValue = ProviderFactory.Instance.TenthsGameProvider.ActualConfig.BorderValue / (ProviderFactory.Instance.TenthsGameProvider.ActualConfig.ShotCount / 10) / 10;
                 // Cuts the value to one decimal place without rounding, e.g. 9.87 becomes 9.8.
-                minShotValue = (int)minShotValue + (int)((minShotValue - (int)minShotValue) * 10) / 10;
+                minShotValue = (int)minShotValue + (int)((minShotValue - (int)minShotValue) * 10) / 10d;
 
                 // Projects the final total if every remaining shot scores minShotValue; 3 shots of
                 // 10.5 out of 40 at minimum 10 give 31.5 + 37 × 10 = 401.5.
@@ -502,7 +502,7 @@ namespace ShotAnalyzer.Controls.TenthsGame
 
         private void TestBtn_OnClick(object sender, RoutedEventArgs e)
         {
-            if (ProviderFactory.Instance.ShotSourceProvider.Shots == null) return;
+            if (ProviderFactory.Instance.ShotSourceProvider.Shots == null || shotValueList == null || wrapPanelError == null) return;
 
             var list = new List<ElementTrace>();
 
