@@ -531,7 +531,8 @@ namespace ShotAnalyzer.Controls.TenthsGame
     /// </summary>
     private void TestBtn_OnClick(object sender, RoutedEventArgs e)
     {
-      if (ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Shots == null)
+      if (ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Shots == null
+        || this.shotValueList == null || this.wrapPanelError == null)
         return;
 
       List<ElementTrace> testList = new List<ElementTrace>();
