@@ -685,6 +685,7 @@ namespace ShotAnalyzer.Controls
 				AddShotHoldingLineSecondAfter(mElemente);
 
 				DrawHoldAreas();
+				DrawHoldingLines();
 
                 Cursor = null;
 
@@ -1073,8 +1074,16 @@ namespace ShotAnalyzer.Controls
 					var correction = new double[2];
 					if (shot.AnlagenShot != null)
 					{
-						correction[0] = shot.AnlagenShot.X - shot.X;
-						correction[1] = shot.AnlagenShot.Y - shot.Y;
+						if (Configuration.IsAutomaticCorrection)
+						{
+							correction[0] = shot.AnlagenShot.X - shot.X;
+							correction[1] = shot.AnlagenShot.Y - shot.Y;
+						}
+						else
+						{
+							correction[0] = shot.AnlagenShot.ManualCorrection[0];
+							correction[1] = shot.AnlagenShot.ManualCorrection[1];
+						}
 					}
 					// SecondsAfterShotMin and SecondsAfterShotMax are passed to AddMilliseconds,
 					// so they count in milliseconds. Both ends are included and the window may
@@ -2556,11 +2565,11 @@ namespace ShotAnalyzer.Controls
             if (ProviderFactory.Instance != null && ProviderFactory.Instance.ConfigurationProvider != null)
             {
             SetLanguage();
-            InitSettings();
 	            if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig == null)
 	            {
 	                ProviderFactory.Instance.ConfigurationProvider.Load();
 	            }
+            InitSettings();
                 // From here on Configuration is the provider's ActualConfig object itself.
                 // ActualConfig's properties are assigned through the provider, so it is a class,
                 // and the checkbox handlers' changes show through Configuration.
