@@ -971,7 +971,7 @@ namespace ShotAnalyzer.Forms
 			{
 				var laneConfig = new LaneConfig();
 				laneConfig.LaneNbr = laneNbr;
-				laneConfig.LaneDetail = DisagPath.Text;
+				laneConfig.LaneDetail = MegaLinkPath.Text;
 				laneConfig.WithoutPath = true;
 				mConfig.MegaLinkLaneNbrs.Add(laneConfig);
 				MegaLinkStand.Text = string.Empty;
