@@ -220,6 +220,7 @@ namespace ShotAnalyzer.Forms
                         // left 80, top 40.
                         img.SetValue(Canvas.LeftProperty, centerX - img.Width / 2);
                         img.SetValue(Canvas.TopProperty, centerY - img.Height / 2);
+                        this.BackgroundCanvas2.Children.Clear();
                         this.BackgroundCanvas2.Children.Add(img);
                         // The source bitmap is disposed once it is converted, so its Image must
                         // not be read again after this point.
@@ -395,6 +396,12 @@ namespace ShotAnalyzer.Forms
         private void ElridexConfig_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ProviderFactory.Instance.ElridexMXProvider.Save();
+            ProviderFactory.Instance.ElridexMXProvider.OnConfigReceived -= this.OnReceived;
+            ProviderFactory.Instance.ElridexMXProvider.OnBeginReceived -= OnBeginReceived;
+            ProviderFactory.Instance.ElridexMXProvider.OnEndReceived -= OnEndReceived;
+            ProviderFactory.Instance.ElridexMXProvider.OnPointReceived -= OnPointReceived;
+            ProviderFactory.Instance.ElridexMXProvider.OnShotReceived -= OnShotReceived;
+            ProviderFactory.Instance.ElridexMXProvider.Modus = ElridexMXProvider.operative_condition.OC_OPERATE;
         }
 
         private void BrightnessSlider_OnValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
