@@ -45,6 +45,7 @@ namespace ShotAnalyzer.Forms
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            this.Closed += delegate { stopWorking = true; };
             Thread thread = new Thread(DoWork);
             // The window is handed in as the thread parameter; DoWork stops at once if it is not
             // an MTriggerInfo.
