@@ -114,11 +114,11 @@ namespace ShotAnalyzer.Forms
 		private void ElridexReplay(object obj)
 		{
 			mAutoReplay.Dispose();
-			if (Target.Visibility == Visibility.Visible)
+			if ((Visibility)Dispatcher.Invoke(DispatcherPriority.Normal, new Func<Visibility>(() => Target.Visibility)) == Visibility.Visible)
 			{
 				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(Target.PlayShot));
 			}
-			if (ShooterView.Visibility == Visibility.Visible)
+			if ((Visibility)Dispatcher.Invoke(DispatcherPriority.Normal, new Func<Visibility>(() => ShooterView.Visibility)) == Visibility.Visible)
 			{
 				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(ShooterView.PlayShot));
 			}
