@@ -379,6 +379,8 @@ namespace ShotAnalyzer.Forms
         private void ElridexReplay(object obj)
 		{
 			mAutoReplay.Dispose();
+			Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+			{
 			if (Target.Visibility == Visibility.Visible)
 			{
 				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(Target.PlayShot));
@@ -396,6 +398,7 @@ namespace ShotAnalyzer.Forms
 			{
 				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(PistolShooterView.PlayShot));
 			}
+			}));
 		}
 
         private void HideWaitInfoControl(object sender, EventArgs e)
