@@ -212,6 +212,10 @@ namespace ShotAnalyzer.Forms
                         ProviderFactory.Instance.AnlagenProvider.MeytonReceiveShot -= MeytonReceiveShot;
                         ProviderFactory.Instance.AnlagenProvider.MeytonReceiveShot = null;
 
+                        ProviderFactory.Instance.UploadPointProvider.Connected -= UploadConnected;
+                        ProviderFactory.Instance.UploadPointProvider.Stop();
+                        HideWaitPanelEvent -= OnHideWaitPanel;
+
                         return;
                     }
                     #endregion
