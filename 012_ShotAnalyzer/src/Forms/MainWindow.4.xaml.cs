@@ -70,9 +70,13 @@ namespace ShotAnalyzer.Forms
             }
             else
             {
-                // On the Elridex path only a manual non-probe setting changes the shot, by forcing a
-                // match shot. In probe mode the reported Match value is kept.
-                if (Target.ManuelProbeSign && !Target.IsProbe)
+                // On the Elridex path a manual probe sign changes the shot: probe mode forces a
+                // sighting shot, otherwise the shot becomes a match shot.
+                if (Target.ManuelProbeSign && Target.IsProbe)
+                {
+                    e.Shot.Match = false;
+                }
+                else if (Target.ManuelProbeSign && !Target.IsProbe)
                 {
                     e.Shot.Match = true;
                 }
