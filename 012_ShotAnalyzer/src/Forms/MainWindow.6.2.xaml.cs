@@ -236,9 +236,9 @@ namespace ShotAnalyzer.Forms
                 // SingleOrDefault throws if more than one trace carries a result, so this assumes
                 // at most one shot per recorded trace.
                 ElementTrace shotTrace = Target.Elemente.SingleOrDefault(n => n.Result != -1.0d);
-                // Only the first Count - 2 traces are replayed; the last two entries are never
-                // uploaded as aiming points by this loop.
-                for (int i = 0; i < Target.Elemente.Count - 2; i++)
+                // Only the first Count - 1 traces are replayed; the last entry is never
+                // uploaded as an aiming point by this loop.
+                for (int i = 0; i < Target.Elemente.Count - 1; i++)
                 {
                     ElementTrace trace = Target.Elemente[i];
                     // A Result of -1.0 marks an aiming point; any other value marks the shot
@@ -370,7 +370,7 @@ namespace ShotAnalyzer.Forms
         {
             MainWindow window = param as MainWindow;
 
-            while (window.BatteryStatus.Visibility != Visibility.Visible)
+            while ((Visibility)window.Dispatcher.Invoke(new Func<Visibility>(() => window.BatteryStatus.Visibility)) != Visibility.Visible)
             {
                 Thread.Sleep(100);
             }
@@ -477,8 +477,7 @@ namespace ShotAnalyzer.Forms
                 ProviderFactory.Instance.LoggerProvider.Log("Test 2");
                 if (config != null)
                 {
-                    // ReInit runs only when no shots are loaded at all; with shots loaded, the
-                    // method never reinitialises the chart, whether or not a trace carries
+                    // ReInit is skipped only when the selected shot's trace already carries
                     // feedback.
                     if (ProviderFactory.Instance.ShotSourceProvider.Shots != null)
                     {
@@ -493,7 +492,6 @@ namespace ShotAnalyzer.Forms
                             }
                         }
                     }
-                    else
                     {
                         ProviderFactory.Instance.LoggerProvider.Log("Test3");
                         OnlineCharts.ReInit(config);
