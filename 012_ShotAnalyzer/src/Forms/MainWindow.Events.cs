@@ -86,11 +86,11 @@ namespace ShotAnalyzer.Forms
 
                 if (lastElements.Value != null)
                 {
-                    // Takes the first corrected shot of that series, while the series itself was
-                    // chosen by its last such shot; both searches use the same filter, so the
+                    // Takes the last corrected shot of that series, the same shot the series was
+                    // chosen by; both searches use the same filter, so the
                     // result is not null when the series was found.
                     ElementTrace el =
-                        lastElements.Value.FirstOrDefault(
+                        lastElements.Value.LastOrDefault(
                             n => n.Result != -1 && n.AnlagenShot != null && n.AnlagenShot.IsManualCorrection);
 
                     if (el != null)
