@@ -305,9 +305,9 @@ namespace ShotAnalyzer.Forms
 						ProviderFactory.Instance.ShotSourceProvider.Shots[i] = ProviderFactory.Instance.ShotSourceProvider.Shots[i + 1];
 					}
 				}				
-				// Manual shots are renumbered consecutively in enumeration order, starting at the
-				// deleted shot's number.
-				var manualEntryItems = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(tr => tr.Value.Any(tre => tre.IsManualEntryShot));
+				// Manual shots from the deleted key on are renumbered consecutively in enumeration
+				// order, starting at the deleted shot's number.
+				var manualEntryItems = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(tr => tr.Key >= key && tr.Key < lastKey && tr.Value.Any(tre => tre.IsManualEntryShot));
 				var manualEntryNbr = e.ManualEntryShotNbr;
 				foreach (var manualEntryShotItem in manualEntryItems)
 				{
