@@ -120,7 +120,13 @@ namespace ShotAnalyzer.Forms
                     NetworkDevices device = (NetworkDevices)NetworkCombobox.Items[NetworkCombobox.SelectedIndex];
                     // The current settings are captured before SetIP so a later click can restore
                     // them.
-                    ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting = ProviderFactory.Instance.NetworkSettingProvider.GetNetworkSettings(device.MAC);
+                    NetworkSetting original = ProviderFactory.Instance.NetworkSettingProvider.GetNetworkSettings(device.MAC);
+                    if (original == null)
+                    {
+                        Cursor = null;
+                        return;
+                    }
+                    ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting = original;
                     ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting.NetworkDevice = NetworkCombobox.SelectedValue.ToString();
 
                     // neue Einstellungen erstellen
