@@ -66,8 +66,8 @@ namespace ShotAnalyzer.Forms
                 // File.Exists is run on that path.
                 txtDatei.Text = Path.GetFileName(ProviderFactory.Instance.BuliGameProvider.ActualConfig.FileName);
             }
-            Computer.IsChecked = ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsComputer;
-            MeytonDevice.IsChecked = ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsMeytonDefault;
+            Computer.IsChecked = ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsComputer;
+            MeytonDevice.IsChecked = ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsMeytonDefault;
             foreach (var ip in ProviderFactory.Instance.ConfigurationProvider.ActualConfig.MeytonIps.OrderBy(n => n))
             {
                 MeytonIps.Items.Add(ip);
@@ -80,13 +80,13 @@ namespace ShotAnalyzer.Forms
                 MeytonIps.Items.Remove(ProviderFactory.Instance.ConfigurationProvider.ActualConfig.MeytonIP);
                 MeytonIps.SelectedIndex = 0;
             }
-            if (!String.IsNullOrEmpty(ProviderFactory.Instance.TennisGameProvider.ActualConfig.MeytonIP))
+            if (!String.IsNullOrEmpty(ProviderFactory.Instance.BuliGameProvider.ActualConfig.MeytonIP))
             {
                 // SingleOrDefault throws if the list holds the stored value more than once. If the
                 // value is absent, it gives null and the selection is cleared.
-                MeytonIps.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.MeytonIps.SingleOrDefault(n => n == ProviderFactory.Instance.TennisGameProvider.ActualConfig.MeytonIP);
+                MeytonIps.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.MeytonIps.SingleOrDefault(n => n == ProviderFactory.Instance.BuliGameProvider.ActualConfig.MeytonIP);
             }
-            BravorioDevice.IsChecked = ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsBravorioDefault;
+            BravorioDevice.IsChecked = ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsBravorioDefault;
             foreach (var lane in ProviderFactory.Instance.ConfigurationProvider.ActualConfig.BravorioLaneNbrs.OrderBy(n => n))
             {
                 BravorioLaneNbrs.Items.Add(lane);
@@ -96,11 +96,11 @@ namespace ShotAnalyzer.Forms
                 BravorioLaneNbrs.Items.Remove(ProviderFactory.Instance.ConfigurationProvider.ActualConfig.BravorioLine);
                 BravorioLaneNbrs.SelectedIndex = 0;
             }
-            if (!String.IsNullOrEmpty(ProviderFactory.Instance.TennisGameProvider.ActualConfig.BravorioLane))
+            if (!String.IsNullOrEmpty(ProviderFactory.Instance.BuliGameProvider.ActualConfig.BravorioLane))
             {
-                BravorioLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.BravorioLaneNbrs.SingleOrDefault(n => n == ProviderFactory.Instance.TennisGameProvider.ActualConfig.BravorioLane);
+                BravorioLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.BravorioLaneNbrs.SingleOrDefault(n => n == ProviderFactory.Instance.BuliGameProvider.ActualConfig.BravorioLane);
             }
-            HeringDevice.IsChecked = ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsESADefault;
+            HeringDevice.IsChecked = ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsESADefault;
             foreach (var lane in ProviderFactory.Instance.ConfigurationProvider.ActualConfig.ESALaneNbrs.OrderBy(n => n.LaneNbr))
             {
                 HeringLaneNbrs.Items.Add(lane);
@@ -110,11 +110,11 @@ namespace ShotAnalyzer.Forms
                 HeringLaneNbrs.Items.Remove(ProviderFactory.Instance.ConfigurationProvider.ActualConfig.ESALine);
                 HeringLaneNbrs.SelectedIndex = 0;
             }
-            if (!String.IsNullOrEmpty(ProviderFactory.Instance.TennisGameProvider.ActualConfig.ESALane.ToString(CultureInfo.InvariantCulture)))
+            if (!String.IsNullOrEmpty(ProviderFactory.Instance.BuliGameProvider.ActualConfig.ESALane.ToString(CultureInfo.InvariantCulture)))
             {
-                HeringLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.ESALaneNbrs.SingleOrDefault(n => n.LaneNbr == ProviderFactory.Instance.TennisGameProvider.ActualConfig.ESALane);
+                HeringLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.ESALaneNbrs.SingleOrDefault(n => n.LaneNbr == ProviderFactory.Instance.BuliGameProvider.ActualConfig.ESALane);
             }
-            DisagDevice.IsChecked = ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsDisagDefault;
+            DisagDevice.IsChecked = ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsDisagDefault;
             foreach (var lane in ProviderFactory.Instance.ConfigurationProvider.ActualConfig.DisagLaneNbrs.OrderBy(n => n.LaneNbr))
             {
                 DisagLaneNbrs.Items.Add(lane);
@@ -124,9 +124,9 @@ namespace ShotAnalyzer.Forms
                 DisagLaneNbrs.Items.Remove(ProviderFactory.Instance.ConfigurationProvider.ActualConfig.DisagLine);
                 DisagLaneNbrs.SelectedIndex = 0;
             }
-            if (!String.IsNullOrEmpty(ProviderFactory.Instance.TennisGameProvider.ActualConfig.DisagLane.ToString(CultureInfo.InvariantCulture)))
+            if (!String.IsNullOrEmpty(ProviderFactory.Instance.BuliGameProvider.ActualConfig.DisagLane.ToString(CultureInfo.InvariantCulture)))
             {
-                DisagLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.DisagLaneNbrs.SingleOrDefault(n => n.LaneNbr == ProviderFactory.Instance.TennisGameProvider.ActualConfig.DisagLane);
+                DisagLaneNbrs.SelectedItem = ProviderFactory.Instance.ConfigurationProvider.ActualConfig.DisagLaneNbrs.SingleOrDefault(n => n.LaneNbr == ProviderFactory.Instance.BuliGameProvider.ActualConfig.DisagLane);
             }
         }
         private void SetLanguage()
@@ -174,6 +174,7 @@ namespace ShotAnalyzer.Forms
             ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsMeytonDefault = (MeytonDevice.IsChecked == true);
             ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsBravorioDefault = (BravorioDevice.IsChecked == true);
             ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsESADefault = (HeringDevice.IsChecked == true);
+            ProviderFactory.Instance.BuliGameProvider.ActualConfig.IsDisagDefault = (DisagDevice.IsChecked == true);
             // The fields above are already written to the config when this check returns early.
             // They stay in memory but are not saved.
             if (Computer.IsChecked == true)
