@@ -183,6 +183,8 @@ namespace ShotAnalyzer.Forms
 
             ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsMeytonDefault = MeytonDevice.IsChecked != null && (bool)MeytonDevice.IsChecked;
             ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsBravorioDefault = BravorioDevice.IsChecked != null && (bool)BravorioDevice.IsChecked;
+            ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsESADefault = HeringDevice.IsChecked != null && (bool)HeringDevice.IsChecked;
+            ProviderFactory.Instance.TennisGameProvider.ActualConfig.IsDisagDefault = DisagDevice.IsChecked != null && (bool)DisagDevice.IsChecked;
 
             // A null selection leaves the stored value unchanged instead of clearing it.
             if (MeytonIps.SelectedItem != null)
