@@ -187,11 +187,17 @@ namespace ShotAnalyzer.Forms
                 if (IsEditMode)
                 {
                     // Edit mode finds the old entry by comparing ToString() values, then removes
-                    // the selected object itself, and the edited copy is added back as a new
-                    // Shooter.
+                    // the selected object itself, updates its name and club, and adds it back so
+                    // its other data is kept.
                     Shooter tmp_old_new = ProviderFactory.Instance.ShooterProvider.ShooterListe.Where(n => n.ToString() == tmp_old.ToString()).FirstOrDefault();
                     if (tmp_old_new != null)
+                    {
                         ProviderFactory.Instance.ShooterProvider.ShooterListe.Remove(tmp_old);
+                        tmp_old.Vorname  = CurrentShooter.Vorname;
+                        tmp_old.Nachname = CurrentShooter.Nachname;
+                        tmp_old.Verein   = CurrentShooter.Verein;
+                        CurrentShooter   = tmp_old;
+                    }
                 }
                 else
                 {
