@@ -233,15 +233,14 @@ namespace ShotAnalyzer.Forms
                 BravorioLaneNbrs.SelectedItem = cfg.BravorioLaneNbrs.SingleOrDefault(n => n == cfg.BravorioLine.ToString(CultureInfo.InvariantCulture));
             }
 
-            // These are set after the other settings because setting WithElridex and WithoutElridex
-            // fires their Checked handlers, which overwrite OnlyShot. For example, WithElridex=true
-            // with IsOnlyShot=true ends with OnlyShot unchecked.
+            // OnlyShot is set after WithElridex and WithoutElridex because setting them fires their
+            // Checked handlers, which overwrite OnlyShot.
+            WithElridex.IsChecked = cfg.WithElridex;
+            WithoutElridex.IsChecked = !cfg.WithElridex;
             OnlyShot.IsEnabled = cfg.WithElridex ? true : false;
             // Without ELRIDEX, "only shot" is always checked; with ELRIDEX it follows the saved
             // IsOnlyShot.
             OnlyShot.IsChecked = !cfg.WithElridex || cfg.IsOnlyShot ? true : false;
-            WithElridex.IsChecked = cfg.WithElridex;
-            WithoutElridex.IsChecked = !cfg.WithElridex;
         }
 
         private void InitShooter()
@@ -345,9 +344,10 @@ namespace ShotAnalyzer.Forms
             ProviderFactory.Instance.ConfigurationProvider.ActualConfig = cfg;
             ProviderFactory.Instance.ConfigurationProvider.Save();
 
-            // Throws when no discipline is selected. The calibre is KK only for 50 m small-bore,
+            // The target type is kept when no discipline is selected. The calibre is KK only for 50 m small-bore,
             // and LG for everything else, including air pistol.
-            ProviderFactory.Instance.TargetProvider.ActualTargetType = ((Disziplin)DisziplinListBox.SelectedValue).Scheibenart;
+            if (DisziplinListBox.SelectedValue != null)
+                ProviderFactory.Instance.TargetProvider.ActualTargetType = ((Disziplin)DisziplinListBox.SelectedValue).Scheibenart;
 
             if (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber_50m)
             {
