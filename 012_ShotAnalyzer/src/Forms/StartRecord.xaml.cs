@@ -132,7 +132,7 @@ namespace ShotAnalyzer.Forms
                         break;
                     }
                     var elementB = ElridexMxW2DevicesUsbSource.FirstOrDefault(n => n.Ssid == devA.Ssid);
-                    if (elementB != null && elementB.Ssid != devA.Ssid)
+                    if (elementB != null && elementB.IpAddress != devA.IpAddress)
                     {
                         ElridexMxW2DevicesUsbSource.Remove(elementB);
                         ElridexMxW2DevicesUsbSource.Add(devA);
@@ -623,12 +623,12 @@ namespace ShotAnalyzer.Forms
             cfg.IsSetaDefault = Seta.IsChecked.Value;
             cfg.IsIrosaDefault = IrosaDevice.IsChecked.Value;
 
-            cfg.TargetTyp = ((Dicipline)DisziplinListBox.SelectedValue).KindOfTarget;
+            cfg.TargetTyp = (DisziplinListBox.SelectedValue as Dicipline)?.KindOfTarget ?? cfg.TargetTyp;
 
             ProviderFactory.Instance.ConfigurationProvider.ActualConfig = cfg;
             ProviderFactory.Instance.ConfigurationProvider.Save();
 
-            ProviderFactory.Instance.TargetProvider.ActualTargetType = ((Dicipline)DisziplinListBox.SelectedValue).KindOfTarget;
+            ProviderFactory.Instance.TargetProvider.ActualTargetType = (DisziplinListBox.SelectedValue as Dicipline)?.KindOfTarget ?? ProviderFactory.Instance.TargetProvider.ActualTargetType;
             // Only Kleinkaliber50m uses Kaliber.Nr56; every other discipline, both pistol distances
             // included, gets Kaliber.Nr45.
             ProviderFactory.Instance.TargetProvider.ActualKaliber = ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber50m
@@ -937,6 +937,7 @@ namespace ShotAnalyzer.Forms
 
         private void WithElridex_Checked(object sender, RoutedEventArgs e)
         {
+            if (isInit) return;
             if (this.OnlyShot == null) return;
 
             this.elridexW2Finder.OnDeviceFound -= ElridexW2Finder_OnDeviceFound;
