@@ -107,8 +107,8 @@ namespace Petzold.AnimationExtensions
 
         /// <summary>
         /// Resolves a key time to an offset within timespanTotal. Example: with 2 s total, Percent
-        /// 0.5 gives 1 s. Uniform and Paced both give total divided by the frame count, so every
-        /// such frame lands on the same time: four frames over 2 s all sit at 0.5 s.
+        /// 0.5 gives 1 s. Uniform and Paced both space frames evenly by their position in the
+        /// collection: four frames over 2 s sit at 0.5, 1, 1.5 and 2 s.
         /// </summary>
         TimeSpan GetKeyFrameTime(PointCollectionKeyFrame keyframe, TimeSpan timespanTotal, int numKeyFrames)
         {
@@ -127,7 +127,8 @@ namespace Petzold.AnimationExtensions
 
                 case KeyTimeType.Uniform:
                 case KeyTimeType.Paced:
-                    timespanKey = TimeSpan.FromMilliseconds(timespanTotal.TotalMilliseconds / numKeyFrames);
+                    timespanKey = TimeSpan.FromMilliseconds(timespanTotal.TotalMilliseconds *
+                                      (((IList)KeyFrames).IndexOf(keyframe) + 1) / numKeyFrames);
                     break;
             }
             return timespanKey;
@@ -217,10 +218,11 @@ namespace Petzold.AnimationExtensions
 			{
 				keyframeTouse = keyframeNext;
 				ptsPrev = defaultOriginValue;
-				progress = (double)(timespanPassed.TotalMilliseconds -
+				progress = GetKeyFrameTime(keyframeNext, timespanDuration, numKeyFrames).TotalMilliseconds > 0 ?
+							 (double)(timespanPassed.TotalMilliseconds -
 							  0) /
 							 (GetKeyFrameTime(keyframeNext, timespanDuration, numKeyFrames).TotalMilliseconds -
-							  0);
+							  0) : 1;
 			}
 			else if (keyframeNext != null)
 			{

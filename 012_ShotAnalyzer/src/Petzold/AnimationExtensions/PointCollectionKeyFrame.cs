@@ -11,7 +11,7 @@ namespace Petzold.AnimationExtensions
     public abstract class PointCollectionKeyFrame : Freezable, IKeyFrame
     {
         /// <summary>
-        /// Defaults to Uniform, so frames without a KeyTime share the time computed in
+        /// Defaults to Uniform, so frames without a KeyTime are spaced evenly by
         /// GetKeyFrameTime.
         /// </summary>
         public static DependencyProperty KeyTimeProperty =
