@@ -283,6 +283,7 @@ namespace ShotAnalyzer.Registrierung
                     GALVATRARegServiceClient service = new GALVATRARegServiceClient();
 
                     RegisterOutParam outParam = service.RegisterProduct(inPar);
+                    this.tbHint.Visibility = Visibility.Visible;
 
                     // The specific service codes are checked before the generic non-zero branch,
                     // so each one gets its own message.
