@@ -226,9 +226,9 @@ namespace GALVATRA.ShotAnalyzer.BE.Convexhull
         static ConvexhullPoint Mittelpunkt(ConvexhullPoint a, ConvexhullPoint b, ConvexhullPoint c)
         {
             var mtp = new ConvexhullPoint(0, 0);
-            // Twice the signed area of a, b, c; collinear points make it 0 and the division then
+            // Four times the signed area of a, b, c; collinear points make it 0 and the division then
             // gives Infinity or NaN.
-            var div = a.y * subx(c, b) + b.y * subx(a, c) + c.y * subx(b, a);
+            var div = 2 * (a.y * subx(c, b) + b.y * subx(a, c) + c.y * subx(b, a));
 
             mtp.x = (d2(a) * suby(b, c) + d2(b) * suby(c, a) + d2(c) * suby(a, b)) / div;
 
