@@ -260,13 +260,14 @@ namespace ShotAnalyzer.Utilities
 
                             }
                             // Stops after the first matching adapter has been configured; if an
-                            // exception occurs, its message is printed and the loop moves on to
-                            // the remaining adapters.
+                            // exception occurs, its message is printed and the exception is
+                            // passed on to the caller.
                             break;
                         }
                         catch (Exception ex)
                         {
                             Console.WriteLine(ex.Message);
+                            throw;
                         }
                     }
                 }
