@@ -21,6 +21,7 @@ namespace Bravorio.Communication.BravorioApi.Server
         private const string cClientName = "IxvoVio";
         private ICommServiceClientSocket mCommServiceConnection;
         private static IxvoVio myInstance;
+        private static readonly object myInstanceLock = new object();
         Dictionary<string, string> clients;
         /// <summary>
         /// The two configuration frames differ only in the byte at index 8.
@@ -81,14 +82,16 @@ namespace Bravorio.Communication.BravorioApi.Server
      
         public static IxvoVio GetInstance()
         {
-            // This check is not locked, so two threads calling at once can each build an instance
-            // and open a connection.
-            if (myInstance == null)
+            // The check runs under a lock, so only one instance is built and one connection opened.
+            lock (myInstanceLock)
             {
-                myInstance = new IxvoVio();
-            }
+                if (myInstance == null)
+                {
+                    myInstance = new IxvoVio();
+                }
 
-            return myInstance;
+                return myInstance;
+            }
         }
 
         private void ConnectionStatusChanged(object sender, ValueChangedEventArgs<ConnectionState> e)
