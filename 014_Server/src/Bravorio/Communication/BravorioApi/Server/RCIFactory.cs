@@ -131,7 +131,7 @@ namespace Bravorio.Communication.BravorioApi.Server
                     // When 0x80 is set, no conversion is tried and the coordinates stay NaN.
                     if ((lmeShotAttributes & 0x80) != 0)
                     {   //The shot is outside the area and cannot be reported
-                        shotAttributes += 2048;
+                        shotAttributes += 256;
                     }
                     else
                     {   //Conversion of LME offsets into BRAVORIO coordinates
