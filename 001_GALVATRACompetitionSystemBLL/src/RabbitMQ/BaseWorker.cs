@@ -123,6 +123,8 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
             catch (Exception ex)
             {
                 LogError(ex);
+                connection?.Dispose();
+                connection = null;
                 return false;
             }
         }
