@@ -94,6 +94,8 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
             }
             catch (Exception)
             {
+                connection?.Dispose();
+                connection = null;
                 return false;
             }
         }
