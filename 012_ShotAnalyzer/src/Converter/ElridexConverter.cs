@@ -176,10 +176,9 @@ namespace ShotAnalyzer.Converter
                     int first = (int)rangeFirst.GetValue(optr, null);
                     int last = (int)rangeLast.GetValue(optr, null);
 
-                    // r walks ten times the index in steps of 2 and is divided back with integer
-                    // division, so each index is read five times; first 3, last 5 gives indices
-                    // 3,3,3,3,3,4,4,4,4,4.
-                    for (int r = first * 10; r < (last * 10); r += 2)
+                    // r walks ten times the index in steps of 10 and is divided back, so each
+                    // index is read once; first 3, last 5 gives indices 3,4.
+                    for (int r = first * 10; r < (last * 10); r += 10)
                     {
                         float x = (float)mgetX.Invoke(optr, new object[] { r / 10 });
                         float y = (float)mgetY.Invoke(optr, new object[] { r / 10 });
@@ -201,7 +200,7 @@ namespace ShotAnalyzer.Converter
                     first = (int)rangeFirst.GetValue(optr, null);
                     last = (int)rangeLast.GetValue(optr, null);
 
-                    for (int r = first * 10; r < (last * 10); r += 2)
+                    for (int r = first * 10; r < (last * 10); r += 10)
                     {
                         float x = (float)mgetX.Invoke(optr, new object[] { r / 10 });
                         float y = (float)mgetY.Invoke(optr, new object[] { r / 10 });
@@ -219,7 +218,7 @@ namespace ShotAnalyzer.Converter
                     first = (int)rangeFirst.GetValue(optr, null);
                     last = (int)rangeLast.GetValue(optr, null);
 
-                    for (int r = first * 10; r < (last * 10); r += 2)
+                    for (int r = first * 10; r < (last * 10); r += 10)
                     {
                         float x = (float)mgetX.Invoke(optr, new object[] { r / 10 });
                         float y = (float)mgetY.Invoke(optr, new object[] { r / 10 });
