@@ -77,6 +77,9 @@ namespace IxvoVio.Tests
             RCIRawShot shortShot = Inject<RCIRawShot>("rci 3 07 D0" + string.Concat(Enumerable.Repeat(" 00", 22)));
             Assert.True(float.IsNaN(shortShot.XCoordinate));
             Assert.Equal(4096 + 256, shortShot.Attributes);
+            // outside the area (0x80), to be reported all the same (0x40)
+            RCIRawShot outside = Inject<RCIRawShot>("rci 3 07 D0" + string.Concat(Enumerable.Repeat(" 00", 10)) + " C0" + string.Concat(Enumerable.Repeat(" 00", 11)));
+            Assert.Equal(4096 + 2048 + 256, outside.Attributes);
 
             Assert.Equal(0x123, Inject<RCIUnknown>("rci 3 01 23 45").RCICode);
             // too short for its code
