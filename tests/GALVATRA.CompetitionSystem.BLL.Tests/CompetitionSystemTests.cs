@@ -253,6 +253,24 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
         }
 
         [Fact]
+        public void TiedShootersTakeTwoPlacesAndTheNextOneTheThird()
+        {
+            var users = new[] { CreateUser(), CreateUser(), CreateUser() };
+            var competition = CreateCompetition(users[0], 10);
+            var shooters = users.Select(n => Join(competition, n, false)).ToList();
+            var results = new[] { 9.0, 9.0, 8.0 };
+            for (int i = 0; i < users.Length; i++)
+            {
+                var shot = new ShotModel { IsMatch = true, Result = results[i], Timestamp = DateTimeOffset.UtcNow };
+                Assert.True(Result<bool>(Call(ShooterMessageDistributorWorker.QUEUENAME, "AddShot", ("UserId", users[i].Id), ("CompetitionId", competition.Id), ("Shot", shot))));
+            }
+
+            var placements = shooters.Select(n => Result<CompetitionShooterModel>(Call(ShooterMessageDistributorWorker.QUEUENAME, "GetShooterById", ("CompetitionShooterId", n.CompetitionShooterId))).Placement).ToList();
+            Assert.Equal(new[] { 1, 2 }, placements.Take(2).OrderBy(n => n));
+            Assert.Equal(3, placements[2]);
+        }
+
+        [Fact]
         public void UploadedShotFileReplacesTheShots()
         {
             var user = CreateUser();
