@@ -157,7 +157,7 @@ namespace ShotAnalyzer.Utilities
         {
           for (int two = one + 1; two < stop; two++)
           {
-            for (int three = two + 1; three < stop; three++)
+            for (int three = two; three < stop; three++)
             {
               x = 0; y = 0; r = 0;
               bool circumscribed = CircumscribedCircle(
