@@ -43,6 +43,8 @@ namespace ShotAnalyzer.BE.WinPCap
             {
                 var pcap = (PcapDevice)mDevices[i];
                 var pda = "";
+                if (pcap.Interface == null || pcap.Interface.MacAddress == null)
+                    continue;
                 var n = pcap.Interface.MacAddress.ToString();
                 for (int k = 0; k < n.Length; k += 2)
                 {
@@ -126,6 +128,8 @@ namespace ShotAnalyzer.BE.WinPCap
             foreach (var item in dev)
             {
                 var dev2 = (PcapDevice)item;
+                if (dev2.Interface == null || dev2.Interface.MacAddress == null)
+                    continue;
                 if ((dev2.Description.IndexOf("MS Tunnel") == -1)
                     && (dev2.Description.IndexOf("USB Driver") == -1)
                     && (dev2.Description.IndexOf("VMware") == -1)
