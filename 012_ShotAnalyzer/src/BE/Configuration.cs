@@ -829,9 +829,9 @@ namespace ShotAnalyzer.BE
         public override string ToString()
         {
             var detail = LaneDetail;
-            // Long paths are cut to 40 characters plus "..." for list display; LaneDetail must not
-            // be null here.
-            if (detail.Length> 40)
+            // Long paths are cut to 40 characters plus "..." for list display; LaneDetail may be
+            // null.
+            if (detail != null && detail.Length> 40)
             {
                 detail = detail.Substring(0, 40) + "...";
             }
