@@ -72,6 +72,13 @@ namespace GALVATRA.ShotAnalyzer.BE.Tests
             Assert.Equal(110.1, range.ShotOffTotal);
         }
 
+        // The lane lists of the settings window: a lane kept without its folder shows the number.
+        [Fact]
+        public void LaneWithoutPathShowsItsNumber()
+        {
+            Assert.Equal("3", new LaneConfig { LaneNbr = 3, WithoutPath = true }.ToString());
+        }
+
         // The spread and holding-area views average the hull corners of the shots.
         [Fact]
         public void ConvexhullKeepsOnlyTheCorners()
