@@ -4,6 +4,7 @@ using System.IO;
 using System.Drawing;
 using System.Linq;
 using GALVATRA.ShotAnalyzer.BE;
+using GALVATRA.ShotAnalyzer.BE.Convexhull;
 using GALVATRA.ShotAnalyzer.BE.Enums;
 using GALVATRA.ShotAnalyzer.BLL.Provider;
 using Xunit;
@@ -102,6 +103,20 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal(10, values.Count);
             Assert.Equal(1000, values.Sum(n => (int)System.Math.Round(n * 10)));
             Assert.True(values.Max() <= 10.9);
+        }
+
+        // The series spread: two shots 10 mm apart and one between them lie in the circle of
+        // 5 mm radius around the middle of the two.
+        [Fact]
+        public void SpreadCircleOfTwoOppositeShots()
+        {
+            var middle = new ConvexhullPoint(0, 0);
+            double radius = 0;
+            var shots = new List<ConvexhullPoint> { new ConvexhullPoint(0, 0), new ConvexhullPoint(10, 0), new ConvexhullPoint(5, 1) };
+            new SmallestCircleProvider(null, null, new TargetProvider()).Calc(shots, ref middle, ref radius);
+            Assert.Equal(5, radius, 6);
+            Assert.Equal(5, middle.x, 6);
+            Assert.Equal(0, middle.y, 6);
         }
 
         // A recorded trace and the target system's hit merged by the shot source, as a recording
