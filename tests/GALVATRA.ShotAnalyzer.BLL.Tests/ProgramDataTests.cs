@@ -35,6 +35,21 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
         }
 
+        // A settings file that cannot be read, cut off say, leaves the default settings, not none.
+        [Fact]
+        public void UnreadableSettingsFileGivesTheDefaults()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Configuration>\r\n  <TargetTyp>");
+            try
+            {
+                var configuration = new ConfigurationProvider(file);
+                Assert.NotNull(configuration.ActualConfig);
+                Assert.Equal("English", configuration.ActualConfig.Language);
+            }
+            finally { File.Delete(file); }
+        }
+
         // The shooter list (shooter dialog, FileProvider after loading a file): the added shooter
         // is selected, a second add of the same name adds nothing, and the list comes back.
         [Fact]
