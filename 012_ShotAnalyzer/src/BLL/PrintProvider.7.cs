@@ -269,8 +269,8 @@ namespace ShotAnalyzer.BLL
             if (mCfg.ShotRhytmusColumn)
             {
                 // The rhythm average leaves out shots without a time (nullTimeCount). If end
-                // equals nullTimeCount, this divides by zero and gives Infinity or NaN.
-                double anlagenRythmus = sumElement.AllgemRythmus / (end - nullTimeCount);
+                // equals nullTimeCount, 0 is shown.
+                double anlagenRythmus = end - nullTimeCount > 0 ? sumElement.AllgemRythmus / (end - nullTimeCount) : 0;
                 // Prints seconds as mm:ss. For example, 75.4 s gives "01:15". The seconds part is
                 // formatted with "00", so its fraction is rounded.
                 text = String.Format("{0:00}:{1:00}", (int)(anlagenRythmus / 60), anlagenRythmus - ((int)(anlagenRythmus / 60) * 60));
