@@ -36,7 +36,7 @@ namespace ShotAnalyzer.BLL
                     }
                     DateTime tm;
                     var tmp = new DateTime();
-                    tm = tmp.AddSeconds(liste[t - start].AllgemRythmus);
+                    tm = tmp.AddSeconds(liste[t - start].AllgemRythmus < 0 ? 0 : liste[t - start].AllgemRythmus);
                     str = tm.ToString("mm:ss", CultureInfo.InvariantCulture);
                     msize = e.Graphics.MeasureString(str, font8);
                     e.Graphics.DrawString(str, font8, System.Drawing.Brushes.Black, xpos + img.Width - msize.Width, lastypos + img.Height + 5 + posy);
