@@ -78,6 +78,42 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
         }
 
+        // A session with a single match shot: the recording's start set the practice start, its
+        // stop the match start, after that shot. The header's time is measured back to the shot.
+        [Fact]
+        public void ShotsPage_PrintsWhenTheMatchStartFollowsTheLastShot()
+        {
+            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+            var log = new LoggerProvider();
+            var cfg = new ConfigurationProvider(cfgFile);
+            File.Delete(cfgFile);
+            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var calc = new CalcProvider(log, cfg, target);
+            var circle = new SmallestCircleProvider(log, cfg, target);
+            var lang = new LanguageProvider(log, cfg);
+            var shotSource = new ShotSourceProvider(log, cfg, null, calc, null, target, null);
+            var printProvider = new PrintProvider(log, cfg, lang, shotSource, target, new DiaryProvider(log, cfg), calc,
+                new TrefferBildProvider(log, cfg, calc, circle), circle, new DisziplinProvider(log, cfg, lang));
+
+            var shotTime = new DateTime(2024, 5, 4, 10, 5, 0);
+            shotSource.StartProbe = shotTime.AddMinutes(-5);
+            shotSource.StartMatch = shotTime.AddMinutes(1);
+            var type = typeof(PrintProvider);
+            type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
+            type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
+            type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
+            ((List<List<ElementTrace>>)type.GetField("Wettkampf", Private).GetValue(printProvider)).Add(
+                new List<ElementTrace> { new ElementTrace(shotTime, 0.5, 0.5, Color.Green, false, 10.7) { IsMatch = true } });
+
+            using (var page = new Bitmap(850, 1100))
+            using (var g = Graphics.FromImage(page))
+            {
+                var e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
+                type.GetMethod("PrintShotsEx", Private).Invoke(printProvider, new object[] { e });
+                Assert.True(e.HasMorePages);
+            }
+        }
+
         private static int Ink(Bitmap page, int x, int y, int width, int height)
         {
             int count = 0;
