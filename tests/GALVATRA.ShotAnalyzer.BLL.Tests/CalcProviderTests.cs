@@ -169,5 +169,28 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal(1, shot.Phase3Halteflaeche, 6);
             Assert.Equal(150, shot.Phase2Teiler, 6);
         }
+
+        // Without a RecordCompleted handler, a target system shot that follows a merged recording
+        // waits for its own trace: it is not merged with the last trace once more.
+        [Fact]
+        public void MergedRecordingIsNotMergedAgain()
+        {
+            var logger = new LoggerProvider();
+            var configuration = new ConfigurationProvider(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg"));
+            var targetProvider = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var shotSource = new ShotSourceProvider(logger, configuration, new SensorProvider(logger, configuration),
+                new CalcProvider(logger, configuration, targetProvider), new WebCamProvider(logger, configuration), targetProvider,
+                new ShooterProvider(logger, configuration));
+
+            var t0 = new DateTime(2024, 1, 1, 12, 0, 0);
+            var trace = new List<ElementTrace>();
+            for (int ms = -1000; ms <= 200; ms += 20)
+                trace.Add(new ElementTrace(t0.AddMilliseconds(ms), 0, ms / 100.0, Color.White, false, ms == 0 ? 10.9 : ShotValue.NoHit));
+            shotSource.Step1Completed(trace);
+            shotSource.Step2Completed(new AnlagenShot { X = 0, Y = 0, Result = 10.9, Time = t0 }, "");
+            shotSource.Step2Completed(new AnlagenShot { X = 1, Y = 0, Result = 10.5, Time = t0.AddSeconds(30) }, "");
+
+            Assert.Single(shotSource.Shots);
+        }
     }
 }
