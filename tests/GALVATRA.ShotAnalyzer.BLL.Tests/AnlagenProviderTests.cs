@@ -118,6 +118,22 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         }
 
         [Fact]
+        public void Seta_PollingGoesOnAfterAShotHandlerFailed()
+        {
+            Cfg.IsSetaDefault = true;
+            Cfg.SetaDirectory = mDir;
+            Replace("game.tch", SetaFile("0.5", "0"));
+            bool failed = false;
+            mAnlagen.ShotReceive += (s, e) => { if (!failed) { failed = true; throw new IOException("display busy"); } };
+            StartPolling();
+
+            Replace("game.tch", SetaFile("0.5", "0", "1,5", "2.0"));
+            Expect("1", 0, 1.5, -2.0, 10.0);
+            Replace("game.tch", SetaFile("0.5", "0", "1,5", "2.0", "-0.6", "-0.8"));
+            Expect("1", 0, -0.6, 0.8, 10.6);
+        }
+
+        [Fact]
         public void InBand_NewestLineOfTheLatestSeries()
         {
             Cfg.IsInBandDefault = true;
@@ -132,6 +148,27 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Nothing();
             Replace("logfile.txt", log.Append("10;-0.6;-0.8;0;0;match shot\r\n").ToString());
             Expect("1", 3, -0.6, 0.8, 10.6);
+        }
+
+        [Fact]
+        public void InBand_LogFileTheScoringProgramKeepsOpen()
+        {
+            Cfg.IsInBandDefault = true;
+            Cfg.InBandDirectory = mDir;
+            using (var log = new FileStream(Path.Combine(mDir, "logfile.txt"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+            {
+                void Write(string text)
+                {
+                    byte[] bytes = Encoding.ASCII.GetBytes(text);
+                    log.Write(bytes, 0, bytes.Length);
+                    log.Flush();
+                }
+                Write("Connection established\r\nscore;x;y;time;speed;kind\r\n10.9;0;0;0;0;match shot\r\n");
+                StartPolling();
+
+                Write("10.0;1.5;2.0;0;0;match shot\r\n");
+                Expect("1", 2, 1.5, -2.0, 10.0);
+            }
         }
 
         [Fact]
