@@ -349,9 +349,7 @@ namespace GALVATRA.ShotAnalyzer.BE
 
         /// <summary>
         /// Defaults for a new configuration. It stamps ActualVersion, so a later ExtendProperties
-        /// call changes nothing. BravorioLaneNbrs, BravorioClubLaneNbrs, ESALaneNbrs, DisagLaneNbrs and
-        /// MegaLinkLaneNbrs are not assigned here and stay null, so readers of those lists must
-        /// allow for null.
+        /// call changes nothing.
         /// </summary>
         public void SetDefault()
         {
@@ -429,8 +427,12 @@ namespace GALVATRA.ShotAnalyzer.BE
             PrintSerienAndMesswerte = true;
             PrintStatistik = true;
 
-            // Only MeytonIps and FTIps get an empty list here. The other lane lists do not.
             MeytonIps = new List<string>();
+            BravorioLaneNbrs = new List<string>();
+            BravorioClubLaneNbrs = new List<string>();
+            ESALaneNbrs = new List<LaneConfig>();
+            DisagLaneNbrs = new List<LaneConfig>();
+            MegaLinkLaneNbrs = new List<LaneConfig>();
 
             BravorioPerBravorioData = true;
             BravorioPerBravorioAPI = false;
@@ -582,13 +584,12 @@ namespace GALVATRA.ShotAnalyzer.BE
 
             if (Version < Version110)
             {
-                // The single ESA directory becomes lane 1. No ESA lane number is read, so ESALine
-                // is not carried over.
+                // The single ESA directory keeps its old lane number, ESALine.
                 this.ESALaneNbrs = new List<LaneConfig>();
                 if (!string.IsNullOrEmpty(this.ESADirectory))
                 {
                     LaneConfig il = new LaneConfig();
-                    il.LaneNbr = 1;
+                    il.LaneNbr = this.ESALine;
                     il.LaneDetail = this.ESADirectory;
                     this.ESALaneNbrs.Add(il);
                 }
