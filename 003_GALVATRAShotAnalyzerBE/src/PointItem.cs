@@ -51,9 +51,6 @@ namespace GALVATRA.ShotAnalyzer.BE
         {
             _points.Add(point);
         }
-        /// <summary>
-        /// points must hold at least one item, because the last one is read by index.
-        /// </summary>
         public void SetPoints(List<Point> points)
         {
             // Detached so the clear and all adds but the last raise no notice; listeners see one
@@ -66,7 +63,14 @@ namespace GALVATRA.ShotAnalyzer.BE
                 _points.Add(points[a]);
             }
             _points.CollectionChanged += _points_CollectionChanged;
-            _points.Add(points[points.Count - 1]);
+            if(points.Count == 0)
+            {
+                _points_CollectionChanged(_points, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+            else
+            {
+                _points.Add(points[points.Count - 1]);
+            }
         }
 
         #endregion
