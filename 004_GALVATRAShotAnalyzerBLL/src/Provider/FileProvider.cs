@@ -839,14 +839,29 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             int score = wetkampf.Sum((n) => (int)n.Result);
             // Plausibility check on the competition score: with 40 match shots the sum must be
             // above 300 and at most 400, meaning an average above 7.5 and no value over 10 per
-            // shot. Outside that band nothing is written, yet the closing message below is still
-            // shown.
+            // shot. Outside that band nothing is written and no closing message is shown.
             if (score > (wetkampf.Count() * 10 - 100) && score <= (wetkampf.Count() * 10))
             {
+                var lastprobe = wetkampf.OrderByDescending((n) => n.Time).FirstOrDefault();
+                // With no match shots, the method returns here before the reset, so no file and
+                // no message are produced and the session is left as it is.
+                if (lastprobe == null)
+                {
+                    return;
+                }
+                var beginprobe = wetkampf.OrderBy((n) => n.Time).FirstOrDefault();
+
+                // Match shots spanning 50 minutes or more are rejected. Because the minutes are
+                // truncated, a span of 49.9 minutes still passes.
+                if ((int)lastprobe.Time.Subtract(beginprobe.Time).TotalMinutes >= 50)
+                {
+                    MessageBox.Show(this.LanguageProvider.GetText("Text263"), this.LanguageProvider.GetText("Text182"));
+                    return;
+                }
+
                 // Reset clears the live shot source, which is then rebuilt from device shots only;
                 // the current session's trace points are not restored afterwards.
                 this.ShotSourceProvider.Reset();
-                var lastprobe = prohalauf.OrderByDescending((n) => n.Time).FirstOrDefault();
 
                 // Die Anlagenschüsse des Prohalaufes setzen…
                 foreach (var item in prohalauf)
@@ -863,24 +878,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     };
                     this.ShotSourceProvider.AddShot(anlagenshot, true);
                 }
-
-                lastprobe = wetkampf.OrderByDescending((n) => n.Time).FirstOrDefault();
-                // With no match shots, the method returns here after the reset and the practice
-                // rebuild, so no file and no message are produced.
-                if (lastprobe == null)
-                {
-                    return;
-                }
-                var beginprobe = wetkampf.OrderBy((n) => n.Time).FirstOrDefault();
-
-                // Match shots spanning 50 minutes or more are rejected. Because the minutes are
-                // truncated, a span of 49.9 minutes still passes.
-                if ((int)lastprobe.Time.Subtract(beginprobe.Time).TotalMinutes >= 50)
-                {
-                    MessageBox.Show(this.LanguageProvider.GetText("Text263"), this.LanguageProvider.GetText("Text182"));
-                    return;
-                }
-
 
                 // Die Anlagenschüsse des Wettkampfes setzen…
                 foreach (var item in wetkampf)
@@ -902,9 +899,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
                 // Speicher die Matchdatei...
                 this.SaveShotProvider.Save(Path.Combine(filename , Guid.NewGuid().ToString().Replace("-", "") + ".buli"), this.ShotSourceProvider.Shots, shooter, true);
+                MessageBox.Show(this.LanguageProvider.GetText("Text262"), this.LanguageProvider.GetText("Text182"));
             }
-
-            MessageBox.Show(this.LanguageProvider.GetText("Text262"), this.LanguageProvider.GetText("Text182"));
         }
 
     }
