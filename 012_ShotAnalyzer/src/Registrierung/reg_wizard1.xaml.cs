@@ -253,6 +253,7 @@ namespace ShotAnalyzer.Registrierung
 
                GALVATRARegServiceClient Regservice=new GALVATRARegServiceClient();
                RegisterOutParam regOutParam=Regservice.RegisterProduct(regInParam);
+               this.tbHint.Visibility=Visibility.Visible;
                // Each of these codes resets the cursor and returns early with its own text; -43
                // and -44 also show a message box.
                if(regOutParam.ErrorCode==-33) {
