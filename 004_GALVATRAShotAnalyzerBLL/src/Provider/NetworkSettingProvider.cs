@@ -143,9 +143,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     }
                     catch (Exception e)
                     {
-                        // A failure is only printed. Because break is skipped, the loop moves on
-                        // to the next adapter.
+                        // A failure is printed and passed on to the caller.
                         Console.WriteLine(e.Message);
+                        throw;
                     }
                 }
             }
