@@ -200,6 +200,7 @@ namespace ShotAnalyzer.BLL
                         catch(Exception e)
                         {
                             Console.WriteLine(e.Message);
+                            throw;
                         }
                     }
                 }
