@@ -143,8 +143,16 @@ namespace ShotAnalyzer.Forms
                         };
 
                     // Einstellungen ‰ndern
-                    ProviderFactory.Instance.NetworkSettingProvider.SetIP(
-                        ProviderFactory.Instance.NetworkSettingProvider.CustomerNetworkSetting);
+                    // On a failure the original stays saved, so the dialog offers to restore it.
+                    try
+                    {
+                        ProviderFactory.Instance.NetworkSettingProvider.SetIP(
+                            ProviderFactory.Instance.NetworkSettingProvider.CustomerNetworkSetting);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
 
                     // The wait cursor is replaced before closing.
                     Cursor = Cursors.AppStarting;
@@ -153,11 +161,18 @@ namespace ShotAnalyzer.Forms
                 else
                 {
                     // urspr¸ngliche Einstellungen wiederherstellen
-                    ProviderFactory.Instance.NetworkSettingProvider.SetIP(
-                        ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting);
-                    // Clearing the saved original makes the next click apply fixed settings again
-                    // instead of restoring.
-                    ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting = null;
+                    try
+                    {
+                        ProviderFactory.Instance.NetworkSettingProvider.SetIP(
+                            ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting);
+                        // Clearing the saved original makes the next click apply fixed settings again
+                        // instead of restoring.
+                        ProviderFactory.Instance.NetworkSettingProvider.OriginalNetworkSetting = null;
+                    }
+                    catch (System.Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
 
                     Cursor = Cursors.AppStarting;
                     Close();
