@@ -38,6 +38,15 @@ namespace GALVATRA.ShotAnalyzer.BE.Tests
             Assert.Equal(cfg.Language, back.Language);
         }
 
+        // A settings file from before 110 names its single ESA lane in ESALine; the upgrade keeps it.
+        [Fact]
+        public void UpgradeKeepsTheEsaLane()
+        {
+            var cfg = new Configuration { Version = 109, ESADirectory = "esa", ESALine = 3 };
+            cfg.ExtendProperties();
+            Assert.Equal(3, cfg.ESALaneNbrs.Single().LaneNbr);
+        }
+
         // The shooter list file and the final's ranges: binary (shooters) and XML (final config).
         [Fact]
         public void ShooterAndFinalRangesSurviveTheirFiles()
