@@ -275,13 +275,13 @@ namespace ShotAnalyzer.Controls.FallDownGame
                 var maxScore = highScore.Shooter.Count > 0 ? highScore.Shooter.Max(n => n.Score) : 0;
                 var isListFull = highScore.Shooter.Count >= 10;
 
-                // A completed run is always recorded. An early-ended run is recorded only if the
-                // table has fewer than ten entries or the total beats its lowest score.
-                if (mTotalSum > minScore || !isListFull || mShotCount == ShotCount)
+                // A run is recorded only if the table has fewer than ten entries or the total
+                // beats its lowest score.
+                if (mTotalSum > minScore || !isListFull)
                 {
-                    // When a table holds more than ten entries, it is cut to its nine best before
-                    // the new entry is added, so it ends up with ten.
-                    if (highScore.Shooter.Count > 10)
+                    // A full table is cut to its nine best before the new entry is added, so it
+                    // keeps ten.
+                    if (isListFull)
                     {
                         var bestShooters = highScore.Shooter.OrderByDescending(n => n.Score).Take(9).ToList();
                         highScore.Shooter.Clear();
