@@ -47,6 +47,8 @@ namespace ShotAnalyzer.Controls.Presentation
       // least one lane is configured.
       BackgroundCanvas.CacheMode = new BitmapCache();
       BackgroundCanvas.Children.Clear();
+      if (Targets != null)
+        Targets.Clear();
 
       // Before the first layout pass ActualWidth and ActualHeight are 0, so the set Width and
       // Height are used. The int cast drops fractional pixels.
