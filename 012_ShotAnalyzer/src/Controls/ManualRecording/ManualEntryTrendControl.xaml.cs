@@ -140,11 +140,12 @@ namespace ShotAnalyzer.Controls.ManualRecording
                 double fontYAchseMargin = -1;
                 double sekTrendWidth = 0;
                 double fontXAchseTextWidth = 0;
-                // Grid columns, rounded up to a multiple of 10: 23 shots give 30. With null shots
-                // this is MaxShots; with an empty list it is 0.
+                // Grid columns, rounded up to a multiple of 10 unless there are more shots than
+                // MaxShots: 23 shots give 30. With null shots this is MaxShots; with an empty list
+                // it is 0.
                 double anzahlGrid = shots != null ? shots.Count : MaxShots;
                 double anzahlRest = (anzahlGrid / 10) - (int)(anzahlGrid / 10);
-                if (anzahlRest > 0)
+                if (anzahlRest > 0 && !(shots != null && shots.Count > MaxShots))
                     anzahlGrid += ((1 - anzahlRest) * 10);
 
                 // Serves as the font size of the x-axis numbers passed to AddGrid; the bars use
