@@ -345,6 +345,8 @@ namespace ShotAnalyzer.Forms
                                 ProviderFactory.Instance.AnlagenProvider.MeytonReceiveShot -= MeytonReceiveShot;
                                 ProviderFactory.Instance.AnlagenProvider.MeytonReceiveShot = null;
 
+                                HideWaitPanelEvent -= OnHideWaitPanel;
+
                                 Cursor = Cursors.Arrow;
                                 return;
                             }
