@@ -211,10 +211,10 @@ namespace ShotAnalyzer.Forms
             this.LastSelectedShooter = tmp;
          }
 
-         // An existing entry is replaced by removing it and adding a new Shooter built from the
-         // fields. In edit mode the selected entry is removed. Otherwise any entry whose ToString
-         // equals the new one's is removed, so saving a new entry that matches it replaces it
-         // instead of duplicating it.
+         // An existing entry is replaced by removing it and adding a Shooter built from the
+         // fields. In edit mode the selected entry itself takes the fields and is added back, so
+         // its other data is kept. Otherwise any entry whose ToString equals the new one's is
+         // removed, so saving a new entry that matches it replaces it instead of duplicating it.
          if (this.ShooterListBox.SelectedIndex != -1)
          {
             var tmp = new Shooter
@@ -237,6 +237,13 @@ namespace ShotAnalyzer.Forms
                if (t != null)
                {
                   ShotAnalyzer.BLL.ProviderFactory.Instance.ShooterProvider.ShooterListe.Remove(tmpOld);
+                  tmpOld.Vorname = tmp.Vorname;
+                  tmpOld.Nachname = tmp.Nachname;
+                  tmpOld.Verein = tmp.Verein;
+                  tmpOld.Birthday = tmp.Birthday;
+                  tmpOld.ID = tmp.ID;
+                  tmpOld.Geschlecht = tmp.Geschlecht;
+                  tmp = tmpOld;
                }
             }
             else
