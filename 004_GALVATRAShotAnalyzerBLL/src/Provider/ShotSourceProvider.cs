@@ -127,7 +127,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 // The shot counts as a match shot if any stored shot's first scored entry is
                 // flagged as a match. Once a match shot exists, every later shot inherits the
                 // flag.
-                isMatch = Shots.Select(n => n.Value.First(m => m.Result != -1)).ToList().FirstOrDefault(n => n.IsMatch) != null;
+                isMatch = Shots.Select(n => n.Value.FirstOrDefault(m => m.Result != -1)).ToList().FirstOrDefault(n => n != null && n.IsMatch) != null;
             }
 
             if (isMatch && StartMatch == DateTime.MinValue)
