@@ -192,5 +192,24 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
 
             Assert.Single(shotSource.Shots);
         }
+
+        // A manual entry edited without a placed hit keeps no scored element; the next shot is
+        // still added.
+        [Fact]
+        public void ShotAfterASeriesWithoutScoredElementIsAdded()
+        {
+            var logger = new LoggerProvider();
+            var configuration = new ConfigurationProvider(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg"));
+            var targetProvider = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var shotSource = new ShotSourceProvider(logger, configuration, new SensorProvider(logger, configuration),
+                new CalcProvider(logger, configuration, targetProvider), new WebCamProvider(logger, configuration), targetProvider,
+                new ShooterProvider(logger, configuration));
+
+            shotSource.AddShot(new AnlagenShot { Result = 9.5, Time = DateTime.Now }, true);
+            shotSource.Shots[1][0].Result = ShotValue.NoHit;
+            shotSource.AddShot(new AnlagenShot { Result = 10.1, Time = DateTime.Now }, true);
+
+            Assert.Equal(2, shotSource.Shots.Count);
+        }
     }
 }
