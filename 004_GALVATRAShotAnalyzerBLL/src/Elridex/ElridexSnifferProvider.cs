@@ -197,9 +197,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
                 mDevice.StartCapture();
                 return 0;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                LoggerProvider.Log(ex2);
+                LoggerProvider.Log(ex);
                 return -33;
             }
         }

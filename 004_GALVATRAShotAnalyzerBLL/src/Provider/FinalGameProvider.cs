@@ -42,9 +42,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 {
                     return false;
                 }
-                using (StreamReader reader2 = new StreamReader(file))
+                using (StreamReader reader = new StreamReader(file))
                 {
-                    var setting = (FinalGameConfig)Serializer.CreateDefaultXmlSerializer(typeof(FinalGameConfig)).Deserialize(reader2);
+                    var setting = (FinalGameConfig)Serializer.CreateDefaultXmlSerializer(typeof(FinalGameConfig)).Deserialize(reader);
                     this.ActualConfig = setting;
                 }
                 return true;
@@ -76,9 +76,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
             folder = folder + "FinalGame.cfg";
             var xml_serializer = Serializer.CreateDefaultXmlSerializer(ActualConfig.GetType());
-            using (StreamWriter writer2 = new StreamWriter(folder))
+            using (StreamWriter writer = new StreamWriter(folder))
             {
-                xml_serializer.Serialize(writer2, ActualConfig);
+                xml_serializer.Serialize(writer, ActualConfig);
             }
             return true;
         }

@@ -62,79 +62,79 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// Every Insert writes in BitConverter's native byte order, and the matching Read method
         /// must use the same width and order.
         /// </summary>
-        private void InsertSByte(sbyte value, ref List<byte> array)
+        private void InsertSByte(sbyte value, ref List<byte> buffer)
         {
-            array.Add((byte)value);
+            buffer.Add((byte)value);
         }
-        private void InsertShort(short value, ref List<byte> array)
+        private void InsertShort(short value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
-        private void InsertUShort(ushort value, ref List<byte> array)
+        private void InsertUShort(ushort value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
-        private void InsertInt(int value, ref List<byte> array)
+        private void InsertInt(int value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
-        private void InsertUInt(uint value, ref List<byte> array)
+        private void InsertUInt(uint value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
-        private void InsertLong(long value, ref List<byte> array)
+        private void InsertLong(long value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
-        private void InsertDouble(double value, ref List<byte> array)
+        private void InsertDouble(double value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
         /// <summary>
         /// BitConverter writes a bool as a single byte, so a bool costs 1 byte in the file.
         /// </summary>
-        private void InsertBool(bool value, ref List<byte> array)
+        private void InsertBool(bool value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
         /// <summary>
         /// ToBinary keeps the DateTime Kind, so FromBinary on load restores local or UTC as it was
         /// saved.
         /// </summary>
-        private void InsertDateTime(DateTime value, ref List<byte> array)
+        private void InsertDateTime(DateTime value, ref List<byte> buffer)
         {
             byte[] temp = BitConverter.GetBytes(value.ToBinary());
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
         /// <summary>
@@ -143,14 +143,14 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// the match flag in bit 15, the result times ten with the linked-shot flag in bit 15, and
         /// optionally the linked shot. Expects at least one trace, because value[0] is read first.
         /// </summary>
-        private void InsertShot(int nr, List<ElementTrace> value, ref List<byte> array)
+        private void InsertShot(int nr, List<ElementTrace> value, ref List<byte> buffer)
         {
             // The key is narrowed to short, so shot numbers must stay within -32768..32767 to
             // round-trip.
-            InsertShort((short)nr, ref array);
+            InsertShort((short)nr, ref buffer);
             // Offsets below are relative, so the first point's offset is 0 and it takes exactly
             // this start time.
-            InsertDateTime(value[0].Time, ref array);
+            InsertDateTime(value[0].Time, ref buffer);
 
             ElementTrace oldValue = null;
             List<ElementTrace> values = new List<ElementTrace>();
@@ -172,7 +172,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
 
             // The count is a ushort, so at most 65535 points fit in one shot record.
-            InsertUShort((ushort)values.Count, ref array);
+            InsertUShort((ushort)values.Count, ref buffer);
             short actIndex = 0;
 
             for (short i = 0; i < values.Count; i++)
@@ -188,18 +188,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 if (values[i].Result != -1)
                     actIndex = i;
 
-                InsertUShort((ushort)tempTimeOffset, ref array);
+                InsertUShort((ushort)tempTimeOffset, ref buffer);
                 // X and Y are rounded to three decimals, so 12.34567 is stored as 12.346.
-                InsertDouble(Math.Round(values[i].X, 3), ref array);
-                InsertDouble(Math.Round(values[i].Y, 3), ref array);
-                InsertDouble(values[i].Trigger, ref array);
+                InsertDouble(Math.Round(values[i].X, 3), ref buffer);
+                InsertDouble(Math.Round(values[i].Y, 3), ref buffer);
+                InsertDouble(values[i].Trigger, ref buffer);
             }
             // Bit 15 marks a match shot, so the point index itself must stay below 32768. For
             // example, index 5 in a match shot is written as 32773.
             ushort actIndex2 = (ushort)actIndex;
             if (values[actIndex].IsMatch == true)
                 actIndex2 += 32768;
-            InsertUShort(actIndex2, ref array);
+            InsertUShort(actIndex2, ref buffer);
             // The result is stored in tenths. For example, 10.4 is written as 104 and 104 + 32768
             // = 32872 when a linked scoring shot follows. A result of 0 makes the reader recompute
             // the value from the position.
@@ -207,19 +207,19 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             if (values[actIndex].AnlagenShot != null)
                 actResult += 32768;
 
-            InsertUShort(actResult, ref array);
+            InsertUShort(actResult, ref buffer);
 
             // The linked-shot block is written only when the flag bit was set above, so the reader
             // can rely on that bit to know whether to read it.
             if (values[actIndex].AnlagenShot != null)
             {
                 ElementTrace temp = (ElementTrace)values[actIndex];
-                InsertShort((short)temp.AnlagenShot.Nr, ref array);
-                InsertBool(temp.AnlagenShot.Match, ref array);
-                InsertDouble(temp.AnlagenShot.X, ref array);
-                InsertDouble(temp.AnlagenShot.Y, ref array);
-                InsertUShort((ushort)(temp.AnlagenShot.Result * 10), ref array);
-                InsertDateTime(temp.AnlagenShot.Time, ref array);
+                InsertShort((short)temp.AnlagenShot.Nr, ref buffer);
+                InsertBool(temp.AnlagenShot.Match, ref buffer);
+                InsertDouble(temp.AnlagenShot.X, ref buffer);
+                InsertDouble(temp.AnlagenShot.Y, ref buffer);
+                InsertUShort((ushort)(temp.AnlagenShot.Result * 10), ref buffer);
+                InsertDateTime(temp.AnlagenShot.Time, ref buffer);
             }
         }
         /// <summary>
@@ -228,22 +228,22 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// feedback of a shot must have that same length. A null trace writes nothing; Save's count
         /// excludes those shots to match.
         /// </summary>
-        private void InsertFeedback(int nr, ElementTrace value, ref List<byte> array)
+        private void InsertFeedback(int nr, ElementTrace value, ref List<byte> buffer)
         {
             if (value == null)
                 return;
 
-            InsertShort((short)nr, ref array);
-            InsertInt(value.Feedbacks.Count, ref array);
+            InsertShort((short)nr, ref buffer);
+            InsertInt(value.Feedbacks.Count, ref buffer);
             if (value.Feedbacks.Count > 0)
             {
-                InsertInt(value.Feedbacks[0].Values.Length, ref array);
+                InsertInt(value.Feedbacks[0].Values.Length, ref buffer);
                 foreach (Feedback feed in value.Feedbacks)
                 {
-                    InsertDateTime(feed.Time, ref array);
+                    InsertDateTime(feed.Time, ref buffer);
                     for (int i = 0; i < feed.Values.Length; i++)
                     {
-                        InsertDouble(feed.Values[i], ref array);
+                        InsertDouble(feed.Values[i], ref buffer);
                     }
                 }
             }
@@ -252,53 +252,53 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// The field order here must match ReadDiary. SightPoly is last because the reader takes it
         /// only from version 6 on.
         /// </summary>
-        private void InsertDiary(SerieDiaryData diary, ref List<byte> array)
+        private void InsertDiary(SerieDiaryData diary, ref List<byte> buffer)
         {
-            InsertSByte((sbyte)(diary.IsMatch == true ? 1 : 0), ref array);
-            InsertShort((short)diary.BeginShotNbr, ref array);
-            InsertShort((short)diary.EndShotNbr, ref array);
-            InsertString(diary.SightDiameter, ref array);
-            InsertShort((short)diary.SightColor, ref array);
-            InsertString(diary.TunnelDiameter, ref array);
-            InsertShort((short)diary.TunnelColor, ref array);
-            InsertShort((short)diary.SightPoly, ref array);
+            InsertSByte((sbyte)(diary.IsMatch == true ? 1 : 0), ref buffer);
+            InsertShort((short)diary.BeginShotNbr, ref buffer);
+            InsertShort((short)diary.EndShotNbr, ref buffer);
+            InsertString(diary.SightDiameter, ref buffer);
+            InsertShort((short)diary.SightColor, ref buffer);
+            InsertString(diary.TunnelDiameter, ref buffer);
+            InsertShort((short)diary.TunnelColor, ref buffer);
+            InsertShort((short)diary.SightPoly, ref buffer);
         }
         /// <summary>
         /// The order must match ReadAnalyse: two strings, then ten shorts.
         /// </summary>
-        private void InsertAnalyse(AnalyseData analyse, ref List<byte> array)
+        private void InsertAnalyse(AnalyseData analyse, ref List<byte> buffer)
         {
-            InsertString(analyse.Targets, ref array);
-            InsertString(analyse.Conclutions, ref array);
-            InsertShort((short)analyse.Fitness, ref array);
-            InsertShort((short)analyse.Concentration, ref array);
-            InsertShort((short)analyse.Posture, ref array);
-            InsertShort((short)analyse.Relaxation, ref array);
-            InsertShort((short)analyse.EntryOnTheTarget, ref array);
-            InsertShort((short)analyse.Aim, ref array);
-            InsertShort((short)analyse.ZeroPoint, ref array);
-            InsertShort((short)analyse.ShutterTrigger, ref array);
-            InsertShort((short)analyse.Rhythm, ref array);
-            InsertShort((short)analyse.FollowThrough, ref array);
+            InsertString(analyse.Targets, ref buffer);
+            InsertString(analyse.Conclutions, ref buffer);
+            InsertShort((short)analyse.Fitness, ref buffer);
+            InsertShort((short)analyse.Concentration, ref buffer);
+            InsertShort((short)analyse.Posture, ref buffer);
+            InsertShort((short)analyse.Relaxation, ref buffer);
+            InsertShort((short)analyse.EntryOnTheTarget, ref buffer);
+            InsertShort((short)analyse.Aim, ref buffer);
+            InsertShort((short)analyse.ZeroPoint, ref buffer);
+            InsertShort((short)analyse.ShutterTrigger, ref buffer);
+            InsertShort((short)analyse.Rhythm, ref buffer);
+            InsertShort((short)analyse.FollowThrough, ref buffer);
         }
 
         /// <summary>
         /// The order differs from InsertDiary (SightPoly comes second here) and must match
         /// ReadCommonDiaryDatas.
         /// </summary>
-        private void InsertCommonDiaryDatas(DiaryConfig diary, ref List<byte> array)
+        private void InsertCommonDiaryDatas(DiaryConfig diary, ref List<byte> buffer)
         {
-            InsertString(diary.SightDiameter, ref array);
-            InsertShort((short)diary.SightPoly, ref array);
-            InsertShort((short)diary.SightColor, ref array);
-            InsertString(diary.TunnelDiameter, ref array);
-            InsertShort((short)diary.TunnelColor, ref array);
-            InsertShort((short)diary.Weather, ref array);
-            InsertShort((short)diary.Wind, ref array);
-            InsertShort((short)diary.Emotion, ref array);
-            InsertShort((short)diary.Brightness, ref array);
-            InsertString(diary.Temperatur, ref array);
-            InsertString(diary.Munition, ref array);
+            InsertString(diary.SightDiameter, ref buffer);
+            InsertShort((short)diary.SightPoly, ref buffer);
+            InsertShort((short)diary.SightColor, ref buffer);
+            InsertString(diary.TunnelDiameter, ref buffer);
+            InsertShort((short)diary.TunnelColor, ref buffer);
+            InsertShort((short)diary.Weather, ref buffer);
+            InsertShort((short)diary.Wind, ref buffer);
+            InsertShort((short)diary.Emotion, ref buffer);
+            InsertShort((short)diary.Brightness, ref buffer);
+            InsertString(diary.Temperatur, ref buffer);
+            InsertString(diary.Munition, ref buffer);
         }
 
         /// <summary>
@@ -306,33 +306,33 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// an empty string, so null does not survive a round trip. The prefix counts bytes, not
         /// characters.
         /// </summary>
-        private void InsertString(string text, ref List<byte> array)
+        private void InsertString(string text, ref List<byte> buffer)
         {
             if (text == null || text == string.Empty)
             {
-                InsertInt(0, ref array);
+                InsertInt(0, ref buffer);
                 return;
             }
             byte[] temp = Encoding.UTF8.GetBytes(text);
-            InsertInt(temp.Length, ref array);
+            InsertInt(temp.Length, ref buffer);
             foreach (byte tmp in temp)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
         /// <summary>
         /// The three names are joined with '|' into one string. A '|' inside a name would shift the
         /// fields when the string is split on load.
         /// </summary>
-        private void InsertShooter(string vname, string nname, string club, ref List<byte> array)
+        private void InsertShooter(string vname, string nname, string club, ref List<byte> buffer)
         {
             string temp = vname + "|" + nname + "|" + club;
 
             byte[] bytes = Encoding.UTF8.GetBytes(temp);
-            InsertInt(bytes.Length, ref array);
+            InsertInt(bytes.Length, ref buffer);
             foreach (byte tmp in bytes)
             {
-                array.Add(tmp);
+                buffer.Add(tmp);
             }
         }
         #endregion
@@ -341,52 +341,52 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// Each Read advances index by the width it consumed, so calls must run in exactly the
         /// order the writer used.
         /// </summary>
-        private void ReadSByte(byte[] array, ref int index, ref sbyte value)
+        private void ReadSByte(byte[] buffer, ref int index, ref sbyte value)
         {
-            value = (sbyte)array[index];
+            value = (sbyte)buffer[index];
             index++;
         }
-        private void ReadShort(byte[] array, ref int index, ref short value)
+        private void ReadShort(byte[] buffer, ref int index, ref short value)
         {
-            value = BitConverter.ToInt16(array, index);
+            value = BitConverter.ToInt16(buffer, index);
             index += 2;
         }
-        private void ReadUShort(byte[] array, ref int index, ref ushort value)
+        private void ReadUShort(byte[] buffer, ref int index, ref ushort value)
         {
-            value = BitConverter.ToUInt16(array, index);
+            value = BitConverter.ToUInt16(buffer, index);
             index += 2;
         }
-        private void ReadInt(byte[] array, ref int index, ref int value)
+        private void ReadInt(byte[] buffer, ref int index, ref int value)
         {
-            value = BitConverter.ToInt32(array, index);
+            value = BitConverter.ToInt32(buffer, index);
             index += 4;
         }
-        private void ReadUInt(byte[] array, ref int index, ref uint value)
+        private void ReadUInt(byte[] buffer, ref int index, ref uint value)
         {
-            value = BitConverter.ToUInt32(array, index);
+            value = BitConverter.ToUInt32(buffer, index);
             index += 4;
         }
-        private void ReadLong(byte[] array, ref int index, ref long value)
+        private void ReadLong(byte[] buffer, ref int index, ref long value)
         {
-            value = BitConverter.ToInt64(array, index);
+            value = BitConverter.ToInt64(buffer, index);
             index += 8;
         }
-        private void ReadDouble(byte[] array, ref int index, ref double value)
+        private void ReadDouble(byte[] buffer, ref int index, ref double value)
         {
-            value = BitConverter.ToDouble(array, index);
+            value = BitConverter.ToDouble(buffer, index);
             index += 8;
         }
         /// <summary>
         /// Consumes one byte, matching the single byte InsertBool writes.
         /// </summary>
-        private void ReadBool(byte[] array, ref int index, ref bool value)
+        private void ReadBool(byte[] buffer, ref int index, ref bool value)
         {
-            value = BitConverter.ToBoolean(array, index);
+            value = BitConverter.ToBoolean(buffer, index);
             index += 1;
         }
-        private void ReadDateTime(byte[] array, ref int index, ref DateTime value)
+        private void ReadDateTime(byte[] buffer, ref int index, ref DateTime value)
         {
-            long temp = BitConverter.ToInt64(array, index);
+            long temp = BitConverter.ToInt64(buffer, index);
             value = DateTime.FromBinary(temp);
             index += 8;
         }
@@ -397,18 +397,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// Points are appended to value, which must be empty on entry so that value[i - 1] is the
         /// previous point.
         /// </summary>
-        private void ReadShot(byte[] array, Dictionary<int, List<ElementTrace>> list, int version, ref int index, ref int nr, ref List<ElementTrace> value)
+        private void ReadShot(byte[] buffer, Dictionary<int, List<ElementTrace>> loadedShots, int version, ref int index, ref int nr, ref List<ElementTrace> value)
         {
-            short t = 0;
-            ReadShort(array, ref index, ref t);
-            nr = (int)t;
+            short storedNr = 0;
+            ReadShort(buffer, ref index, ref storedNr);
+            nr = (int)storedNr;
 
             DateTime startTimer = new DateTime();
-            ReadDateTime(array, ref index, ref startTimer);
+            ReadDateTime(buffer, ref index, ref startTimer);
 
             int valueCount = 0;
             ushort temp = 0;
-            ReadUShort(array, ref index, ref temp);
+            ReadUShort(buffer, ref index, ref temp);
             valueCount = (int)temp;
 
             // Used only for the int format below. A coordinate beyond ±32000 that is followed by a
@@ -422,7 +422,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             for (int i = 0; i < valueCount; i++)
             {
                 ushort tempTimeOffset = 0;
-                ReadUShort(array, ref index, ref tempTimeOffset);
+                ReadUShort(buffer, ref index, ref tempTimeOffset);
                 DateTime timer = new DateTime();
                 // Offsets are relative: the first is added to the start time, each later one to
                 // the previous point's time.
@@ -434,19 +434,19 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 double x = 0, y = 0, trigger = 0;
                 if (version >= 8)
                 {
-                    ReadDouble(array, ref index, ref x);
-                    ReadDouble(array, ref index, ref y);
-                    ReadDouble(array, ref index, ref trigger);
+                    ReadDouble(buffer, ref index, ref x);
+                    ReadDouble(buffer, ref index, ref y);
+                    ReadDouble(buffer, ref index, ref trigger);
                 }
                 else if (version >= 7)
                 {
-                    ReadDouble(array, ref index, ref x);
-                    ReadDouble(array, ref index, ref y);
+                    ReadDouble(buffer, ref index, ref x);
+                    ReadDouble(buffer, ref index, ref y);
                 }
                 else
                 {
                     int tempX = 0;
-                    ReadInt(array, ref index, ref tempX);
+                    ReadInt(buffer, ref index, ref tempX);
                     if (oldX > maxValue && tempX < 0)
                         tempX = oldX;
                     else if (oldX < minValue && tempX > 0)
@@ -457,7 +457,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     x = tempX / (double)1000;
 
                     int tempY = 0;
-                    ReadInt(array, ref index, ref tempY);
+                    ReadInt(buffer, ref index, ref tempY);
                     if (oldY > maxValue && tempY < 0)
                         tempY = oldY;
                     else if (oldY < minValue && tempY > 0)
@@ -472,7 +472,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
 
             ushort actIndex = 0;
-            ReadUShort(array, ref index, ref actIndex);
+            ReadUShort(buffer, ref index, ref actIndex);
 
             // Bit 15 is the match flag. It is removed before use so the remainder is the point
             // index.
@@ -484,11 +484,11 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             // Once any shot already loaded is a match shot, every later shot is marked as a match
             // too. Loading order therefore decides this flag.
-            if (list.Any(n => n.Value.Any(m => m.IsMatch)))
+            if (loadedShots.Any(n => n.Value.Any(m => m.IsMatch)))
                 value[actIndex].IsMatch = true;
 
             ushort actResult = 0;
-            ReadUShort(array, ref index, ref actResult);
+            ReadUShort(buffer, ref index, ref actResult);
             bool isAnlage = false;
 
             // Bit 15 tells whether a linked scoring-system shot block follows; without clearing it
@@ -517,33 +517,33 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             {
                 AnlagenShot tempS = new AnlagenShot();
                 short tempShotNr = 0;
-                ReadShort(array, ref index, ref tempShotNr);
+                ReadShort(buffer, ref index, ref tempShotNr);
                 tempS.Nr = tempShotNr;
                 bool isMatch = false;
-                ReadBool(array, ref index, ref isMatch);
+                ReadBool(buffer, ref index, ref isMatch);
 
                 // The same carry-over as above: an earlier match shot forces this linked shot to
                 // count as a match.
-                if (list.Any(n => n.Value.Any(m => m.IsMatch)))
+                if (loadedShots.Any(n => n.Value.Any(m => m.IsMatch)))
                     isMatch = true;
                 tempS.Match = isMatch;
                 value[actIndex].IsMatch = isMatch;
 
                 double tempX = 0, tempY = 0;
-                ReadDouble(array, ref index, ref tempX);
-                ReadDouble(array, ref index, ref tempY);
+                ReadDouble(buffer, ref index, ref tempX);
+                ReadDouble(buffer, ref index, ref tempY);
                 tempS.X = tempX;
                 tempS.Y = tempY;
                 // Reuses actResult for the linked shot's own result, also in tenths and also
                 // recomputed when 0.
-                ReadUShort(array, ref index, ref actResult);
+                ReadUShort(buffer, ref index, ref actResult);
                 if (actResult == 0)
                     actResult = (ushort)(CalcProvider.getSchusswert(new PointF((float)tempS.X, (float)tempS.Y), TargetProvider.ActualTargetType, TargetProvider.ActualKaliber) * 10);
 
                 tempS.Result = (double)actResult / 10;
 
                 DateTime tempTime = new DateTime();
-                ReadDateTime(array, ref index, ref tempTime);
+                ReadDateTime(buffer, ref index, ref tempTime);
                 tempS.Time = tempTime;
 
                 value[actIndex].AnlagenShot = tempS;
@@ -553,142 +553,142 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// Reverses InsertDiary. The version is taken from byte 0 of the whole array, so this works
         /// only on the full file buffer. Before version 6 SightPoly is absent and left unchanged.
         /// </summary>
-        private void ReadDiary(byte[] array, ref int index, ref SerieDiaryData value)
+        private void ReadDiary(byte[] buffer, ref int index, ref SerieDiaryData value)
         {
-            sbyte t = 0;
-            ReadSByte(array, ref index, ref t);
-            value.IsMatch = t == 1 ? true : false;
-            short tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.BeginShotNbr = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.EndShotNbr = tt;
-            string ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.SightDiameter = ttt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.SightColor = tt;
-            ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.TunnelDiameter = ttt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.TunnelColor = tt;
+            sbyte matchByte = 0;
+            ReadSByte(buffer, ref index, ref matchByte);
+            value.IsMatch = matchByte == 1 ? true : false;
+            short shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.BeginShotNbr = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.EndShotNbr = shortValue;
+            string stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.SightDiameter = stringValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.SightColor = shortValue;
+            stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.TunnelDiameter = stringValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.TunnelColor = shortValue;
 
-            int version = array[0];
+            int version = buffer[0];
             if (version >= 6)
             {
-                tt = 0;
-                ReadShort(array, ref index, ref tt);
-                value.SightPoly = tt;
+                shortValue = 0;
+                ReadShort(buffer, ref index, ref shortValue);
+                value.SightPoly = shortValue;
             }
         }
         /// <summary>
         /// Reverses InsertAnalyse field for field.
         /// </summary>
-        private void ReadAnalyse(byte[] array, ref int index, ref AnalyseData value)
+        private void ReadAnalyse(byte[] buffer, ref int index, ref AnalyseData value)
         {
-            string ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.Targets = ttt;
-            ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.Conclutions = ttt;
-            short tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Fitness = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Concentration = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Posture = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Relaxation = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.EntryOnTheTarget = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Aim = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.ZeroPoint = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.ShutterTrigger = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Rhythm = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.FollowThrough = tt;
+            string stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.Targets = stringValue;
+            stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.Conclutions = stringValue;
+            short shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Fitness = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Concentration = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Posture = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Relaxation = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.EntryOnTheTarget = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Aim = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.ZeroPoint = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.ShutterTrigger = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Rhythm = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.FollowThrough = shortValue;
         }
         /// <summary>
         /// Reverses InsertCommonDiaryDatas; the order must stay identical.
         /// </summary>
-        private void ReadCommonDiaryDatas(byte[] array, ref int index, ref DiaryConfig value)
+        private void ReadCommonDiaryDatas(byte[] buffer, ref int index, ref DiaryConfig value)
         {
-            string ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.SightDiameter = ttt;
-            short tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.SightPoly = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.SightColor = tt;
-            ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.TunnelDiameter = ttt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.TunnelColor = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Weather = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Wind = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Emotion = tt;
-            tt = 0;
-            ReadShort(array, ref index, ref tt);
-            value.Brightness = tt;
-            ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.Temperatur = ttt;
-            ttt = string.Empty;
-            ReadString(array, ref index, ref ttt);
-            value.Munition = ttt;
+            string stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.SightDiameter = stringValue;
+            short shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.SightPoly = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.SightColor = shortValue;
+            stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.TunnelDiameter = stringValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.TunnelColor = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Weather = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Wind = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Emotion = shortValue;
+            shortValue = 0;
+            ReadShort(buffer, ref index, ref shortValue);
+            value.Brightness = shortValue;
+            stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.Temperatur = stringValue;
+            stringValue = string.Empty;
+            ReadString(buffer, ref index, ref stringValue);
+            value.Munition = stringValue;
         }
         /// <summary>
         /// Throws when length items of size bytes don't fit between index and the end. Dividing the
         /// remaining space avoids the overflow that length * size could hit. For example, 100
         /// bytes, index 90, size 8 allows at most 1 item.
         /// </summary>
-        private void CheckLength(byte[] array, int index, int length, int size)
+        private void CheckLength(byte[] buffer, int index, int length, int size)
         {
-            if (length < 0 || index < 0 || index > array.Length || length > (array.Length - index) / size)
+            if (length < 0 || index < 0 || index > buffer.Length || length > (buffer.Length - index) / size)
                 throw new IndexOutOfRangeException();
         }
         /// <summary>
         /// Reverses InsertString. The length is checked against the buffer before allocating, so a
         /// corrupt prefix throws instead of allocating a huge array.
         /// </summary>
-        private void ReadString(byte[] array, ref int index, ref string text)
+        private void ReadString(byte[] buffer, ref int index, ref string text)
         {
             int length = 0;
-            ReadInt(array, ref index, ref length);
-            CheckLength(array, index, length, 1);
+            ReadInt(buffer, ref index, ref length);
+            CheckLength(buffer, index, length, 1);
             byte[] temp = new byte[length];
             for (int i = index; i < index + length; i++)
             {
-                temp[i - index] = array[i];
+                temp[i - index] = buffer[i];
             }
             text = Encoding.UTF8.GetString(temp);
             index += length;
@@ -697,18 +697,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         /// Reverses InsertShooter: one length-prefixed UTF-8 string split on '|' into first name,
         /// surname and club.
         /// </summary>
-        private void ReadShooter(byte[] array, ref int index, ref Shooter shooter)
+        private void ReadShooter(byte[] buffer, ref int index, ref Shooter shooter)
         {
             int length = 0;
-            ReadInt(array, ref index, ref length);
-            CheckLength(array, index, length, 1);
+            ReadInt(buffer, ref index, ref length);
+            CheckLength(buffer, index, length, 1);
             byte[] temp = new byte[length];
             for (int i = index; i < index + length; i++)
             {
-                temp[i - index] = array[i];
+                temp[i - index] = buffer[i];
             }
-            string temp2 = Encoding.UTF8.GetString(temp);
-            string[] shooterData = temp2.Split('|');
+            string shooterText = Encoding.UTF8.GetString(temp);
+            string[] shooterData = shooterText.Split('|');
             if (shooterData.Length > 0)
             {
                 shooter.Vorname = shooterData[0];
@@ -726,46 +726,46 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         public void Save(string file, Dictionary<int, List<ElementTrace>> shots, Shooter shooter, bool issecurity = false, List<SerieDiaryData> diaries = null, AnalyseData analyse = null,  DiaryConfig commonDiaryDatas = null)
         {
             string tempFile = Path.GetTempFileName();
-            List<byte> array = new List<byte>();
+            List<byte> buffer = new List<byte>();
             // The version byte must come first; Load and ReadDiary both read it from index 0.
-            array.Add((byte)9);
-            InsertBool(issecurity, ref array);
-            InsertInt((int)TargetTyp, ref array);
-            InsertBool(NoElridex, ref array);
-            InsertShooter(shooter.Vorname, shooter.Nachname, shooter.Verein, ref array);
-            InsertInt(shots.Count, ref array);
+            buffer.Add((byte)9);
+            InsertBool(issecurity, ref buffer);
+            InsertInt((int)TargetTyp, ref buffer);
+            InsertBool(NoElridex, ref buffer);
+            InsertShooter(shooter.Vorname, shooter.Nachname, shooter.Verein, ref buffer);
+            InsertInt(shots.Count, ref buffer);
             foreach (KeyValuePair<int, List<ElementTrace>> pair in shots)
             {
-                InsertShot(pair.Key, pair.Value, ref array);
+                InsertShot(pair.Key, pair.Value, ref buffer);
             }
 
             // With diaries missing, a count of 0 is written.
             if (diaries != null)
             {
-                InsertInt(diaries.Count, ref array);
+                InsertInt(diaries.Count, ref buffer);
                 foreach (var item in diaries)
                 {
-                    InsertDiary(item, ref array);
+                    InsertDiary(item, ref buffer);
                 }
             }
             else
-                InsertInt(0, ref array);
+                InsertInt(0, ref buffer);
             // Analyse and common data carry no presence flag and the feedback block follows them, so
             // both are written at every count (empty ones when none are given) and Load reads them.
-            InsertAnalyse(analyse ?? new AnalyseData(), ref array);
-            InsertCommonDiaryDatas(commonDiaryDatas ?? new DiaryConfig(), ref array);
+            InsertAnalyse(analyse ?? new AnalyseData(), ref buffer);
+            InsertCommonDiaryDatas(commonDiaryDatas ?? new DiaryConfig(), ref buffer);
 
             // This count must equal the number of records InsertFeedback writes below, which skips
             // shots with no feedback.
-            InsertInt(shots.Count(n => n.Value.FirstOrDefault(m => m.Feedbacks != null) != null), ref array);
+            InsertInt(shots.Count(n => n.Value.FirstOrDefault(m => m.Feedbacks != null) != null), ref buffer);
             foreach (KeyValuePair<int, List<ElementTrace>> pair in shots)
             {
-                InsertFeedback(pair.Key, pair.Value.FirstOrDefault(n => n.Feedbacks != null), ref array);
+                InsertFeedback(pair.Key, pair.Value.FirstOrDefault(n => n.Feedbacks != null), ref buffer);
             }
 
             using (FileStream fs = File.Create(tempFile))
             {
-                byte[] data = array.ToArray();
+                byte[] data = buffer.ToArray();
                 fs.Write(data, 0, data.Length);
             }
 
@@ -962,17 +962,17 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                             IsSecurity = false;
                             if (version >= 3)
                             {
-                                bool tt = false;
-                                ReadBool(values, ref actIndex, ref tt);
-                                IsSecurity = tt;
+                                bool isSecurity = false;
+                                ReadBool(values, ref actIndex, ref isSecurity);
+                                IsSecurity = isSecurity;
                             }
 
-                            int t = 0;
-                            ReadInt(values, ref actIndex, ref t);
+                            int storedTarget = 0;
+                            ReadInt(values, ref actIndex, ref storedTarget);
                             // The target int from the file sets target type and calibre on the
                             // shared provider. Values outside 0..3 leave the previous setting in
                             // place, and ReadShot's recomputation uses it.
-                            switch (t)
+                            switch (storedTarget)
                             {
                                 case 0:
                                     {
@@ -1001,9 +1001,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                             }
                             TargetTyp = TargetProvider.ActualTargetType;
 
-                            bool aktiveProSchieberin = false;
-                            ReadBool(values, ref actIndex, ref aktiveProSchieberin);
-                            NoElridex = aktiveProSchieberin;
+                            bool noElridex = false;
+                            ReadBool(values, ref actIndex, ref noElridex);
+                            NoElridex = noElridex;
                             // The flag is written into the global configuration, which is loaded
                             // first if it isn't yet.
                             if (ConfigurationProvider.ActualConfig == null)
@@ -1106,18 +1106,18 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                                             CheckLength(values, actIndex, countData, 8);
                                             for (int j = 0; j < countfeedbacks; j++)
                                             {
-                                                Feedback shootFeedback2 = new Feedback();
-                                                shootFeedback2.Values = new double[countData];
-                                                DateTime tess = DateTime.MinValue;
-                                                ReadDateTime(values, ref actIndex, ref tess);
-                                                shootFeedback2.Time = tess;
+                                                Feedback feedback = new Feedback();
+                                                feedback.Values = new double[countData];
+                                                DateTime feedbackTime = DateTime.MinValue;
+                                                ReadDateTime(values, ref actIndex, ref feedbackTime);
+                                                feedback.Time = feedbackTime;
 
                                                 for (int k = 0; k < countData; k++)
                                                 {
-                                                    ReadDouble(values, ref actIndex, ref shootFeedback2.Values[k]);
+                                                    ReadDouble(values, ref actIndex, ref feedback.Values[k]);
                                                 }
                                                 if (tempSshot != null)
-                                                    tempSshot.Feedbacks.Add(shootFeedback2);
+                                                    tempSshot.Feedbacks.Add(feedback);
                                             }
                                         }
                                     }

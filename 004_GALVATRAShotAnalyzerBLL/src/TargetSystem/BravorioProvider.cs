@@ -118,13 +118,13 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             _isFirstStart = true;
             // With BravorioHasServer set, the configured server IP is used, otherwise 127.0.0.1. The
             // port is always 4000.
-            var username = ConfigurationProvider.ActualConfig.BravorioHasServer;
-            var password = ConfigurationProvider.ActualConfig.BravorioServerIP;
+            var hasServer = ConfigurationProvider.ActualConfig.BravorioHasServer;
+            var serverIp = ConfigurationProvider.ActualConfig.BravorioServerIP;
 
             try
             {
                 _client = new TcpClient();
-                var ipEndPoint = new IPEndPoint(IPAddress.Parse(username ? password : "127.0.0.1"), 4000);
+                var ipEndPoint = new IPEndPoint(IPAddress.Parse(hasServer ? serverIp : "127.0.0.1"), 4000);
                 // Retries once per second until connected or stopped.
                 while (!_terminateListening)
                 {
@@ -162,7 +162,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 while (!_terminateListening)
                 {
                     _mTimer = new Timer(OnTimerTick, this, 2000, 0);
-                    var num = 0;
+                    var bytesRead = 0;
                     try
                     {
                         if (_isFirstStart)
@@ -174,7 +174,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                             networkStream.ReadTimeout = -1;
                         }
 
-                        num = networkStream.Read(byteBuffer, 0, byteBuffer.Length);
+                        bytesRead = networkStream.Read(byteBuffer, 0, byteBuffer.Length);
                     }
                     catch (IOException)
                     {
@@ -215,7 +215,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         }
 
                         _client = new TcpClient();
-                        ipEndPoint = new IPEndPoint(IPAddress.Parse(username ? password : "127.0.0.1"), 4000);
+                        ipEndPoint = new IPEndPoint(IPAddress.Parse(hasServer ? serverIp : "127.0.0.1"), 4000);
 
                         while (!_terminateListening)
                         {
@@ -243,10 +243,10 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                     // Read returns 0 when the peer has closed the stream, and that only counts
                     // toward the reconnect.
-                    if (num > 0)
+                    if (bytesRead > 0)
                     {
                         notReceivedCounter = 0;
-                        stringBuilder.Append(Encoding.ASCII.GetString(byteBuffer, 0, num));
+                        stringBuilder.Append(Encoding.ASCII.GetString(byteBuffer, 0, bytesRead));
                         Array.Clear(byteBuffer, 0, byteBuffer.Length);
                     }
                     else
@@ -259,7 +259,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                     // Parse only once the text ends with CRLF and the last read did not fill the
                     // buffer, since a full buffer may mean more data is pending.
-                    if (!text.EndsWith("\r\n") || num == byteBuffer.Length)
+                    if (!text.EndsWith("\r\n") || bytesRead == byteBuffer.Length)
                     {
                         continue;
                     }
@@ -281,15 +281,15 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                     if (text.Contains("_SHOT"))
                     {
-                        var array2 = text.Split(new[]
+                        var lines = text.Split(new[]
                         {
                             "\r\n"
                         }, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (array2.Length != 0)
+                        if (lines.Length != 0)
                         {
-                            var list = array2.Where(n => n.StartsWith("_SHOT")).ToList();
-                            GetLastShot(list);
+                            var shotLines = lines.Where(n => n.StartsWith("_SHOT")).ToList();
+                            GetLastShot(shotLines);
                         }
                     }
 
@@ -343,66 +343,66 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
         /// </summary>
         private void GetLastShot(IEnumerable<string> shotLines)
         {
-            IList<AnlagenShot> list = new List<AnlagenShot>();
+            IList<AnlagenShot> shots = new List<AnlagenShot>();
             foreach (var text in shotLines)
             {
                 Console.WriteLine(text);
-                var array = text.Split(new[]
+                var fields = text.Split(new[]
                 {
                     ";"
                 }, StringSplitOptions.RemoveEmptyEntries);
 
-                if (array.Length == 0)
+                if (fields.Length == 0)
                 {
                     continue;
                 }
 
-                if (array.Length < 16)
+                if (fields.Length < 16)
                 {
                     continue;
                 }
 
-                if (StringToInt(array[7]) != 3)
+                if (StringToInt(fields[7]) != 3)
                 {
                     continue;
                 }
 
                 var anlagenShot = new AnlagenShot();
-                var num = StringToInt(array[2]);
-                if (Lanes.All(n => n != num))
+                var lane = StringToInt(fields[2]);
+                if (Lanes.All(n => n != lane))
                 {
                     continue;
                 }
 
-                anlagenShot.Nr = StringToInt(array[13]);
-                anlagenShot.Time = anlagenShot.ReseiveTime = StringToDateTime(array[6]);
+                anlagenShot.Nr = StringToInt(fields[13]);
+                anlagenShot.Time = anlagenShot.ReseiveTime = StringToDateTime(fields[6]);
 
                 // Field 8 set to 1 selects field 11 for the score, otherwise field 10 is used.
                 // Both are in tenths, so 104 becomes 10.4.
-                if (StringToInt(array[8]) == 1)
+                if (StringToInt(fields[8]) == 1)
                 {
-                    anlagenShot.Result = StringToDouble(array[11]) / 10.0;
+                    anlagenShot.Result = StringToDouble(fields[11]) / 10.0;
                 }
                 else
                 {
-                    anlagenShot.Result = StringToDouble(array[10]) / 10.0;
+                    anlagenShot.Result = StringToDouble(fields[10]) / 10.0;
                 }
 
                 // Bit 32 of field 9 marks a shot as not a match shot.
-                var num2 = StringToInt(array[9]) & 32;
-                anlagenShot.Match = num2 == 0;
-                anlagenShot.X = StringToDouble(array[14]);
-                anlagenShot.Y = StringToDouble(array[15]);
-                anlagenShot.Lane = num.ToString(CultureInfo.InvariantCulture);
-                list.Add(anlagenShot);
+                var notMatchBit = StringToInt(fields[9]) & 32;
+                anlagenShot.Match = notMatchBit == 0;
+                anlagenShot.X = StringToDouble(fields[14]);
+                anlagenShot.Y = StringToDouble(fields[15]);
+                anlagenShot.Lane = lane.ToString(CultureInfo.InvariantCulture);
+                shots.Add(anlagenShot);
             }
 
-            if (list.Count <= 0)
+            if (shots.Count <= 0)
             {
                 return;
             }
 
-            foreach (var item in list)
+            foreach (var item in shots)
             {
                 var shotEvent = new ShotEventArgs();
                 shotEvent.Lane = item.Lane;

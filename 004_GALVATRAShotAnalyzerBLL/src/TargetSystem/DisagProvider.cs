@@ -273,9 +273,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     return false;
                 }
                               
-                string path1 = "";
+                string newestPath = "";
                 string[] searchResult = System.IO.Directory.GetFiles(mServerDirectory, "log.txt");                
-                // Any write time after the 1977 seed wins, so path1 stays empty only when no
+                // Any write time after the 1977 seed wins, so newestPath stays empty only when no
                 // log.txt exists.
                 DateTime newestFile = new DateTime(1977, 1, 1);
                 foreach (string searchFile in searchResult)
@@ -283,16 +283,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     if (System.IO.File.GetLastWriteTime(searchFile) > newestFile)
                     {
                         newestFile = System.IO.File.GetLastWriteTime(searchFile);
-                        path1 = searchFile;
+                        newestPath = searchFile;
                     }
                 }
 
-                if (string.IsNullOrEmpty(path1))
+                if (string.IsNullOrEmpty(newestPath))
                 {
                     return this.SendDummyShot();
                 }
 
-                if (!System.IO.File.Exists(path1))
+                if (!System.IO.File.Exists(newestPath))
                 {
                     return false;
                 }
@@ -307,7 +307,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 {
                     try
                     {
-                        using (var fs = System.IO.File.Open(path1, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (var fs = System.IO.File.Open(newestPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             dat = new byte[fs.Length];
                             using (var sr = new StreamReader(fs, System.Text.Encoding.ASCII, true, BufferSize))

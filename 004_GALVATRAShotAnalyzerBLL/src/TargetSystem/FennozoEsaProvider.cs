@@ -61,23 +61,23 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             {
                 return this.CalcProvider.ConvertToDouble(splits[0]);
             }
-            int int1 = int.Parse(splits[0]);
-            int num = int.Parse(splits[1]);
-            double num3 = 1.0;
+            int wholePart = int.Parse(splits[0]);
+            int fractionPart = int.Parse(splits[1]);
+            double divisor = 1.0;
             // The divisor is 10 raised to the fractional digit count, ignoring surrounding
             // whitespace such as a trailing "\r". Example: "25\r" has two digits, so the divisor
             // is 100.
             for (int i = 0; i < splits[1].Trim().Length; i++)
             {
-                num3 *= 10.0;
+                divisor *= 10.0;
             }
             // The sign is taken from the text because "-0" parses to 0 and would lose the sign of
             // the fraction.
             if (splits[0].Trim().StartsWith("-"))
             {
-                return (int1 - (((double) num) / num3));
+                return (wholePart - (((double) fractionPart) / divisor));
             }
-            return (int1 + (((double) num) / num3));
+            return (wholePart + (((double) fractionPart) / divisor));
         }
 
         /// <summary>
@@ -111,8 +111,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 }
 
                 AnlagenShot shot = null;
-                bool flag = false;
-                bool flag2 = false;
+                bool probeFound = false;
+                bool matchFound = false;
                 byte[] data = null;
 
                 // Up to 10 attempts, 500 ms apart. Only non-IO exceptions are logged.
@@ -154,28 +154,28 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 for (int j = 0; j < lines.Length; j++)
                 {
                     line = lines[j];
-                    if ((!flag && !flag2) && (line.IndexOf("\"Probe :\"") != -1))
+                    if ((!probeFound && !matchFound) && (line.IndexOf("\"Probe :\"") != -1))
                     {
-                        flag = true;
+                        probeFound = true;
                     }
 
-                    if ((flag && !flag2) && (line.IndexOf("\"Match :\"") != -1))
+                    if ((probeFound && !matchFound) && (line.IndexOf("\"Match :\"") != -1))
                     {
-                        flag2 = true;
+                        matchFound = true;
                     }
 
                     // Fixed line offsets: four lines after the marker comes a count, and that many
                     // 9-line records are skipped. Then come the shot number, the result, X, then Y
                     // two lines later, then the time three lines later, then the seconds value.
-                    if ((flag) && (shot == null))
+                    if ((probeFound) && (shot == null))
                     {
                         j += 4;
                         line = lines[j];
                         // The count line may carry a trailing "\r"; int.Parse accepts the
                         // surrounding whitespace.
-                        int num3 = int.Parse(line);
+                        int recordCount = int.Parse(line);
                         j++;
-                        j += num3 * 9;
+                        j += recordCount * 9;
                         line = lines[j];
                         j++;
                         shot = new AnlagenShot() { Nr = int.Parse(line) };                        
@@ -202,7 +202,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                     // The match section is read from the next line. A line containing "-1" means
                     // there is no match shot, so the sighting shot already read is kept.
-                    if (flag2)
+                    if (matchFound)
                     {
                         j++;
                         line = lines[j];
@@ -212,8 +212,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         }
                         j += 4;
                         line = lines[j];
-                        int num4 = int.Parse(line);
-                        j += num4 * 9;
+                        int recordCount = int.Parse(line);
+                        j += recordCount * 9;
                         line = lines[j];
                         j++;
 
@@ -275,9 +275,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             try
             {
                 bool ok = false;
-                string path1 = "";
+                string newestPath = "";
                 this.AnlagenShot = null;
-                Dictionary<string, DateTime> dictionary = new Dictionary<string, DateTime>();
+                Dictionary<string, DateTime> writeTimes = new Dictionary<string, DateTime>();
                 mServerDirectory = path;
                 // Appending the separator first means the empty check below never triggers for an
                 // empty path.
@@ -310,12 +310,12 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                     return false;
                 }
-                foreach (string str2 in files)
+                foreach (string file in files)
                 {
                     try
                     {
                         // Any failure while reading a write time aborts the whole read with false.
-                        dictionary.Add(str2, System.IO.File.GetLastWriteTime(str2));
+                        writeTimes.Add(file, System.IO.File.GetLastWriteTime(file));
                     }
                     catch (Exception)
                     {
@@ -329,7 +329,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                 // FirstOrDefault on an empty dictionary yields a default pair with a null Key,
                 // which the check below catches.
-                var fileStruct = dictionary.OrderByDescending(n => n.Value).FirstOrDefault();
+                var fileStruct = writeTimes.OrderByDescending(n => n.Value).FirstOrDefault();
 
                 if (fileStruct.Key == null)
                 {
@@ -339,8 +339,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                     return ok;
                 }
-                path1 = fileStruct.Key;
-                if (string.IsNullOrEmpty(path1))
+                newestPath = fileStruct.Key;
+                if (string.IsNullOrEmpty(newestPath))
                 {
                     if (ConfigurationProvider.ActualConfig.Debug)
                     {
@@ -348,7 +348,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     }
                     return ok;
                 }
-                if (!System.IO.File.Exists(path1))
+                if (!System.IO.File.Exists(newestPath))
                 {
                     if (ConfigurationProvider.ActualConfig.Debug)
                     {
@@ -357,15 +357,15 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     return ok;
                 }
                 AnlagenShot shot = null;
-                bool flag = false;
-                bool flag2 = false;
+                bool probeFound = false;
+                bool matchFound = false;
                 byte[] data = null;
 
                 for (int i = 0; i < 10; i++)
                 {
                     try
                     {
-                        using (FileStream fs = System.IO.File.Open(path1, FileMode.Open, FileAccess.Read))
+                        using (FileStream fs = System.IO.File.Open(newestPath, FileMode.Open, FileAccess.Read))
                         {
                             data = new byte[fs.Length];
                             fs.Read(data, 0, data.Length);
@@ -396,25 +396,25 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                 for (int j = 0; j < lines.Length; j++)
                 {
                     line = lines[j];
-                    if ((!flag && !flag2) && (line.IndexOf("\"Probe :\"") != -1))
+                    if ((!probeFound && !matchFound) && (line.IndexOf("\"Probe :\"") != -1))
                     {
-                        flag = true;
+                        probeFound = true;
                     }
 
-                    if ((flag && !flag2) && (line.IndexOf("\"Match :\"") != -1))
+                    if ((probeFound && !matchFound) && (line.IndexOf("\"Match :\"") != -1))
                     {
-                        flag2 = true;
+                        matchFound = true;
                     }
 
-                    // Runs in the same pass that set flag, starting from the marker line; j is
+                    // Runs in the same pass that set probeFound, starting from the marker line; j is
                     // advanced past the parsed record.
-                    if ((flag) && (shot == null))
+                    if ((probeFound) && (shot == null))
                     {
                         j += 4;
                         line = lines[j];
-                        int num3 = int.Parse(line);
+                        int recordCount = int.Parse(line);
                         j++;
-                        j += num3 * 9;
+                        j += recordCount * 9;
                         line = lines[j];
                         j++;
 
@@ -444,7 +444,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         line = lines[j];
                         shot.TimeInSec = this.StringToDouble(line);
                     }
-                    if (flag2)
+                    if (matchFound)
                     {
                         j++;
                         line = lines[j];
@@ -454,9 +454,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                         }
                         j += 4;
                         line = lines[j];
-                        int num4 = int.Parse(line);
+                        int recordCount = int.Parse(line);
                         j++;
-                        j += num4 * 9;
+                        j += recordCount * 9;
                         line = lines[j];
                         j++;
                         shot = new AnlagenShot()

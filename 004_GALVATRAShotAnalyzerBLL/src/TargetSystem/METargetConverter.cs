@@ -212,9 +212,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
             // The value is taken as unsigned seconds since 1970-01-01, and the result has
             // DateTimeKind.Unspecified. A zero value, or a read past the end of the buffer, gives
             // exactly 1970-01-01 00:00:00.
-            uint s2 = (uint)Get4BytesValue(data, pos);
+            uint seconds = (uint)Get4BytesValue(data, pos);
 
-            return new DateTime(1970, 1, 1).AddSeconds(s2);
+            return new DateTime(1970, 1, 1).AddSeconds(seconds);
         }
 
         public void Load()
@@ -1006,28 +1006,28 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
                     // (high nibble - 1) * 10 + low nibble. For example, bytes 0x23 and 0x05 give
                     // (2 - 1) * 10 + 5 = 15. These indexes use the length from before the next
                     // check, so this line must stay above it.
-                    int x1 = (HitData[length - 2] / 16 - 1) * 10;
-                    int x2 = HitData[length - 1] & 15;
-                    int x3 = x1 + x2;
+                    int tens = (HitData[length - 2] / 16 - 1) * 10;
+                    int units = HitData[length - 1] & 15;
+                    int hitNo = tens + units;
                     // When the 4-byte value at offset 16 is zero, the running counter replaces the
                     // decoded number and the record shrinks by another 8 bytes. A record can
                     // therefore be 32, 24 or 16 bytes long.
                     if (Get4BytesValue(HitData, 16) == 0)
                     {
-                        x3 = HitNo1;
+                        hitNo = HitNo1;
                         length -= 8;
                     }
 
                     // A hit number that is not above the previous one starts a new run, so the
                     // total restarts from 0. On the first hit of a packet, mHitNo still holds the
                     // value from the previous Convert call.
-                    if (x3 <= mHitNo)
+                    if (hitNo <= mHitNo)
                     {
                         mTotal = 0;
-                        HitNo1 = x3;
+                        HitNo1 = hitNo;
                     }
 
-                    mHitNo = x3; //SBFHitNo
+                    mHitNo = hitNo; //SBFHitNo
                     // The total is rounded to one decimal place after each addition so that
                     // floating-point error does not build up.
                     mTotal = Math.Round(mTotal + mLastHitResult, 1);
