@@ -164,7 +164,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 var posX = e.MarginBounds.Left - 50 + hIncrease;
                 var posY = lastypos + lblSizeY.Height * row;
 
-                e.Graphics.DrawString(text, font, Brushes.Black, posX, (float)posY);
+                e.Graphics.DrawString(text, font, Brushes.Black, posX, posY);
 
                 // The first label's width fixes the left edge of the plot area and the column step
                 // for every later drawing call.
@@ -182,8 +182,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 var pen = new Pen(Brushes.Black);
                 pen.DashOffset = 5;
 
-                PointF pt = new PointF((float)(e.MarginBounds.Left - 50 + (double)left_print + yOffset), (float)(lastypos + (lblHeight * row) + lblHeight / 2));
-                PointF pt2 = new PointF((float)(e.MarginBounds.Left - 50 + (double)left_print + yOffset + (SCHUSS * xColumnStep)), (float)(lastypos + (lblHeight * row) + lblHeight / 2));
+                PointF pt = new PointF((float)(e.MarginBounds.Left - 50 + left_print + yOffset), (float)(lastypos + (lblHeight * row) + lblHeight / 2));
+                PointF pt2 = new PointF((float)(e.MarginBounds.Left - 50 + left_print + yOffset + (SCHUSS * xColumnStep)), (float)(lastypos + (lblHeight * row) + lblHeight / 2));
                 e.Graphics.DrawPolygon(pen, new PointF[] { pt, pt2 });
 
                 row++;
@@ -234,7 +234,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             var norm = count1 > 0 ? Math.Round(Math.Round(sum1 / count1, 1) - middle, 1) : 0;
             var lineY2 = (int)(norm * 10);
 
-            var half_line = middleHeigth - ((double)lblHeight * (double)lineY2);
+            var half_line = middleHeigth - (lblHeight * (double)lineY2);
 
             // The lower average works the same way below middle and is drawn that many rows below
             // the centre line. Keys equal to middle are counted in neither average.
@@ -242,7 +242,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             var count2 = datas.Where(n => n.Key < middle).Select(n => n.Value).Sum();
             var min_from = count2 > 0 ? Math.Round(sum2 / count2, 1) : middle;
             var lineY3 = (int)(Math.Round(middle - min_from, 1) * 10);
-            var half_lines_from = middleHeigth + ((double)lblHeight * (double)lineY3);
+            var half_lines_from = middleHeigth + (lblHeight * (double)lineY3);
 
             int m = 0;
             double ss = 0;

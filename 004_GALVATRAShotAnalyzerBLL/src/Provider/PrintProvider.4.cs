@@ -55,7 +55,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider {
             // There is one header row and 11 data rows, so the height is divided by 12. Integer
             // division can leave a remainder, so lastypos is recomputed from the rounded row
             // height to keep the table's bottom edge on the margin.
-            int heightRow = (int)(height / 12);
+            int heightRow = height / 12;
             lastypos = e.MarginBounds.Bottom - (heightRow * 12);
 
             #endregion

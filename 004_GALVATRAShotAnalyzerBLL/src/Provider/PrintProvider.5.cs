@@ -56,7 +56,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             {
                 y += (float)middleY;
             }
-            e.Graphics.FillRectangle(brush, x, y, (float)barWidth, (float)Math.Abs((double)height));
+            e.Graphics.FillRectangle(brush, x, y, (float)barWidth, (float)Math.Abs(height));
         }
         private SizeF AddGrid(System.Drawing.Printing.PrintPageEventArgs e, double anzahl, double fontSizeXAchse, double xLeftMax, double xLeftMaxMargin, double barWidth, SizeF formatYAchse, int top, int lastypos, List<ElementTrace> shots)
         {
@@ -207,7 +207,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                         worstPen.Width = 3;
                         e.Graphics.DrawRectangle(worstPen, (int)Math.Round(imageLeft, 0), (int)Math.Round(imageTop, 0), img.Width, img.Height);
                     }
-                    yBot += (int)(imageSize);
+                    yBot += imageSize;
                     yBot += mSize.Height * 3;
                     double xStart = e.MarginBounds.Left - 50 + xLeftMax + xLeftMaxMargin + tmpi * barWidth;
                     tmpTop = new PointF((float)xStart, (float)yBot);

@@ -34,7 +34,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             mIsChartPrinted = true;
             mIsDiaryPrinted = true;
 
-  			TrefferBildProvider trefferbildProvider = (TrefferBildProvider)TrefferBildProvider;
+  			TrefferBildProvider trefferbildProvider = TrefferBildProvider;
 
             // The report start time comes from the configured StartProbe/StartMatch when set.
             // Otherwise it comes from the first trace with Result != -1. First() throws if the

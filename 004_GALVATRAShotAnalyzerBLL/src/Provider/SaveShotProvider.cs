@@ -213,7 +213,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             // can rely on that bit to know whether to read it.
             if (values[actIndex].AnlagenShot != null)
             {
-                ElementTrace temp = (ElementTrace)values[actIndex];
+                ElementTrace temp = values[actIndex];
                 InsertShort((short)temp.AnlagenShot.Nr, ref buffer);
                 InsertBool(temp.AnlagenShot.Match, ref buffer);
                 InsertDouble(temp.AnlagenShot.X, ref buffer);

@@ -148,7 +148,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
             else if (TargetTyp == Target.Luftpistole10m)
             {
-                distance = (int)(8 * mmToPixel);
+                distance = 8 * mmToPixel;
             }
 
             // Ring -1 is the inner ten. Its radius is halved into a pixel radius, like ring 10
@@ -1464,7 +1464,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             png.Save(stream);
             // Rewinds the stream after Save, so decoding starts at the PNG header.
             stream.Position = 0;
-            var r = System.Drawing.Image.FromStream((Stream)stream);
+            var r = System.Drawing.Image.FromStream(stream);
             return r;
         }
 

@@ -540,8 +540,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
             foreach (byte B in Bytes)
             {
-                result.Append(HexAlphabet[(int)(B >> 4)]);
-                result.Append(HexAlphabet[(int)(B & 0xF)]);
+                result.Append(HexAlphabet[B >> 4]);
+                result.Append(HexAlphabet[B & 0xF]);
             }
 
             return result.ToString();
