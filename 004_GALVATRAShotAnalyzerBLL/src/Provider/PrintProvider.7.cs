@@ -251,8 +251,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider {
 
             elapsedMax = Math.Abs(elapsedMax);
             var elapsedMaxTime = new DateTime().AddMilliseconds(elapsedMax);
-            var buf = (elapsedMaxTime.Hour <= 0) ? new DateTime().AddMilliseconds(elapsedMax).ToString("mm\\:ss", CultureInfo.InvariantCulture) : new DateTime().AddMilliseconds(elapsedMax).ToString("hh\\:mm\\:ss", CultureInfo.InvariantCulture);
-            buffer = buf;
+            buffer = (elapsedMaxTime.Hour <= 0) ? new DateTime().AddMilliseconds(elapsedMax).ToString("mm\\:ss", CultureInfo.InvariantCulture) : new DateTime().AddMilliseconds(elapsedMax).ToString("hh\\:mm\\:ss", CultureInfo.InvariantCulture);
             e.Graphics.DrawString(buffer, font10Bold, brush, e.MarginBounds.Left + 50, lastypos);
             lastypos += zeilenAbstand;
 

@@ -1464,8 +1464,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             png.Save(stream);
             // Rewinds the stream after Save, so decoding starts at the PNG header.
             stream.Position = 0;
-            var r = System.Drawing.Image.FromStream(stream);
-            return r;
+            return System.Drawing.Image.FromStream(stream);
         }
 
         /// <summary>

@@ -288,8 +288,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.TargetSystem
 
                         if (lines.Length != 0)
                         {
-                            var shotLines = lines.Where(n => n.StartsWith("_SHOT")).ToList();
-                            GetLastShot(shotLines);
+                            GetLastShot(lines.Where(n => n.StartsWith("_SHOT")).ToList());
                         }
                     }
 
