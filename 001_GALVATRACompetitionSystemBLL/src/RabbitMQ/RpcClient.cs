@@ -150,8 +150,7 @@ namespace GALVATRA.CompetitionSystem.BLL.RabbitMQ
 
                     logger.Log("Get back the message with id '{0}'.".Invariant(message.MessageId));
 
-                    var result = JsonConvert.DeserializeObject<QueueMessage>(resultMessageAsJson);
-                    return result;
+                    return JsonConvert.DeserializeObject<QueueMessage>(resultMessageAsJson);
                 }
                 logger.Log("Command: '{0}' Message: Operation timed out.".Invariant(message.Command.Name));
 
