@@ -249,8 +249,7 @@ namespace GALVATRA.ShotAnalyzer.BE.Convexhull
 
         static double Winkel(ConvexhullPoint a, ConvexhullPoint b, ConvexhullPoint c)
         {
-            var r = d2(a, b) + d2(b, c) - d2(a, c);
-            return r;
+            return d2(a, b) + d2(b, c) - d2(a, c);
         }
     }
 }
