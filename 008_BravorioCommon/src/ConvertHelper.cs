@@ -27,24 +27,21 @@ namespace Bravorio.Common
                 strBytes.Add(command[i]);
             }
 
-            Encoding e = Encoding.ASCII;
-            return e.GetString(strBytes.ToArray());
+            return Encoding.ASCII.GetString(strBytes.ToArray());
         }
 
         public static ushort ToUshort(byte[] command, int startIndex)
         {
             // Big-endian: the first byte is the high byte, e.g. bytes 0x12 0x34 give 0x1234.
-            ushort value = (ushort)((command[startIndex] << 8) + command[startIndex + 1]);
-            return value;
+            return (ushort)((command[startIndex] << 8) + command[startIndex + 1]);
         }
 
         public static uint ToUint(byte[] command, int startIndex)
         {
-            uint value = ((uint)command[startIndex] << 24) +
-                         ((uint)command[startIndex + 1] << 16) +
-                         ((uint)command[startIndex + 2] << 8) +
-                         ((uint)command[startIndex + 3]);
-            return value;
+            return ((uint)command[startIndex] << 24) +
+                   ((uint)command[startIndex + 1] << 16) +
+                   ((uint)command[startIndex + 2] << 8) +
+                   ((uint)command[startIndex + 3]);
         }
 
         /// <summary>
@@ -53,18 +50,16 @@ namespace Bravorio.Common
         /// </summary>
         public static int ToInt(byte[] command, int startIndex)
         {
-            int value = (command[startIndex] << 24)
-                        + (command[startIndex + 1] << 16)
-                        + (command[startIndex + 2] << 8)
-                        + (command[startIndex + 3]);
-            return value;
+            return (command[startIndex] << 24)
+                   + (command[startIndex + 1] << 16)
+                   + (command[startIndex + 2] << 8)
+                   + (command[startIndex + 3]);
         }
 
         public static short ToShort(byte[] command, int startIndex)
         {
             // The sum is computed as int and cast, so 0xFF 0xFE becomes -2 rather than 65534.
-            short value = (short)((command[startIndex] << 8) + command[startIndex + 1]);
-            return value;
+            return (short)((command[startIndex] << 8) + command[startIndex + 1]);
         }
 
         /// <summary>
