@@ -105,7 +105,7 @@ namespace Bravorio.Common
         /// </summary>
         public static DateTime TimeMarkToTime(uint timeMark)
         {
-            int Mounth, Day, i;
+            int Mounth, monthIndex, i;
             int Year = DateTime.Now.Year;
             bool leapYear = IsLeapYear(Year);
          
@@ -125,17 +125,17 @@ namespace Bravorio.Common
                     day = day - 365;
             }
             Mounth = 0;
-            Day = 1;
+            monthIndex = 1;
 
             i = (int)day;
 
 
             // Subtracts whole months until the remainder goes negative; that month is the result
             // and the remainder plus its length gives the zero-based day.
-            for (; Day <= 12; Day++)
+            for (; monthIndex <= 12; monthIndex++)
             {
-                i = i - DaysOfMonth[Day];
-                if (Day == 2)
+                i = i - DaysOfMonth[monthIndex];
+                if (monthIndex == 2)
                 {
                     if (leapYear)
                         i--;
@@ -143,7 +143,7 @@ namespace Bravorio.Common
 
                 if (i < 0)
                 {
-                    Mounth = Day;
+                    Mounth = monthIndex;
                     break;
 
                 }
@@ -151,11 +151,11 @@ namespace Bravorio.Common
             }
             // Restores the last subtracted month length and converts the zero-based day into a
             // 1-based day of month.
-            int temp2 = i + DaysOfMonth[Day] + 1;
-            if (Day == 2)
+            int dayOfMonth = i + DaysOfMonth[monthIndex] + 1;
+            if (monthIndex == 2)
             {
                 if (leapYear)
-                    temp2++;
+                    dayOfMonth++;
             }
             day = rest / cOneHour;
             rest = rest % cOneHour;
@@ -170,7 +170,7 @@ namespace Bravorio.Common
             int s = (int)day;
 
             // Hundredths are turned back into milliseconds, e.g. rest 47 gives 470 ms.
-            return new DateTime(Year, Mounth, temp2, h, m, s, (int)rest * 10);
+            return new DateTime(Year, Mounth, dayOfMonth, h, m, s, (int)rest * 10);
 
         }
 
@@ -183,8 +183,8 @@ namespace Bravorio.Common
 		public static uint TimeStringToTimeMark(string strTime)
 		{
 			const int minLength = 22;
-			uint ui1;
-			uint timeMark = 0;
+			uint timeMark;
+			uint days = 0;
 
 			if (strTime.Length < minLength)
 			{
@@ -202,33 +202,33 @@ namespace Bravorio.Common
 			// 1/100 sekunde sprechen
 			for (int loop = 1; loop < month; loop++)
 			{
-				timeMark += DaysOfMonth[loop];
+				days += DaysOfMonth[loop];
 				i = loop;
 			}
 
-			timeMark += uint.Parse(strTime.Substring(0, 2));
+			days += uint.Parse(strTime.Substring(0, 2));
 
 			if (IsLeapYear(int.Parse(strTime.Substring(6, 4))) && (month > 2))
-				timeMark++;
+				days++;
 
 			// The day of month is 1-based, so one is removed to count whole elapsed days.
-			timeMark--;
+			days--;
 
-			ui1 = timeMark * cOneDay;
+			timeMark = days * cOneDay;
 
 			//Stunden
-			ui1 += uint.Parse(strTime.Substring(11, 2)) * cOneHour;
+			timeMark += uint.Parse(strTime.Substring(11, 2)) * cOneHour;
 
 			// Minuten
-			ui1 += uint.Parse(strTime.Substring(14, 2)) * cOneMinute;
+			timeMark += uint.Parse(strTime.Substring(14, 2)) * cOneMinute;
 
 			// Sekunden
-			ui1 += uint.Parse(strTime.Substring(17, 2)) * cOneSecond;
+			timeMark += uint.Parse(strTime.Substring(17, 2)) * cOneSecond;
 
 			// 1/100 Sekunden
-			ui1 += uint.Parse(strTime.Substring(20, 2));
+			timeMark += uint.Parse(strTime.Substring(20, 2));
 
-			return ui1;
+			return timeMark;
 		}
 
 		public static string TimeMarkToTimeString(uint timeMark)
