@@ -161,7 +161,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             // Create the state object.
             var state = new StateObject();
             state.workSocket = handler;
-            handler.BeginReceive(state.buffer, 0, 2048, SocketFlags.None, new AsyncCallback(ReadCallback), state);
+            handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), state);
         }
 
         private void ReadCallback(IAsyncResult ar)
@@ -209,7 +209,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     else
                     {
                         // Not all data received. Get more.  
-                        handler.BeginReceive(state.buffer, 0, 2048, SocketFlags.None, new AsyncCallback(ReadCallback), state);
+                        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), state);
                     }
                 }
             }

@@ -841,7 +841,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     y = (float)(center_y + (aShot.Y) * mmToPixel);
                     g.DrawString(String.Format("{0:0.0}", et.AnlagenShot.Result),
                         new System.Drawing.Font("Arial", shot_value_font_size, FontStyle.Bold),
-                               new SolidBrush(Color.FromArgb(255, Color.Black)),
+                               new SolidBrush(Color.FromArgb(alpha, Color.Black)),
                                (float)(x - (size.Width) / 2),
                                (float)(y - ((size.Height - 4) / 2)));
                 }
@@ -861,7 +861,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     y = (float)(center_y + et.Y * mmToPixel);
                     g.DrawString(String.Format("{0:0.0}", et.Result),
                         new System.Drawing.Font("Arial", shot_value_font_size, FontStyle.Bold),
-                               new SolidBrush(Color.FromArgb(255, Color.Black)),
+                               new SolidBrush(Color.FromArgb(alpha, Color.Black)),
                                (float)(x - (size.Width) / 2),
                                (float)(y - ((size.Height - 4) / 2)));
                 }
