@@ -22,7 +22,7 @@ namespace Bravorio.Communication.CommServiceClient
         /// Initializes a new instance of the <see cref="CommServiceSocket"/> class.
         /// </summary>
         /// <param name="clientName">Name of the client.</param>
-        public CommServiceSocket(string clientName) : this(clientName, Constants.Socket.cIPAddressLocalHost, 4200)
+        public CommServiceSocket(string clientName) : this(clientName, Constants.Socket.cIPAddressLocalHost, Constants.Socket.cPort)
         {
         }
 
@@ -41,7 +41,7 @@ namespace Bravorio.Communication.CommServiceClient
 
             // Each BeginReceive reads at most 1000 bytes. A command longer than that, or one split
             // by TCP, is rebuilt from mIncompleteData.
-            this.mDataBuffer = new byte[1000];
+            this.mDataBuffer = new byte[CommunicationConstants.cBufferSize];
 
             // The timer raises Elapsed every 20 seconds (cReconnectInterval = 20000 ms). It is
             // started only after a failed connect, and the handler stops it first, so each failure
