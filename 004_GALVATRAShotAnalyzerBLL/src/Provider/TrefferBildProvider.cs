@@ -148,7 +148,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
             else if (TargetTyp == Target.Luftpistole10m)
             {
-                distance = (int)(8 * mmToPixel);
+                distance = 8 * mmToPixel;
             }
 
             // Ring -1 is the inner ten. Its radius is halved into a pixel radius, like ring 10
@@ -841,7 +841,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     y = (float)(center_y + (aShot.Y) * mmToPixel);
                     g.DrawString(String.Format("{0:0.0}", et.AnlagenShot.Result),
                         new System.Drawing.Font("Arial", shot_value_font_size, FontStyle.Bold),
-                               new SolidBrush(Color.FromArgb(255, Color.Black)),
+                               new SolidBrush(Color.FromArgb(alpha, Color.Black)),
                                (float)(x - (size.Width) / 2),
                                (float)(y - ((size.Height - 4) / 2)));
                 }
@@ -861,7 +861,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     y = (float)(center_y + et.Y * mmToPixel);
                     g.DrawString(String.Format("{0:0.0}", et.Result),
                         new System.Drawing.Font("Arial", shot_value_font_size, FontStyle.Bold),
-                               new SolidBrush(Color.FromArgb(255, Color.Black)),
+                               new SolidBrush(Color.FromArgb(alpha, Color.Black)),
                                (float)(x - (size.Width) / 2),
                                (float)(y - ((size.Height - 4) / 2)));
                 }
@@ -1464,8 +1464,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             png.Save(stream);
             // Rewinds the stream after Save, so decoding starts at the PNG header.
             stream.Position = 0;
-            var r = System.Drawing.Image.FromStream((Stream)stream);
-            return r;
+            return System.Drawing.Image.FromStream(stream);
         }
 
         /// <summary>
