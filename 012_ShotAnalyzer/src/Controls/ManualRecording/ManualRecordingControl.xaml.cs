@@ -165,14 +165,14 @@ namespace ShotAnalyzer.Controls.ManualRecording
 		/// to the centres, so even a single shot gives a diameter of twice that radius instead of
 		/// zero.
 		/// </summary>
-		private void GetKreisPunkte(ConvexhullPoint p, ref List<ConvexhullPoint> list, ref List<ConvexhullPoint> list2)
+		private void GetKreisPunkte(ConvexhullPoint p, ref List<ConvexhullPoint> seriesPoints, ref List<ConvexhullPoint> totalPoints)
 		{
-			double value = ProviderFactory.Instance.CalcProvider.getKaliberSize(this.Kaliber) / 20.0;
-			for (double num = 0.0; num < 6.283185307179586; num += 0.017453292519943295)
+			double radius = ProviderFactory.Instance.CalcProvider.getKaliberSize(this.Kaliber) / 20.0;
+			for (double angle = 0.0; angle < 6.283185307179586; angle += 0.017453292519943295)
 			{
-				ConvexhullPoint convexhullPoint = new ConvexhullPoint(value * Math.Sin(num), value * Math.Cos(num));
-				list.Add(new ConvexhullPoint(p.x + convexhullPoint.x, p.y + convexhullPoint.y));
-				list2.Add(new ConvexhullPoint(p.x + convexhullPoint.x, p.y + convexhullPoint.y));
+				ConvexhullPoint offset = new ConvexhullPoint(radius * Math.Sin(angle), radius * Math.Cos(angle));
+				seriesPoints.Add(new ConvexhullPoint(p.x + offset.x, p.y + offset.y));
+				totalPoints.Add(new ConvexhullPoint(p.x + offset.x, p.y + offset.y));
 			}
 		}
 
@@ -192,111 +192,111 @@ namespace ShotAnalyzer.Controls.ManualRecording
 				this.Note.Visibility = Visibility.Collapsed;
 				this.Note.Document.Blocks.Clear();
 				this.IsNoteOpen = false;
-				int num = 0;
-				double num2 = 0.0;
+				int integerTotal = 0;
+				double decimalTotal = 0.0;
 				this.TotalMatchTime.Content = "00:00";
 				this.SerienTime.Content = "00:00";
 				this.MainTarget.Kaliber = this.Kaliber;
 				this.MainTarget.TargetType = this.TargetType;
 				if (ProviderFactory.Instance.ShotSourceProvider.Shots != null && ProviderFactory.Instance.ShotSourceProvider.Shots.Count > 0)
 				{
-					DateTime dateTime = DateTime.MinValue;
-					DateTime dateTime2 = DateTime.MinValue;
-					IEnumerable<List<ElementTrace>> source = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+					DateTime firstShotTime = DateTime.MinValue;
+					DateTime lastShotTime = DateTime.MinValue;
+					IEnumerable<List<ElementTrace>> sightingShotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
 					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && !m.IsMatch) != null
 					select n;
-					List<ElementTrace> list = (from n in source
+					List<ElementTrace> sightingShots = (from n in sightingShotTraces
 					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
-					List<ElementTrace> list2 = source.FirstOrDefault<List<ElementTrace>>();
-					List<ElementTrace> list3 = source.LastOrDefault<List<ElementTrace>>();
-					if (list2 != null)
+					List<ElementTrace> firstShotTraces = sightingShotTraces.FirstOrDefault<List<ElementTrace>>();
+					List<ElementTrace> lastShotTraces = sightingShotTraces.LastOrDefault<List<ElementTrace>>();
+					if (firstShotTraces != null)
 					{
-						ElementTrace elementTrace = list2.FirstOrDefault<ElementTrace>();
-						if (elementTrace != null)
+						ElementTrace firstTrace = firstShotTraces.FirstOrDefault<ElementTrace>();
+						if (firstTrace != null)
 						{
-							dateTime = elementTrace.Time;
+							firstShotTime = firstTrace.Time;
 						}
 					}
-					if (list3 != null)
+					if (lastShotTraces != null)
 					{
-						ElementTrace elementTrace2 = list3.LastOrDefault<ElementTrace>();
-						if (elementTrace2 != null)
+						ElementTrace lastTrace = lastShotTraces.LastOrDefault<ElementTrace>();
+						if (lastTrace != null)
 						{
-							dateTime2 = elementTrace2.Time;
+							lastShotTime = lastTrace.Time;
 						}
 					}
-					IEnumerable<KeyValuePair<int, List<ElementTrace>>> enumerable = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
+					IEnumerable<KeyValuePair<int, List<ElementTrace>>> orderedEntries = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
 					where n.Value.Any((ElementTrace m) => !m.IsMatch)
 					orderby n.Key
 					select n;
-					List<ConvexhullPoint> list4 = new List<ConvexhullPoint>();
+					List<ConvexhullPoint> totalOutline = new List<ConvexhullPoint>();
 					// Pages the valid sighting shots into series of ten, with one extra pass for a
 					// partial last series. With 23 shots this runs three times (10, 10, 3). With
 					// 20 it also runs three times, and the empty third page is skipped by the
 					// count check.
-					for (int i = 0; i < list.Count / 10 + 1; i++)
+					for (int i = 0; i < sightingShots.Count / 10 + 1; i++)
 					{
-						List<ElementTrace> list5 = (from n in list.Skip(i * 10).Take(10)
+						List<ElementTrace> seriesShots = (from n in sightingShots.Skip(i * 10).Take(10)
 						select n).ToList<ElementTrace>();
-						if (list5.Count != 0)
+						if (seriesShots.Count != 0)
 						{
-							Dictionary<int, List<ElementTrace>> dictionary = new Dictionary<int, List<ElementTrace>>();
+							Dictionary<int, List<ElementTrace>> elridexShots = new Dictionary<int, List<ElementTrace>>();
 							// ElridexShots come from the key-ordered trace lists and are paged with
 							// the same Skip/Take as the shots, so the n-th entry is paired by
 							// position with the n-th shot of the series.
-							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair in (from n in enumerable.Skip(i * 10).Take(10)
+							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair in (from n in orderedEntries.Skip(i * 10).Take(10)
 							select n).ToList<KeyValuePair<int, List<ElementTrace>>>())
 							{
-								dictionary.Add(keyValuePair.Key, keyValuePair.Value);
+								elridexShots.Add(keyValuePair.Key, keyValuePair.Value);
 							}
 							Serie serie = new Serie();
 							serie.Index = this.mSeries.Count;
 							serie.SerienNbr = i + 1;
 							serie.FirstShotNbr = i * 10 + 1;
 							serie.IsMatch = false;
-							serie.shots = list5;
-							serie.ElridexShots = dictionary;
+							serie.shots = seriesShots;
+							serie.ElridexShots = elridexShots;
 							this.mSeries.Add(serie);
 							// Each shot counts with its AnlagenShot result when one exists,
 							// otherwise with its own result. The decimal total keeps tenths, while
 							// the integer total truncates each shot before adding: 10.4 and 9.8
 							// give 20.2 and 19.
-							num2 += serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
-							num += serie.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
-							List<ConvexhullPoint> list6 = new List<ConvexhullPoint>();
-							foreach (ElementTrace elementTrace3 in list5)
+							decimalTotal += serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
+							integerTotal += serie.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
+							List<ConvexhullPoint> seriesOutline = new List<ConvexhullPoint>();
+							foreach (ElementTrace shot in seriesShots)
 							{
-								double x = (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.X : elementTrace3.X;
-								double y = (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Y : elementTrace3.Y;
-								this.GetKreisPunkte(new ConvexhullPoint(x, y), ref list6, ref list4);
+								double x = (shot.AnlagenShot != null) ? shot.AnlagenShot.X : shot.X;
+								double y = (shot.AnlagenShot != null) ? shot.AnlagenShot.Y : shot.Y;
+								this.GetKreisPunkte(new ConvexhullPoint(x, y), ref seriesOutline, ref totalOutline);
 							}
-							double num3 = 0.0;
-							ConvexhullPoint convexhullPoint = new ConvexhullPoint(0.0, 0.0);
-							ProviderFactory.Instance.SmallestCircleProvider.Calc(list6, ref convexhullPoint, ref num3);
+							double seriesDiameter = 0.0;
+							ConvexhullPoint seriesCentre = new ConvexhullPoint(0.0, 0.0);
+							ProviderFactory.Instance.SmallestCircleProvider.Calc(seriesOutline, ref seriesCentre, ref seriesDiameter);
 							// The value from Calc is doubled here, so it is treated as a radius,
 							// then rounded to one decimal. The invariant culture keeps '.' as the
 							// separator, and a whole number gets ".0" appended, so 12 shows as "Ø
 							// 12.0mm".
-							num3 = Math.Round(num3 * 2.0, 1);
-							string text = num3.ToString(CultureInfo.InvariantCulture);
-							if (text.IndexOf('.') == -1)
+							seriesDiameter = Math.Round(seriesDiameter * 2.0, 1);
+							string diameterText = seriesDiameter.ToString(CultureInfo.InvariantCulture);
+							if (diameterText.IndexOf('.') == -1)
 							{
-								text += ".0";
+								diameterText += ".0";
 							}
-							this.SerialDiameter.Content = "Ø " + text + "mm";
-							serie.Diametre = num3;
+							this.SerialDiameter.Content = "Ø " + diameterText + "mm";
+							serie.Diametre = seriesDiameter;
 						}
 					}
-					double num4 = 0.0;
-					ConvexhullPoint convexhullPoint2 = new ConvexhullPoint(0.0, 0.0);
-					ProviderFactory.Instance.SmallestCircleProvider.Calc(list4, ref convexhullPoint2, ref num4);
-					num4 = Math.Round(num4 * 2.0, 1);
-					string arg = num4.ToString(CultureInfo.InvariantCulture);
-					if (arg.IndexOf('.') == -1)
+					double totalDiameter = 0.0;
+					ConvexhullPoint totalCentre = new ConvexhullPoint(0.0, 0.0);
+					ProviderFactory.Instance.SmallestCircleProvider.Calc(totalOutline, ref totalCentre, ref totalDiameter);
+					totalDiameter = Math.Round(totalDiameter * 2.0, 1);
+					string totalDiameterText = totalDiameter.ToString(CultureInfo.InvariantCulture);
+					if (totalDiameterText.IndexOf('.') == -1)
 					{
-						arg += ".0";
+						totalDiameterText += ".0";
 					}
-					this.TotalDiameter.Content = "Ø " + arg + "mm";
+					this.TotalDiameter.Content = "Ø " + totalDiameterText + "mm";
 					// The sighting enclosing diameter goes on every series built so far. count
 					// marks where the match series start, and the match total below is written
 					// only from that index on.
@@ -305,90 +305,90 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					{
 						if (j < this.mSeries.Count)
 						{
-							this.mSeries[j].TotalDiametre = num4;
+							this.mSeries[j].TotalDiametre = totalDiameter;
 						}
 					}
-					IEnumerable<List<ElementTrace>> source2 = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+					IEnumerable<List<ElementTrace>> matchShotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
 					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch) != null
 					select n;
-					List<ElementTrace> list7 = (from n in source2
+					List<ElementTrace> matchShots = (from n in matchShotTraces
 					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
-					if (dateTime == DateTime.MinValue)
+					if (firstShotTime == DateTime.MinValue)
 					{
-						list2 = source2.FirstOrDefault<List<ElementTrace>>();
-						if (list2 != null)
+						firstShotTraces = matchShotTraces.FirstOrDefault<List<ElementTrace>>();
+						if (firstShotTraces != null)
 						{
-							ElementTrace elementTrace4 = list2.FirstOrDefault<ElementTrace>();
-							if (elementTrace4 != null)
+							ElementTrace firstTrace = firstShotTraces.FirstOrDefault<ElementTrace>();
+							if (firstTrace != null)
 							{
-								dateTime = elementTrace4.Time;
+								firstShotTime = firstTrace.Time;
 							}
 						}
 					}
-					list3 = source2.LastOrDefault<List<ElementTrace>>();
-					if (dateTime == DateTime.MinValue && list3 != null)
+					lastShotTraces = matchShotTraces.LastOrDefault<List<ElementTrace>>();
+					if (firstShotTime == DateTime.MinValue && lastShotTraces != null)
 					{
-						ElementTrace elementTrace5 = list3.LastOrDefault<ElementTrace>();
-						if (elementTrace5 != null)
+						ElementTrace lastTrace = lastShotTraces.LastOrDefault<ElementTrace>();
+						if (lastTrace != null)
 						{
-							dateTime2 = elementTrace5.Time;
+							lastShotTime = lastTrace.Time;
 						}
 					}
-					enumerable = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
+					orderedEntries = from n in ProviderFactory.Instance.ShotSourceProvider.Shots
 					where n.Value.Any((ElementTrace m) => m.IsMatch)
 					orderby n.Key
 					select n;
 					// The running outline list restarts here so that the match total diameter
 					// covers match shots only.
-					list4.Clear();
-					for (int k = 0; k < list7.Count / 10 + 1; k++)
+					totalOutline.Clear();
+					for (int k = 0; k < matchShots.Count / 10 + 1; k++)
 					{
-						List<ElementTrace> list8 = (from n in list7.Skip(k * 10).Take(10)
+						List<ElementTrace> seriesShots = (from n in matchShots.Skip(k * 10).Take(10)
 						select n).ToList<ElementTrace>();
-						if (list8.Count != 0)
+						if (seriesShots.Count != 0)
 						{
-							Dictionary<int, List<ElementTrace>> dictionary2 = new Dictionary<int, List<ElementTrace>>();
-							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair2 in (from n in enumerable.Skip(k * 10).Take(10)
+							Dictionary<int, List<ElementTrace>> elridexShots = new Dictionary<int, List<ElementTrace>>();
+							foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair in (from n in orderedEntries.Skip(k * 10).Take(10)
 							select n).ToList<KeyValuePair<int, List<ElementTrace>>>())
 							{
-								dictionary2.Add(keyValuePair2.Key, keyValuePair2.Value);
+								elridexShots.Add(keyValuePair.Key, keyValuePair.Value);
 							}
 							// Both totals are zeroed when the first match series is built, so once
 							// match shots exist the summary shows the match phase alone, not
 							// sighting plus match.
 							if (k == 0)
 							{
-								num = 0;
-								num2 = 0.0;
+								integerTotal = 0;
+								decimalTotal = 0.0;
 							}
-							Serie serie2 = new Serie();
-							serie2.Index = this.mSeries.Count;
-							serie2.SerienNbr = k + 1;
-							serie2.FirstShotNbr = k * 10 + 1;
-							serie2.IsMatch = true;
-							serie2.shots = list8;
-							serie2.ElridexShots = dictionary2;
-							this.mSeries.Add(serie2);
-							num2 += serie2.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
-							num += serie2.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
-							List<ConvexhullPoint> list9 = new List<ConvexhullPoint>();
-							foreach (ElementTrace elementTrace6 in list8)
+							Serie serie = new Serie();
+							serie.Index = this.mSeries.Count;
+							serie.SerienNbr = k + 1;
+							serie.FirstShotNbr = k * 10 + 1;
+							serie.IsMatch = true;
+							serie.shots = seriesShots;
+							serie.ElridexShots = elridexShots;
+							this.mSeries.Add(serie);
+							decimalTotal += serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result);
+							integerTotal += serie.shots.Sum((ElementTrace n) => (int)((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result));
+							List<ConvexhullPoint> seriesOutline = new List<ConvexhullPoint>();
+							foreach (ElementTrace shot in seriesShots)
 							{
-								double x2 = (elementTrace6.AnlagenShot != null) ? elementTrace6.AnlagenShot.X : elementTrace6.X;
-								double y2 = (elementTrace6.AnlagenShot != null) ? elementTrace6.AnlagenShot.Y : elementTrace6.Y;
-								this.GetKreisPunkte(new ConvexhullPoint(x2, y2), ref list9, ref list4);
+								double x = (shot.AnlagenShot != null) ? shot.AnlagenShot.X : shot.X;
+								double y = (shot.AnlagenShot != null) ? shot.AnlagenShot.Y : shot.Y;
+								this.GetKreisPunkte(new ConvexhullPoint(x, y), ref seriesOutline, ref totalOutline);
 							}
-							double num5 = 0.0;
-							ConvexhullPoint convexhullPoint3 = new ConvexhullPoint(0.0, 0.0);
-							ProviderFactory.Instance.SmallestCircleProvider.Calc(list9, ref convexhullPoint3, ref num5);
-							num5 = Math.Round(num5 * 2.0, 1);
-							string text2 = num5.ToString(CultureInfo.InvariantCulture);
-							if (text2.IndexOf('.') == -1)
+							double seriesDiameter = 0.0;
+							ConvexhullPoint seriesCentre = new ConvexhullPoint(0.0, 0.0);
+							ProviderFactory.Instance.SmallestCircleProvider.Calc(seriesOutline, ref seriesCentre, ref seriesDiameter);
+							seriesDiameter = Math.Round(seriesDiameter * 2.0, 1);
+							string diameterText = seriesDiameter.ToString(CultureInfo.InvariantCulture);
+							if (diameterText.IndexOf('.') == -1)
 							{
-								text2 += ".0";
+								diameterText += ".0";
 							}
-							this.SerialDiameter.Content = "Ø " + text2 + "mm";
-							serie2.Diametre = num5;
+							this.SerialDiameter.Content = "Ø " + diameterText + "mm";
+							serie.Diametre = seriesDiameter;
 						}
 					}
 					bool seriesAdded = false;
@@ -398,36 +398,36 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					// with 20 match shots it becomes series 3, starting at shot 21.
 					if (this.CanRecord && !this.MainTarget.IsProbe)
 					{
-						if (list7.Count == 0 || list7.Count % 10 == 0)
+						if (matchShots.Count == 0 || matchShots.Count % 10 == 0)
 						{
-							Serie serie3 = new Serie();
-							serie3.Index = this.mSeries.Count;
-							serie3.SerienNbr = ((list7.Count == 0) ? 1 : (list7.Count / 10 + 1));
-							serie3.FirstShotNbr = ((list7.Count == 0) ? 1 : (list7.Count + 1));
-							serie3.IsMatch = true;
-							serie3.shots = new List<ElementTrace>();
-							serie3.Diametre = 0.0;
-							serie3.TotalDiametre = 0.0;
-							this.mSeries.Add(serie3);
-							if (list7.Count == 0)
+							Serie emptySerie = new Serie();
+							emptySerie.Index = this.mSeries.Count;
+							emptySerie.SerienNbr = ((matchShots.Count == 0) ? 1 : (matchShots.Count / 10 + 1));
+							emptySerie.FirstShotNbr = ((matchShots.Count == 0) ? 1 : (matchShots.Count + 1));
+							emptySerie.IsMatch = true;
+							emptySerie.shots = new List<ElementTrace>();
+							emptySerie.Diametre = 0.0;
+							emptySerie.TotalDiametre = 0.0;
+							this.mSeries.Add(emptySerie);
+							if (matchShots.Count == 0)
 							{
 								this.SetDefaultValues();
 							}
 							seriesAdded = true;
 						}
 					}
-					else if (this.CanRecord && this.MainTarget.IsProbe && (list.Count == 0 || list.Count % 10 == 0))
+					else if (this.CanRecord && this.MainTarget.IsProbe && (sightingShots.Count == 0 || sightingShots.Count % 10 == 0))
 					{
-						Serie serie4 = new Serie();
-						serie4.Index = this.mSeries.Count;
-						serie4.SerienNbr = ((list.Count == 0) ? 1 : (list.Count / 10 + 1));
-						serie4.FirstShotNbr = ((list.Count == 0) ? 1 : (list.Count + 1));
-						serie4.IsMatch = false;
-						serie4.shots = new List<ElementTrace>();
-						serie4.Diametre = 0.0;
-						serie4.TotalDiametre = 0.0;
-						this.mSeries.Add(serie4);
-						if (list.Count == 0)
+						Serie emptySerie = new Serie();
+						emptySerie.Index = this.mSeries.Count;
+						emptySerie.SerienNbr = ((sightingShots.Count == 0) ? 1 : (sightingShots.Count / 10 + 1));
+						emptySerie.FirstShotNbr = ((sightingShots.Count == 0) ? 1 : (sightingShots.Count + 1));
+						emptySerie.IsMatch = false;
+						emptySerie.shots = new List<ElementTrace>();
+						emptySerie.Diametre = 0.0;
+						emptySerie.TotalDiametre = 0.0;
+						this.mSeries.Add(emptySerie);
+						if (sightingShots.Count == 0)
 						{
 							this.SetDefaultValues();
 						}
@@ -437,28 +437,28 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					// which recomputes them for the phase on display.
 					if (!seriesAdded)
 					{
-						this.TotalKommaSum.Content = string.Format("{0:0.0}", num2);
-						this.TotalSum.Content = string.Format("{0:0}", num);
+						this.TotalKommaSum.Content = string.Format("{0:0.0}", decimalTotal);
+						this.TotalSum.Content = string.Format("{0:0}", integerTotal);
 					}
 					// The match total diameter is recomputed only when match shots exist;
 					// otherwise the sighting value stays on the label.
-					if (list7.Count > 0)
+					if (matchShots.Count > 0)
 					{
-						num4 = 0.0;
-						convexhullPoint2 = new ConvexhullPoint(0.0, 0.0);
-						ProviderFactory.Instance.SmallestCircleProvider.Calc(list4, ref convexhullPoint2, ref num4);
-						num4 = Math.Round(num4 * 2.0, 1);
-						arg = num4.ToString(CultureInfo.InvariantCulture);
-						if (arg.IndexOf('.') == -1)
+						totalDiameter = 0.0;
+						totalCentre = new ConvexhullPoint(0.0, 0.0);
+						ProviderFactory.Instance.SmallestCircleProvider.Calc(totalOutline, ref totalCentre, ref totalDiameter);
+						totalDiameter = Math.Round(totalDiameter * 2.0, 1);
+						totalDiameterText = totalDiameter.ToString(CultureInfo.InvariantCulture);
+						if (totalDiameterText.IndexOf('.') == -1)
 						{
-							arg += ".0";
+							totalDiameterText += ".0";
 						}
-						this.TotalDiameter.Content = "Ø " + arg + "mm";
+						this.TotalDiameter.Content = "Ø " + totalDiameterText + "mm";
 						for (int l = count; l < this.mSeries.Count; l++)
 						{
 							if (l < this.mSeries.Count)
 							{
-								this.mSeries[l].TotalDiametre = num4;
+								this.mSeries[l].TotalDiametre = totalDiameter;
 							}
 						}
 					}
@@ -543,26 +543,26 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						// series.
 						this.MainTarget.IsProbe = !serie.IsMatch;
 						this.MainTarget.ReInit(false);
-						ElementTrace elementTrace = null;
-						ElementTrace elementTrace2 = null;
+						ElementTrace firstShot = null;
+						ElementTrace lastShot = null;
 						if (serie.shots != null && serie.shots.Count > 0)
 						{
-							elementTrace = serie.shots.First<ElementTrace>();
-							elementTrace2 = serie.shots.Last<ElementTrace>();
+							firstShot = serie.shots.First<ElementTrace>();
+							lastShot = serie.shots.Last<ElementTrace>();
 						}
-						if (elementTrace != null && elementTrace2 != null)
+						if (firstShot != null && lastShot != null)
 						{
-							DateTime dateTime = elementTrace.Time;
-							DateTime dateTime2 = elementTrace2.Time;
+							DateTime seriesBegin = firstShot.Time;
+							DateTime seriesEnd = lastShot.Time;
 							if (serie.ElridexShots != null)
 							{
 								// When ElridexShots are present, they override the span with the
 								// first trace of the first shot and the last trace of the last
 								// shot.
 								KeyValuePair<int, List<ElementTrace>> keyValuePair = serie.ElridexShots.First<KeyValuePair<int, List<ElementTrace>>>();
-								dateTime = keyValuePair.Value.First<ElementTrace>().Time;
+								seriesBegin = keyValuePair.Value.First<ElementTrace>().Time;
 								keyValuePair = serie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
-								dateTime2 = keyValuePair.Value.Last<ElementTrace>().Time;
+								seriesEnd = keyValuePair.Value.Last<ElementTrace>().Time;
 							}
 							// The first series starts at the recorded phase start time when there
 							// is one. If this is a sighting series and the next one is a match
@@ -571,15 +571,15 @@ namespace ShotAnalyzer.Controls.ManualRecording
 							{
 								if (serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
 								{
-									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+									seriesBegin = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
 								}
 								else if (!serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartProbe != DateTime.MinValue)
 								{
-									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartProbe;
+									seriesBegin = ProviderFactory.Instance.ShotSourceProvider.StartProbe;
 								}
 								if (this.mSeries.Count > 1 && this.mSeries[this.mSeriesCount + 1].IsMatch && !serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
 								{
-									dateTime2 = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+									seriesEnd = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
 								}
 							}
 							else
@@ -587,28 +587,28 @@ namespace ShotAnalyzer.Controls.ManualRecording
 								// A later series starts where the previous series of the same
 								// phase ended, or at StartMatch when it is the first match series
 								// after sighting.
-								Serie serie2 = this.mSeries[this.mSeriesCount - 1];
-								if (serie2.ElridexShots != null && serie.IsMatch == serie2.IsMatch)
+								Serie previousSerie = this.mSeries[this.mSeriesCount - 1];
+								if (previousSerie.ElridexShots != null && serie.IsMatch == previousSerie.IsMatch)
 								{
-									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie2.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
-									dateTime = keyValuePair.Value.Last<ElementTrace>().Time;
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = previousSerie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									seriesBegin = keyValuePair.Value.Last<ElementTrace>().Time;
 								}
-								if (!serie2.IsMatch && serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								if (!previousSerie.IsMatch && serie.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
 								{
-									dateTime = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+									seriesBegin = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
 								}
 								if (!serie.IsMatch && this.mSeries.Count - 1 > this.mSeriesCount && this.mSeries[this.mSeriesCount + 1].IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
 								{
-									dateTime2 = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
+									seriesEnd = ProviderFactory.Instance.ShotSourceProvider.StartMatch;
 								}
 							}
 							// A span is shown only when it is positive, which also keeps negative
 							// ticks away from the DateTime constructor; otherwise the label keeps
 							// its previous text. The duration is formatted as a time of day, so 1
 							// h 5 min 3 s reads "01:05:03" and spans of a day or more wrap.
-							if (dateTime < dateTime2)
+							if (seriesBegin < seriesEnd)
 							{
-								this.SerienTime.Content = new DateTime(dateTime2.Subtract(dateTime).Ticks).ToString("HH:mm:ss");
+								this.SerienTime.Content = new DateTime(seriesEnd.Subtract(seriesBegin).Ticks).ToString("HH:mm:ss");
 							}
 						}
 						this.SerialKommaSum.Content = string.Format("{0:0.0}", Math.Round(serie.shots.Sum((ElementTrace n) => (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result), 1));
@@ -619,9 +619,9 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						IEnumerable<Serie> series = from n in this.mSeries
 						where n.IsMatch == serie.IsMatch
 						select n;
-						foreach (Serie serie3 in series)
+						foreach (Serie phaseSerie in series)
 						{
-							elemente.AddRange(serie3.shots);
+							elemente.AddRange(phaseSerie.shots);
 						}
 						// The totals cover every series of the displayed phase. Browsing into
 						// sighting series shows sighting totals; match series show match totals.
@@ -644,27 +644,27 @@ namespace ShotAnalyzer.Controls.ManualRecording
 							}
 							else if (series != null && series.Any<Serie>())
 							{
-								Serie serie4 = series.Last<Serie>();
-								if (serie4.ElridexShots != null && serie4.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+								Serie lastSerie = series.Last<Serie>();
+								if (lastSerie.ElridexShots != null && lastSerie.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
 								{
-									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie4.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = lastSerie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
 									this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
 								}
-								else if (serie4.shots != null && serie4.shots.Any<ElementTrace>())
+								else if (lastSerie.shots != null && lastSerie.shots.Any<ElementTrace>())
 								{
-									this.TotalMatchTime.Content = new DateTime(serie4.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+									this.TotalMatchTime.Content = new DateTime(lastSerie.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
 								}
 								else if (series.Count<Serie>() > 1)
 								{
-									serie4 = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
-									if (serie4.ElridexShots != null && serie4.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+									lastSerie = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
+									if (lastSerie.ElridexShots != null && lastSerie.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
 									{
-										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie4.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+										KeyValuePair<int, List<ElementTrace>> keyValuePair = lastSerie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
 										this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
 									}
-									else if (serie4.shots != null && serie4.shots.Any<ElementTrace>())
+									else if (lastSerie.shots != null && lastSerie.shots.Any<ElementTrace>())
 									{
-										this.TotalMatchTime.Content = new DateTime(serie4.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
+										this.TotalMatchTime.Content = new DateTime(lastSerie.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartProbe).Ticks).ToString("HH:mm:ss");
 									}
 								}
 							}
@@ -676,55 +676,55 @@ namespace ShotAnalyzer.Controls.ManualRecording
 							// latest shot that has a valid match result.
 							if (this.mStartCompetitionTimer == null || !this.mStartCompetitionTimer.Enabled)
 							{
-								List<ElementTrace> list = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(delegate(List<ElementTrace> n)
+								List<ElementTrace> lastShotTraces = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(delegate(List<ElementTrace> n)
 								{
 									ElementTrace firstOrDefault = n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe);
 									return firstOrDefault != null;
 								}).LastOrDefault<List<ElementTrace>>();
-								if (list != null)
+								if (lastShotTraces != null)
 								{
-									this.TotalTime.Content = new DateTime(list.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
-									this.TotalMatchTime.Content = new DateTime(list.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									this.TotalTime.Content = new DateTime(lastShotTraces.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									this.TotalMatchTime.Content = new DateTime(lastShotTraces.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
 								}
 							}
 							else if (series != null && series.Any<Serie>())
 							{
-								Serie serie5 = series.Last<Serie>();
-								if (serie5.ElridexShots != null && serie5.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+								Serie lastSerie = series.Last<Serie>();
+								if (lastSerie.ElridexShots != null && lastSerie.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
 								{
-									KeyValuePair<int, List<ElementTrace>> keyValuePair = serie5.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+									KeyValuePair<int, List<ElementTrace>> keyValuePair = lastSerie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
 									this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
 								}
-								else if (serie5.shots != null && serie5.shots.Any<ElementTrace>())
+								else if (lastSerie.shots != null && lastSerie.shots.Any<ElementTrace>())
 								{
-									this.TotalMatchTime.Content = new DateTime(serie5.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+									this.TotalMatchTime.Content = new DateTime(lastSerie.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
 								}
 								else if (series.Count<Serie>() > 1)
 								{
-									serie5 = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
-									if (serie5.ElridexShots != null && serie5.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
+									lastSerie = series.Skip(series.Count<Serie>() - 2).Take(1).Last<Serie>();
+									if (lastSerie.ElridexShots != null && lastSerie.ElridexShots.Any<KeyValuePair<int, List<ElementTrace>>>())
 									{
-										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie5.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
+										KeyValuePair<int, List<ElementTrace>> keyValuePair = lastSerie.ElridexShots.Last<KeyValuePair<int, List<ElementTrace>>>();
 										this.TotalMatchTime.Content = new DateTime(keyValuePair.Value.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
 									}
-									else if (serie5.shots != null && serie5.shots.Any<ElementTrace>())
+									else if (lastSerie.shots != null && lastSerie.shots.Any<ElementTrace>())
 									{
-										this.TotalMatchTime.Content = new DateTime(serie5.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
+										this.TotalMatchTime.Content = new DateTime(lastSerie.shots.Last<ElementTrace>().Time.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("HH:mm:ss");
 									}
 								}
 							}
 						}
 						else if (!this.CanRecord)
 						{
-							IEnumerable<List<ElementTrace>> source = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
+							IEnumerable<List<ElementTrace>> shotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
 							where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe) != null
 							select n;
-							List<ElementTrace> list2 = source.FirstOrDefault<List<ElementTrace>>();
-							List<ElementTrace> list3 = source.LastOrDefault<List<ElementTrace>>();
-							if (list2 != null && list3 != null)
+							List<ElementTrace> firstShotTraces = shotTraces.FirstOrDefault<List<ElementTrace>>();
+							List<ElementTrace> lastShotTraces = shotTraces.LastOrDefault<List<ElementTrace>>();
+							if (firstShotTraces != null && lastShotTraces != null)
 							{
-								this.TotalTime.Content = new DateTime(list3.Last<ElementTrace>().Time.Subtract(list2.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
-								this.TotalMatchTime.Content = new DateTime(list3.Last<ElementTrace>().Time.Subtract(list2.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
+								this.TotalTime.Content = new DateTime(lastShotTraces.Last<ElementTrace>().Time.Subtract(firstShotTraces.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
+								this.TotalMatchTime.Content = new DateTime(lastShotTraces.Last<ElementTrace>().Time.Subtract(firstShotTraces.First<ElementTrace>().Time).Ticks).ToString("HH:mm:ss");
 							}
 						}
 						// These replace the labels with the diameters stored on the series,
@@ -736,7 +736,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						stopwatch.Start();
 						for (int i = 0; i < serie.shots.Count; i++)
 						{
-							ElementTrace elementTrace3 = serie.shots[i];
+							ElementTrace shot = serie.shots[i];
 							ShotViewControl shotViewControl = this.GetShotViewControl(i + 1);
 							if (shotViewControl != null)
 							{
@@ -744,36 +744,36 @@ namespace ShotAnalyzer.Controls.ManualRecording
 								// The first match shot is timed from StartMatch to its last trace.
 								// Every other shot shows its stored interval since the previous
 								// shot. Both use "mm:ss", so spans of an hour or more wrap.
-								if (serie.FirstShotNbr + i == 1 && elementTrace3.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
+								if (serie.FirstShotNbr + i == 1 && shot.IsMatch && ProviderFactory.Instance.ShotSourceProvider.StartMatch != DateTime.MinValue)
 								{
-									DateTime dateTime3;
+									DateTime shotTime;
 									if (serie.ElridexShots != null && serie.ElridexShots.Count > 0)
 									{
 										KeyValuePair<int, List<ElementTrace>> keyValuePair = serie.ElridexShots.Skip(i).Take(1).First<KeyValuePair<int, List<ElementTrace>>>();
-										dateTime3 = keyValuePair.Value.Last<ElementTrace>().Time;
+										shotTime = keyValuePair.Value.Last<ElementTrace>().Time;
 									}
 									else
 									{
-										dateTime3 = serie.shots[i].Time;
+										shotTime = serie.shots[i].Time;
 									}
-									shotViewControl.ShotTime.Content = new DateTime(dateTime3.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("mm:ss");
+									shotViewControl.ShotTime.Content = new DateTime(shotTime.Subtract(ProviderFactory.Instance.ShotSourceProvider.StartMatch).Ticks).ToString("mm:ss");
 								}
 								else
 								{
-									shotViewControl.ShotTime.Content = new DateTime(elementTrace3.ShotTime.Ticks).ToString("mm:ss");
+									shotViewControl.ShotTime.Content = new DateTime(shot.ShotTime.Ticks).ToString("mm:ss");
 								}
 								shotViewControl.ShotTime.Foreground = Brushes.White;
-								shotViewControl.ShotQuality.Content = this.GetShotQuality(elementTrace3.ShotQuality);
-								shotViewControl.DryFireImage.Visibility = (elementTrace3.HasDryFire ? Visibility.Visible : Visibility.Hidden);
+								shotViewControl.ShotQuality.Content = this.GetShotQuality(shot.ShotQuality);
+								shotViewControl.DryFireImage.Visibility = (shot.HasDryFire ? Visibility.Visible : Visibility.Hidden);
 								// A BreakTime of 2 minutes or more shows the red marker, 1 minute
 								// up to under 2 shows the green one, and anything shorter shows
 								// neither.
-								if (elementTrace3.BreakTime.TotalMinutes >= 2.0)
+								if (shot.BreakTime.TotalMinutes >= 2.0)
 								{
 									shotViewControl.BreakRed.Visibility = Visibility.Visible;
 									shotViewControl.BreakGreen.Visibility = Visibility.Collapsed;
 								}
-								else if (elementTrace3.BreakTime.TotalMinutes >= 1.0)
+								else if (shot.BreakTime.TotalMinutes >= 1.0)
 								{
 									shotViewControl.BreakRed.Visibility = Visibility.Collapsed;
 									shotViewControl.BreakGreen.Visibility = Visibility.Visible;
@@ -783,7 +783,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 									shotViewControl.BreakRed.Visibility = Visibility.Collapsed;
 									shotViewControl.BreakGreen.Visibility = Visibility.Collapsed;
 								}
-								if (elementTrace3.SkippedShot)
+								if (shot.SkippedShot)
 								{
 									shotViewControl.SkippedBorder.Visibility = Visibility.Visible;
 								}
@@ -796,11 +796,11 @@ namespace ShotAnalyzer.Controls.ManualRecording
 								Key zoom = (ProviderFactory.Instance.TargetProvider.ActualTargetType == Target.Kleinkaliber50m) ? Key.D8 : Key.D7;
 								shotViewControl.Target.SetZoomAndShot(zoom, new List<ElementTrace>
 								{
-									elementTrace3
+									shot
 								});
-								shotViewControl.ShotResult.Content = string.Format("{0:0.0}", (elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Result : elementTrace3.Result);
+								shotViewControl.ShotResult.Content = string.Format("{0:0.0}", (shot.AnlagenShot != null) ? shot.AnlagenShot.Result : shot.Result);
 								shotViewControl.ShotResult.Visibility = Visibility.Visible;
-								if (!string.IsNullOrEmpty(elementTrace3.Note))
+								if (!string.IsNullOrEmpty(shot.Note))
 								{
 									shotViewControl.ShotNote.Visibility = Visibility.Visible;
 								}
@@ -851,102 +851,102 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			{
 				return;
 			}
-			List<ElementTrace> list = new List<ElementTrace>();
-			List<ElementTrace> list2 = new List<ElementTrace>();
-			List<List<ElementTrace>> list3 = new List<List<ElementTrace>>();
-			foreach (ElementTrace elementTrace in serie.shots)
+			List<ElementTrace> rangeShots = new List<ElementTrace>();
+			List<ElementTrace> seriesShots = new List<ElementTrace>();
+			List<List<ElementTrace>> shotTraces = new List<List<ElementTrace>>();
+			foreach (ElementTrace shot in serie.shots)
 			{
-				list2.Add(elementTrace);
-				list3.Add(new List<ElementTrace>
+				seriesShots.Add(shot);
+				shotTraces.Add(new List<ElementTrace>
 				{
-					elementTrace
+					shot
 				});
 			}
 			// With four or fewer shots in the current series, trailing shots of the previous
 			// series fill the sample up to four. For example, 1 shot here takes Skip(7), which is
 			// shots 8 to 10 of a full previous series. This sample only sets the colour range; the
 			// trend chart still receives the current series alone.
-			if (list2.Count <= 4 && this.mSeriesCount > 0)
+			if (seriesShots.Count <= 4 && this.mSeriesCount > 0)
 			{
-				foreach (ElementTrace item in this.mSeries[this.mSeriesCount - 1].shots.Skip(10 - (4 - list2.Count)))
+				foreach (ElementTrace item in this.mSeries[this.mSeriesCount - 1].shots.Skip(10 - (4 - seriesShots.Count)))
 				{
-					list.Add(item);
+					rangeShots.Add(item);
 				}
 			}
-			list.AddRange(list2);
+			rangeShots.AddRange(seriesShots);
 			// These are the range defaults when there are no shots.
-			double num = 10.0;
-			double num2 = 10.9;
-			if (list.Count > 0)
+			double lowest = 10.0;
+			double highest = 10.9;
+			if (rangeShots.Count > 0)
 			{
-				IOrderedEnumerable<ElementTrace> source = from n in list
+				IOrderedEnumerable<ElementTrace> byResult = from n in rangeShots
 				orderby (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result
 				select n;
-				ElementTrace elementTrace2 = source.FirstOrDefault<ElementTrace>();
-				num = ((elementTrace2.AnlagenShot != null) ? elementTrace2.AnlagenShot.Result : elementTrace2.Result);
-				ElementTrace elementTrace3 = source.LastOrDefault<ElementTrace>();
-				num2 = ((elementTrace3.AnlagenShot != null) ? elementTrace3.AnlagenShot.Result : elementTrace3.Result);
+				ElementTrace lowestShot = byResult.FirstOrDefault<ElementTrace>();
+				lowest = ((lowestShot.AnlagenShot != null) ? lowestShot.AnlagenShot.Result : lowestShot.Result);
+				ElementTrace highestShot = byResult.LastOrDefault<ElementTrace>();
+				highest = ((highestShot.AnlagenShot != null) ? highestShot.AnlagenShot.Result : highestShot.Result);
 			}
 			// The colour split is the midpoint of the lowest and highest result; for example, 8.4
 			// and 10.6 give 9.5.
-			double middle = (num2 * 10.0 + num * 10.0) / 20.0;
-			int num3 = 0;
-			int num4 = (from n in list
+			double middle = (highest * 10.0 + lowest * 10.0) / 20.0;
+			int shadeIndex = 0;
+			int halfCount = (from n in rangeShots
 			where ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) < middle
 			select n).Count<ElementTrace>();
 			// Clamped to 1 so that an empty half does not divide by zero.
-			if (num4 < 1)
+			if (halfCount < 1)
 			{
-				num4 = 1;
+				halfCount = 1;
 			}
 			// 128 shade levels are shared among the shots below the midpoint; 4 such shots give a
 			// step of 32.
-			int num5 = (int)(128.0 / (double)num4);
-			num4 = (from n in list
+			int lowerStep = (int)(128.0 / (double)halfCount);
+			halfCount = (from n in rangeShots
 			where ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) >= middle
 			select n).Count<ElementTrace>();
-			if (num4 < 1)
+			if (halfCount < 1)
 			{
-				num4 = 1;
+				halfCount = 1;
 			}
-			int num6 = (int)(128.0 / (double)num4);
+			int upperStep = (int)(128.0 / (double)halfCount);
 			this.Colors = new Dictionary<double, SolidColorBrush>();
-			bool flag = false;
+			bool lowerStarted = false;
 			// Each distinct result of the current series, best first, gets one brush, and equal
 			// results share it through the Colors key. Results at or above the midpoint run down
-			// from full green in num6 steps; with 4 such results the green values are 255, 223,
+			// from full green in upperStep steps; with 4 such results the green values are 255, 223,
 			// 191 and 159. The rest restart at index 1, with red and green falling together from
-			// 255 and 196 in num5 steps. Because the counts include the borrowed shots, the values
+			// 255 and 196 in lowerStep steps. Because the counts include the borrowed shots, the values
 			// stay at or above 127 and 68, so the byte casts do not wrap.
-			foreach (ElementTrace elementTrace4 in from n in list2
+			foreach (ElementTrace shot in from n in seriesShots
 			orderby (n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result descending
 			select n)
 			{
-				double num7 = (elementTrace4.AnlagenShot != null) ? elementTrace4.AnlagenShot.Result : elementTrace4.Result;
-				if (!this.Colors.ContainsKey(num7))
+				double result = (shot.AnlagenShot != null) ? shot.AnlagenShot.Result : shot.Result;
+				if (!this.Colors.ContainsKey(result))
 				{
-					SolidColorBrush value;
-					if (num7 >= middle)
+					SolidColorBrush brush;
+					if (result >= middle)
 					{
-						value = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 0, (byte)(255 - num3 * num6), 0));
+						brush = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 0, (byte)(255 - shadeIndex * upperStep), 0));
 					}
 					else
 					{
-						if (!flag)
+						if (!lowerStarted)
 						{
-							flag = true;
-							num3 = 1;
+							lowerStarted = true;
+							shadeIndex = 1;
 						}
-						value = new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)(255 - num3 * num5), (byte)(196 - num3 * num5), 0));
+						brush = new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)(255 - shadeIndex * lowerStep), (byte)(196 - shadeIndex * lowerStep), 0));
 					}
-					this.Colors.Add(num7, value);
-					num3++;
+					this.Colors.Add(result, brush);
+					shadeIndex++;
 				}
 			}
 			// The trend chart always scales for ten shots, whatever the series holds.
 			this.TrendChart.MaxShots = 10;
-			this.TrendChart.InitControl(list2, this.TargetType, this.Kaliber);
-			this.BarChart.InitControl(list2, this.TargetType, this.Kaliber, this.Colors, list3);
+			this.TrendChart.InitControl(seriesShots, this.TargetType, this.Kaliber);
+			this.BarChart.InitControl(seriesShots, this.TargetType, this.Kaliber, this.Colors, shotTraces);
 		}
 
 		/// <summary>
@@ -968,7 +968,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 		/// </summary>
 		private void ResetAllShotView(int begin = 1, int nbr = 1)
 		{
-			int num = nbr;
+			int shotNbr = nbr;
 			for (int i = begin; i <= 10; i++)
 			{
 				ShotViewControl shotViewControl = this.GetShotViewControl(i);
@@ -982,7 +982,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					}
 					shotViewControl.SkippedBorder.Visibility = Visibility.Collapsed;
 					shotViewControl.HighlightBorder.Visibility = Visibility.Collapsed;
-					shotViewControl.ShotValue.Content = num.ToString();
+					shotViewControl.ShotValue.Content = shotNbr.ToString();
 					shotViewControl.ShotTime.Content = "00:00";
 					shotViewControl.ShotQuality.Content = "o";
 					shotViewControl.DryFireImage.Visibility = Visibility.Hidden;
@@ -999,7 +999,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					shotViewControl.ShotNote.Visibility = Visibility.Collapsed;
 					shotViewControl.ShotResult.Content = "";
 					shotViewControl.ShotResult.Visibility = Visibility.Collapsed;
-					num++;
+					shotNbr++;
 				}
 			}
 			if (this.mActualTarget != null)
@@ -1529,9 +1529,9 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					}
 					else if (this.mShotQuality == 0)
 					{
-						Style style6 = this.FindResource("NormalRoundedButtonWithPadding") as Style;
-						this.BadShot.Style = style6;
-						this.GoodShot.Style = style6;
+						Style style = this.FindResource("NormalRoundedButtonWithPadding") as Style;
+						this.BadShot.Style = style;
+						this.GoodShot.Style = style;
 					}
 					else
 					{
@@ -1575,16 +1575,16 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			{
 				// Assumes mSeriesCount is a valid index whenever mSeries has entries.
 				Serie serie = this.mSeries[this.mSeriesCount];
-				List<ElementTrace> list = new List<ElementTrace>();
-				foreach (Serie serie2 in from n in this.mSeries
+				List<ElementTrace> phaseShots = new List<ElementTrace>();
+				foreach (Serie phaseSerie in from n in this.mSeries
 				where n.IsMatch == serie.IsMatch
 				select n)
 				{
-					list.AddRange(serie2.shots);
+					phaseShots.AddRange(phaseSerie.shots);
 				}
 				// The main target receives the displayed series, every shot of the same phase, and
 				// the selected view's own traces.
-				this.MainTarget.SetManualEntryShots(serie.shots, list, this.mActualTarget.Target.Elemente);
+				this.MainTarget.SetManualEntryShots(serie.shots, phaseShots, this.mActualTarget.Target.Elemente);
 				if (this.mActualTarget.Target.Elemente != null)
 				{
 					// The note box follows the first valid trace of the selected view. It opens
