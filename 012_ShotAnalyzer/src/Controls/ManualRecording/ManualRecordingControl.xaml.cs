@@ -518,7 +518,6 @@ namespace ShotAnalyzer.Controls.ManualRecording
 
 		private bool UpdateShotViews()
 		{
-			bool result;
 			try
 			{
 				Stopwatch stopwatch = new Stopwatch();
@@ -678,8 +677,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 							{
 								List<ElementTrace> lastShotTraces = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(delegate(List<ElementTrace> n)
 								{
-									ElementTrace firstOrDefault = n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe);
-									return firstOrDefault != null;
+									return n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe) != null;
 								}).LastOrDefault<List<ElementTrace>>();
 								if (lastShotTraces != null)
 								{
@@ -833,11 +831,9 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			catch (Exception ex)
 			{
 				ProviderFactory.Instance.LoggerProvider.Log(ex);
-				result = false;
-				return result;
+				return false;
 			}
-			result = true;
-			return result;
+			return true;
 		}
 
 		private void UpdateCharts()
@@ -1018,8 +1014,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			this.SerialKommaSum.Content = "0.0";
 			this.SerialSum.Content = "0";
 			this.ResetAllShotView(1, 1);
-			ShotViewControl shotViewControl = this.GetShotViewControl(1);
-			this.HighLightShotView(shotViewControl);
+			this.HighLightShotView(this.GetShotViewControl(1));
 			this.Colors = new Dictionary<double, SolidColorBrush>();
 			this.TrendChart.InitControl(null, this.TargetType, this.Kaliber);
 			// Both charts are emptied and given a grey 110,110,110 background.
@@ -1155,8 +1150,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			bool isProbe = this.mActualTarget.Target.IsProbe;
 			if (!ProviderFactory.Instance.ShotSourceProvider.Shots.Where(delegate(KeyValuePair<int, List<ElementTrace>> p)
 			{
-				ElementTrace elementTrace2 = p.Value.FirstOrDefault((ElementTrace m) => m.ManualEntryShotNbr == shotNbr && m.IsMatch == !isProbe);
-				return elementTrace2 != null;
+				return p.Value.FirstOrDefault((ElementTrace m) => m.ManualEntryShotNbr == shotNbr && m.IsMatch == !isProbe) != null;
 			}).Any<KeyValuePair<int, List<ElementTrace>>>())
 			{
 				MessageBox.Show(this.mLanguageProvider.GetText("Text373"), this.mLanguageProvider.GetText("Text182"));
@@ -1192,8 +1186,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			}
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
-			bool flag = this.SaveManualEntryShot(false);
-			if (!flag)
+			if (!this.SaveManualEntryShot(false))
 			{
 				return;
 			}
@@ -1335,8 +1328,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 				this.LastShotTimestamp = DateTime.Now;
 				this.LastShotTimeSpan = DateTime.Now.Subtract(this.mShotTimeBegin);
 			}
-			bool flag = this.SaveManualEntryShot(true);
-			if (!flag)
+			if (!this.SaveManualEntryShot(true))
 			{
 				return;
 			}
@@ -1493,13 +1485,11 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					this.mIsDryFire = elementTrace.HasDryFire;
 					if (this.mIsDryFire)
 					{
-						Style style = this.FindResource("DryFireGreen") as Style;
-						this.DryFire.Style = style;
+						this.DryFire.Style = this.FindResource("DryFireGreen") as Style;
 					}
 					else
 					{
-						Style style2 = this.FindResource("DryFire") as Style;
-						this.DryFire.Style = style2;
+						this.DryFire.Style = this.FindResource("DryFire") as Style;
 					}
 					this.mManualEntryShotNr = elementTrace.ManualEntryShotNbr;
 					if (string.IsNullOrEmpty(elementTrace.Note))
@@ -1507,8 +1497,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						this.Note.Visibility = Visibility.Collapsed;
 						this.Note.Document.Blocks.Clear();
 						this.IsNoteOpen = false;
-						Style style3 = this.FindResource("AddNote") as Style;
-						this.ShotNote.Style = style3;
+						this.ShotNote.Style = this.FindResource("AddNote") as Style;
 					}
 					else
 					{
@@ -1516,16 +1505,13 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						this.Note.Document.Blocks.Clear();
 						this.Note.Document.Blocks.Add(new Paragraph(new Run(elementTrace.Note)));
 						this.IsNoteOpen = true;
-						Style style4 = this.FindResource("AddNoteGreen") as Style;
-						this.ShotNote.Style = style4;
+						this.ShotNote.Style = this.FindResource("AddNoteGreen") as Style;
 					}
 					this.mShotQuality = elementTrace.ShotQuality;
 					if (this.mShotQuality < 0)
 					{
-						Style style5 = this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style;
-						this.BadShot.Style = style5;
-						style5 = (this.FindResource("NormalRoundedButtonWithPadding") as Style);
-						this.GoodShot.Style = style5;
+						this.BadShot.Style = this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style;
+						this.GoodShot.Style = this.FindResource("NormalRoundedButtonWithPadding") as Style;
 					}
 					else if (this.mShotQuality == 0)
 					{
@@ -1535,10 +1521,8 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					}
 					else
 					{
-						Style style7 = this.FindResource("NormalRoundedButtonWithPadding") as Style;
-						this.BadShot.Style = style7;
-						style7 = (this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style);
-						this.GoodShot.Style = style7;
+						this.BadShot.Style = this.FindResource("NormalRoundedButtonWithPadding") as Style;
+						this.GoodShot.Style = this.FindResource("NormalRoundedButtonWithPaddingGreen") as Style;
 					}
 				}
 				else
@@ -1548,8 +1532,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					this.Note.Visibility = Visibility.Collapsed;
 					this.Note.Document.Blocks.Clear();
 					this.IsNoteOpen = false;
-					Style style8 = this.FindResource("AddNote") as Style;
-					this.ShotNote.Style = style8;
+					this.ShotNote.Style = this.FindResource("AddNote") as Style;
 					this.mManualEntryShotNr = int.Parse(shotViewControl.ShotValue.Content.ToString());
 				}
 			}
