@@ -229,7 +229,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
                         lbl.SetValue(Canvas.LeftProperty, (double)0);
                         // Each row is one label height tall, stacked from the top in the order the
                         // labels are drawn.
-                        lbl.SetValue(Canvas.TopProperty, (double)(formatYAchse.Height * anzahlLeinenCurrent));
+                        lbl.SetValue(Canvas.TopProperty, formatYAchse.Height * anzahlLeinenCurrent);
 
                         this.BackgroundCanvas.Children.Add(lbl);
 

@@ -897,7 +897,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			}
 			// 128 shade levels are shared among the shots below the midpoint; 4 such shots give a
 			// step of 32.
-			int lowerStep = (int)(128.0 / (double)halfCount);
+			int lowerStep = (int)(128.0 / halfCount);
 			halfCount = (from n in rangeShots
 			where ((n.AnlagenShot != null) ? n.AnlagenShot.Result : n.Result) >= middle
 			select n).Count<ElementTrace>();
@@ -905,7 +905,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 			{
 				halfCount = 1;
 			}
-			int upperStep = (int)(128.0 / (double)halfCount);
+			int upperStep = (int)(128.0 / halfCount);
 			this.Colors = new Dictionary<double, SolidColorBrush>();
 			bool lowerStarted = false;
 			// Each distinct result of the current series, best first, gets one brush, and equal
