@@ -168,7 +168,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 		private void GetKreisPunkte(ConvexhullPoint p, ref List<ConvexhullPoint> seriesPoints, ref List<ConvexhullPoint> totalPoints)
 		{
 			double radius = ProviderFactory.Instance.CalcProvider.getKaliberSize(this.Kaliber) / 20.0;
-			for (double angle = 0.0; angle < 6.283185307179586; angle += 0.017453292519943295)
+			for (double angle = 0.0; angle < 2 * Math.PI; angle += Math.PI / 180)
 			{
 				ConvexhullPoint offset = new ConvexhullPoint(radius * Math.Sin(angle), radius * Math.Cos(angle));
 				seriesPoints.Add(new ConvexhullPoint(p.x + offset.x, p.y + offset.y));
@@ -203,10 +203,10 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					DateTime firstShotTime = DateTime.MinValue;
 					DateTime lastShotTime = DateTime.MinValue;
 					IEnumerable<List<ElementTrace>> sightingShotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && !m.IsMatch) != null
+					where n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit && !m.IsMatch) != null
 					select n;
 					List<ElementTrace> sightingShots = (from n in sightingShotTraces
-					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
+					select n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
 					List<ElementTrace> firstShotTraces = sightingShotTraces.FirstOrDefault<List<ElementTrace>>();
 					List<ElementTrace> lastShotTraces = sightingShotTraces.LastOrDefault<List<ElementTrace>>();
 					if (firstShotTraces != null)
@@ -309,10 +309,10 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						}
 					}
 					IEnumerable<List<ElementTrace>> matchShotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-					where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch) != null
+					where n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit && m.IsMatch) != null
 					select n;
 					List<ElementTrace> matchShots = (from n in matchShotTraces
-					select n.FirstOrDefault((ElementTrace m) => m.Result != -1.0)).ToList<ElementTrace>();
+					select n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
 					if (firstShotTime == DateTime.MinValue)
 					{
 						firstShotTraces = matchShotTraces.FirstOrDefault<List<ElementTrace>>();
@@ -677,7 +677,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 							{
 								List<ElementTrace> lastShotTraces = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(delegate(List<ElementTrace> n)
 								{
-									return n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe) != null;
+									return n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit && m.IsMatch == !this.MainTarget.IsProbe) != null;
 								}).LastOrDefault<List<ElementTrace>>();
 								if (lastShotTraces != null)
 								{
@@ -715,7 +715,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 						else if (!this.CanRecord)
 						{
 							IEnumerable<List<ElementTrace>> shotTraces = from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-							where n.FirstOrDefault((ElementTrace m) => m.Result != -1.0 && m.IsMatch == !this.MainTarget.IsProbe) != null
+							where n.FirstOrDefault((ElementTrace m) => m.Result != ShotValue.NoHit && m.IsMatch == !this.MainTarget.IsProbe) != null
 							select n;
 							List<ElementTrace> firstShotTraces = shotTraces.FirstOrDefault<List<ElementTrace>>();
 							List<ElementTrace> lastShotTraces = shotTraces.LastOrDefault<List<ElementTrace>>();
@@ -1573,7 +1573,7 @@ namespace ShotAnalyzer.Controls.ManualRecording
 					// The note box follows the first valid trace of the selected view. It opens
 					// with that trace's text, or closes when there is none.
 					ElementTrace elementTrace = (from n in this.mActualTarget.Target.Elemente
-					where n.Result != -1.0
+					where n.Result != ShotValue.NoHit
 					select n).FirstOrDefault<ElementTrace>();
 					if (elementTrace != null && !string.IsNullOrEmpty(elementTrace.Note))
 					{
