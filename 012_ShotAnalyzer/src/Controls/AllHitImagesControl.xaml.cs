@@ -58,13 +58,13 @@ namespace ShotAnalyzer.Controls
                 && Settings.getInstance().RegStatus == GALVATRA.ShotAnalyzer.BLL.Registration.EnumStatus.Unlock)
             {
                 //Alle Fehlschussen werden aus die Serien herausfiltert
-                List<ElementTrace[]> SerieSorted = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(n => n.Value.Count > 0).Select(n => new ElementTrace[] { n.Value.First(), n.Value.Where(m => m.Result != -1d).DefaultIfEmpty(n.Value.First()).First(), n.Value.Last() }).ToList();
+                List<ElementTrace[]> SerieSorted = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(n => n.Value.Count > 0).Select(n => new ElementTrace[] { n.Value.First(), n.Value.Where(m => m.Result != ShotValue.NoHit).DefaultIfEmpty(n.Value.First()).First(), n.Value.Last() }).ToList();
 
                 // Each entry holds the series' first trace element, its first scored element
                 // (Result != -1) and its last element. Index 1 is the shot itself, and its IsMatch
                 // flag decides the block.
-                List<ElementTrace[]> shotElements = SerieSorted.Where(n => n[1].Result != -1d && !n[1].IsMatch).ToList();
-                List<ElementTrace[]> matchElements = SerieSorted.Where(n => n[1].Result != -1d && n[1].IsMatch).ToList();
+                List<ElementTrace[]> shotElements = SerieSorted.Where(n => n[1].Result != ShotValue.NoHit && !n[1].IsMatch).ToList();
+                List<ElementTrace[]> matchElements = SerieSorted.Where(n => n[1].Result != ShotValue.NoHit && n[1].IsMatch).ToList();
 
                 int serieIndex = 1;
                 int shotIndex = 1;

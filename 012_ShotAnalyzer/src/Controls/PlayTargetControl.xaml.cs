@@ -154,7 +154,7 @@ namespace ShotAnalyzer.Controls
             // Uses the first element whose Result is not -1. With none, the zoom alone sets the
             // radius.
             if (Elemente != null && Elemente.Count > 0)
-                et = Elemente.Where(n => n.Result != -1).FirstOrDefault();
+                et = Elemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
 
             if (et != null)
             {

@@ -497,7 +497,7 @@ namespace ShotAnalyzer.Controls
             {
                 // An element with Result −1 is a trace point without a shot. The first element
                 // with any other value is taken as the shot.
-                ElementTrace e = this.mElemente.Where(n => n.Result != -1).FirstOrDefault();
+                ElementTrace e = this.mElemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                 if (e != null && e.AnlagenShot != null)
                 {
                     if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.IsAutomaticCorrection)
@@ -562,7 +562,7 @@ namespace ShotAnalyzer.Controls
                 // top-left corner.
                 x = Center.X - mCorn.Width / 2 + (out_target * (x / (out_target + targetSize + _targetScale))) * zoomFactor;
                 y = Center.Y - mCorn.Height / 2 + (out_target * (y / (out_target + targetSize + _targetScale))) * zoomFactor;
-                if (et.Result != -1)
+                if (et.Result != ShotValue.NoHit)
                 {
                     lastp.X = x;
                     lastp.Y = y;
@@ -574,7 +574,7 @@ namespace ShotAnalyzer.Controls
                 // last, so the points in between are not animated. A new segment starts at the
                 // previous segment's last point (added again below), which keeps the path
                 // continuous.
-                if (et.Time.Subtract(start).TotalMilliseconds >= 50 || this.mElemente[i].Result != -1) // 50 ms
+                if (et.Time.Subtract(start).TotalMilliseconds >= 50 || this.mElemente[i].Result != ShotValue.NoHit) // 50 ms
                 {
                     if (part.Points.Count > 0)
                     {
@@ -667,7 +667,7 @@ namespace ShotAnalyzer.Controls
         {
             if (this.mElemente == null)
                 return;
-            ElementTrace et = this.mElemente.Where(n => n.Result != -1).FirstOrDefault();
+            ElementTrace et = this.mElemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             if (et != null)
                 this.AddShot(et, (this.IsPlaying) ? false : true, this.mElemente[0].Time);
         }
@@ -751,7 +751,7 @@ namespace ShotAnalyzer.Controls
                 this.PlayCanvas.Children.Add(this.mAnimSlider);
                 this.mAnimSlider.SetValue(Canvas.ZIndexProperty, 20000);
             }
-            ElementTrace et = this.mElemente.Where(n => n.Result != -1).FirstOrDefault();
+            ElementTrace et = this.mElemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             if (et != null)
             {
                 // part1 is the time from the shot to the last element. part2 is the time before

@@ -521,13 +521,13 @@ namespace ShotAnalyzer.Controls
                     // element with a result (the hit), and [2] the last element, whose time ends
                     // the shot.
                     var shots = alleShots.Where(n => 
-                            n.Value.Count > 0 && n.Value.FirstOrDefault(m => m.Result != -1) != null
+                            n.Value.Count > 0 && n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit) != null
                     );
                     if (shots.Any())
                     {
                         // [1] is never null here because of the filter above.
                         lstShots = shots.Select(n => new ElementTrace[]{n.Value.First(),  
-                            n.Value.Where(m => m.Result != -1).FirstOrDefault(), 
+                            n.Value.Where(m => m.Result != ShotValue.NoHit).FirstOrDefault(), 
                             n.Value.Last() }).ToList();
                     }
                    
@@ -1487,12 +1487,12 @@ namespace ShotAnalyzer.Controls
                                 if (
                                     n.FirstOrDefault(
                                         a =>
-                                        a.Result != -1) != null)
+                                        a.Result != ShotValue.NoHit) != null)
                                 {
                                     return
                                         n.First(
                                             a =>
-                                            a.Result != -1).IsMatch ==
+                                            a.Result != ShotValue.NoHit).IsMatch ==
                                         false;
                                 }
                             }
@@ -1507,12 +1507,12 @@ namespace ShotAnalyzer.Controls
                                 if (
                                     n.FirstOrDefault(
                                         a =>
-                                        a.Result != -1) != null)
+                                        a.Result != ShotValue.NoHit) != null)
                                 {
                                     return
                                         n.First(
                                             a =>
-                                            a.Result != -1).IsMatch;
+                                            a.Result != ShotValue.NoHit).IsMatch;
                                 }
                             }
                             return false;
@@ -1531,7 +1531,7 @@ namespace ShotAnalyzer.Controls
                     int matchEndIndex = -1;
 
                     ElementTrace tel =
-                        selectedShot.Value.FirstOrDefault(n => n.Result != -1);
+                        selectedShot.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 
                     if (tel != null && !tel.IsMatch)
                     {
@@ -1556,8 +1556,8 @@ namespace ShotAnalyzer.Controls
                         ProviderFactory.Instance.ShotSourceProvider.Shots.Values
                         .Skip(matchStartIndex)
                         .Take(matchEndIndex - matchStartIndex)
-                        .Where(n => n.FirstOrDefault(m => m.Result != -1) != null)
-                        .Select(n => n.FirstOrDefault(m => m.Result != -1))
+                        .Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit) != null)
+                        .Select(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit))
                         .ToList();
 
                     if (lstElementTrace.Count > 0)
@@ -1636,7 +1636,7 @@ namespace ShotAnalyzer.Controls
                     if (n.Count > 0)
                     {
                         if (
-                            n.Where(a => a.Result != -1).FirstOrDefault(t => !t.IsMatch) != null)
+                            n.Where(a => a.Result != ShotValue.NoHit).FirstOrDefault(t => !t.IsMatch) != null)
                         {
                             return true;
                         }
@@ -1650,7 +1650,7 @@ namespace ShotAnalyzer.Controls
                         if (n.Count > 0)
                         {
                             if (
-                                n.Where(a => a.Result != -1).FirstOrDefault(t => t.IsMatch) != null)
+                                n.Where(a => a.Result != ShotValue.NoHit).FirstOrDefault(t => t.IsMatch) != null)
                             {
                                 return true;
                             }
@@ -1669,7 +1669,7 @@ namespace ShotAnalyzer.Controls
                 int matchEndIndex = -1;
 
                 ElementTrace tel =
-                    selectedShot.Value.Where(n => n.Result != -1).FirstOrDefault();
+                    selectedShot.Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
 
                 if (tel != null && !tel.IsMatch)
                 {
@@ -1695,7 +1695,7 @@ namespace ShotAnalyzer.Controls
                     AllShots.Add(index, shotDicts.ElementAt(i).Value);
                     index++;
 
-                    ElementTrace c = shotDicts.ElementAt(i).Value.Where(n => n.Result != -1).FirstOrDefault();
+                    ElementTrace c = shotDicts.ElementAt(i).Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                     if (c == null)
                         continue;
 
@@ -1743,7 +1743,7 @@ namespace ShotAnalyzer.Controls
                 {
                     if (n.Count > 0)
                     {
-                        if (n.Where(a => a.Result != -1).FirstOrDefault(t => t.IsMatch == row.IsMatch) != null)
+                        if (n.Where(a => a.Result != ShotValue.NoHit).FirstOrDefault(t => t.IsMatch == row.IsMatch) != null)
                         {
                             return true;
                         }
@@ -1763,7 +1763,7 @@ namespace ShotAnalyzer.Controls
                         if (n.Count > 0)
                         {
                             if (
-                                n.Where(a => a.Result != -1).FirstOrDefault(t => !t.IsMatch) != null)
+                                n.Where(a => a.Result != ShotValue.NoHit).FirstOrDefault(t => !t.IsMatch) != null)
                             {
                                 return true;
                             }
@@ -1817,7 +1817,7 @@ namespace ShotAnalyzer.Controls
                     countTen += 1;
                     index += 1;
 
-                    ElementTrace c = shotDicts.ElementAt(i).Value.Where(n => n.Result != -1).FirstOrDefault();
+                    ElementTrace c = shotDicts.ElementAt(i).Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                     if (c == null)
                         continue;
 

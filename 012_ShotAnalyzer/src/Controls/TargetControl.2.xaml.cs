@@ -455,12 +455,12 @@ namespace ShotAnalyzer.Controls
         {
           if (Configuration.Phase1Gerade)
           {
-            AddWinkelGerade(mElements.FirstOrDefault(n => n.Result != -1), visible, -1);
+            AddWinkelGerade(mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit), visible, -1);
           }
 
           if (Configuration.Phase2DeepPoint)
           {
-            AddDeepPoint(mElements.FirstOrDefault(n => n.Result != -1), visible, -1);
+            AddDeepPoint(mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit), visible, -1);
           }
 
           ShowAnimationSlider(true);

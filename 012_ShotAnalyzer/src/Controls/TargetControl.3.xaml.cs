@@ -55,7 +55,7 @@ namespace ShotAnalyzer.Controls
             double factor = _factor / 10;
 
             mShotHasHoldingAreaValues = false;
-            var holding = Elemente == null ? null : Elemente.FirstOrDefault(n => n.Result != -1);
+            var holding = Elemente == null ? null : Elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             var grp = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault();
 
             // When Shots is empty, grp is the default pair and its Value is null, so a shot's own

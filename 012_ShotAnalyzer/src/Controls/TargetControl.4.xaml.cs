@@ -225,7 +225,7 @@ namespace ShotAnalyzer.Controls
                 {
                     // The first element with a Result other than -1 counts as the current shot. If
                     // there is none, the same fallback as the empty case is used.
-                    actshot = elemente.Where(n => n.Result != -1).FirstOrDefault();
+                    actshot = elemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                     if (actshot == null)
                     {
                         var shot = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault(n => n.Value.FirstOrDefault(m => m.AnlagenShot != null) != null);

@@ -40,7 +40,7 @@ public partial class TargetControl : UserControl
         // the shot. If there is none, animationTime stays equal to the full trace length. Example:
         // a trace of 0 to 4000 ms with the shot at 3000 ms gives animationTime 3000 and
         // _animation_time 4000.
-        ElementTrace elementTrace = elemente.FirstOrDefault(n => n.Result != -1.0);
+        ElementTrace elementTrace = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
         if (elementTrace != null)
         {
             time = elementTrace.Time;

@@ -430,7 +430,7 @@ namespace ShotAnalyzer.Controls {
 
       // Elements with Result −1 carry no shot result; the first other element is the shot, and the
       // first element's time is the animation start.
-      var p = mElements.FirstOrDefault(n => n.Result != -1);
+      var p = mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit);
       if (p != null) {
         if (!ManuelProbeSign)
           CreateProbeSymbol(p.IsMatch);
@@ -452,7 +452,7 @@ namespace ShotAnalyzer.Controls {
     private void InitShots(List<ElementTrace> elemente, bool visible, int tabelIndex = -1) {
       if (elemente == null || elemente.Count == 0)
         return;
-      var p = elemente.FirstOrDefault(n => n.Result != -1);
+      var p = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
       // A list of exactly one element is treated as a single shot for timing and label visibility.
       if (p != null)
         AddShot(p, visible, elemente[0].Time, elemente.Count == 1, tabelIndex);
@@ -477,7 +477,7 @@ namespace ShotAnalyzer.Controls {
         return;
       }
 
-      var result = Elemente.FirstOrDefault(n => n.Result != -1);
+      var result = Elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 
       string liveZahlen;
 

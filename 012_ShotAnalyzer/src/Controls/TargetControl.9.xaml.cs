@@ -84,7 +84,7 @@ namespace ShotAnalyzer.Controls
                 foreach (var item in shots)
                 {
                     InitShots(item.Value, visible, item.Key);
-                    var shot = item.Value.FirstOrDefault(n => n.Result != -1);
+                    var shot = item.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                     if (withLines && item.Value.Count > 2)
                     {
                         if (Configuration.Phase1Gerade)
@@ -100,7 +100,7 @@ namespace ShotAnalyzer.Controls
                     mShotNumber++;
                 }
 
-                var first = shots.Select(n => n.Value.FirstOrDefault(m => m.Result != -1)).FirstOrDefault(n => n != null);
+                var first = shots.Select(n => n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit)).FirstOrDefault(n => n != null);
                 if (ManuelProbeSign)
                     CreateProbeSymbol(!IsProbe);
                 else
@@ -160,7 +160,7 @@ namespace ShotAnalyzer.Controls
             mManualEntryShots = serie ?? new List<ElementTrace>();
             mManualEntryTrendShots = allShots;
             mElements = selected;
-            var shot = selected == null ? null : selected.FirstOrDefault(n => n.Result != -1);
+            var shot = selected == null ? null : selected.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             mManualEntryActualShotNbr = shot == null ? -1 : mManualEntryShots.IndexOf(shot);
             InitControlAllManualShots();
         }
@@ -272,7 +272,7 @@ namespace ShotAnalyzer.Controls
             var speed = (100 + (200 - (200 * (PlaySpeed / 100d)))) / 100;
             if (single)
             {
-                var et = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != -1);
+                var et = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                 if (et == null)
                     return;
                 // Wie in der Schützenansicht: 0 ist der Schuss, Minimum die Zeit davor, Maximum danach
@@ -439,7 +439,7 @@ namespace ShotAnalyzer.Controls
         {
             if (Configuration == null || !Configuration.Diopter || IsOnlyTarget)
                 return;
-            var shot = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != -1);
+            var shot = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             if (shot == null)
                 return;
 
@@ -648,7 +648,7 @@ namespace ShotAnalyzer.Controls
             {
                 mMoveShot = false;
                 ReleaseMouseCapture();
-                var shot = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != -1);
+                var shot = mElements == null ? null : mElements.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                 if (shot != null)
                 {
                     var x = Math.Round((mousepos.X - _centerX) / _factor, 2);

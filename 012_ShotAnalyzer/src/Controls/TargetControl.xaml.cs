@@ -577,7 +577,7 @@ namespace ShotAnalyzer.Controls
                 if (Elemente != null && Elemente.Count > 0)
                 {
                     // Entries with Result -1 are never chosen as the shot to fit.
-                    enteredShot = Elemente.FirstOrDefault(n => (n.Result != -1));
+                    enteredShot = Elemente.FirstOrDefault(n => (n.Result != ShotValue.NoHit));
                 }
                 else if (ProviderFactory.Instance.PreviewProvider.ActualConfig.IsActive && ShotElemente != null && ShotElemente.Count > 0)
                 {
@@ -585,14 +585,14 @@ namespace ShotAnalyzer.Controls
                     // default pair has a null Value, hence the check.
                     KeyValuePair<int, List<ElementTrace>> actual = ShotElemente.LastOrDefault();
                     if (actual.Value != null)
-                        enteredShot = actual.Value.FirstOrDefault(n => (n.Result != -1));
+                        enteredShot = actual.Value.FirstOrDefault(n => (n.Result != ShotValue.NoHit));
                 }
                 else if (ShotElemente != null && ShotElemente.Count > 0)
                 {
                     // Otherwise the worst first scored shot across all series decides the zoom.
                     foreach (List<ElementTrace> item in ShotElemente.Select(n => (n.Value)))
                     {
-                        ElementTrace newEnteredShot = item.FirstOrDefault(n => (n.Result != -1));
+                        ElementTrace newEnteredShot = item.FirstOrDefault(n => (n.Result != ShotValue.NoHit));
                         if (newEnteredShot != null)
                         {
                             if (enteredShot == null)

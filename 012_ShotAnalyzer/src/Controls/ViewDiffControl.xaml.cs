@@ -418,7 +418,7 @@ namespace ShotAnalyzer.Controls
 		    {
                 // The scored element of a trace is the one whose Result is not -1. Only its first
                 // occurrence is used, here and throughout the control.
-                shot = Elemente.Where(n => n.Result != -1.0).FirstOrDefault();
+                shot = Elemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
 		    }
 
             if (ShotElemente != null && ShotElemente.Count > 0)
@@ -428,7 +428,7 @@ namespace ShotAnalyzer.Controls
                 // are set, and the lowest across both wins.
                 foreach (var bar in ShotElemente.Select(n => n.Value))
                 {
-                    var elementTrace = bar.Where(n => n.Result != -1.0).FirstOrDefault();
+                    var elementTrace = bar.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                     if (elementTrace != null)
                     {
                         if (shot == null)
@@ -717,7 +717,7 @@ namespace ShotAnalyzer.Controls
                     // and an actual shot number is known.
                     if (mElemente != null && mActualShotNbr != 0)
                     {
-                        var shot = mElemente.Where(n => n.Result != -1.0d).FirstOrDefault();
+                        var shot = mElemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                         
                         if (shot != null)
                         {
@@ -735,8 +735,8 @@ namespace ShotAnalyzer.Controls
 
                             //Alle Schüsse holen
                             var anl = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(
-                                n => n.Where(m => m.Result != -1 && m.IsMatch == shot.IsMatch).FirstOrDefault() != null)
-                                .ToList().OrderBy(n => n.First(m => m.Result != -1).Time).ToList();
+                                n => n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == shot.IsMatch).FirstOrDefault() != null)
+                                .ToList().OrderBy(n => n.First(m => m.Result != ShotValue.NoHit).Time).ToList();
                             // The series holds every provider shot that has a scored element with
                             // the same IsMatch as the current shot. They are ordered by the time
                             // of their first scored element. The inner lists are the provider's
@@ -772,14 +772,14 @@ namespace ShotAnalyzer.Controls
                     var shotlist = mShotElemente.FirstOrDefault().Value;
                     if (shotlist != null)
                     {
-                        var shot = shotlist.Where(n => n.Result != -1).FirstOrDefault();
+                        var shot = shotlist.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                         if (shot != null)
                         {
                             CreateProbeSymbol(shot.IsMatch);
                         }
 
                     }
-                    var shot1 = mShotElemente.First().Value.Where(n => n.Result != -1).FirstOrDefault();
+                    var shot1 = mShotElemente.First().Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                     if (shot1 != null && shot1.IsMatch)
                     {
                         // currentPos is the number handed to OnChangeShot when a midpoint of this
@@ -787,7 +787,7 @@ namespace ShotAnalyzer.Controls
                         // non-match shot, adds one more step per started group of ten among them,
                         // then two more. Example: 23 non-match shots give 1 + 23 + 3 + 1 + 1 = 29.
                         var shotext = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(
-                            n => n.Where(m => m.Result != -1 && !m.IsMatch).FirstOrDefault() != null).Count();
+                            n => n.Where(m => m.Result != ShotValue.NoHit && !m.IsMatch).FirstOrDefault() != null).Count();
                         currentPos += shotext;
                         currentPos += shotext % 10 == 0 ? shotext / 10 : shotext / 10 + 1;
                         currentPos++;
@@ -806,7 +806,7 @@ namespace ShotAnalyzer.Controls
                         }
                     }
 
-                    var listOfShots = mShotElemente.Where(n => n.Value.FirstOrDefault(m => m.Result != -1) != null).Select(n => n.Value.FirstOrDefault(m => m.Result != -1));
+                    var listOfShots = mShotElemente.Where(n => n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit) != null).Select(n => n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit));
                     //Das ist der aktuelle Schuss
                     mActualShot = listOfShots.Skip(mActualShotNbr - mShotNumber).FirstOrDefault();
 		        }
@@ -817,7 +817,7 @@ namespace ShotAnalyzer.Controls
 					foreach (var item in mShotElemente)
 					{
 					    var val = item.Value;
-					    var anlagenShot = val.FirstOrDefault(n => n.Result != -1);
+					    var anlagenShot = val.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 					    // With ViewDiffOnlyShot set only the actual shot is drawn. When no actual
 					    // shot was found, every shot's midpoints are drawn. mShotNumber and
 					    // currentPos advance only for shots that pass this test.
@@ -890,7 +890,7 @@ namespace ShotAnalyzer.Controls
 				var convexListMs = new List<ConvexhullPoint>();
 			    //pos shot inside
 				//Get first shot
-				var shot = item.Value.FirstOrDefault(n => n.Result != -1);
+				var shot = item.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 				if(shot != null)
 				{
 					// Correction: with automatic correction it is the offset from the shot to its
@@ -1001,7 +1001,7 @@ namespace ShotAnalyzer.Controls
 			foreach(var item in mShotElemente)
 			{
                 //pos middle inside
-                convexList.Add(item.Value.Where(n => n.Result != -1.0d)
+                convexList.Add(item.Value.Where(n => n.Result != ShotValue.NoHit)
                     .Select(n => n.Phase2HalteflaecheMiddlePoint).FirstOrDefault());
 			}
             var convexPoints = Convexhull.convexhull(convexList.ToArray());
@@ -1068,7 +1068,7 @@ namespace ShotAnalyzer.Controls
 				var convexListAfter = new List<ConvexhullPoint>();
 				//pos shot inside
 				//Get first shot
-                var shot = item.Value.FirstOrDefault(n => n.Result != -1.0);
+                var shot = item.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 				if (shot != null)
 				{
 					var correction = new double[2];
@@ -1261,7 +1261,7 @@ namespace ShotAnalyzer.Controls
                 var convexList = new List<ConvexhullPoint>();
                 foreach (var item in mShotElemente)
                 {
-                    var shot = item.Value.FirstOrDefault(n => n.Result != -1.0);
+                    var shot = item.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                     if (shot != null)
                     {
                         var x = shot.AnlagenShot != null ? shot.AnlagenShot.X : shot.X;
@@ -1336,7 +1336,7 @@ namespace ShotAnalyzer.Controls
 				return;
             
             var convexList = new List<ConvexhullPoint>();
-			var shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+			var shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 			if(shot != null)
 			{
 				var correction = new double[2];
@@ -1476,7 +1476,7 @@ namespace ShotAnalyzer.Controls
 			if(!configuration.ViewDiffShowHoldingAreaMsBefore || mActualShot == null)
 				return;
             var convexList = new List<ConvexhullPoint>();
-            var shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+            var shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 			if (shot != null)
 			{
 				var correction = new double[2];
@@ -1609,7 +1609,7 @@ namespace ShotAnalyzer.Controls
 			if(!configuration.ViewDiffShowHoldingAreaSecondAfter || mActualShot == null)
 				return;
             var convexList = new List<ConvexhullPoint>();
-			var shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+			var shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 			if (shot != null)
 			{
                 var correction = new double[2];
@@ -1766,7 +1766,7 @@ namespace ShotAnalyzer.Controls
 			if(!configuration.ViewDiffShowHoldingAreaSecondBeforeLine || mActualShot == null)
 				return;
 
-            ElementTrace shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+            ElementTrace shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 		    if(shot != null)
 			{
 				double[] correction = new double[2];
@@ -1857,7 +1857,7 @@ namespace ShotAnalyzer.Controls
 			if(!configuration.ViewDiffShowHoldingAreaMsBeforeLine || mActualShot == null)
 				return;
 
-			ElementTrace shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+			ElementTrace shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 			if(shot != null)
 			{
 				var correction = new double[2];
@@ -1942,7 +1942,7 @@ namespace ShotAnalyzer.Controls
 			if(!configuration.ViewDiffShowHoldingAreaSecondAfterLine || mActualShot == null)
 				return;
 
-			ElementTrace shot = elemente.FirstOrDefault(n => n.Result != -1.0);
+			ElementTrace shot = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 			if(shot != null)
 			{
                 var correction = new double[2];
@@ -2270,7 +2270,7 @@ namespace ShotAnalyzer.Controls
             // and are highlighted only if mActualShotNbr is -1.
             if (Elemente == null || Elemente.Count == 0) return;
             
-            var shot = mElemente.Where(n => n.Result != -1.0d).FirstOrDefault();
+            var shot = mElemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
 
             if (shot != null)
             {
@@ -2291,7 +2291,7 @@ namespace ShotAnalyzer.Controls
 		{
 		    if (elemente == null || elemente.Count == 0) return;
 
-            var shot = elemente.Where(n => n.Result != -1.0d).FirstOrDefault();
+            var shot = elemente.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             if (shot != null)
             {
                 AddCenterPointSecondBefore(shot, visible, elemente.Count == 1, tabelIndex, shotnbr);

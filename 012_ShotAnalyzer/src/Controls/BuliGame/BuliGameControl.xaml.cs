@@ -358,9 +358,9 @@ namespace ShotAnalyzer.Controls.BuliGame
                 // Takes, from each non-empty security entry, its first shot whose Result is not
                 // -1; every such entry must hold one, or First throws. The shots then split into
                 // probe and match by IsMatch, keeping entry order.
-                var shots = ProviderFactory.Instance.ShotSourceProvider.SecurityShots.Where(n => n.Value.Count > 0).Select(n => new[] { n.Value.Where(m => m.Result != -1).First() }).ToList();
-                this.mProbe = shots.Where(n => n[0].Result != -1 && !n[0].IsMatch).Select(n => n.First()).ToList();
-                this.mMatch = shots.Where(n => n[0].Result != -1 && n[0].IsMatch).Select(n => n.First()).ToList();
+                var shots = ProviderFactory.Instance.ShotSourceProvider.SecurityShots.Where(n => n.Value.Count > 0).Select(n => new[] { n.Value.Where(m => m.Result != ShotValue.NoHit).First() }).ToList();
+                this.mProbe = shots.Where(n => n[0].Result != ShotValue.NoHit && !n[0].IsMatch).Select(n => n.First()).ToList();
+                this.mMatch = shots.Where(n => n[0].Result != ShotValue.NoHit && n[0].IsMatch).Select(n => n.First()).ToList();
             }
 
             this.mIsMatch = false;

@@ -233,7 +233,7 @@ namespace ShotAnalyzer.Controls.FallDownGame
 
             // A trace with Result -1 is still drawn on the target but is neither counted nor
             // scored.
-            if (et.Result == -1)
+            if (et.Result == ShotValue.NoHit)
                 return;
 
             // When the shooting device supplies its own result, that result is used. Otherwise the
@@ -434,7 +434,7 @@ namespace ShotAnalyzer.Controls.FallDownGame
             {
                 // Only the first scored trace per key is used, and its ShotIndex is set to that
                 // key.
-                var et = pair.Value.Where(a => a.Result != -1).FirstOrDefault();
+                var et = pair.Value.Where(a => a.Result != ShotValue.NoHit).FirstOrDefault();
                 if(et != null)
                 {
                     et.ShotIndex = pair.Key;

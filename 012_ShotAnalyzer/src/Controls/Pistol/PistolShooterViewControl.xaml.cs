@@ -124,7 +124,7 @@ namespace ShotAnalyzer.Controls.Pistol
         {
             mElridexDiverence[0] = 0;
             mElridexDiverence[1] = 0;
-            var e = mElemente == null ? null : mElemente.FirstOrDefault(n => n.Result != -1);
+            var e = mElemente == null ? null : mElemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             if (e == null || e.AnlagenShot == null)
                 return;
             if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.IsAutomaticCorrection)
@@ -188,11 +188,11 @@ namespace ShotAnalyzer.Controls.Pistol
                 // PistolControl ist so groß wie die Scheibe, die Mitte liegt also um die halbe Größe versetzt
                 var p = ToCanvas(x, y);
                 p = new Point(p.X - Center.X, p.Y - Center.Y);
-                if (et.Result != -1)
+                if (et.Result != ShotValue.NoHit)
                     shotPoint = p;
                 if (segmentStart == null)
                     segmentStart = p;
-                if (et.Time.Subtract(start).TotalMilliseconds >= 50 || et.Result != -1)
+                if (et.Time.Subtract(start).TotalMilliseconds >= 50 || et.Result != ShotValue.NoHit)
                 {
                     var begin = start.Subtract(mElemente[0].Time).TotalMilliseconds * Speed;
                     var duration = et.Time.Subtract(start).TotalMilliseconds * Speed;
@@ -211,7 +211,7 @@ namespace ShotAnalyzer.Controls.Pistol
         private void InitShot()
         {
             TargetCanvas.Children.Remove(mShotEllipse);
-            var et = mElemente == null ? null : mElemente.FirstOrDefault(n => n.Result != -1);
+            var et = mElemente == null ? null : mElemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             if (et == null)
                 return;
             double x = et.AnlagenShot == null ? et.X : et.AnlagenShot.X;
@@ -288,7 +288,7 @@ namespace ShotAnalyzer.Controls.Pistol
                 mAnimSlider.AniSlider.TickFrequency = 0.1;
                 PlayCanvas.Children.Add(mAnimSlider);
             }
-            var et = mElemente.FirstOrDefault(n => n.Result != -1);
+            var et = mElemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             if (et == null)
                 return;
             var after = mElemente[mElemente.Count - 1].Time.Subtract(et.Time).TotalSeconds;

@@ -225,7 +225,7 @@ namespace ShotAnalyzer.Controls.ReachTheTarget
       Target.Elemente = new List<ElementTrace> { et };
 
       // A result of -1 is not scored, but the finish and game-over checks below still run.
-      if (et.Result != -1.0)
+      if (et.Result != ShotValue.NoHit)
       {
         // A result delivered with the shot takes precedence. Otherwise it is computed from the X/Y
         // position for the current target type and caliber.

@@ -393,7 +393,7 @@ namespace ShotAnalyzer.Controls.TenthsGame
       this.Target.Elemente = new List<ElementTrace>() { et };
 
 
-      if (et.Result != -1)
+      if (et.Result != ShotValue.NoHit)
       {
         double shotValue = et.AnlagenShot != null
               ? et.AnlagenShot.Result
@@ -540,7 +540,7 @@ namespace ShotAnalyzer.Controls.TenthsGame
       List<KeyValuePair<int, List<ElementTrace>>> tempList = ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Shots.ToList();
       foreach (KeyValuePair<int, List<ElementTrace>> keyValuePair in tempList)
       {
-        ElementTrace elementTrace = keyValuePair.Value.Where(n => n.Result != -1).FirstOrDefault();
+        ElementTrace elementTrace = keyValuePair.Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
         if (elementTrace != null)
         {
           elementTrace.ShotIndex = keyValuePair.Key;
