@@ -39,7 +39,7 @@ namespace ShotAnalyzer.Forms
             ElementTrace ElridexAutoKK = null;
             KeyValuePair<int, List<ElementTrace>> lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
             if(lastElridexAutoKK.Value != null)
-                ElridexAutoKK = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != -1);
+                ElridexAutoKK = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             stopwatch.Start();
             ProviderFactory.Instance.ShotSourceProvider.AddShot(e.Shot, true);
             stopwatch.Stop();
@@ -50,7 +50,7 @@ namespace ShotAnalyzer.Forms
             lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
             if (lastElridexAutoKK.Value != null)
             {
-                ElementTrace trace = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != -1);
+                ElementTrace trace = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                 if (trace != null)
                 {
                     trace.ShotTime = e.ShotTime;
@@ -272,35 +272,35 @@ namespace ShotAnalyzer.Forms
             {
                 // Last throws if Shots is empty. A game gets null when the last entry has no
                 // scored trace.
-                TenthsGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                TenthsGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (FinalGame.Visibility == Visibility.Visible)
             {
                 // The final counts the shot on the range of its lane.
-                var finalShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                var finalShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                 FinalGame.AddShot(finalShot?.AnlagenShot?.Lane, finalShot);
             }
             if (ReachTargetGame.Visibility == Visibility.Visible)
             {
-                ReachTargetGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                ReachTargetGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (FallDownGame.Visibility == Visibility.Visible)
 	        {
-                FallDownGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                FallDownGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
 	        }
             if (PyramidGame.Visibility == Visibility.Visible)
             {
-                PyramidGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                PyramidGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (TennisGame.Visibility == Visibility.Visible)
             {
                 // The tennis and Bundesliga games take the shot through LeftShot instead of
                 // AddShot.
-                TennisGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                TennisGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             }
             if (BuliGame.Visibility == Visibility.Visible)
             {
-                BuliGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                BuliGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             }
             if (SpreadView.Visibility == Visibility.Visible)
             {
@@ -311,12 +311,12 @@ namespace ShotAnalyzer.Forms
                     // same match/probe mode as the selected row. shots below uses the same filter,
                     // so both lists line up index by index.
                     List<ElementTrace> shotlist = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                   where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
-                                                   select n.FirstOrDefault(m => m.Result != -1)).ToList<ElementTrace>();
+                                                   where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                   select n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
                     if (shotlist.Count > 0)
                     {
                         List<List<ElementTrace>> shots = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                          where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                          where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
                                                           select n).ToList<List<ElementTrace>>();
 
                         SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
@@ -332,14 +332,14 @@ namespace ShotAnalyzer.Forms
                 if (row != null)
                 {
                     List<ElementTrace> shotlist = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                   where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
-                                                   select n.FirstOrDefault(m => m.Result != -1)).ToList<ElementTrace>();
+                                                   where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                   select n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
                     if (shotlist.Count > 0)
                     {
                         DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
                         DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
                         List<List<ElementTrace>> shots = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                          where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                          where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
                                                           select n).ToList<List<ElementTrace>>();
 
                         if (!row.IsMatch)

@@ -63,7 +63,7 @@ namespace ShotAnalyzer.Forms
 						// with Result -1 are skipped.
 						var shotDatasFirst = ShotTable.AllShots.First()
 														.Value
-														.FirstOrDefault(n => n.Result != -1)
+														.FirstOrDefault(n => n.Result != ShotValue.NoHit)
 											;
 						if (shotDatasFirst != null && shotDatasFirst.SerialSensorDatas != null && shotDatasFirst.SerialSensorDatas.Any())
 						{
@@ -73,8 +73,8 @@ namespace ShotAnalyzer.Forms
 							// without such an entry are dropped. The last argument is true when
 							// the first series holds exactly one entry.
 							TriggerSensor.UpdateSensorChartAfterSelectASumRow(
-								ShotTable.AllShots.Where(n => n.Value.FirstOrDefault(m => m.Result != -1) != null)
-									.Select(n => n.Value.FirstOrDefault(m => m.Result != -1)).ToList(),
+								ShotTable.AllShots.Where(n => n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit) != null)
+									.Select(n => n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList(),
 								shotDatasFirst.Time,
 								ShotTable.AllShots.First().Value.Count == 1);
 							// A span of 4 leaves room for the trigger chart. A span of 6 gives the
@@ -96,7 +96,7 @@ namespace ShotAnalyzer.Forms
 					{
 						Target.Elemente = row.ShotDatas;
 
-						var shotDatasFirst = row.ShotDatas.FirstOrDefault(n => n.Result != -1);
+						var shotDatasFirst = row.ShotDatas.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 						if (shotDatasFirst != null && shotDatasFirst.SerialSensorDatas != null && shotDatasFirst.SerialSensorDatas.Any())
 						{
 							Target.SetValue(Grid.RowSpanProperty, 4);
@@ -156,14 +156,14 @@ namespace ShotAnalyzer.Forms
 						SpreadView.IsMatch = row.IsMatch;
 						var list =
 							ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-							.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null)
-							.Select(n => n.FirstOrDefault(m => m.Result != -1))
+							.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null)
+							.Select(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit))
 							.ToList();
 
 						if (list.Count > 0)
 						{
 							var listeAll = ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-															.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null)
+															.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null)
 															.ToList();
 							SpreadView.InitControl(list, listeAll);
 						}
@@ -176,8 +176,8 @@ namespace ShotAnalyzer.Forms
 				{
 					var listFirst =
 							ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-											.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null)
-											.Select(n => n.FirstOrDefault(m => m.Result != -1))
+											.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null)
+											.Select(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit))
 											.ToList();
 
 					if (listFirst.Count > 0)
@@ -186,7 +186,7 @@ namespace ShotAnalyzer.Forms
 						DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
 						DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
 						var listeAll = ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-														.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null)
+														.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null)
 														.ToList();
 						// The training range runs from StartProbe to StartMatch. DateTime.MinValue
 						// means the time is not set. Then the first shot of the first series, or

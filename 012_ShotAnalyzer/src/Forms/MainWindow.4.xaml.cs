@@ -532,7 +532,7 @@ namespace ShotAnalyzer.Forms
             }
 
             if (os != null)
-                TennisGame.RightShot = os.Data.Where(n => n.Result != -1).FirstOrDefault();
+                TennisGame.RightShot = os.Data.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
         }
 
         private void AddShotToBuLiGame()
@@ -571,7 +571,7 @@ namespace ShotAnalyzer.Forms
             {
                 // Entries with Result -1 carry no scored result and are skipped. The first scored
                 // entry becomes the right-hand shot.
-                BuliGame.RightShot = shot.Data.Where(n => n.Result != -1).FirstOrDefault();
+                BuliGame.RightShot = shot.Data.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             }
         }
 
@@ -584,7 +584,7 @@ namespace ShotAnalyzer.Forms
             var shot = ProviderFactory.Instance.ShotSourceProvider.OtherShots.Where(n => n.Lane == lane).LastOrDefault();
             if (shot != null)
             {
-                FinalGame.AddShot(lane, shot.Data.Where(n => n.Result != -1).FirstOrDefault());
+                FinalGame.AddShot(lane, shot.Data.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
         }
 

@@ -479,7 +479,7 @@ namespace ShotAnalyzer.Forms
 			// A Result of -1 marks shots without a value. Only the last valued shot is rescored.
 			// If the list is empty or every shot is -1, nothing is rescored, but the panel is
 			// still refreshed and the file saved.
-			var t = e.ShotDatas.LastOrDefault(n => n.Result != -1d);
+			var t = e.ShotDatas.LastOrDefault(n => n.Result != ShotValue.NoHit);
 			if (t != null)
 			{
 				t.Result = (ushort)(ProviderFactory.Instance.CalcProvider.getSchusswert(

@@ -59,7 +59,7 @@ namespace ShotAnalyzer.Forms
                         if (mIsAimingStart && Target.StopAiming() && !Target.OnlyTV)
                         {
                             mIsAimingStart = false;
-                            var firstShot = Target.Elemente.FirstOrDefault(n => n.Result != -1);
+                            var firstShot = Target.Elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                             // Step2Completed is called before Step1Completed. Result -1 marks a
                             // trace point, so a series with no scored shot skips step 2.
                             if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.WithoutElectronicMachine && firstShot != null)
@@ -96,7 +96,7 @@ namespace ShotAnalyzer.Forms
             {
                 // Trace points carry a result of -1, which is how later filters tell them apart
                 // from shots.
-                var el = new ElementTrace(time, point[0], point[1], Color.Green, false, -1) { Trigger = trigger };
+                var el = new ElementTrace(time, point[0], point[1], Color.Green, false, ShotValue.NoHit) { Trigger = trigger };
                 Dispatcher.BeginInvoke(new Action<ElementTrace, bool>(Target.AddElement), el, false);
             }
         }
@@ -115,12 +115,12 @@ namespace ShotAnalyzer.Forms
                 // Picks the last series holding a manually corrected scored shot. If no series
                 // matches, LastOrDefault returns a default pair whose Value is null, which is why
                 // Value is checked next.
-                var list = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault(n => n.Value.LastOrDefault(m => m.Result != -1 && m.AnlagenShot != null && m.AnlagenShot.IsManualCorrection) != null);
+                var list = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault(n => n.Value.LastOrDefault(m => m.Result != ShotValue.NoHit && m.AnlagenShot != null && m.AnlagenShot.IsManualCorrection) != null);
                 if (list.Value != null)
                 {
                     // Within that series, the first manually corrected scored shot supplies the
                     // offset.
-                    var fl = list.Value.FirstOrDefault(n => n.Result != -1 && n.AnlagenShot != null && n.AnlagenShot.IsManualCorrection);
+                    var fl = list.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit && n.AnlagenShot != null && n.AnlagenShot.IsManualCorrection);
                     if (fl != null)
                     {
                         // Applies the manual correction offset of an earlier shot to this new
@@ -151,7 +151,7 @@ namespace ShotAnalyzer.Forms
                 mIsAimingStart = false;
                 if (ProviderFactory.Instance.ConfigurationProvider.ActualConfig.WithoutElectronicMachine)
                 {
-                    if (Target.Elemente.FirstOrDefault(n => n.Result != -1) != null)
+                    if (Target.Elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit) != null)
                     {
                         ProviderFactory.Instance.ShotSourceProvider.Step2Completed(null, string.Empty);
                     }
@@ -319,7 +319,7 @@ namespace ShotAnalyzer.Forms
 
             // For each series that holds a scored shot of the selected row's mode, this takes that
             // series' first scored shot.
-            var firsts = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null).Select(n => n.FirstOrDefault(m => m.Result != -1)).ToList();
+            var firsts = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null).Select(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList();
 
             if (firsts.Count > 0)
             {
@@ -327,7 +327,7 @@ namespace ShotAnalyzer.Forms
                 SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
                 SpreadView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
                 // Each entry pairs the first and last element of a matching series.
-                var items = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(n => n.Value.Count > 0 && n.Value.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null).Select(n => new[] { n.Value.First(), n.Value.Last() }).ToList();
+                var items = ProviderFactory.Instance.ShotSourceProvider.Shots.Where(n => n.Value.Count > 0 && n.Value.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null).Select(n => new[] { n.Value.First(), n.Value.Last() }).ToList();
 
                 var models = new List<List<ElementTrace>>();
                 foreach (var item in items)
@@ -359,7 +359,7 @@ namespace ShotAnalyzer.Forms
                 return;
             }
 
-            var firsts = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null).Select(n => n.FirstOrDefault(m => m.Result != -1)).ToList();
+            var firsts = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null).Select(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList();
 
             if (firsts.Count > 0)
             {
@@ -368,7 +368,7 @@ namespace ShotAnalyzer.Forms
                 DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
                 // This uses the same filter as firsts, so a non-zero count guarantees lists and
                 // its last series are not empty. That keeps the Last() calls below from throwing.
-                var lists = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != -1 && m.IsMatch == row.IsMatch) != null).ToList();
+                var lists = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch) != null).ToList();
 
                 // A practice diary spans from the practice start to the match start. A match diary
                 // spans from the match start to the time of the last element recorded.

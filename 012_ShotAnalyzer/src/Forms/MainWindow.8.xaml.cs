@@ -65,7 +65,7 @@ namespace ShotAnalyzer.Forms
 							this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<int, int>(this.UpdateMergeProgress), cnt, count);
 							cnt++;
 							//War der Treffer real geschossen (Es wird die erste Scheibe, die einen Schuß hat, genommen, da Einzelscheiben ohne Schuß unwichtig sind!)
-							var shot = shotGroup.Value.FirstOrDefault(n => n.Result != -1);
+							var shot = shotGroup.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 							if (shot != null)
 							{
 								//äußere Grenzen
@@ -86,7 +86,7 @@ namespace ShotAnalyzer.Forms
 								// shot group; any other count leaves the shot unchanged.
 								if (loadResults.Shots != null && loadResults.Shots.Count == 1)
 								{
-									var merge = loadResults.Shots.First().Value.FirstOrDefault(n => n.Result != -1);
+									var merge = loadResults.Shots.First().Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
 									if (merge != null)
 									{
 										// This replaces the shot's feedbacks rather than
@@ -138,7 +138,7 @@ namespace ShotAnalyzer.Forms
 				}
 				Shooter dummy = new Shooter();
 				var loadResults = ProviderFactory.Instance.SaveShotProvider.Load(file, ref dummy);
-				var first = loadResults.Shots != null ? loadResults.Shots.Values.SelectMany(n => n).FirstOrDefault(n => n.Result != -1) : null;
+				var first = loadResults.Shots != null ? loadResults.Shots.Values.SelectMany(n => n).FirstOrDefault(n => n.Result != ShotValue.NoHit) : null;
 				if (first != null)
 				{
 					files.Add(new KeyValuePair<DateTime, string>(first.Time, file));
@@ -275,12 +275,12 @@ namespace ShotAnalyzer.Forms
 					// Each list in Shots is one recorded entry; an entry qualifies when it holds a
 					// scored (Result != -1) element flagged as match, and the first scored element
 					// of that entry represents it in the spread statistics.
-					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != -1).FirstOrDefault()).ToList();
+					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != ShotValue.NoHit).FirstOrDefault()).ToList();
 					if (shoterShots.Count > 0)
 					{
 						this.SpreadView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
 						this.SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
-						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).ToList();
+						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch).FirstOrDefault() != null).ToList();
 						this.SpreadView.InitControl(shoterShots, matchesShots);
 					}
 				}
@@ -288,14 +288,14 @@ namespace ShotAnalyzer.Forms
 				{
 					// The diary uses the inverse filter to the spread view: only entries whose
 					// scored elements include a non-match one, i.e. training shots.
-					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && !m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != -1).FirstOrDefault()).ToList();
+					List<ElementTrace> shoterShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != ShotValue.NoHit && !m.IsMatch).FirstOrDefault() != null).Select(n => n.Where(m => m.Result != ShotValue.NoHit).FirstOrDefault()).ToList();
 					if (shoterShots.Count > 0)
 					{
 						this.DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
 						this.DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
 						// The match list passed alongside is built with the match filter, so the
 						// diary receives training shots plus the match entries for comparison.
-						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != -1 && m.IsMatch).FirstOrDefault() != null).ToList();
+						List<List<ElementTrace>> matchesShots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch).FirstOrDefault() != null).ToList();
 						this.DiaryView.InitControl(shoterShots, matchesShots, ProviderFactory.Instance.ShotSourceProvider.StartProbe, ProviderFactory.Instance.ShotSourceProvider.StartMatch);
 					}
 				}
@@ -340,7 +340,7 @@ namespace ShotAnalyzer.Forms
 
 				// Only groups holding a scored match shot count, and each one contributes its
 				// first scored shot.
-				var shots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(a => a.Result != -1 && a.IsMatch) != null).Select(n => n.First(m => m.Result != -1)).Take(40).ToList();
+				var shots = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Where(n => n.FirstOrDefault(a => a.Result != ShotValue.NoHit && a.IsMatch) != null).Select(n => n.First(m => m.Result != ShotValue.NoHit)).Take(40).ToList();
 				// Take(40) caps the list, so a session with more than 40 such shots still exports,
 				// but one with fewer only shows the message.
 				if(shots.Count == 40)
@@ -676,7 +676,7 @@ namespace ShotAnalyzer.Forms
 					{
 						if(shotGroup.Value != null)
 						{
-							var mainShot = shotGroup.Value.Where(n => n.Result != -1d).FirstOrDefault();
+							var mainShot = shotGroup.Value.Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
 							if(mainShot != null)
 							{
 								ProviderFactory.Instance.CalcProvider.CalcAllMeasureValues(mainShot, shotGroup.Value, rindex, ProviderFactory.Instance.ShotSourceProvider, ProviderFactory.Instance.ConfigurationProvider.ActualConfig.Phase2_TT_ShotValue, 0);

@@ -188,7 +188,7 @@ namespace ShotAnalyzer.Forms
             }
             if (IsAiming && e.IsAiming)
             {
-                var aimPoint = new ElementTrace(e.ReceiveTime, e.XRotated, e.YRotated, System.Drawing.Color.Green, false, -1);
+                var aimPoint = new ElementTrace(e.ReceiveTime, e.XRotated, e.YRotated, System.Drawing.Color.Green, false, ShotValue.NoHit);
                 // Filtering runs before scoring, so a shot is scored at its smoothed position.
                 ApplyFilter(aimPoint);
                 if (e.IsShot)
@@ -494,7 +494,7 @@ namespace ShotAnalyzer.Forms
                             
                             mIsAimingStart = false;
                             // Step2 is fed the first element whose Result is not -1.
-                            var element = Target.Elemente.FirstOrDefault(n => n.Result != -1);
+                            var element = Target.Elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                             if (ShotAnalyzer.BLL.ProviderFactory.Instance.ConfigurationProvider.ActualConfig.WithoutElectronicMachine && element != null)
                             {
                                 ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Step2Completed(element.AnlagenShot, string.Empty);
@@ -544,10 +544,10 @@ namespace ShotAnalyzer.Forms
                             // pair with a null Value when no series holds a manually corrected
                             // shot. That is why Value is checked below rather than the pair
                             // itself.
-                            var targetReachedElement = ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault(n => n.Value.LastOrDefault(m => m.Result != -1 && m.AnlagenShot != null && m.AnlagenShot.IsManualCorrection) != null);
+                            var targetReachedElement = ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault(n => n.Value.LastOrDefault(m => m.Result != ShotValue.NoHit && m.AnlagenShot != null && m.AnlagenShot.IsManualCorrection) != null);
                             if (targetReachedElement.Value != null)
                             {
-                                var shot = targetReachedElement.Value.FirstOrDefault(n => n.Result != -1 && n.AnlagenShot != null && n.AnlagenShot.IsManualCorrection);
+                                var shot = targetReachedElement.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit && n.AnlagenShot != null && n.AnlagenShot.IsManualCorrection);
                                 if (shot != null)
                                 {
                                     elem.AnlagenShot = new AnlagenShot();
@@ -576,7 +576,7 @@ namespace ShotAnalyzer.Forms
                             mIsAimingStart = false;
                             if (ShotAnalyzer.BLL.ProviderFactory.Instance.ConfigurationProvider.ActualConfig.WithoutElectronicMachine)
                             {
-                                if(Target.Elemente.Where(n=>n.Result != -1).FirstOrDefault() != null)
+                                if(Target.Elemente.Where(n=>n.Result != ShotValue.NoHit).FirstOrDefault() != null)
                                 {
                                     ShotAnalyzer.BLL.ProviderFactory.Instance.ShotSourceProvider.Step2Completed(null, string.Empty);
                                 }
