@@ -189,12 +189,12 @@ namespace ShotAnalyzer.Controls
                 
                 label = new Label() { Content = minValue.ToString("0.0"), FontSize = upperMargin, Foreground = targetTextColor, Name="MinShotValue",Padding = new Thickness(0), Margin = new Thickness(0), HorizontalContentAlignment = HorizontalAlignment.Left, VerticalContentAlignment = VerticalAlignment.Top };
                 label.SetValue(Canvas.LeftProperty, (double) 5);
-                label.SetValue(Canvas.TopProperty, (double) (height - fontSize));
+                label.SetValue(Canvas.TopProperty, height - fontSize);
                 this.GraphPanel.Children.Add(label);
 
                 label = new Label() { Content = maxValue.ToString("0.0"), FontSize = upperMargin, Foreground = targetTextColor, Name="MaxShotValue",Padding = new Thickness(0), Margin = new Thickness(0), HorizontalContentAlignment = HorizontalAlignment.Left, VerticalContentAlignment = VerticalAlignment.Top };
-                label.SetValue(Canvas.LeftProperty, (double) (width -5- formattedText.Width));
-                label.SetValue(Canvas.TopProperty, (double) (height - fontSize));
+                label.SetValue(Canvas.LeftProperty, width -5- formattedText.Width);
+                label.SetValue(Canvas.TopProperty, height - fontSize);
                 this.GraphPanel.Children.Add(label);
             }
         }
