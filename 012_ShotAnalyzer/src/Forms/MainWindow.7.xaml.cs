@@ -558,7 +558,7 @@ namespace ShotAnalyzer.Forms
                 PyramidGame.TargetType = Target.TargetType;
                 PyramidGame.Kaliber = Target.Kaliber;
                 PyramidGame.MinValue = (double) newGame.ShotMin.Value;
-                PyramidGame.IsRevert = (bool) newGame.Umkehren.IsChecked.Value;
+                PyramidGame.IsRevert = newGame.Umkehren.IsChecked.Value;
                 PyramidGame.StartNewGame();
             }
         }
