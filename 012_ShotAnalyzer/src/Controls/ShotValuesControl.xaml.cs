@@ -83,7 +83,7 @@ namespace ShotAnalyzer.Controls
             // Min 9.8 and max 10.8 give bins 0.1 wide. If all values are equal, the width is 0,
             // every upper limit equals the minimum, and everything, including the current shot,
             // lands in the last bin.
-            double binWidth = (maxValue - minValue)/10;
+            double binWidth = (maxValue - minValue)/BinNumber;
 
             var currentBinSet = false;
             for (int i = 0; i < BinNumber; i++)
