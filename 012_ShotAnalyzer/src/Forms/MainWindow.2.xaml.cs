@@ -36,10 +36,10 @@ namespace ShotAnalyzer.Forms
             // Take the first scored trace (Result != -1) of the last entry before the new shot is
             // added, so the break time can be measured from the previous shot. If Shots is empty,
             // LastOrDefault gives a default pair whose Value is null, hence the null check.
-            ElementTrace ElridexAutoKK = null;
-            KeyValuePair<int, List<ElementTrace>> lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
-            if(lastElridexAutoKK.Value != null)
-                ElridexAutoKK = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
+            ElementTrace previousShot = null;
+            KeyValuePair<int, List<ElementTrace>> lastEntry = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
+            if(lastEntry.Value != null)
+                previousShot = lastEntry.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             stopwatch.Start();
             ProviderFactory.Instance.ShotSourceProvider.AddShot(e.Shot, true);
             stopwatch.Stop();
@@ -47,10 +47,10 @@ namespace ShotAnalyzer.Forms
             stopwatch.Start();
             // Read the last entry again after AddShot, so the timing data below goes onto the
             // entry that is now last.
-            lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
-            if (lastElridexAutoKK.Value != null)
+            lastEntry = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
+            if (lastEntry.Value != null)
             {
-                ElementTrace trace = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
+                ElementTrace trace = lastEntry.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                 if (trace != null)
                 {
                     trace.ShotTime = e.ShotTime;
@@ -62,13 +62,13 @@ namespace ShotAnalyzer.Forms
                     // start-time branches below require !IsMatch.
                     trace.BreakTime = new TimeSpan(0L);
                     trace.Note = e.Note;
-                    if (ElridexAutoKK != null && !e.IsSkipped)
+                    if (previousShot != null && !e.IsSkipped)
                     {
                         // For example, a previous shot at 10:00:05 and this one at 10:00:47 give a
                         // break time of 42 s.
-                        trace.BreakTime = e.Shot.Time.Subtract(ElridexAutoKK.Time);
+                        trace.BreakTime = e.Shot.Time.Subtract(previousShot.Time);
                     }
-                    else if (ElridexAutoKK == null)
+                    else if (previousShot == null)
                     {
                         // DateTime.MinValue means the start time was never set. StartProbe is
                         // tried before StartMatch.
