@@ -86,17 +86,15 @@ namespace ShotAnalyzer.Forms
             stopwatch.Stop();
             stopwatch.Reset();
             stopwatch.Start();
-            Action action = new Action(AddShotToSerienPanel);
             // Dispatcher.Invoke blocks until the delegate has run on the UI thread. The views are
             // therefore refreshed before the temp file is saved.
-            Dispatcher.Invoke(DispatcherPriority.Normal, action);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(AddShotToSerienPanel));
             stopwatch.Stop();
             stopwatch.Reset();
             stopwatch.Start();
             // hasmodify must be set before SaveTempFile runs.
             hasmodify = true;
-            Action start = new Action(SaveTempFile);
-            Dispatcher.Invoke(DispatcherPriority.Normal, start);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(SaveTempFile));
             stopwatch.Stop();
         }
         private void ShowAllConrols()
