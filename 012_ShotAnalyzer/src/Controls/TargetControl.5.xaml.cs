@@ -14,11 +14,11 @@ namespace ShotAnalyzer.Controls {
     public partial class TargetControl : UserControl {
 
         private void AddMomentanShot(Polyline myLine, Ellipse el, ElementTrace et, DateTime start, double shottime, bool first, double momentShotX, double momentShotY) {
-            var mimi1 = et.Time.Subtract(start).TotalMilliseconds;
+            var elapsed = et.Time.Subtract(start).TotalMilliseconds;
             if (Configuration != null && Configuration.MomentanSchuss) {
                 // Trace points at or before the shot time move the marker; the first later point
                 // hides it.
-                if (mimi1 <= shottime) {
+                if (elapsed <= shottime) {
                     Point myFrom = myLine.Points.Last();
                     Point myTo = myLine.Points.Last();
 
@@ -40,17 +40,17 @@ namespace ShotAnalyzer.Controls {
                     // Shift by half the marker size so the ellipse is centred on the trace point.
                     var from = new Point((Math.Round(myFrom.X - (_shotSize / 2))), (Math.Round(myFrom.Y - (_shotSize / 2))));
                     var to = new Point((Math.Round(myTo.X - (_shotSize / 2))), (Math.Round(myTo.Y - (_shotSize / 2))));
-                    var mimi = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
+                    var keyTime = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
 
                     // Factor is 3 - 2*PlaySpeed/100, so 100 keeps the time, 50 doubles it and 0
                     // triples it. E.g. 1000 ms at speed 50 becomes 2000 ms.
-                    mimi = mimi * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
-                    CreateAnimationMomShot(el, from, to, myColor, mimi, 1);
+                    keyTime = keyTime * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
+                    CreateAnimationMomShot(el, from, to, myColor, keyTime, 1);
                     // The show animation is queued only once, for the first trace point.
                     if (first) {
-                        mimi = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
-                        mimi *= (100 + (200 - (200 * (PlaySpeed / 100d)))) / 100;
-                        CreateShowAnimation(el, mimi);
+                        keyTime = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
+                        keyTime *= (100 + (200 - (200 * (PlaySpeed / 100d)))) / 100;
+                        CreateShowAnimation(el, keyTime);
 
                     }
 
@@ -58,17 +58,17 @@ namespace ShotAnalyzer.Controls {
                     // The flag keeps the hide animation to one per replay, and only when markers
                     // exist.
                     if (!lastHiddenAnimation && mMomentanShots.Count > 0) {
-                        var mimi = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
-                        mimi = mimi * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
-                        CreateHideAnimation(el, mimi);
+                        var keyTime = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
+                        keyTime = keyTime * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
+                        CreateHideAnimation(el, keyTime);
                         lastHiddenAnimation = true;
                     }
                 }
             } else {
                 if (!lastHiddenAnimation && mMomentanShots.Count > 0) {
-                    var mimi = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
-                    mimi = mimi * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
-                    CreateHideAnimation(el, mimi);
+                    var keyTime = et.Time.Subtract(start).TotalMilliseconds + mAnimationLastTime;
+                    keyTime = keyTime * ((100 + (200 - (200 * (PlaySpeed / 100d)))) / 100);
+                    CreateHideAnimation(el, keyTime);
                     lastHiddenAnimation = true;
 
                 }
