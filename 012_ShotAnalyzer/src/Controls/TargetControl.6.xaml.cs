@@ -34,16 +34,16 @@ public partial class TargetControl : UserControl
         }
 
         DateTime time = elemente[elemente.Count - 1].Time;
-        double _animation_time = time.Subtract(elemente[0].Time).TotalMilliseconds;
-        double animationTime = _animation_time;
+        double traceDuration = time.Subtract(elemente[0].Time).TotalMilliseconds;
+        double animationTime = traceDuration;
         // A Result of -1.0 marks a sample without a shot, so the first other sample is taken as
         // the shot. If there is none, animationTime stays equal to the full trace length. Example:
         // a trace of 0 to 4000 ms with the shot at 3000 ms gives animationTime 3000 and
-        // _animation_time 4000.
-        ElementTrace elementTrace = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
-        if (elementTrace != null)
+        // traceDuration 4000.
+        ElementTrace shotSample = elemente.FirstOrDefault(n => n.Result != ShotValue.NoHit);
+        if (shotSample != null)
         {
-            time = elementTrace.Time;
+            time = shotSample.Time;
             animationTime = time.Subtract(elemente[0].Time).TotalMilliseconds;
         }
 
@@ -155,9 +155,9 @@ public partial class TargetControl : UserControl
 
         for (int i = 0; i < elemente.Count; i++)
         {
-            ElementTrace elementTrace1 = elemente[i];
-            double elX = elementTrace1.X;
-            double elY = elementTrace1.Y;
+            ElementTrace sample = elemente[i];
+            double elX = sample.X;
+            double elY = sample.Y;
             double lastSeriePunktX = 0;
             double lastSeriePunktY = 0;
 
@@ -166,16 +166,16 @@ public partial class TargetControl : UserControl
             // position. The manual correction (index 0 for X, 1 for Y) is always added on top.
             // Example: a shot sample at (2, 3) with AnlagenShot at (5, 1) and manual (0.5, 0)
             // gives the offset (3.5, -2).
-            if (elementTrace?.AnlagenShot != null)
+            if (shotSample?.AnlagenShot != null)
             {
                 if (Configuration.IsAutomaticCorrection)
                 {
-                    lastSeriePunktX = elementTrace.AnlagenShot.X - elementTrace.X;
-                    lastSeriePunktY = elementTrace.AnlagenShot.Y - elementTrace.Y;
+                    lastSeriePunktX = shotSample.AnlagenShot.X - shotSample.X;
+                    lastSeriePunktY = shotSample.AnlagenShot.Y - shotSample.Y;
                 }
 
-                lastSeriePunktX += elementTrace.AnlagenShot.ManualCorrection[0];
-                lastSeriePunktY += elementTrace.AnlagenShot.ManualCorrection[1];
+                lastSeriePunktX += shotSample.AnlagenShot.ManualCorrection[0];
+                lastSeriePunktY += shotSample.AnlagenShot.ManualCorrection[1];
             }
             // shotX and shotY stay in target units before scaling; AddMomentanShot receives these
             // values.
@@ -185,14 +185,14 @@ public partial class TargetControl : UserControl
 
             // Convert to screen coordinates around the centre. Example: _centerX 200, _factor 10
             // and a corrected X of 3.5 give 235.
-            elX = _centerX + ((elementTrace1.X + lastSeriePunktX) * _factor);
-            elY = _centerY + ((elementTrace1.Y + lastSeriePunktY) * _factor);
+            elX = _centerX + ((sample.X + lastSeriePunktX) * _factor);
+            elY = _centerY + ((sample.Y + lastSeriePunktY) * _factor);
 
 
             polyline.Points.Add(new Point(elX, elY));
             momLinePolyline.Points.Add(new Point(elX, elY));
 
-            time = elementTrace1.Time;
+            time = sample.Time;
             if ((time.Subtract(animationTimeStart).TotalMilliseconds >= 1) || (i + 1 == elemente.Count))
             {
                 // Draw a line if the time in between is at least 1ms away from last line end
@@ -203,7 +203,7 @@ public partial class TargetControl : UserControl
                     // slider exists and NoLines is not checked.
                     if (!mAnimSlider?.NoLines.IsChecked == true)
                     {
-                        time = elementTrace1.Time;
+                        time = sample.Time;
                         // The time windows are measured from the first sample and relative to the
                         // shot. In order they run to DeepPointBeforeShot seconds before the shot,
                         // SecondsBeforeShot seconds before, MillisecondsBeforeShot before, the
@@ -214,9 +214,9 @@ public partial class TargetControl : UserControl
                             animationTime -
                             ((double)Configuration.DeepPointBeforeShot * 1000.0))
                         {
-                            AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime, elementTrace,
+                            AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime, shotSample,
                                 leftShot);
-                            time = elementTrace1.Time;
+                            time = sample.Time;
                             double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
 
@@ -235,7 +235,7 @@ public partial class TargetControl : UserControl
                             // frame after the last sample.
                             if (i + 1 == elemente.Count)
                             {
-                                time = elementTrace1.Time;
+                                time = sample.Time;
                                 time = time.AddMilliseconds(1);
                                 mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                 mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -244,14 +244,14 @@ public partial class TargetControl : UserControl
                         }
                         else
                         {
-                            time = elementTrace1.Time;
+                            time = sample.Time;
                             if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                 animationTime -
                                 ((double)Configuration.SecondsBeforeShot * 1000.0))
                             {
-                                AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime,
-                                    elementTrace, leftShot);
-                                time = elementTrace1.Time;
+                                AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime,
+                                    shotSample, leftShot);
+                                time = sample.Time;
                                 double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
 
@@ -260,7 +260,7 @@ public partial class TargetControl : UserControl
                                 CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                 if (i + 1 == elemente.Count)
                                 {
-                                    time = elementTrace1.Time;
+                                    time = sample.Time;
                                     time = time.AddMilliseconds(1);
                                     mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                     mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -269,14 +269,14 @@ public partial class TargetControl : UserControl
                             }
                             else
                             {
-                                time = elementTrace1.Time;
+                                time = sample.Time;
                                 if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                     animationTime -
                                     (double)Configuration.MillisecondsBeforeShot)
                                 {
-                                    AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime,
-                                        elementTrace, leftShot);
-                                    time = elementTrace1.Time;
+                                    AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime,
+                                        shotSample, leftShot);
+                                    time = sample.Time;
                                     double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
 
@@ -285,7 +285,7 @@ public partial class TargetControl : UserControl
                                     CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                     if (i + 1 == elemente.Count)
                                     {
-                                        time = elementTrace1.Time;
+                                        time = sample.Time;
                                         time = time.AddMilliseconds(1);
                                         mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                         mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -294,12 +294,12 @@ public partial class TargetControl : UserControl
                                 }
                                 else
                                 {
-                                    time = elementTrace1.Time;
+                                    time = sample.Time;
                                     if (time.Subtract(elemente[0].Time).TotalMilliseconds <= animationTime)
                                     {
-                                        AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime,
-                                            elementTrace, leftShot);
-                                        time = elementTrace1.Time;
+                                        AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime,
+                                            shotSample, leftShot);
+                                        time = sample.Time;
                                         double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
                                         mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -307,7 +307,7 @@ public partial class TargetControl : UserControl
                                         CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                         if (i + 1 == elemente.Count)
                                         {
-                                            time = elementTrace1.Time;
+                                            time = sample.Time;
                                             time = time.AddMilliseconds(1);
                                             mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                             mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -316,13 +316,13 @@ public partial class TargetControl : UserControl
                                     }
                                     else
                                     {
-                                        time = elementTrace1.Time;
+                                        time = sample.Time;
                                         if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                             animationTime + (double)Configuration.SecondsAfterShotMin)
                                         {
-                                            AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime,
-                                                elementTrace, leftShot);
-                                            time = elementTrace1.Time;
+                                            AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime,
+                                                shotSample, leftShot);
+                                            time = sample.Time;
                                             double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
                                             mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -330,7 +330,7 @@ public partial class TargetControl : UserControl
                                             CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                             if (i + 1 == elemente.Count)
                                             {
-                                                time = elementTrace1.Time;
+                                                time = sample.Time;
                                                 time = time.AddMilliseconds(1);
                                                 mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                                 mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -339,13 +339,13 @@ public partial class TargetControl : UserControl
                                         }
                                         else
                                         {
-                                            time = elementTrace1.Time;
+                                            time = sample.Time;
                                             if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                                 animationTime + (double)Configuration.SecondsAfterShotMax)
                                             {
-                                                AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time, animationTime,
-                                                    elementTrace, leftShot);
-                                                time = elementTrace1.Time;
+                                                AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time, animationTime,
+                                                    shotSample, leftShot);
+                                                time = sample.Time;
                                                 double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
                                                 mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -353,7 +353,7 @@ public partial class TargetControl : UserControl
                                                 CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                                 if (i + 1 == elemente.Count)
                                                 {
-                                                    time = elementTrace1.Time;
+                                                    time = sample.Time;
                                                     time = time.AddMilliseconds(1);
                                                     mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                                     mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -362,12 +362,12 @@ public partial class TargetControl : UserControl
                                             }
                                             else
                                             {
-                                                time = elementTrace1.Time;
-                                                if (time.Subtract(elemente[0].Time).TotalMilliseconds <= _animation_time)
+                                                time = sample.Time;
+                                                if (time.Subtract(elemente[0].Time).TotalMilliseconds <= traceDuration)
                                                 {
-                                                    AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time,
-                                                        animationTime, elementTrace, leftShot);
-                                                    time = elementTrace1.Time;
+                                                    AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time,
+                                                        animationTime, shotSample, leftShot);
+                                                    time = sample.Time;
                                                     double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
                                                     mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -375,7 +375,7 @@ public partial class TargetControl : UserControl
                                                     CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                                     if (i + 1 == elemente.Count)
                                                     {
-                                                        time = elementTrace1.Time;
+                                                        time = sample.Time;
                                                         time = time.AddMilliseconds(1);
                                                         mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                                         mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -384,10 +384,10 @@ public partial class TargetControl : UserControl
                                                 }
                                                 else
                                                 {
-                                                    AddLineToListPoint(mActPolyLine, polyline, elementTrace1, elemente[0].Time,
+                                                    AddLineToListPoint(mActPolyLine, polyline, sample, elemente[0].Time,
                                                         animationTime,
-                                                        elementTrace, leftShot);
-                                                    time = elementTrace1.Time;
+                                                        shotSample, leftShot);
+                                                    time = sample.Time;
                                                     double mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
 
                                                     mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -395,7 +395,7 @@ public partial class TargetControl : UserControl
                                                     CreateKeyFrameAnimationMomentanLine(polyline, mTimspan);
                                                     if (i + 1 == elemente.Count)
                                                     {
-                                                        time = elementTrace1.Time;
+                                                        time = sample.Time;
                                                         time = time.AddMilliseconds(1);
                                                         mTimspan = time.Subtract(elemente[0].Time).TotalMilliseconds;
                                                         mTimspan *= (100.0 + (200.0 - (200.0 * (PlaySpeed / 100.0)))) / 100;
@@ -431,7 +431,7 @@ public partial class TargetControl : UserControl
                             mMomentanShots.Add(momShot.Name, momShot);
                         }
 
-                        AddMomentanShot(polyline, momShot, elementTrace1, elemente[0].Time, animationTime, first, shotX, shotY);
+                        AddMomentanShot(polyline, momShot, sample, elemente[0].Time, animationTime, first, shotX, shotY);
                     }
 
                     // This second chain decides which polyline gets the next segment and which
@@ -439,7 +439,7 @@ public partial class TargetControl : UserControl
                     // MillisecondsBeforeShot, up to the shot, up to SecondsAfterShotMin, up to
                     // SecondsAfterShotMax, then the trace end. MyLine is given the current and the
                     // next name at each step.
-                    time = elementTrace1.Time;
+                    time = sample.Time;
                     if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                         animationTime -
                         ((double)Configuration.DeepPointBeforeShot * 1000.0))
@@ -447,7 +447,7 @@ public partial class TargetControl : UserControl
                         if (!mAnimSlider?.NoGreenLines.IsChecked == true)
                         {
                             mActPolyLine = mKeyFrameList.ElementAt(lastIndex).Key;
-                            time = elementTrace1.Time;
+                            time = sample.Time;
                             // This is an exact double comparison. Only a sample lying exactly on
                             // the window boundary keeps its points in momLinePolyline2; every
                             // other sample clears it.
@@ -472,16 +472,16 @@ public partial class TargetControl : UserControl
                     }
                     else
                     {
-                        time = elementTrace1.Time;
+                        time = sample.Time;
                         if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                             animationTime -
                             ((double)Configuration.SecondsBeforeShot * 1000.0))
                         {
                             polyline = MyLine("P" + (1 + index), "P" + (2 + index), polyline,
-                                elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                sample, ref leftShot, momLinePolyline, momLinePolyline2);
                             if (!mAnimSlider?.NoLightGreenLines.IsChecked == true)
                             {
-                                time = elementTrace1.Time;
+                                time = sample.Time;
                                 if (time.Subtract(elemente[0].Time).TotalMilliseconds ==
                                     animationTime -
                                     ((double)Configuration.SecondsBeforeShot * 1000.0))
@@ -500,16 +500,16 @@ public partial class TargetControl : UserControl
                         }
                         else
                         {
-                            time = elementTrace1.Time;
+                            time = sample.Time;
                             if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                 animationTime -
                                 (double)Configuration.MillisecondsBeforeShot)
                             {
                                 polyline = MyLine("P" + (2 + index), "P" + (3 + index),
-                                    polyline, elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                    polyline, sample, ref leftShot, momLinePolyline, momLinePolyline2);
                                 if (!mAnimSlider?.NoYellowLines.IsChecked == true)
                                 {
-                                    time = elementTrace1.Time;
+                                    time = sample.Time;
                                     if (time.Subtract(elemente[0].Time).TotalMilliseconds ==
                                         animationTime -
                                         (double)Configuration.MillisecondsBeforeShot)
@@ -528,14 +528,14 @@ public partial class TargetControl : UserControl
                             }
                             else
                             {
-                                time = elementTrace1.Time;
+                                time = sample.Time;
                                 if (time.Subtract(elemente[0].Time).TotalMilliseconds <= animationTime)
                                 {
                                     polyline = MyLine("P" + (3 + index), "P" + (4 + index),
-                                        polyline, elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                        polyline, sample, ref leftShot, momLinePolyline, momLinePolyline2);
                                     if (!mAnimSlider?.NoBlueLines.IsChecked == true)
                                     {
-                                        time = elementTrace1.Time;
+                                        time = sample.Time;
                                         if (time.Subtract(elemente[0].Time).TotalMilliseconds ==
                                             animationTime)
                                         {
@@ -553,15 +553,15 @@ public partial class TargetControl : UserControl
                                 }
                                 else
                                 {
-                                    time = elementTrace1.Time;
+                                    time = sample.Time;
                                     if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                         animationTime + (double)Configuration.SecondsAfterShotMin)
                                     {
                                         polyline = MyLine("P" + (4 + index), "P" + (5 + index),
-                                            polyline, elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                            polyline, sample, ref leftShot, momLinePolyline, momLinePolyline2);
                                         if (!mAnimSlider?.NoRedLines.IsChecked == true)
                                         {
-                                            time = elementTrace1.Time;
+                                            time = sample.Time;
                                             if (time.Subtract(elemente[0].Time).TotalMilliseconds ==
                                                 animationTime + (double)Configuration.SecondsAfterShotMin)
                                             {
@@ -579,16 +579,16 @@ public partial class TargetControl : UserControl
                                     }
                                     else
                                     {
-                                        time = elementTrace1.Time;
+                                        time = sample.Time;
                                         if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
                                             animationTime +
                                             (double)Configuration.SecondsAfterShotMax)
                                         {
                                             polyline = MyLine("P" + (5 + index), "P" + (6 + index),
-                                                polyline, elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                                polyline, sample, ref leftShot, momLinePolyline, momLinePolyline2);
                                             if (!mAnimSlider?.NoOrangeLines.IsChecked == true)
                                             {
-                                                time = elementTrace1.Time;
+                                                time = sample.Time;
                                                 if (time.Subtract(elemente[0].Time).TotalMilliseconds ==
                                                     animationTime + (double)Configuration.SecondsAfterShotMax)
                                                 {
@@ -606,12 +606,12 @@ public partial class TargetControl : UserControl
                                         }
                                         else
                                         {
-                                            time = elementTrace1.Time;
+                                            time = sample.Time;
                                             if (time.Subtract(elemente[0].Time).TotalMilliseconds <=
-                                                _animation_time)
+                                                traceDuration)
                                             {
                                                 polyline = MyLine("P" + (6 + index), "P" + (7 + index),
-                                                    polyline, elementTrace1, ref leftShot, momLinePolyline, momLinePolyline2);
+                                                    polyline, sample, ref leftShot, momLinePolyline, momLinePolyline2);
                                                 // Samples after SecondsAfterShotMax are filtered by
                                                 // NoRedLines.
                                                 if (!mAnimSlider?.NoRedLines.IsChecked == true)
@@ -632,7 +632,7 @@ public partial class TargetControl : UserControl
                 }
 
                 // Reset animationTimeStart to last point added to line
-                animationTimeStart = elementTrace1.Time;
+                animationTimeStart = sample.Time;
 
                 // The next segment starts as a copy of every point so far, so each emitted frame
                 // shows the whole trace up to this sample. Cloning gives the next segment its own
