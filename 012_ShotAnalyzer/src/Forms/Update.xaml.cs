@@ -31,12 +31,10 @@ namespace ShotAnalyzer.Forms
         }
         private void Update_OnLoaded(object sender, RoutedEventArgs e)
         {
-            UpdateProvider updateTemp = ProviderFactory.Instance.UpdateProvider;
             // Both handlers are attached before Update() is started so that progress and errors it
             // reports reach this window.
-            updateTemp.Progress += new UpdateProgress(OnProgress);
-            UpdateProvider updateTempError = ProviderFactory.Instance.UpdateProvider;
-            updateTempError.ProgressError += new UpdateProgressError(OnProgressError);
+            ProviderFactory.Instance.UpdateProvider.Progress += new UpdateProgress(OnProgress);
+            ProviderFactory.Instance.UpdateProvider.ProgressError += new UpdateProgressError(OnProgressError);
             ProviderFactory.Instance.UpdateProvider.Update();
 
         }
