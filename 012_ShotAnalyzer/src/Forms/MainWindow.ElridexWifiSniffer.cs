@@ -238,8 +238,7 @@ namespace ShotAnalyzer.Forms
             // points.
             if (filterBuffer.Count >= filterLength)
             {
-                List<ElementTrace> filterBufferList = filterBuffer.Skip(1).ToList();
-                filterBuffer = filterBufferList;
+                filterBuffer = filterBuffer.Skip(1).ToList();
             }
 
             // A clone is buffered before the point is overwritten, so the average always works on
