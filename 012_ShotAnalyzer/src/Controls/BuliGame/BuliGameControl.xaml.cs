@@ -891,9 +891,9 @@ namespace ShotAnalyzer.Controls.BuliGame
         /// </summary>
         private int calculateTrendTotalRing(List<ElementTrace> shotlist, int index)
         {
-            double val = 0;
-            double val2 = 0;
-            double val3 = 0;
+            double resultSum = 0;
+            double rate = 0;
+            double shotsLeft = 0;
             int erg = 0;
             int restSchuss = 0;
             int maxValue = 0;
@@ -902,22 +902,22 @@ namespace ShotAnalyzer.Controls.BuliGame
             {
                 foreach (var shot in shotlist.Take(index))
                 {
-                    val += (shot.AnlagenShot != null ? shot.AnlagenShot.Result : shot.Result);
+                    resultSum += (shot.AnlagenShot != null ? shot.AnlagenShot.Result : shot.Result);
                     sum += (int)(shot.AnlagenShot != null ? shot.AnlagenShot.Result : shot.Result);
                 }
 
-                // val keeps the raw results and sum their integer parts, both scaled to tenths.
-                val *= 10;
+                // resultSum keeps the raw results and sum their integer parts, both scaled to tenths.
+                resultSum *= 10;
                 sum *= 10;
-                // The per-shot rate averages a damped mean (val / 1.05 * 0.75) with a boosted one
-                // (sum * 1.25). For ten shots of 9: val = sum = 900, so val2 = (642.86 + 1125) / 2
+                // The per-shot rate averages a damped mean (resultSum / 1.05 * 0.75) with a boosted one
+                // (sum * 1.25). For ten shots of 9: resultSum = sum = 900, so rate = (642.86 + 1125) / 2
                 // / 10 = 88.39.
-                val2 = (double)((val / 1.05 * 0.75 + sum * 1.25) / 2 / index);
-                val3 = 40 - index;
+                rate = (double)((resultSum / 1.05 * 0.75 + sum * 1.25) / 2 / index);
+                shotsLeft = 40 - index;
                 // Adds the remaining shots at that rate, rounded half up to a whole ring. With the
                 // numbers above: 88.39 * 30 + 5 = 2656.8, which truncates to 2650, so erg = 900 +
                 // 2650 = 3550.
-                erg = (int)(sum + (long)(val2 * val3 + 5) / 10 * 10);
+                erg = (int)(sum + (long)(rate * shotsLeft + 5) / 10 * 10);
                 // restSchuss is the tenths already lost against 100 per shot, and 4000 minus it is
                 // the best total still reachable. Above: 1000 - 900 = 100, so the cap is 3900;
                 // 3550 stands and 355 is returned.
