@@ -912,7 +912,7 @@ namespace ShotAnalyzer.Controls.BuliGame
                 // The per-shot rate averages a damped mean (resultSum / 1.05 * 0.75) with a boosted one
                 // (sum * 1.25). For ten shots of 9: resultSum = sum = 900, so rate = (642.86 + 1125) / 2
                 // / 10 = 88.39.
-                rate = (double)((resultSum / 1.05 * 0.75 + sum * 1.25) / 2 / index);
+                rate = (resultSum / 1.05 * 0.75 + sum * 1.25) / 2 / index;
                 shotsLeft = 40 - index;
                 // Adds the remaining shots at that rate, rounded half up to a whole ring. With the
                 // numbers above: 88.39 * 30 + 5 = 2656.8, which truncates to 2650, so erg = 900 +
