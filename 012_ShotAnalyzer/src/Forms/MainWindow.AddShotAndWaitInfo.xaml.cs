@@ -36,10 +36,10 @@ namespace ShotAnalyzer.Forms
             // Take the first scored trace (Result != -1) of the last entry before the new shot is
             // added, so the break time can be measured from the previous shot. If Shots is empty,
             // LastOrDefault gives a default pair whose Value is null, hence the null check.
-            ElementTrace ElridexAutoKK = null;
-            KeyValuePair<int, List<ElementTrace>> lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
-            if(lastElridexAutoKK.Value != null)
-                ElridexAutoKK = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != -1);
+            ElementTrace previousShot = null;
+            KeyValuePair<int, List<ElementTrace>> lastEntry = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
+            if(lastEntry.Value != null)
+                previousShot = lastEntry.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
             stopwatch.Start();
             ProviderFactory.Instance.ShotSourceProvider.AddShot(e.Shot, true);
             stopwatch.Stop();
@@ -47,10 +47,10 @@ namespace ShotAnalyzer.Forms
             stopwatch.Start();
             // Read the last entry again after AddShot, so the timing data below goes onto the
             // entry that is now last.
-            lastElridexAutoKK = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
-            if (lastElridexAutoKK.Value != null)
+            lastEntry = ProviderFactory.Instance.ShotSourceProvider.Shots.LastOrDefault<KeyValuePair<int, List<ElementTrace>>>();
+            if (lastEntry.Value != null)
             {
-                ElementTrace trace = lastElridexAutoKK.Value.FirstOrDefault(n => n.Result != -1);
+                ElementTrace trace = lastEntry.Value.FirstOrDefault(n => n.Result != ShotValue.NoHit);
                 if (trace != null)
                 {
                     trace.ShotTime = e.ShotTime;
@@ -62,13 +62,13 @@ namespace ShotAnalyzer.Forms
                     // start-time branches below require !IsMatch.
                     trace.BreakTime = new TimeSpan(0L);
                     trace.Note = e.Note;
-                    if (ElridexAutoKK != null && !e.IsSkipped)
+                    if (previousShot != null && !e.IsSkipped)
                     {
                         // For example, a previous shot at 10:00:05 and this one at 10:00:47 give a
                         // break time of 42 s.
-                        trace.BreakTime = e.Shot.Time.Subtract(ElridexAutoKK.Time);
+                        trace.BreakTime = e.Shot.Time.Subtract(previousShot.Time);
                     }
-                    else if (ElridexAutoKK == null)
+                    else if (previousShot == null)
                     {
                         // DateTime.MinValue means the start time was never set. StartProbe is
                         // tried before StartMatch.
@@ -86,17 +86,15 @@ namespace ShotAnalyzer.Forms
             stopwatch.Stop();
             stopwatch.Reset();
             stopwatch.Start();
-            Action action = new Action(AddShotToSerienPanel);
             // Dispatcher.Invoke blocks until the delegate has run on the UI thread. The views are
             // therefore refreshed before the temp file is saved.
-            Dispatcher.Invoke(DispatcherPriority.Normal, action);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(AddShotToSerienPanel));
             stopwatch.Stop();
             stopwatch.Reset();
             stopwatch.Start();
             // hasmodify must be set before SaveTempFile runs.
             hasmodify = true;
-            Action start = new Action(SaveTempFile);
-            Dispatcher.Invoke(DispatcherPriority.Normal, start);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(SaveTempFile));
             stopwatch.Stop();
         }
         private void ShowAllConrols()
@@ -272,35 +270,35 @@ namespace ShotAnalyzer.Forms
             {
                 // Last throws if Shots is empty. A game gets null when the last entry has no
                 // scored trace.
-                TenthsGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                TenthsGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (FinalGame.Visibility == Visibility.Visible)
             {
                 // The final counts the shot on the range of its lane.
-                var finalShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                var finalShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
                 FinalGame.AddShot(finalShot?.AnlagenShot?.Lane, finalShot);
             }
             if (ReachTargetGame.Visibility == Visibility.Visible)
             {
-                ReachTargetGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                ReachTargetGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (FallDownGame.Visibility == Visibility.Visible)
 	        {
-                FallDownGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                FallDownGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
 	        }
             if (PyramidGame.Visibility == Visibility.Visible)
             {
-                PyramidGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault());
+                PyramidGame.AddShot(ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault());
             }
             if (TennisGame.Visibility == Visibility.Visible)
             {
                 // The tennis and Bundesliga games take the shot through LeftShot instead of
                 // AddShot.
-                TennisGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                TennisGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             }
             if (BuliGame.Visibility == Visibility.Visible)
             {
-                BuliGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != -1).FirstOrDefault();
+                BuliGame.LeftShot = ProviderFactory.Instance.ShotSourceProvider.Shots.Values.Last<List<ElementTrace>>().Where(n => n.Result != ShotValue.NoHit).FirstOrDefault();
             }
             if (SpreadView.Visibility == Visibility.Visible)
             {
@@ -311,12 +309,12 @@ namespace ShotAnalyzer.Forms
                     // same match/probe mode as the selected row. shots below uses the same filter,
                     // so both lists line up index by index.
                     List<ElementTrace> shotlist = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                   where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
-                                                   select n.FirstOrDefault(m => m.Result != -1)).ToList<ElementTrace>();
+                                                   where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                   select n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
                     if (shotlist.Count > 0)
                     {
                         List<List<ElementTrace>> shots = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                          where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                          where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
                                                           select n).ToList<List<ElementTrace>>();
 
                         SpreadView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
@@ -332,14 +330,14 @@ namespace ShotAnalyzer.Forms
                 if (row != null)
                 {
                     List<ElementTrace> shotlist = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                   where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
-                                                   select n.FirstOrDefault(m => m.Result != -1)).ToList<ElementTrace>();
+                                                   where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                   select n.FirstOrDefault(m => m.Result != ShotValue.NoHit)).ToList<ElementTrace>();
                     if (shotlist.Count > 0)
                     {
                         DiaryView.TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
                         DiaryView.Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
                         List<List<ElementTrace>> shots = (from n in ProviderFactory.Instance.ShotSourceProvider.Shots.Values
-                                                          where n.Where(m => m.Result != -1 && m.IsMatch == row.IsMatch).FirstOrDefault() != null
+                                                          where n.Where(m => m.Result != ShotValue.NoHit && m.IsMatch == row.IsMatch).FirstOrDefault() != null
                                                           select n).ToList<List<ElementTrace>>();
 
                         if (!row.IsMatch)
