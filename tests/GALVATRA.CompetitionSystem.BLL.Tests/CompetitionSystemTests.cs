@@ -48,7 +48,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
             var root = Path.GetDirectoryName(new Uri(typeof(HostFixture).Assembly.CodeBase).LocalPath);
             var info = new ProcessStartInfo("mono", "GALVATRA.CompetitionSystem.Host.exe")
             {
-                WorkingDirectory = Path.GetFullPath(Path.Combine(root, "..", "..", "..", "..", "001_GALVATRACompetitionSystemBLL", "Host", "bin", "Debug")),
+                WorkingDirectory = Path.GetFullPath(Path.Combine(root, "..", "..", "..", "..", "GALVATRA.CompetitionSystem.BLL", "Host", "bin", "Debug")),
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
