@@ -527,9 +527,6 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     LoggerProvider.Log("Call RecordCompleted");
                     RecordCompleted(this, e);
                     TestWatch.Stop();
-                    // State is cleared for the next record here, and again in finally when no
-                    // handler is attached or the merge fails.
-                    StartRecord();
                 }
                 TestWatch.Stop();
             }
@@ -539,6 +536,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
             }
             finally
             {
+                // State is cleared for the next record, whether the merge succeeded, failed or
+                // found no RecordCompleted handler.
                 StartRecord();
             }
         }
