@@ -544,6 +544,19 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                 var shootersSorted = shooters.OrderBy(n => n.AverageOfShot).ToArray();
                 var position = 1;
 
+                // Only shooters whose stored placement differs are collected, so callers
+                // see just the changes.
+                void Place(CompetitionShooter shooter)
+                {
+                    if (shooter.Placement != position)
+                    {
+                        listShooters.Add(shooter);
+                    }
+
+                    shooter.Placement = position;
+                    position += 1;
+                }
+
                 for (int i = (shootersSorted.Length - 1); i >= 0; i--)
                 {
                     var currentShooter = shootersSorted[i];
@@ -556,15 +569,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                     if (!sameAverageShooters.Any())
                     {
-                        // Only shooters whose stored placement differs are collected, so callers
-                        // see just the changes.
-                        if (currentShooter.Placement != position)
-                        {
-                            listShooters.Add(currentShooter);
-                        }
-
-                        currentShooter.Placement = position;
-                        position += 1;
+                        Place(currentShooter);
                     }
 
                     else
@@ -603,14 +608,7 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
                                 // continue from the current running counter.
                                 foreach (var item in rankedShooter.OrderByDescending(n => n.Key))
                                 {
-                                    var shooter = item.Value.First();
-                                    if (shooter.Placement != position)
-                                    {
-                                        listShooters.Add(shooter);
-                                    }
-
-                                    shooter.Placement = position;
-                                    position += 1;
+                                    Place(item.Value.First());
                                 }
 
                                 // The tied shooters were all placed at once. Moving i back by the
@@ -625,15 +623,10 @@ namespace GALVATRA.CompetitionSystem.BLL.Services
 
                         if (!placed)
                         {
+                            // No series breaks the tie: they are placed in the group's order.
                             foreach (var tiedShooter in sameAverageShooters)
                             {
-                                if (tiedShooter.Placement != position)
-                                {
-                                    listShooters.Add(tiedShooter);
-                                }
-
-                                tiedShooter.Placement = position;
-                                position += 1;
+                                Place(tiedShooter);
                             }
 
                             i -= (sameAverageShooters.Count - 1);
