@@ -13,6 +13,7 @@ using GALVATRA.CompetitionSystem.BLL.BE;
 using GALVATRA.CompetitionSystem.BLL.BE.Enum;
 using GALVATRA.CompetitionSystem.BLL.BE.Messages;
 using GALVATRA.CompetitionSystem.BLL.BE.ViewModel;
+using GALVATRA.CompetitionSystem.BLL.Commands.UserCommands;
 using GALVATRA.CompetitionSystem.BLL.Extension;
 using GALVATRA.CompetitionSystem.BLL.RabbitMQ;
 using GALVATRA.ShotAnalyzer.BE;
@@ -144,8 +145,12 @@ namespace GALVATRA.CompetitionSystem.BLL.Tests
             Assert.True(user.Id > 0);
             Assert.Equal("AUT", user.NationIso);
             Assert.False(GetUser(user).IsOnline);
+            // without a login, the logged-in user's code is no mailed code
+            var loggedInCode = ("Code", (object)SetNewPasswordCommand.UserChangedPasswordCode);
+            Assert.Equal("The code you entered is incorrect.", Call(UserMessageDistributorWorker.QUEUENAME, "SetNewPassword", ("Email", user.Email.GetMD5Hash()), loggedInCode, ("Password", "new secret")).Exception.Message);
             Assert.True(Result<bool>(Call(UserMessageDistributorWorker.QUEUENAME, "Login", ("UserId", user.Id))));
             Assert.True(GetUser(user).IsOnline);
+            Assert.True(Result<bool>(Call(UserMessageDistributorWorker.QUEUENAME, "SetNewPassword", ("Email", user.Email.GetMD5Hash()), loggedInCode, ("Password", "new secret"))));
         }
 
         [Fact]

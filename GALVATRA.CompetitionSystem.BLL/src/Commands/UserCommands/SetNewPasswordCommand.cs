@@ -32,7 +32,8 @@ namespace GALVATRA.CompetitionSystem.BLL.Commands.UserCommands
                 var user = context.Users.Where(n => n.IsActive && n.EmailHash == email).FirstOrDefault();
                 if (user == null) throw new Exception("Couldn't find the user with email '{0}'.".Invariant(email));
 
-                if (code != UserChangedPasswordCode)
+                // The constant code stands for a user who is logged in; anyone else needs the mailed code.
+                if (code != UserChangedPasswordCode || !user.IsOnline)
                 {
                     if (user.PasswordCode != code) throw new Exception("The code you entered is incorrect.");
 
