@@ -107,31 +107,29 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                 {
                     try
                     {
-                        // Gateway and DNS are set before EnableStatic. The gateway metric array
-                        // holds one entry per gateway.
+                        // EnableStatic comes first: an adapter still on DHCP refuses a gateway.
+                        // The gateway metric array holds one entry per gateway.
                         if (!ns.EnableDHCP)
                         {
+                            ManagementBaseObject _EnableStaticP = mo.GetMethodParameters("EnableStatic");
+                            _EnableStaticP["IPAddress"] = new string[] { ns.IP };
+                            _EnableStaticP["SubnetMask"] = new string[] { ns.SubnetMask };
+                            Invoke(mo, "EnableStatic", _EnableStaticP);
 
                             if (ns.Gateway != null)
                             {
                                 ManagementBaseObject _GatewayP = mo.GetMethodParameters("SetGateways");
                                 _GatewayP["DefaultIPGateway"] = new string[] { ns.Gateway };
                                 _GatewayP["GatewayCostMetric"] = new int[] { 1 };
-                                mo.InvokeMethod("SetGateways", _GatewayP, null);
+                                Invoke(mo, "SetGateways", _GatewayP);
                             }
                             if (ns.DNSServer != null)
                             {
                                 ManagementBaseObject _DNSP = mo.GetMethodParameters("SetDNSServerSearchOrder");
 
                                 _DNSP["DNSServerSearchOrder"] = ns.DNSServer;
-                                mo.InvokeMethod("SetDNSServerSearchOrder", _DNSP, null);
+                                Invoke(mo, "SetDNSServerSearchOrder", _DNSP);
                             }
-                            ManagementBaseObject _EnableStaticP = mo.GetMethodParameters("EnableStatic");
-                            _EnableStaticP["IPAddress"] = new string[] { ns.IP };
-                            _EnableStaticP["SubnetMask"] = new string[] { ns.SubnetMask };
-                            mo.InvokeMethod("EnableStatic", _EnableStaticP, null);
-
-
                         }
                         else
                         {
@@ -149,6 +147,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The adapter methods report a failure in ReturnValue (0 is done, 1 done after a reboot).
+        /// </summary>
+        private static void Invoke(ManagementObject mo, string method, ManagementBaseObject parameters)
+        {
+            uint returnValue = (uint)mo.InvokeMethod(method, parameters, null)["ReturnValue"];
+            if (returnValue > 1)
+                throw new InvalidOperationException(method + ": " + returnValue);
         }
     }
 }
