@@ -91,8 +91,8 @@ namespace ShotAnalyzer.BE.WinPCap
 
             //get type from class name
             {
-                // ICMPEchoReply derives from ICMPEcho, so it has to be tested first. Code is never
-                // derived and is kept as set.
+                // Each reply class derives from its request class, so it has to be tested first.
+                // Code is never derived and is kept as set.
                 if (Message is ICMPEchoReply)
                     Type = 0;
                 else if (Message is ICMPDestinationUnreachable)
@@ -107,14 +107,14 @@ namespace ShotAnalyzer.BE.WinPCap
                     Type = 11;
                 else if (Message is ICMPParameterProblem)
                     Type = 12;
-                else if (Message is ICMPTimestamp)
-                    Type = 13;
                 else if (Message is ICMPTimestampReply)
                     Type = 14;
-                else if (Message is ICMPInformationRequest)
-                    Type = 15;
+                else if (Message is ICMPTimestamp)
+                    Type = 13;
                 else if (Message is ICMPInformationReply)
                     Type = 16;
+                else if (Message is ICMPInformationRequest)
+                    Type = 15;
             }
 
 
