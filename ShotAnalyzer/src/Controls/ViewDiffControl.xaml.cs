@@ -402,6 +402,10 @@ namespace ShotAnalyzer.Controls
 			// Wenn wir keine Höhe und Breite haben - schlug die Initialisierung noch nicht fehl
 			if (width <= 0 || height <= 0) return;
 
+			// Refreshed from the provider before the radius and the sizes below use them.
+			Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
+
 			//Radius des Zielscheibenmittelpunktes zurück.
 			var radius = ProviderFactory.Instance.CalcProvider.getMaxRadius(GetZoomStep(), TargetType) / 2d;
 
@@ -486,10 +490,6 @@ namespace ShotAnalyzer.Controls
 			var factor = _factor = drawingSize/radius; // Verschiebungsfaktor für die Zielscheibe
 			var dotrheight = ProviderFactory.Instance.CalcProvider.getBlackTargetSize(TargetType) * 10.0 / 2;
 			var dotrheight2 = ProviderFactory.Instance.CalcProvider.getFirstBlackNumberTargetSize(TargetType) * 10.0 / 2;
-			// Refreshed from the provider here. The radius above was computed with the values held
-			// before this point.
-			Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-			TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
 
             // _shotSize is the midpoint diameter in pixels. Example: calibre size 4.5 and factor 4
             // give 3.6 for Airgun and 9 otherwise.

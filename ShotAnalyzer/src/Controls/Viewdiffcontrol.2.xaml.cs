@@ -218,6 +218,10 @@ namespace ShotAnalyzer.Controls
 			// previous values.
 			if (_actual_width <= 0 || _actual_height <= 0) return;
 
+			// Kaliber and TargetType are refreshed from the TargetProvider before anything below
+			// uses them.
+			Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
+			TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
 			double _outer_circle = Calc.getMaxRadius(GetZoomStep(), TargetType) / 2;
 			double center_x = (double)_actual_width / 2;
 			double center_y = (double)_actual_height / 2;
@@ -296,10 +300,6 @@ namespace ShotAnalyzer.Controls
 			double _black_size = Calc.getBlackTargetSize(TargetType) * 10d / 2d;
 			double _first_black_number_size = Calc.getFirstBlackNumberTargetSize(TargetType) * 10d / 2d;
 
-			// Kaliber and TargetType are refreshed from the TargetProvider only here. The radius
-			// computed above used the values held before this call.
-			Kaliber = ProviderFactory.Instance.TargetProvider.ActualKaliber;
-			TargetType = ProviderFactory.Instance.TargetProvider.ActualTargetType;
 			if (TargetType == Target.LGStaff500_200)
 			{
 				// For LGStaff500_200 the shot ellipse is two fifths of the usual size.
