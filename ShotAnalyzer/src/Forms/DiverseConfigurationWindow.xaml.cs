@@ -30,6 +30,7 @@ namespace ShotAnalyzer.Forms
   public sealed partial class DiverseConfigurationWindow : System.Windows.Window, System.Windows.Forms.IWin32Window
   {
     private Configuration mConfig;
+    private Configuration mSavedConfig;
     private ObservableCollection<ColorItem> mStandardColors = new ObservableCollection<ColorItem>();
     private ObservableCollection<ColorItem> mCustomerColors = new ObservableCollection<ColorItem>();
     private bool IgnoreUpdateData;
@@ -265,15 +266,26 @@ namespace ShotAnalyzer.Forms
 
     private void Button_Config_Cancel(object sender, RoutedEventArgs e)
     {
+      // The settings and scripts go back to the copy taken when the dialog opened. The other lists
+      // and the diary stay the objects that other views hold.
+      foreach (PropertyInfo property in typeof(Configuration).GetProperties().Where(n => n.CanWrite && (n.PropertyType.IsValueType || n.PropertyType == typeof(string) || n.Name.StartsWith("Ruby"))))
+      {
+        property.SetValue(mConfig, property.GetValue(mSavedConfig));
+      }
       Close();
     }
 
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
-      // The dialog edits the live ActualConfig object directly, so changes written by UpdateConfig
-      // during editing (colour, debug or sound toggles) stay in that object even when Cancel only
-      // closes the window.
+      // The dialog edits the live ActualConfig object directly, which the views keep a reference
+      // to, so changes written by UpdateConfig during editing (colour, debug or sound toggles) and
+      // script changes reach it at once. The copy taken here, as the file is written and read, lets
+      // Cancel put the opening values back.
       mConfig = ProviderFactory.Instance.ConfigurationProvider.ActualConfig;
+      var serializer = GALVATRA.ShotAnalyzer.Core.Serializer.CreateDefaultXmlSerializer(typeof(Configuration));
+      var xml = new StringWriter();
+      serializer.Serialize(xml, mConfig);
+      mSavedConfig = (Configuration)serializer.Deserialize(new StringReader(xml.ToString()));
       InitTabItems();
     }
 
@@ -562,9 +574,11 @@ namespace ShotAnalyzer.Forms
       // checkboxes use .Value and would throw on null.
       this.mConfig.GALVATRACompetitionSet = GALVATRACompetitionSet.IsChecked.HasValue && GALVATRACompetitionSet.IsChecked.Value;
 
-      // Unlike the other numeric fields there is no empty-text fallback here, so int.Parse throws
-      // if LineThickness is empty.
-      this.mConfig.LineThickness = int.Parse(LineThickness.Text);
+      // An empty LineThickness keeps the stored thickness; 0 would draw the lines with no width.
+      if (!string.IsNullOrEmpty(LineThickness.Text))
+      {
+        this.mConfig.LineThickness = int.Parse(LineThickness.Text);
+      }
 
       this.mConfig.Debug = Debug.IsChecked.HasValue && Debug.IsChecked.Value;
 
