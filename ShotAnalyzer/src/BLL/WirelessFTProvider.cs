@@ -69,6 +69,9 @@ namespace ShotAnalyzer.BLL
         }
         private void StartListener()
         {
+            // Clears any stop signal left from before, so a Stop issued while DoWork is still
+            // initialising ends the run once streaming has started.
+            mStopWorker.Reset();
             Thread thread = new Thread(DoWork);
             thread.Start(this);
         }
@@ -281,10 +284,6 @@ namespace ShotAnalyzer.BLL
             // WirelessFT, not through mUdpClient.
             Close();
             IsTelnetActive = false;
-
-            // Clears any stop signal left from before, so only a Stop issued after this point ends
-            // the run.
-            mStopWorker.Reset();
 
             if (OnOutput != null)
             {
