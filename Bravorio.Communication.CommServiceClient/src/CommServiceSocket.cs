@@ -44,8 +44,8 @@ namespace Bravorio.Communication.CommServiceClient
             this.mDataBuffer = new byte[CommunicationConstants.cBufferSize];
 
             // The timer raises Elapsed every 20 seconds (cReconnectInterval = 20000 ms). It is
-            // started only after a failed connect, and the handler stops it first, so each failure
-            // leads to exactly one retry.
+            // started only after a failed or rejected connect, and the handler stops it first, so
+            // each failure leads to exactly one retry.
             this.mTryToConnectTimer = new System.Timers.Timer(cReconnectInterval);
             this.mTryToConnectTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.mTryToConnectTimer_Elapsed);
         }
@@ -92,13 +92,13 @@ namespace Bravorio.Communication.CommServiceClient
                 }
             }
 
-            // A new connection must go through the handshake again. Until ConnectionAccepted or
-            // ConnectionRejectedClientNameInUse arrives, OnDataReceived treats every command as
-            // handshake traffic.
-            this.mIsSocketIdentificationFinished = false;
-
             if (this.mSocket == null)
             {
+                // A new connection must go through the handshake again. Until ConnectionAccepted or
+                // ConnectionRejectedClientNameInUse arrives, OnDataReceived treats every command as
+                // handshake traffic. A partial command left from an earlier connection is dropped.
+                this.mIsSocketIdentificationFinished = false;
+                this.mIncompleteData = null;
                 this.mSocket = new Socket(
                     System.Net.Sockets.AddressFamily.InterNetwork,
                     System.Net.Sockets.SocketType.Stream,
@@ -286,8 +286,13 @@ namespace Bravorio.Communication.CommServiceClient
                         byte[] receivedData = new byte[dataLength];
                         Buffer.BlockCopy(buffer, 0, receivedData, 0, dataLength);
 
-                        // An empty read skips parsing, but a new receive is still started below.
-                        if (receivedData.Length > 0)
+                        // An empty read means the service closed the connection. It is handled like
+                        // a socket error (see below): the socket is closed and Connect is called.
+                        if (receivedData.Length == 0)
+                        {
+                            throw new SocketException((int)SocketError.Disconnecting);
+                        }
+                        else
                         {
                             byte[] totalData = receivedData;
 
@@ -366,12 +371,14 @@ namespace Bravorio.Communication.CommServiceClient
 
                                                 case "ConnectionRejectedClientNameInUse":
                                                     // Identification is marked finished even on
-                                                    // rejection. The socket is closed, but mSocket still
-                                                    // refers to it, so the WaitForData call that follows
-                                                    // runs against a closed socket.
+                                                    // rejection. The socket is closed and dropped, so no
+                                                    // new receive is started; the timer retries the
+                                                    // connect, as the name may be free by then.
                                                     this.mIsSocketIdentificationFinished = true;
                                                     this.mSocket.Close();
+                                                    this.mSocket = null;
                                                     this.SetConnectionStatus(ConnectionState.Disconnected);
+                                                    this.mTryToConnectTimer.Start();
 
                                                     break;
                                             }
@@ -386,8 +393,12 @@ namespace Bravorio.Communication.CommServiceClient
                         }
 
                         // A new receive is started only after the current batch has been fully
-                        // handled, so callbacks for one socket never overlap.
-                        this.WaitForData();
+                        // handled, so callbacks for one socket never overlap. After a rejection
+                        // the socket is gone and none is started.
+                        if (this.mSocket != null)
+                        {
+                            this.WaitForData();
+                        }
                     }
                 }
             }
@@ -410,9 +421,15 @@ namespace Bravorio.Communication.CommServiceClient
             catch (Exception)
             {
                 // Any other exception, for example from parsing a command or from a subscriber's
-                // handler, only marks the client disconnected. No new receive is started and no
-                // reconnect is scheduled.
-                this.SetConnectionStatus(ConnectionState.Disconnected);
+                // handler, drops the rest of that batch only. The connection stays up and the next
+                // receive is started, under the same lock as above.
+                lock (this)
+                {
+                    if (this.mSocket != null)
+                    {
+                        this.WaitForData();
+                    }
+                }
             }
         }
         #endregion

@@ -82,14 +82,66 @@ namespace Bravorio.Communication.CommServiceClient.Tests
 
             Assert.Equal(ConnectionState.Disconnected, NextState());
             Assert.Equal(ConnectionState.Disconnected, mClient.IsConnected);
-            Assert.False(mStates.TryTake(out _, 500), "no reconnect after a rejection");
+            Assert.False(mStates.TryTake(out _, 500), "no immediate reconnect after a rejection");
+
+            // once the name is free, connecting again registers
+            Handshake("ConnectionAccepted");
+            Assert.Equal(ConnectionState.Registered, NextState());
         }
 
-        private void Handshake(string verdict)
+        [Fact]
+        public void ServiceClosingMidCommandLeadsToACleanReconnect()
         {
-            mClient.ConnectToCommService();
+            Handshake("ConnectionAccepted");
+            Assert.Equal(ConnectionState.Registered, NextState());
+            byte[] bytes = new RemoteCommand("CS\\Api", "CS", "Ping", string.Empty).ToStream();
+            mPeer.Write(bytes, 0, bytes.Length / 2);
+            mPeer.Close();
+
+            Assert.Equal(ConnectionState.Disconnected, NextState());
+            Handshake("ConnectionAccepted", false);
+            Assert.Equal(ConnectionState.Registered, NextState());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void KeepsReceivingAfterAThrowingSubscriberOrASecondConnect(bool connectAgain)
+        {
+            var received = new BlockingCollection<string>();
+            mClient.OnReceive += (s, e) =>
+            {
+                received.Add(e.RemoteCommand.Command);
+                if (!connectAgain)
+                {
+                    throw new InvalidOperationException("subscriber fails");
+                }
+            };
+            Handshake("ConnectionAccepted");
+            Assert.Equal(ConnectionState.Registered, NextState());
+
+            foreach (string name in new[] { "One", "Two" })
+            {
+                if (connectAgain)
+                {
+                    mClient.ConnectToCommService();
+                }
+                Write(new RemoteCommand("CS\\Api", "CS", name, string.Empty));
+                Assert.True(received.TryTake(out string command, cWait), name + " not received");
+                Assert.Equal(name, command);
+            }
+            Assert.Equal(ConnectionState.Registered, mClient.IsConnected);
+        }
+
+        private void Handshake(string verdict, bool connect = true)
+        {
+            if (connect)
+            {
+                mClient.ConnectToCommService();
+            }
             TcpClient peer = mListener.AcceptTcpClient();
             mPeer = peer.GetStream();
+            mPending = new byte[0];
             mPeer.ReadTimeout = (int)cWait.TotalMilliseconds;
             Assert.Equal(ConnectionState.Unregistered, NextState());
 
