@@ -224,7 +224,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             Assert.Equal("127.0.0.1", Assert.Single(tap01Devices).IpAddress);
         }
 
-        // The device's packets on loopback TCP port 5001, captured on lo (libpcap; runs as root).
+        // The device's packets on loopback TCP port 5001, captured on lo (libpcap; runs as root);
+        // its traffic on another port is not taken for a package.
         [Fact]
         public void SnifferRaisesTheDevicePacketsCapturedOnLoopback()
         {
@@ -232,15 +233,23 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             File.Delete(cfgFile);
             var sniffer = new ElridexSnifferProvider(new LoggerProvider(), new ConfigurationProvider(cfgFile));
             var listener = new TcpListener(IPAddress.Loopback, 5001);
+            var otherPort = new TcpListener(IPAddress.Loopback, 0);
             ElridexWifiRealTimeData realtime = null;
             ElridexWifiEventData eventData = null;
             var received = new CountdownEvent(2);
-            sniffer.OnRealtimeDataReceived += (s, e) => { realtime = e; received.Signal(); };
+            sniffer.OnRealtimeDataReceived += (s, e) => { realtime = realtime ?? e; received.Signal(); };
             sniffer.OnEventDataReceived += (s, e) => { eventData = e; received.Signal(); };
             try
             {
                 listener.Start();
+                otherPort.Start();
                 Assert.Equal(0, sniffer.Start(new ElridexWifiDiscoveryAnswer { IpAddress = "127.0.0.1", SerialNumber = "12345678" }));
+                using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)otherPort.LocalEndpoint).Port))
+                {
+                    var packet = Package(6, ElridexWifiPackageType.RealTimeData, 0, RealTimeBody(1f, 1f, 1L, -1L));
+                    client.GetStream().Write(packet, 0, packet.Length);
+                    Thread.Sleep(200);
+                }
                 using (var client = new TcpClient("127.0.0.1", 5001))
                 using (var device = listener.AcceptTcpClient())
                 {
@@ -258,6 +267,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             {
                 sniffer.Stop();
                 listener.Stop();
+                otherPort.Stop();
                 File.Delete(cfgFile);
             }
             Assert.Equal(7, realtime.Index);

@@ -226,8 +226,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Elridex
         private string CreateFilter(string destinationIp, string sourceIp)
         {
             // Traffic in both directions is captured so that requests sent to the sensor reach
-            // Device_OnPacketArrival along with its answers.
-            return "(tcp and port 5001 and dst host " + sourceIp + " or src host " + sourceIp + ")";
+            // Device_OnPacketArrival along with its answers; only TCP on port 5001 is taken.
+            return "(tcp and port 5001 and (dst host " + sourceIp + " or src host " + sourceIp + "))";
         }
 
         private void Device_OnPacketArrival(object sender, PacketCapture e)
