@@ -771,15 +771,16 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
 
             if (File.Exists(tempFile))
             {
-                // An existing target that cannot be deleted makes Save return without writing
-                // anything and without reporting it. The temp file is left behind in that case.
+                // An existing target that cannot be deleted (locked or read-only) ends Save with
+                // the exception, after the temp file is removed, so the caller sees that nothing
+                // was written.
                 if (File.Exists(file))
                 {
                     try
                     {
                         File.Delete(file);
                     }
-                    catch (Exception) { return; }
+                    catch (Exception) { File.Delete(tempFile); throw; }
                 }
                 //save the datafile
                 string tempdir = Path.GetTempPath();
