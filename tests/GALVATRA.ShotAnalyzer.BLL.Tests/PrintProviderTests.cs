@@ -114,6 +114,25 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
         }
 
+        // The printed target picture's click count for a shot: 15 clicks make 1/3 mm a click.
+        [Fact]
+        public void TargetPicture_CountsClicksOfAFifteenClickSight()
+        {
+            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+            var log = new LoggerProvider();
+            var cfg = new ConfigurationProvider(cfgFile);
+            File.Delete(cfgFile);
+            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            var calc = new CalcProvider(log, cfg, target);
+            var pictures = new TrefferBildProvider(log, cfg, calc, new SmallestCircleProvider(log, cfg, target)) { TargetTyp = Target.Luftgewehr10m };
+            cfg.ActualConfig.Klick15er = true;
+
+            var shot = new ElementTrace(new DateTime(2024, 5, 4, 10, 0, 0), 4.2, -1.4, Color.Red, false, 9.5) { IsShot = true };
+            pictures.GetTrefferBild(new List<ElementTrace> { shot }, 200, 200, 1, 1, Target.Luftgewehr10m, Kaliber.Nr45, cfg.ActualConfig).Dispose();
+
+            Assert.Equal(new Point(6, 2), pictures.Klicks);
+        }
+
         private static int Ink(Bitmap page, int x, int y, int width, int height)
         {
             int count = 0;

@@ -1065,7 +1065,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
         private void DrawKlicks(Graphics g, double x, double y)
         {
             // Klicks
-            double mm_Klick = 2.5 / (mKlicks / 2);
+            double mm_Klick = 2.5 / (mKlicks / 2d);
 
             // Example: x = 1.0 mm with 0.5 mm per click gives 1 / 0.5 / 2 = 1 click to the right.
             // The int cast truncates toward zero.
