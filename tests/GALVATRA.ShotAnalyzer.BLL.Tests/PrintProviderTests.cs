@@ -124,7 +124,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             File.Delete(cfgFile);
             var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
             var calc = new CalcProvider(log, cfg, target);
-            var pictures = new TrefferBildProvider(log, cfg, calc, new SmallestCircleProvider(log, cfg, target)) { TargetTyp = Target.Luftgewehr10m };
+            var pictures = new TrefferBildProvider(log, cfg, calc, new SmallestCircleProvider(log, cfg, target));
             cfg.ActualConfig.Klick15er = true;
 
             var shot = new ElementTrace(new DateTime(2024, 5, 4, 10, 0, 0), 4.2, -1.4, Color.Red, false, 9.5) { IsShot = true };
