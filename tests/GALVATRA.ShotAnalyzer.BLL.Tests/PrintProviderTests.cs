@@ -114,6 +114,50 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             }
         }
 
+        // The same three shots printed as a practice row and as a match row: the row's group
+        // centre (X, Y and spread, right of its group picture) reads the same.
+        [Fact]
+        public void ShotsPage_PracticeAndMatchRowsPrintTheSameGroupCentre()
+        {
+            var pages = new List<Bitmap>();
+            foreach (var section in new[] { "Probe", "Wettkampf" })
+            {
+                var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+                var log = new LoggerProvider();
+                var cfg = new ConfigurationProvider(cfgFile);
+                File.Delete(cfgFile);
+                var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+                var calc = new CalcProvider(log, cfg, target);
+                var circle = new SmallestCircleProvider(log, cfg, target);
+                var lang = new LanguageProvider(log, cfg);
+                var printProvider = new PrintProvider(log, cfg, lang, new ShotSourceProvider(log, cfg, null, calc, null, target, null),
+                    target, new DiaryProvider(log, cfg), calc, new TrefferBildProvider(log, cfg, calc, circle), circle,
+                    new DisziplinProvider(log, cfg, lang));
+                var type = typeof(PrintProvider);
+                type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
+                type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
+                type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
+                var series = (List<List<ElementTrace>>)type.GetField(section, Private).GetValue(printProvider);
+                var start = new DateTime(2024, 5, 4, 10, 0, 0);
+                foreach (var y in new[] { 1.0, 2.0, 3.0 })
+                    series.Add(new List<ElementTrace> { new ElementTrace(start.AddSeconds(40 * y), 0.5, y, Color.Red, false, 10.1) { IsMatch = section == "Wettkampf" } });
+
+                var page = new Bitmap(850, 1100);
+                using (var g = Graphics.FromImage(page))
+                {
+                    g.Clear(Color.White);
+                    type.GetMethod("PrintShotsEx", Private).Invoke(printProvider,
+                        new object[] { new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null) });
+                }
+                pages.Add(page);
+            }
+
+            // the row's group picture stands at x 670, its texts right of it
+            for (int i = 715; i < 800; i++)
+                for (int j = 212; j < 257; j++)
+                    Assert.Equal(pages[0].GetPixel(i, j), pages[1].GetPixel(i, j));
+        }
+
         // The printed target picture's click count for a shot: 15 clicks make 1/3 mm a click.
         [Fact]
         public void TargetPicture_CountsClicksOfAFifteenClickSight()

@@ -347,8 +347,9 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     double pp = 0;
 					// pp receives the spread value from CalcMiddlePoint and is printed in mm. The
 					// middle point X/Y is printed with an explicit "+" for values of zero and
-					// above.
+					// above, Y with its sign flipped as in the match group and the header.
 					ConvexhullPoint Middlepoint = CalcMiddlePoint(mins, ref pp);
+					Middlepoint.y*=-1;
 					if (Middlepoint.x >= 0)
 						text = string.Format("X= +{0:F1}", Middlepoint.x);
 					else
@@ -630,8 +631,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Provider
                     e.Graphics.DrawImage(img, StartX, StartY, img.Width, img.Height);
                     double pp = 0;
 					ConvexhullPoint Middlepoint = CalcMiddlePoint(mins, ref pp);
-					// The sign of Y is flipped for the match group before printing. The Probe
-					// group prints Y unflipped.
+					// The sign of Y is flipped for the match group before printing, as for the
+					// Probe group.
 					Middlepoint.y*=-1;
 					text=string.Format("X= "+(Middlepoint.x>=0?"+":"")+"{0:F1}", Middlepoint.x);
 			        measureString = e.Graphics.MeasureString(text, headerfont2);

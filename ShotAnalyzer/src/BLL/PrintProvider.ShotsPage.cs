@@ -333,6 +333,7 @@ namespace ShotAnalyzer.BLL
                     Double ElridexRange = 0;
                     // Returns the centre of the group and writes its spread into ElridexRange.
                     var TmpMP = CalcMiddlePoint(List, ref ElridexRange);
+                    TmpMP.y = TmpMP.y * (-1);
                     // Positive values get an explicit plus sign; negative ones already carry their
                     // minus sign.
                     if (TmpMP.x >= 0) { StrTime = string.Format("X= +{0:F1}", TmpMP.x); }
@@ -609,7 +610,7 @@ namespace ShotAnalyzer.BLL
 
                     Double ElridexRange = 0;
                     ShotAnalyzer.Utilities.Point TmpMP = CalcMiddlePoint(tmpList, ref ElridexRange);
-                    // Only the competition rows flip the sign of Y before it is printed.
+                    // The sign of Y is flipped before it is printed, as in the practice rows.
                     TmpMP.y = TmpMP.y * (-1);
                     StrTime = String.Format("X= " + (TmpMP.x >= 0 ? "+" : "") + "{0:F1}", TmpMP.x);
                     SizeF MittelMarkenSize = e.Graphics.MeasureString(StrTime, FontClear);
