@@ -26,17 +26,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         [Fact]
         public void ShotsPage_HasSeriesHeaderTargetPictureAndShotValues()
         {
-            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
-            var log = new LoggerProvider();
-            var cfg = new ConfigurationProvider(cfgFile);
-            File.Delete(cfgFile);
-            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
-            var calc = new CalcProvider(log, cfg, target);
-            var circle = new SmallestCircleProvider(log, cfg, target);
-            var lang = new LanguageProvider(log, cfg);
-            var printProvider = new PrintProvider(log, cfg, lang, new ShotSourceProvider(log, cfg, null, calc, null, target, null),
-                target, new DiaryProvider(log, cfg), calc, new TrefferBildProvider(log, cfg, calc, circle), circle,
-                new DisziplinProvider(log, cfg, lang));
+            var printProvider = NewPrinter(out var calc, out _);
 
             // three match shots, each the last point of its aiming trace
             var start = new DateTime(2024, 5, 4, 10, 0, 0);
@@ -53,11 +43,7 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
                 });
             }
 
-            // the state Print sets before the page handler runs
             var type = typeof(PrintProvider);
-            type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
-            type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
-            type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
             ((List<List<ElementTrace>>)type.GetField("Wettkampf", Private).GetValue(printProvider)).AddRange(match);
 
             using (var page = new Bitmap(850, 1100))
@@ -83,25 +69,12 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
         [Fact]
         public void ShotsPage_PrintsWhenTheMatchStartFollowsTheLastShot()
         {
-            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
-            var log = new LoggerProvider();
-            var cfg = new ConfigurationProvider(cfgFile);
-            File.Delete(cfgFile);
-            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
-            var calc = new CalcProvider(log, cfg, target);
-            var circle = new SmallestCircleProvider(log, cfg, target);
-            var lang = new LanguageProvider(log, cfg);
-            var shotSource = new ShotSourceProvider(log, cfg, null, calc, null, target, null);
-            var printProvider = new PrintProvider(log, cfg, lang, shotSource, target, new DiaryProvider(log, cfg), calc,
-                new TrefferBildProvider(log, cfg, calc, circle), circle, new DisziplinProvider(log, cfg, lang));
+            var printProvider = NewPrinter(out _, out var shotSource);
 
             var shotTime = new DateTime(2024, 5, 4, 10, 5, 0);
             shotSource.StartProbe = shotTime.AddMinutes(-5);
             shotSource.StartMatch = shotTime.AddMinutes(1);
             var type = typeof(PrintProvider);
-            type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
-            type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
-            type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
             ((List<List<ElementTrace>>)type.GetField("Wettkampf", Private).GetValue(printProvider)).Add(
                 new List<ElementTrace> { new ElementTrace(shotTime, 0.5, 0.5, Color.Green, false, 10.7) { IsMatch = true } });
 
@@ -122,21 +95,8 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             var pages = new List<Bitmap>();
             foreach (var section in new[] { "Probe", "Wettkampf" })
             {
-                var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
-                var log = new LoggerProvider();
-                var cfg = new ConfigurationProvider(cfgFile);
-                File.Delete(cfgFile);
-                var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
-                var calc = new CalcProvider(log, cfg, target);
-                var circle = new SmallestCircleProvider(log, cfg, target);
-                var lang = new LanguageProvider(log, cfg);
-                var printProvider = new PrintProvider(log, cfg, lang, new ShotSourceProvider(log, cfg, null, calc, null, target, null),
-                    target, new DiaryProvider(log, cfg), calc, new TrefferBildProvider(log, cfg, calc, circle), circle,
-                    new DisziplinProvider(log, cfg, lang));
+                var printProvider = NewPrinter(out _, out _);
                 var type = typeof(PrintProvider);
-                type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
-                type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
-                type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
                 var series = (List<List<ElementTrace>>)type.GetField(section, Private).GetValue(printProvider);
                 var start = new DateTime(2024, 5, 4, 10, 0, 0);
                 foreach (var y in new[] { 1.0, 2.0, 3.0 })
@@ -175,6 +135,27 @@ namespace GALVATRA.ShotAnalyzer.BLL.Tests
             pictures.GetTrefferBild(new List<ElementTrace> { shot }, 200, 200, 1, 1, Target.Luftgewehr10m, Kaliber.Nr45, cfg.ActualConfig).Dispose();
 
             Assert.Equal(new Point(6, 2), pictures.Klicks);
+        }
+
+        // A printer for air rifle shots with the state Print sets before the page handler runs.
+        private static PrintProvider NewPrinter(out CalcProvider calc, out ShotSourceProvider shotSource)
+        {
+            var cfgFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cfg");
+            var log = new LoggerProvider();
+            var cfg = new ConfigurationProvider(cfgFile);
+            File.Delete(cfgFile);
+            var target = new TargetProvider { ActualTargetType = Target.Luftgewehr10m, ActualKaliber = Kaliber.Nr45 };
+            calc = new CalcProvider(log, cfg, target);
+            var circle = new SmallestCircleProvider(log, cfg, target);
+            var lang = new LanguageProvider(log, cfg);
+            shotSource = new ShotSourceProvider(log, cfg, null, calc, null, target, null);
+            var printProvider = new PrintProvider(log, cfg, lang, shotSource, target, new DiaryProvider(log, cfg), calc,
+                new TrefferBildProvider(log, cfg, calc, circle), circle, new DisziplinProvider(log, cfg, lang));
+            var type = typeof(PrintProvider);
+            type.GetField("mCfg", Private).SetValue(printProvider, cfg.ActualConfig);
+            type.GetField("mTargetTyp", Private).SetValue(printProvider, Target.Luftgewehr10m);
+            type.GetField("mKaliber", Private).SetValue(printProvider, Kaliber.Nr45);
+            return printProvider;
         }
 
         private static int Ink(Bitmap page, int x, int y, int width, int height)
